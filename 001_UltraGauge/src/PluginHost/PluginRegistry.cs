@@ -1,0 +1,28 @@
+using ZedGraph;
+
+using fmJAxn7cMo9r8ElSxS;
+using FileVersioning;
+
+namespace PluginHost
+{
+	class PluginRegistry : VersionedFileSet
+	{
+		private static readonly PluginRegistry instance = new PluginRegistry();
+		/// <summary>
+		/// Single shared registry, created when the class is first used.
+		/// </summary>
+		public static PluginRegistry Instance()
+		{
+			return instance;
+		}
+
+		/// <summary>
+		/// Plugins are added in a fixed order, core first and then tools.
+		/// </summary>
+		private PluginRegistry()
+		{
+			versions.Add(new fvVdUqqelEAFkRbnFs.CorePlugin());
+			versions.Add(new iW7G6J4n36dv7HjpoZh.ToolsPlugin());
+		}
+	}
+}
