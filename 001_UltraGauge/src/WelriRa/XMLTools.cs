@@ -3,7 +3,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Runtime.CompilerServices;
 
-namespace WelriRa
+namespace UltraGauge
 {
 	public class XMLTools
 	{

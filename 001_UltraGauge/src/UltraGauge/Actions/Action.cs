@@ -1,10 +1,6 @@
 using System;
 using System.ComponentModel;
-using UltraGauge.Chart;
 using System.Windows.Controls;
-using UltraGauge.Report.TemplateReporter;
-using UltraGauge.Resources.UI;
-using UltraGauge.UltraGaugeWindow;
 
 namespace UltraGauge.Actions {
     /// <summary>
