@@ -442,14 +442,14 @@ namespace AnimatedArcGauges
             {
                 item.Properties.Add(new BoolProperty(StringTable.Get(3304), StringTable.Get(3356) + UltraGauge.Properties.Resources.AnalogFace_FriendlyName + StringTable.Get(3404)));
             }
-            item.Properties.Add(new DoubleProperty(StringTable.Get(3422), StringTable.Get(3442), base.MinDoubleDataValue, base.MaxDoubleDataValue, 1.0, this, StringTable.Get(3464)));
-            item.Properties.Add(new DoubleProperty(StringTable.Get(3526), StringTable.Get(3546), base.MinDoubleDataValue, base.MaxDoubleDataValue, 1.0, this, StringTable.Get(3568)));
+            item.Properties.Add(new DoubleProperty(StringTable.Get(3422), StringTable.Get(3442), Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1.0, this, StringTable.Get(3464)));
+            item.Properties.Add(new DoubleProperty(StringTable.Get(3526), StringTable.Get(3546), Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1.0, this, StringTable.Get(3568)));
             if (parent != null)
             {
                 item.Properties.Add(new BoolProperty(StringTable.Get(3630), StringTable.Get(3682) + UltraGauge.Properties.Resources.AnalogFace_FriendlyName + StringTable.Get(3730)));
             }
-            item.Properties.Add(new FloatProperty(StringTable.Get(3748), StringTable.Get(3768), this.MinAngleValue, this.MaxAngleValue, 1f, this, StringTable.Get(3790)));
-            item.Properties.Add(new FloatProperty(StringTable.Get(3852), StringTable.Get(3872), this.MinAngleValue, this.MaxAngleValue, 1f, this, StringTable.Get(3894)));
+            item.Properties.Add(new FloatProperty(StringTable.Get(3748), StringTable.Get(3768), Component.MinAngleValue, Component.MaxAngleValue, 1f, this, StringTable.Get(3790)));
+            item.Properties.Add(new FloatProperty(StringTable.Get(3852), StringTable.Get(3872), Component.MinAngleValue, Component.MaxAngleValue, 1f, this, StringTable.Get(3894)));
             item = new UltraGauge.Property.PropertyGroup(StringTable.Get(3956));
             propertyGroups.Add(item);
             // Radius is limited to between 1E-06 and 1000, matching the lower bound used in
@@ -458,7 +458,7 @@ namespace AnimatedArcGauges
             item.Properties.Add(new PenProperty(StringTable.Get(4024), StringTable.Get(4050)));
             item = new UltraGauge.Property.PropertyGroup(StringTable.Get(4060));
             propertyGroups.Add(item);
-            item.Properties.Add(new DoubleProperty(StringTable.Get(4090), StringTable.Get(4112), base.MinDoubleDataValue, base.MaxDoubleDataValue, 1.0));
+            item.Properties.Add(new DoubleProperty(StringTable.Get(4090), StringTable.Get(4112), Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1.0));
         }
     }
 }

@@ -10,6 +10,7 @@ using System.Xml;
 
 
 using UltraGauge;
+using FileVersions;
 
 #endregion
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Resources;
 
-using UltraGauge.Nodes;
 using UltraGauge.Property;
 
 namespace DecadeProperties

@@ -24,7 +24,7 @@ namespace GaugeColorActions
 		public override void Do()
 		{
 			// The cast throws if the current component is not a Gauge.
-			Gauge gauge = (Gauge) actionHandler.GetComponent();
+			Gauge gauge = (Gauge) actionHandler.GetComponent(null);
 			// Only PreColor is changed; other thumbnail background settings are left as they are.
 			gauge.ThumbnailBackgroundColorSettings.PreColor = newColor;
 			actionHandler.OnGaugeThumbnailBackgroundColorChanged();
@@ -32,7 +32,7 @@ namespace GaugeColorActions
 
 		public override void Undo()
 		{
-			Gauge gauge = (Gauge) actionHandler.GetComponent();
+			Gauge gauge = (Gauge) actionHandler.GetComponent(null);
 			gauge.ThumbnailBackgroundColorSettings.PreColor = oldColor;
 			actionHandler.OnGaugeThumbnailBackgroundColorChanged();
 		}

@@ -48,7 +48,7 @@ namespace GaugeInputActions
         public override void Do()
         {
             // Passing a null component makes the handler return the gauge being designed.
-            UltraGauge.Gauge gauge = (UltraGauge.Gauge)this.actionHandler.GetComponent((System.ComponentModel.IComponent)null);
+            UltraGauge.Gauge gauge = (UltraGauge.Gauge)this.actionHandler.GetComponent(null);
             UltraGauge.Input i = gauge.Inputs[this.inputIndex];
             // The input is removed before inserting, so the target index counts positions in the
             // shortened list. Moving index 2 down removes it and inserts at 3, giving a net shift
@@ -61,7 +61,7 @@ namespace GaugeInputActions
 
         public override void Undo()
         {
-            UltraGauge.Gauge gauge = (UltraGauge.Gauge)this.actionHandler.GetComponent((System.ComponentModel.IComponent)null);
+            UltraGauge.Gauge gauge = (UltraGauge.Gauge)this.actionHandler.GetComponent(null);
             // Undo reverses Do by taking the input from its target slot and putting it back at
             // inputIndex. This only holds if the list has not changed in between.
             int index = this.GetTargetIndex();

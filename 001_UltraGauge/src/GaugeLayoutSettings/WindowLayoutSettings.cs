@@ -234,7 +234,7 @@ namespace GaugeLayoutSettings
 
             gaugeThumbSizeIndex = DefaultGaugeThumbSizeIndex;
 
-            layoutState.ResetToDefaults();
+            layoutState.Reset();
         }
 
         /// <summary>

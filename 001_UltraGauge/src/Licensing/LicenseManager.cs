@@ -764,8 +764,8 @@ namespace Licensing
 
         #region Non-public constants
 
-        private const string ActivateUrl = "http://www.licensing-server.example/Licensing/Activate";
-        private const string DeactivateUrl = "http://www.licensing-server.example/Licensing/Deactivate";
+        private static string ActivateUrl { get { return Settings.Default.LicenseServerAddress + "Activate"; } }
+        private static string DeactivateUrl { get { return Settings.Default.LicenseServerAddress + "Deactivate"; } }
         private const int TrialExpirationWarningMinutes = 60;
 
         public const string RegistrationFile = "Settings\\RegistrationInfo.xml";

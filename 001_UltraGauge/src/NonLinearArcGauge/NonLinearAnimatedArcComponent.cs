@@ -309,7 +309,7 @@ namespace NonLinearArcGauge
 
             pgGeneral = new PropertyGroup(UltraGauge.Properties.Resources.Data_PropertyGroup);
             propertyGroups.Add(pgGeneral);
-            pgGeneral.Properties.Add(new DoubleProperty("Test Value", "The value used for rendering this component in the editor.", this.MinDoubleDataValue, this.MaxDoubleDataValue, 1));
+            pgGeneral.Properties.Add(new DoubleProperty("Test Value", "The value used for rendering this component in the editor.", Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1));
         }
 
         public override void ResizeToRect(RectangleF rect, double sourceDPI, double destDPI, double scaleRatio) {

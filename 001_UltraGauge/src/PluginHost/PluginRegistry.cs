@@ -1,6 +1,5 @@
 using ZedGraph;
 
-using fmJAxn7cMo9r8ElSxS;
 using FileVersioning;
 
 namespace PluginHost

@@ -81,7 +81,7 @@ namespace ProjectWindow
 		{
 			XPathNavigator node = UltraGauge.XMLTools.GetRequiredSingleNode( source, ProjectWindowState.XML_projectWindow );
 
-			windowLayout.PpWK48mmV( node );
+			windowLayout.LoadFromXml( node );
 
 			nameColumnWidth = UltraGauge.XMLTools.GetInt32Attribute( node, XML_nameColumnWidth, DEFAULT_nameColumnWidth ).Value;
 			createdColumnWidth = UltraGauge.XMLTools.GetInt32Attribute( node, XML_createdColumnWidth, DEFAULT_createdColumnWidth ).Value;
@@ -103,7 +103,7 @@ namespace ProjectWindow
 
 			XmlElement node = UltraGauge.XMLTools.AddSubNode( doc, parentNode, XML_projectWindow );
 
-			windowLayout.vp8fGwPZk( doc, node );
+			windowLayout.SaveToXml( doc, node );
 
             UltraGauge.XMLTools.AddAttribute( doc, node, XML_nameColumnWidth, nameColumnWidth );
             UltraGauge.XMLTools.AddAttribute( doc, node, XML_createdColumnWidth, createdColumnWidth );
@@ -117,13 +117,13 @@ namespace ProjectWindow
 
 		public void ShowWindow( Window window )
 		{
-			windowLayout.HhjmRL01Q( window );
+			windowLayout.ApplyToWindow( window );
 		}
 
 
 		public void HideWindow( Window window )
 		{
-			windowLayout.LwnHc3127( window );
+			windowLayout.CaptureFromWindow( window );
 		}
 
 		/// <summary>
@@ -132,7 +132,7 @@ namespace ProjectWindow
 		/// </summary>
 		public void Reset()
 		{
-			windowLayout.gl();
+			windowLayout.Reset();
 
 			nameColumnWidth = DEFAULT_nameColumnWidth;
 			createdColumnWidth = DEFAULT_createdColumnWidth;

@@ -40,7 +40,7 @@ namespace UltraGauge
             this.trialTimeProgressBar.Minimum = 0;
             // The bar spans the whole trial period in seconds. Each tick sets its value to the
             // remaining seconds.
-            this.trialTimeProgressBar.Maximum = LicenseService.LicenseManager.Singleton().TimeTrialPeriod().TotalSeconds;
+            this.trialTimeProgressBar.Maximum = Licensing.LicenseManager.GetInstance().GetTrialPeriod().TotalSeconds;
             this.trialTimeProgressBar.Value = 0;
 
             if (trialStarted)
@@ -62,7 +62,7 @@ namespace UltraGauge
             TimeSpan remainingTime = new TimeSpan();
             string remainingTimeStr = "";
             bool expired = false;
-            LicenseService.LicenseManager.Singleton().GetTrialTimeInfo(ref remainingTime, ref remainingTimeStr, ref expired);
+            Licensing.LicenseManager.GetInstance().GetTrialStatus(ref remainingTime, ref remainingTimeStr, ref expired);
 
             this.trialTimeTextBox.Text = "Remaining time: " + remainingTimeStr;
             // Once expired, the bar is shown full and Start Trial is disabled.
@@ -102,7 +102,7 @@ namespace UltraGauge
 
         private void ShowBadSerialNumberMessage(string expectedPattern)
         {
-            DashWareMessageBox.Show("Serial number is bad. Double check that all fields are filled and expected pattern is here:\r\n" + expectedPattern, "Serial Number Error");
+            LanvaVanMessageBox.Show("Serial number is bad. Double check that all fields are filled and expected pattern is here:\r\n" + expectedPattern, "Serial Number Error");
         }
 
         private void OnActivateClicked(object sender, RoutedEventArgs e)
@@ -116,12 +116,12 @@ namespace UltraGauge
                 serialNumberTextBox.Text = serialNumberTextBox.Text.Trim();
                 if (String.IsNullOrEmpty(nameTextBox.Text))
                 {
-                    DashWareMessageBox.Show("Name cannot be empty", "Activation Error");
+                    LanvaVanMessageBox.Show("Name cannot be empty", "Activation Error");
                     return;   
                 }
                 if (String.IsNullOrEmpty(serialNumberTextBox.Text))
                 {
-                    DashWareMessageBox.Show("Serial number cannot be empty", "Activation Error");
+                    LanvaVanMessageBox.Show("Serial number cannot be empty", "Activation Error");
                     return;
                 }
 
@@ -153,12 +153,12 @@ namespace UltraGauge
                         return;
                     }
                 }
-                string s_msg = LicenseService.LicenseManager.Singleton().Activate(nameTextBox.Text, organizationTextBox.Text, serialNumberTextBox.Text, profileComboBox.SelectedIndex);
+                string s_msg = Licensing.LicenseManager.GetInstance().SendActivationRequest(nameTextBox.Text, organizationTextBox.Text, serialNumberTextBox.Text, profileComboBox.SelectedIndex);
                 // A null result means success. Otherwise the message is shown and the dialog stays
                 // open for another try.
                 if (s_msg != null)
                 {
-                    DashWareMessageBox.Show(s_msg, "Activation Error");
+                    LanvaVanMessageBox.Show(s_msg, "Activation Error");
                     return;
                 }
 
@@ -173,7 +173,7 @@ namespace UltraGauge
                 wasFullyActivated = true;
 
                 
-                DashWareMessageBox.Show("Activated as a full user", "Activated");
+                LanvaVanMessageBox.Show("Activated as a full user", "Activated");
 
                 Close();
             }
@@ -181,7 +181,7 @@ namespace UltraGauge
             {
                 // Any exception is logged and shown, and the dialog stays open.
                 Trace.WriteLine("OnActivateClicked Failed with exception: " + ex);
-                DashWareMessageBox.Show("Activation Failed:\n" + ex.Message);
+                LanvaVanMessageBox.Show("Activation Failed:\n" + ex.Message);
             }
         }
 

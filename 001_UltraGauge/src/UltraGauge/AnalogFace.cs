@@ -4,7 +4,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Collections.Generic;
 using UltraGauge.Property;
-using UltraGauge.Util;
 
 namespace UltraGauge
 {

@@ -7,7 +7,6 @@ using System.Windows.Media.Effects;
 using System.Xml;
 using System.Xml.XPath;
 
-using UltraGauge.Nodes;
 
 
 namespace UltraGauge

@@ -327,10 +327,10 @@ namespace UltraGauge
             PropertyGroup group = new PropertyGroup(Properties.Resources.MainWindow_PropertyGroup_BarSize);
             propertyGroups.Add(group);
 
-            // These share their keys with the XMLTools width and height constants. The lower limit
+            // These name the Width and Height properties. The lower limit
             // of 1e-06 keeps the size above zero.
-            group.Properties.Add(new FloatProperty(XMLTools.WIDTH_ATTRIBUTE, Properties.Resources.Common_Description_Width, 1e-06f, 2000f, 1.0f));
-            group.Properties.Add(new FloatProperty(XMLTools.HEIGHT_ATTRIBUTE, Properties.Resources.Common_Description_Height, 1e-06f, 2000f, 1.0f));
+            group.Properties.Add(new FloatProperty("Width", Properties.Resources.Common_Description_Width, 1e-06f, 2000f, 1.0f));
+            group.Properties.Add(new FloatProperty("Height", Properties.Resources.Common_Description_Height, 1e-06f, 2000f, 1.0f));
 
             group = new PropertyGroup(Properties.Resources.MainWindow_PropertyGroup_BarDataRange);
             propertyGroups.Add(group);

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UltraGauge.Property;
 using System.Xml.XPath;
 using System.Xml;
+using UltraGauge.Resources;
 
 #endregion
 

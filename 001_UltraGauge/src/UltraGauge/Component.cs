@@ -56,6 +56,10 @@ namespace UltraGauge
         public const float MaxFontSize = 200.0f;
         public const float FontSpinChange = 1.0f;
 
+        // Property names the editors bind to by reflection.
+        public const string LINE_COLOR = "PenSettings";
+        public const string TEST_VALUE = "TestValue";
+
         #endregion
 
         // DLL Wrappers
@@ -235,7 +239,7 @@ namespace UltraGauge
             remove { _propertyChangedEvent -= value; }
         }
 
-        protected void OnPropertyChanged(string name)
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string name = null)
         {
             // The handler is copied to a local so an unsubscribe on another thread between the
             // null check and the call cannot cause a null call.

@@ -4,7 +4,6 @@ namespace UltraGauge
 	using System.Xml;
 	using System.Xml.XPath;
 	using System.Collections.Generic;
-	using UltraGauge.Logging;
 	using UltraGauge.Property;
 
 	public abstract class ComponentWithInputs : Component, IDisposable

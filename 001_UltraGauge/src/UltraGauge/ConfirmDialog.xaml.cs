@@ -37,7 +37,7 @@ namespace UltraGauge {
             // Sorting is added after the initial selection, so index 0 refers to the unsorted
             // first item.
             dataCategoriesComboBox.Items.SortDescriptions.Add(new SortDescription("Key", ListSortDirection.Ascending));
-            dataTypesComboBox.Items.SortDescriptions.Add(new SortDescription("Value", ListSortDirection.Ascending));
+            dataTypesComboBox.Items.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace UltraGauge {
             inputNameTextBox.Focus();
 
             dataCategoriesComboBox.Items.SortDescriptions.Add(new SortDescription("Key", ListSortDirection.Ascending));
-            dataTypesComboBox.Items.SortDescriptions.Add(new SortDescription("Value", ListSortDirection.Ascending));
+            dataTypesComboBox.Items.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
         }
 
         protected override void OnActivated(EventArgs e) {
@@ -74,7 +74,7 @@ namespace UltraGauge {
             // Runs only on the first activation, when the combo box items are available to select
             // from.
             if (!loaded) {
-                LayoutSettings.Instance().InputNameLayout().RestoreWindowPlacement(this);
+                LayoutSettings.Instance().InputNameLayout().ApplyToWindow(this);
 
                 // Edit mode: select the category first so TypeNames refreshes, then look for the
                 // matching type in the new list.
@@ -108,7 +108,7 @@ namespace UltraGauge {
         protected override void OnClosing(CancelEventArgs e) {
             base.OnClosing(e);
 
-            LayoutSettings.Instance().InputNameLayout().SavePlacement(this);
+            LayoutSettings.Instance().InputNameLayout().CaptureFromWindow(this);
         }
 
         private void dataCategoriesComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {

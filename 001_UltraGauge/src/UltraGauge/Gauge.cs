@@ -139,7 +139,7 @@ namespace UltraGauge
             if (gaugeDefinitionVersion != GAUGE_DEFINITION_VERSION)
             {
                 // If deserializing returns true, then the XMLs have been converted from somthing older, and we must re-load
-                if (PluginRegistry.Instance().DeSerializeOlderVersions(gaugeDefinitionVersion, filename))
+                if (PluginRegistry.Instance().RotateVersions(gaugeDefinitionVersion, filename))
                 {
                     // Re-reads the converted file. If its version still differs, this path runs
                     // again.

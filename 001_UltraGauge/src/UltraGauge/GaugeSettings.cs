@@ -6,10 +6,6 @@ using System.Xml;
 using System.Xml.XPath;
 
 
-using UltraGauge.Components;
-using UltraGauge.Nodes;
-using UltraGauge.Editor;
-using UltraGauge.Editor.Forms;
 
 
 namespace UltraGauge

@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.Xml;
 using System.Xml.XPath;
 
-using UltraGauge.Calculations;
 using UltraGauge.Property;
 
 namespace UltraGauge

@@ -19,6 +19,7 @@ namespace UltraGauge
             // -1 means no data file is selected yet.
             dataFileIndex = -1;
         }
+        [MethodImpl (MethodImplOptions.NoInlining)] public InputMapping(InputMapping other) : this(other.gaugeInput, other.dataFileIndex, other.dataColumn, other.fastestLap) { }
         /// <summary>
         /// fromFastestLapSamePos is stored as FromFastestLapSamePos; dataFileIndex is taken as
         /// given, with no range check.

@@ -28,6 +28,13 @@ namespace UltraGauge
         private ZoomState zoomState;
         int marker2Index;
 
+        public LineChart(ChartType chartType) : base(chartType)
+        {
+            // Panes are added one per graph name, so the control's default pane goes.
+            z1.MasterPane.PaneList.Clear();
+            z1.SizeChanged += MainWindow_SizeChanged;
+        }
+
         public void AxisChangeEventHandler(GraphPane pane)
         {
         }
@@ -186,7 +193,7 @@ namespace UltraGauge
             GraphPane pane = FindPaneForGraph(graphName);
             if (pane == null)
             {
-                pane = AddPane(host);
+                pane = AddPane(WindowsFormsHost);
 
                 // set pane axis names to graphName and category
                 pane.YAxis.Title.Text = graphName;
@@ -207,7 +214,7 @@ namespace UltraGauge
             GraphPane pane = FindPaneForGraph(graphName);
             if (pane == null)
             {
-                pane = AddPane(host);
+                pane = AddPane(WindowsFormsHost);
 
                 // set pane axis names to graphName
                 pane.YAxis.Title.Text = graphName;

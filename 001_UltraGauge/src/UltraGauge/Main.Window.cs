@@ -16,7 +16,7 @@ using UltraGauge.DataLoggers;
 using System.Windows.Markup;
 using UltraGauge.Actions;
 
-using Resources = UltraGauge.Resources.UltraGauge;
+using MainResources = UltraGauge.Resources.UltraGauge;
 using Configuration;
 using App.TitleActions;
 using App.DataLoggerActions;
@@ -38,7 +38,7 @@ namespace UltraGauge
 			// written first. Declining to save aborts the template.
 			if(ProjectNeedToSave)
 			{
-				MessageBoxResult result = MessageBox.Show( Resources.Window_Main_SaveChanges1,Resources.Window_Main_SaveChanges2, MessageBoxButton.YesNo);
+				MessageBoxResult result = MessageBox.Show( MainResources.Window_Main_SaveChanges1,MainResources.Window_Main_SaveChanges2, MessageBoxButton.YesNo);
 				if(result == MessageBoxResult.Yes)
 				{
 					if(! SaveProject())
@@ -56,7 +56,7 @@ namespace UltraGauge
             ProjectDialog dlg = new ProjectDialog(ProjectDialog.DialogMode.SaveProjectAsTemplate, ProjectName);
             // The binding is one-way with PropertyChanged, so the list follows EnumerateTemplates
             // without the dialog writing back to the manager.
-            Binding binding = new Binding(Resources.ProjectManager_TemplatesEnumerable);
+            Binding binding = new Binding(MainResources.ProjectManager_TemplatesEnumerable);
             binding.Source = ProjectManager.Singleton;
             binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             binding.Mode = BindingMode.OneWay;
@@ -151,7 +151,7 @@ namespace UltraGauge
 			}
 			catch(Exception e) 
 			{ 
-				System.Windows.Forms.MessageBox.Show( Resources.Window_Main_ErrorSaving + project.DirName + " : " + e.Message);
+				System.Windows.Forms.MessageBox.Show( MainResources.Window_Main_ErrorSaving + project.DirName + " : " + e.Message);
 				Trace.WriteLine( e.StackTrace);
 			}
 			return false;
@@ -168,7 +168,7 @@ namespace UltraGauge
 
 				if(ProjectNeedToSave)
 				{
-					MessageBoxResult result = MessageBox.Show( Resources.Window_Main_SaveChangesOnClose1,Resources.Window_Main_SaveChangesOnClose2, MessageBoxButton.YesNoCancel);
+					MessageBoxResult result = MessageBox.Show( MainResources.Window_Main_SaveChangesOnClose1,MainResources.Window_Main_SaveChangesOnClose2, MessageBoxButton.YesNoCancel);
 					if(result == MessageBoxResult.Cancel)
 					{
 						return false;
@@ -195,8 +195,8 @@ namespace UltraGauge
                 PauseMedia();
                 PausePlayback();
                 System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
-                dlg.Title = Resources.Window_Main_OpenMultDataFilesTitle;
-                dlg.Filter = Resources.Window_Main_OpenMultDataFilesFilter;
+                dlg.Title = MainResources.Window_Main_OpenMultDataFilesTitle;
+                dlg.Filter = MainResources.Window_Main_OpenMultDataFilesFilter;
                 if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
                     return;
@@ -222,7 +222,7 @@ namespace UltraGauge
                     if (!LayoutSettings.Instance().DataLoggerEnabled())
                     {
                         bool permission;
-                        copyFile = LanvaVanMessageBox.Show(Resources.Msg_VideoOnRemovableDrive1, Resources.Msg_VideoOnRemovableDrive2, LanvaVanMessageBox.MessageBoxButton.YesNo, true, out permission) == LanvaVanMessageBox.MessageBoxResult.Yes;
+                        copyFile = LanvaVanMessageBox.Show(MainResources.Msg_VideoOnRemovableDrive1, MainResources.Msg_VideoOnRemovableDrive2, LanvaVanMessageBox.MessageBoxButton.YesNo, true, out permission) == LanvaVanMessageBox.MessageBoxResult.Yes;
                         LayoutSettings.Instance().SetDataLoggerWriteGraphFiles(copyFile);
                         LayoutSettings.Instance().SetDataLoggerEnabled(permission);
                     }
@@ -235,11 +235,11 @@ namespace UltraGauge
                         {
                             // "No" means the user does not want to overwrite. The save dialog then
                             // lets them pick another name, or the same one to replace it.
-                            if (MessageBox.Show(Resources.Window_Main_FileExistsInProject1 + fInfo1.Name + Resources.Window_Main_FileExistsInProject2, Resources.Window_Main_FileExistsInProjectTitle,MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+                            if (MessageBox.Show(MainResources.Window_Main_FileExistsInProject1 + fInfo1.Name + MainResources.Window_Main_FileExistsInProject2, MainResources.Window_Main_FileExistsInProjectTitle,MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                             {
                                 FileInfo existingFile = new FileInfo(newName);
                                 System.Windows.Forms.SaveFileDialog saveFileDlg = new System.Windows.Forms.SaveFileDialog();
-                                saveFileDlg.Title = Resources.Window_Main_ReplaceFileExistsInProjectTitle;
+                                saveFileDlg.Title = MainResources.Window_Main_ReplaceFileExistsInProjectTitle;
                                 saveFileDlg.Filter = fInfo1.Extension + " files (*" + fInfo1.Extension + ")|*" + fInfo1.Extension + "|All Files (*.*)|*.*";
                                 saveFileDlg.InitialDirectory = existingFile.Directory.FullName;
                                 saveFileDlg.FileName = existingFile.Name;
@@ -273,8 +273,8 @@ namespace UltraGauge
                         }
                         catch (Exception ex)
                         {
-                            Trace.WriteLine(Resources.Window_Main_ErrLoadFileDebug + ex);
-                            System.Windows.MessageBox.Show(Resources.Window_Main_ErrLoadFile + ex, Resources.Window_ErrorFile);
+                            Trace.WriteLine(MainResources.Window_Main_ErrLoadFileDebug + ex);
+                            System.Windows.MessageBox.Show(MainResources.Window_Main_ErrLoadFile + ex, MainResources.Window_ErrorFile);
                             return;
                         }
                         // From here on, the project's copy of the file is used instead of the one
@@ -305,8 +305,8 @@ namespace UltraGauge
                                 }
                                 catch (Exception ex)
                                 {
-                                    Trace.WriteLine(Resources.Window_Main_ErrLoadGPSFileDebug + ex);
-                                    System.Windows.MessageBox.Show(Resources.Window_Main_ErrLoadGPSFile + ex, Resources.Window_ErroGPSFile);
+                                    Trace.WriteLine(MainResources.Window_Main_ErrLoadGPSFileDebug + ex);
+                                    System.Windows.MessageBox.Show(MainResources.Window_Main_ErrLoadGPSFile + ex, MainResources.Window_ErroGPSFile);
                                     return;
                                 }
                             }
@@ -404,7 +404,7 @@ namespace UltraGauge
                     if (!LayoutSettings.Instance().PromptDisabled())
                     {
                         bool permission;
-                        import  = LanvaVanMessageBox.Show(Resources.Msg_ContourGPSExtract1, Resources.Msg_ContourGPSExtract2, LanvaVanMessageBox.MessageBoxButton.YesNo, true, out permission) == LanvaVanMessageBox.MessageBoxResult.Yes;
+                        import  = LanvaVanMessageBox.Show(MainResources.Msg_ContourGPSExtract1, MainResources.Msg_ContourGPSExtract2, LanvaVanMessageBox.MessageBoxButton.YesNo, true, out permission) == LanvaVanMessageBox.MessageBoxResult.Yes;
 
                         // The answer is stored even when the prompt stays on. It is used as the
                         // default only once the prompt is disabled.
@@ -445,8 +445,8 @@ namespace UltraGauge
             }
             catch (Exception excp)
 			{
-                Trace.WriteLine(Resources.Window_Main_ErrLoadFileDebug2 + excp);
-				System.Windows.Forms.MessageBox.Show(Resources.Window_Main_ErrLoadFile2 + excp.Message);
+                Trace.WriteLine(MainResources.Window_Main_ErrLoadFileDebug2 + excp);
+				System.Windows.Forms.MessageBox.Show(MainResources.Window_Main_ErrLoadFile2 + excp.Message);
 			}
 		}
 
@@ -470,7 +470,7 @@ namespace UltraGauge
 			}
 			catch(Exception ex)
 			{
-				System.Windows.Forms.MessageBox.Show(Resources.Window_Main_ErrLoadFileFailed+ex.Message);
+				System.Windows.Forms.MessageBox.Show(MainResources.Window_Main_ErrLoadFileFailed+ex.Message);
 				Trace.WriteLine( ex.StackTrace);
 			}
 		}
@@ -499,7 +499,7 @@ namespace UltraGauge
 			}
 			catch(Exception ex)
 			{
-				System.Windows.Forms.MessageBox.Show(Resources.Window_Main_ErrLoadDataFailed+ex.Message);
+				System.Windows.Forms.MessageBox.Show(MainResources.Window_Main_ErrLoadDataFailed+ex.Message);
 				Trace.WriteLine( ex.StackTrace);
 			}
 		}
@@ -551,8 +551,8 @@ namespace UltraGauge
 			}
 			catch(Exception excp)
 			{
-				Trace.WriteLine(Resources.Window_Main_ErrUnloadingDataFileDebug + excp.ToString());
-				System.Windows.Forms.MessageBox.Show(Resources.Window_Main_ErrUnloadingDataFile + excp.Message);
+				Trace.WriteLine(MainResources.Window_Main_ErrUnloadingDataFileDebug + excp.ToString());
+				System.Windows.Forms.MessageBox.Show(MainResources.Window_Main_ErrUnloadingDataFile + excp.Message);
 			}
 		}
 
@@ -564,9 +564,9 @@ namespace UltraGauge
 			e.Handled = true;
 			try
 			{
-				NotifyPropertyChanged(StringTable.StringTable.Get(122474));
-				NotifyPropertyChanged(StringTable.StringTable.Get(122536));
-				NotifyPropertyChanged(StringTable.StringTable.Get(122610));
+				OnPropertyChanged(StringTable.StringTable.Get(122474));
+				OnPropertyChanged(StringTable.StringTable.Get(122536));
+				OnPropertyChanged(StringTable.StringTable.Get(122610));
 				if(LayerListBox.SelectedIndex != -1)
 				{
 					// Selecting here clears the selection in the other lists, so only one list
@@ -627,10 +627,10 @@ namespace UltraGauge
 				if(! isMinimizedOnDeactivate)
 					UpdateSelectionBox();
 
-				NotifyPropertyChanged(StringTable.StringTable.Get(122664));
-				NotifyPropertyChanged(StringTable.StringTable.Get(122716));
-				NotifyPropertyChanged(StringTable.StringTable.Get(122780));
-				NotifyPropertyChanged(StringTable.StringTable.Get(122816));
+				OnPropertyChanged(StringTable.StringTable.Get(122664));
+				OnPropertyChanged(StringTable.StringTable.Get(122716));
+				OnPropertyChanged(StringTable.StringTable.Get(122780));
+				OnPropertyChanged(StringTable.StringTable.Get(122816));
 				if(gaugeListBox.SelectedIndex != -1)
 				{
 					// A non-empty gauge selection clears the other lists. Passing null in
@@ -641,7 +641,7 @@ namespace UltraGauge
 			}
 			catch(Exception exp)
 			{
-				MessageBox.Show(Resources.Window_Main_ErrChangingSelectedGaugesPrefix+exp.Message+Resources.Window_Main_ErrChangingSelectedGaugesSuffix+exp.StackTrace );
+				MessageBox.Show(MainResources.Window_Main_ErrChangingSelectedGaugesPrefix+exp.Message+MainResources.Window_Main_ErrChangingSelectedGaugesSuffix+exp.StackTrace );
 			}
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -653,7 +653,7 @@ namespace UltraGauge
 			}
 			catch(Exception exp)
 			{
-				System.Windows.Forms.MessageBox.Show(Resources.Window_Main_ErrSelectAll+exp.Message);
+				System.Windows.Forms.MessageBox.Show(MainResources.Window_Main_ErrSelectAll+exp.Message);
 				Trace.WriteLine( exp.StackTrace);
 			}
 		}
@@ -667,7 +667,7 @@ namespace UltraGauge
 			}
 			catch(Exception exp)
 			{
-				System.Windows.Forms.MessageBox.Show(Resources.Window_Main_ErrDeselectAll+exp.Message);
+				System.Windows.Forms.MessageBox.Show(MainResources.Window_Main_ErrDeselectAll+exp.Message);
 				Trace.WriteLine( exp.StackTrace);
 			}
 		}
@@ -676,7 +676,7 @@ namespace UltraGauge
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void UpdateWindowTitle()
 		{
-			Title = Resources.Window_Main_Title_DefaultName;
+			Title = MainResources.Window_Main_Title_DefaultName;
 			if(project == null)
 			{
 				return;
@@ -735,7 +735,7 @@ namespace UltraGauge
 			}
 			catch(Exception exp)
 			{
-				System.Windows.Forms.MessageBox.Show( Resources.Window_Main_ErrSettingTitle + exp.Message);
+				System.Windows.Forms.MessageBox.Show( MainResources.Window_Main_ErrSettingTitle + exp.Message);
 				Trace.WriteLine( exp.StackTrace);
 			}
 		}
@@ -752,7 +752,7 @@ namespace UltraGauge
 			}
 			catch(Exception exp)
 			{
-				System.Windows.MessageBox.Show( Resources.Window_Main_ErrShowingStartTitleDialog1 + exp.Message + Resources.Window_Main_ErrShowingStartTitleDialog2+exp.StackTrace );
+				System.Windows.MessageBox.Show( MainResources.Window_Main_ErrShowingStartTitleDialog1 + exp.Message + MainResources.Window_Main_ErrShowingStartTitleDialog2+exp.StackTrace );
 			}
 		}
 
@@ -769,7 +769,7 @@ namespace UltraGauge
 			}
 			catch(Exception exp)
 			{
-				System.Windows.MessageBox.Show( Resources.Window_Main_ErrShowingEndTitleDialog1 + exp.Message + Resources.Window_Main_ErrShowingEndTitleDialog2+exp.StackTrace );
+				System.Windows.MessageBox.Show( MainResources.Window_Main_ErrShowingEndTitleDialog1 + exp.Message + MainResources.Window_Main_ErrShowingEndTitleDialog2+exp.StackTrace );
 			}
 		}
 
@@ -792,7 +792,7 @@ namespace UltraGauge
 			}
 			catch(Exception exp)
 			{
-				MessageBox.Show( "Ultragauge.MouseRepeat_PreviewMouseDown"+exp.Message+Resources.Window_Main_ErrShowingEndTitleDialog2+exp.StackTrace );
+				MessageBox.Show( "Ultragauge.MouseRepeat_PreviewMouseDown"+exp.Message+MainResources.Window_Main_ErrShowingEndTitleDialog2+exp.StackTrace );
 			}
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -224,47 +224,47 @@ namespace UltraGauge
                 // block correct when the build stopped partway through.
                 if (videoScreenFilter != null)
                 {
-                    Marshal.ReleaseComObject(videoScreenFilter);
+                    if (Marshal.IsComObject(videoScreenFilter)) Marshal.ReleaseComObject(videoScreenFilter);
                     GC.SuppressFinalize(videoScreenFilter);
                     videoScreenFilter = null;
                 }
                 if (inFilter != null)
                 {
-                    Marshal.ReleaseComObject(inFilter);
+                    if (Marshal.IsComObject(inFilter)) Marshal.ReleaseComObject(inFilter);
                     GC.SuppressFinalize(inFilter);
                     inFilter = null;
                 }
                 if (mux != null)
                 {
-                    Marshal.ReleaseComObject(mux);
+                    if (Marshal.IsComObject(mux)) Marshal.ReleaseComObject(mux);
                     GC.SuppressFinalize(mux);
                     mux = null;
                 }
 
                 if (videoEncoderFilter != null)
                 {
-                    Marshal.ReleaseComObject(videoEncoderFilter);
+                    if (Marshal.IsComObject(videoEncoderFilter)) Marshal.ReleaseComObject(videoEncoderFilter);
                     GC.SuppressFinalize(videoEncoderFilter);
                     videoEncoderFilter = null;
                 }
 
                 if (pFireGraph != null)
                 {
-                    Marshal.ReleaseComObject(pFireGraph);
+                    if (Marshal.IsComObject(pFireGraph)) Marshal.ReleaseComObject(pFireGraph);
                     GC.SuppressFinalize(pFireGraph);
                     pFireGraph = null;
                 }
 
                 if (pBuilder != null)
                 {
-                    Marshal.ReleaseComObject(pBuilder);
+                    if (Marshal.IsComObject(pBuilder)) Marshal.ReleaseComObject(pBuilder);
                     GC.SuppressFinalize(pBuilder);
                     pBuilder = null;
                 }
 
                 if (pc_filter_graph != null)
                 {
-                    Marshal.ReleaseComObject(pc_filter_graph);
+                    if (Marshal.IsComObject(pc_filter_graph)) Marshal.ReleaseComObject(pc_filter_graph);
                     GC.SuppressFinalize(pc_filter_graph);
                     pc_filter_graph = null;
                 }
@@ -857,7 +857,7 @@ namespace UltraGauge
                     }
 
                     // Markers are placed only after the new map image is set.
-                    UpdateMapMarkers();
+                    LoadMapImage();
                 }
             }
             catch (Exception eError)

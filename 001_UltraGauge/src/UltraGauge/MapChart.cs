@@ -18,6 +18,12 @@ namespace UltraGauge
         public const string MAP_NAME = "Map";
         GraphPane graphPane;
 
+        public MapChart(ChartType chartType) : base(chartType)
+        {
+            z1.GraphPane.AxisChangeEvent += AxisChangeEventHandler;
+            z1.SizeChanged += LayoutPane;
+        }
+
         GraphPane Pane
         {
             get { return graphPane; }

@@ -6,9 +6,6 @@ using System.Xml;
 using System.Xml.XPath;
 
 using UltraGauge.Property;
-using UltraGauge.Serialize;
-using UltraGauge.Utility;
-using UltraGauge.Compute;
 using UltraGauge.Properties;
 
 namespace UltraGauge 
@@ -22,7 +19,7 @@ namespace UltraGauge
 		public override string PropertiesHelpTopic
 		{
 			get
-			{	return Resources.Needle_PropertiesHelpTopic;
+			{	return Properties.Resources.Needle_PropertiesHelpTopic;
 			}
 		}
 
@@ -30,7 +27,7 @@ namespace UltraGauge
 		{
 			get
 			{
-				return Resources.Needle_FriendlyName;
+				return Properties.Resources.Needle_FriendlyName;
 			}
 		}
 		private const string SYNC_WITH_PARENT = "syncWithParent";
@@ -42,7 +39,7 @@ namespace UltraGauge
 		private const string MIN_ANGLE = "minAngle";
 		private const string MAX_ANGLE = "maxAngle";
 
-		private static string[] inputNames = new string[] { Resources.SingleInputComponent_Value};
+		private static string[] inputNames = new string[] { Properties.Resources.SingleInputComponent_Value};
 
 		public override IList<string> InputNames
 		{
@@ -132,7 +129,7 @@ namespace UltraGauge
 			}
 			// The pen is rebuilt from the same node, so every pen attribute written by Serialize
 			// must be present when the file is read back.
-			penSettings = new PenSettings(componentNode);
+			penSettings = new PenSettings(componentNode, null);
 		}
 
 		public override void Serialize(string gaugeDir, XmlDocument xmlDoc, XmlNode componentNode)
@@ -148,7 +145,7 @@ namespace UltraGauge
 			XMLTools.AddAttribute(xmlDoc, componentNode, Needle.MAX_VALUE, maxValue);
 			XMLTools.AddAttribute(xmlDoc, componentNode, Needle.MIN_ANGLE, minAngle);
 			XMLTools.AddAttribute(xmlDoc, componentNode, Needle.MAX_ANGLE, maxAngle);
-			penSettings.Serialize(xmlDoc, componentNode);
+			penSettings.Serialize(xmlDoc, componentNode, null);
 		}
 
 		public override void CloneFrom(Component orig)
@@ -273,34 +270,34 @@ namespace UltraGauge
 		{
 			base.GetPropertyGroups(propertyGroups);
 
-			PropertyGroup pg = new PropertyGroup(Resources.Size);
+			PropertyGroup pg = new PropertyGroup(Properties.Resources.Size);
 			propertyGroups.Add(pg);
 			AnalogFace a = this.parent as AnalogFace;
 			if (a != null)
 			{
 				// The sync checkboxes are offered only when the parent is an analog dial.
 				// Otherwise Configure would clear the flags anyway.
-				pg.Properties.Add(new BoolProperty(Needle.SYNC_VALUE_RANGE_WITH_PARENT, Resources.Component_CaptionSynchronizeWith + Resources.AnalogFace_FriendlyName + Resources.Component_CaptionValues));
+				pg.Properties.Add(new BoolProperty(Needle.SYNC_VALUE_RANGE_WITH_PARENT, Properties.Resources.Component_CaptionSynchronizeWith + Properties.Resources.AnalogFace_FriendlyName + Properties.Resources.Component_CaptionValues));
 			}
-			pg.Properties.Add(new DoubleProperty(Needle.MIN_VALUE, Resources.Component_CaptionMinValue, Component.MinDoubleDataValue, Component.MaxDoubleDataValue,1, this, Resources.Needle_TooltipMinValue));
-			pg.Properties.Add(new DoubleProperty(Needle.MAX_VALUE, Resources.Component_CaptionMaxValue, Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1, this, Resources.Needle_TooltipMaxValue));
+			pg.Properties.Add(new DoubleProperty(Needle.MIN_VALUE, Properties.Resources.Component_CaptionMinValue, Component.MinDoubleDataValue, Component.MaxDoubleDataValue,1, this, Properties.Resources.Needle_TooltipMinValue));
+			pg.Properties.Add(new DoubleProperty(Needle.MAX_VALUE, Properties.Resources.Component_CaptionMaxValue, Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1, this, Properties.Resources.Needle_TooltipMaxValue));
 			if (a != null)
 			{
-				pg.Properties.Add(new BoolProperty(Needle.SYNC_ANGLE_RANGE_WITH_PARENT, Resources.Component_CaptionSynchronizeWith + Resources.AnalogFace_FriendlyName + Resources.Component_CaptionAngles));
+				pg.Properties.Add(new BoolProperty(Needle.SYNC_ANGLE_RANGE_WITH_PARENT, Properties.Resources.Component_CaptionSynchronizeWith + Properties.Resources.AnalogFace_FriendlyName + Properties.Resources.Component_CaptionAngles));
 			}
-			pg.Properties.Add(new FloatProperty(Needle.MIN_ANGLE, Resources.Component_CaptionMinAngle, Component.MinAngleValue, Component.MaxAngleValue, 1, this, Resources.Needle_TooltipMinAngle));
-			pg.Properties.Add(new FloatProperty(Needle.MAX_ANGLE, Resources.Component_CaptionMaxAngle, Component.MinAngleValue, Component.MaxAngleValue, 1, this, Resources.Needle_TooltipMaxAngle));
+			pg.Properties.Add(new FloatProperty(Needle.MIN_ANGLE, Properties.Resources.Component_CaptionMinAngle, Component.MinAngleValue, Component.MaxAngleValue, 1, this, Properties.Resources.Needle_TooltipMinAngle));
+			pg.Properties.Add(new FloatProperty(Needle.MAX_ANGLE, Properties.Resources.Component_CaptionMaxAngle, Component.MinAngleValue, Component.MaxAngleValue, 1, this, Properties.Resources.Needle_TooltipMaxAngle));
 
-			pg = new PropertyGroup(Resources.Component_CaptionArea);
+			pg = new PropertyGroup(Properties.Resources.Component_CaptionArea);
 			propertyGroups.Add(pg);
 			// Length can be negative, from -1000 to 1000, and a negative length draws the needle
 			// reversed.
-			pg.Properties.Add(new FloatProperty(Needle.LENGTH, Resources.Component_CaptionLength, -1000, 1000, 1));
-			pg.Properties.Add(new PenProperty(Component.LINE_COLOR, Resources.ColorFill_CaptionColor));
+			pg.Properties.Add(new FloatProperty(Needle.LENGTH, Properties.Resources.Component_CaptionLength, -1000, 1000, 1));
+			pg.Properties.Add(new PenProperty(Component.LINE_COLOR, Properties.Resources.ColorFill_CaptionColor));
 
-			pg = new PropertyGroup(Resources.Component_CaptionRuntimeDebug);
+			pg = new PropertyGroup(Properties.Resources.Component_CaptionRuntimeDebug);
 			propertyGroups.Add(pg);
-			pg.Properties.Add(new DoubleProperty(Component.TEST_VALUE, Resources.TextXY_CaptionTestValue, Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1));
+			pg.Properties.Add(new DoubleProperty(Component.TEST_VALUE, Properties.Resources.TextXY_CaptionTestValue, Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1));
 
 		}
 
@@ -330,7 +327,7 @@ namespace UltraGauge
 		{
 			get
 			{
-				return Resources.Needle_XmlNodeName;
+				return Properties.Resources.Needle_XmlNodeName;
 			}
 		}
 
@@ -338,7 +335,7 @@ namespace UltraGauge
 		{
 			get
 			{
-				return Resources.Needle_Description;
+				return Properties.Resources.Needle_Description;
 			}
 		}
 

@@ -6,11 +6,8 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
-using DirectX.Capture;
 using WindowsMediaLib;
 using Forms = System.Windows.Forms; // nezaměňovat s System.Windows
-using gaugeIORUC;
-using UltraGaugeBridge;
 
 namespace UltraGauge
 {

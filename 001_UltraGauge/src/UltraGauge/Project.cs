@@ -181,7 +181,7 @@ namespace UltraGauge
             // project stays as constructed.
             if ( projectVersion != PROJECT_VERSION )
             {
-                if (DefaultVersionedFileSet.Instance().RotateVersionsWithTemplate( projectVersion, projectFilename, template ))
+                if (DefaultVersionedFileSet.Instance.RotateVersionsWithTemplate( projectVersion, projectFilename, template ))
                 {
                     Load( template ); // if we upgraded the project xml file, parse it as expected.
                 }

@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Xml.Serialization;
 using System.Collections.ObjectModel;
 using UltraGauge.Help;
-using LanvaVan;
 using Configuration;
 using ProjectWindow;
 

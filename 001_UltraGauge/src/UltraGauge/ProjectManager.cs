@@ -119,7 +119,7 @@ namespace UltraGauge
                 string[] subDirs = System.IO.Directory.GetDirectories(LayoutSettings.Instance().DocumentsFolder());
                 foreach (string d in subDirs)
                 {
-                    string projFile = d + '\\' + Project.PROJECT_FILE;
+                    string projFile = d + '\\' + Project.PROJECT_FILENAME;
                     if (System.IO.File.Exists(projFile))
                     {
                         DirectoryInfo p = new DirectoryInfo(d);
@@ -159,7 +159,7 @@ namespace UltraGauge
                 string[] subDirs = System.IO.Directory.GetDirectories(templatesRootDir);
                 foreach (string d in subDirs)
                 {
-                    string projFile = d + '\\' + Project.PROJECT_FILE;
+                    string projFile = d + '\\' + Project.PROJECT_FILENAME;
                     if (System.IO.File.Exists(projFile))
                     {
                         DirectoryInfo p = new DirectoryInfo(d);

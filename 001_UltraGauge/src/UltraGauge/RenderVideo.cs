@@ -398,7 +398,7 @@ namespace UltraGauge
 
                     // The profile file is read from the Quality folder under the installation
                     // directory. A missing file throws here.
-                    String path = PathsProvider.Instance().InstallationDirectory() + "\\Quality\\" + videoProfile.WMVProfileName;
+                    String path = PathsProvider.GetInstance().InstallationDirectory() + "\\Quality\\" + videoProfile.WMVProfileName;
                     StreamReader reader = new StreamReader(path);
                     String str = reader.ReadToEnd();
 
@@ -687,7 +687,7 @@ namespace UltraGauge
                     hr = WindowsMediaLib.WMUtils.WMCreateProfileManager(out pProfileManager);
                     DsError.ThrowExceptionForHR(hr);
 
-                    String path = PathsProvider.Instance().InstallationDirectory() + "\\Quality\\" + videoProfile.WMVProfileName;
+                    String path = PathsProvider.GetInstance().InstallationDirectory() + "\\Quality\\" + videoProfile.WMVProfileName;
                     StreamReader reader = new StreamReader(path);
                     String str = reader.ReadToEnd();
 
@@ -1187,7 +1187,7 @@ namespace UltraGauge
             }
             finally
             {
-                Marshal.ReleaseComObject(enumFilters);
+                if (Marshal.IsComObject(enumFilters)) Marshal.ReleaseComObject(enumFilters);
             }
 
             // Removal runs after the enumerator is released, so the graph is not changed
@@ -1196,7 +1196,7 @@ namespace UltraGauge
             foreach (IBaseFilter filter in foundFilters)
             {
                 hr = graphBuilder.RemoveFilter(filter);
-                Marshal.ReleaseComObject(filter);
+                if (Marshal.IsComObject(filter)) Marshal.ReleaseComObject(filter);
             }
         }
 
@@ -1246,7 +1246,7 @@ namespace UltraGauge
                     }
                 }
 
-                Marshal.ReleaseComObject(ppEninm);
+                if (Marshal.IsComObject(ppEninm)) Marshal.ReleaseComObject(ppEninm);
 
                 // A filter with no connected pins at all is collected for removal. A filter with
                 // one connected pin stays.
@@ -1256,7 +1256,7 @@ namespace UltraGauge
                 }
             }
 
-            Marshal.ReleaseComObject(ppEnum);
+            if (Marshal.IsComObject(ppEnum)) Marshal.ReleaseComObject(ppEnum);
 
             // Removal is deferred until enumeration finishes, because changing the graph
             // invalidates the filter enumerator.
@@ -1312,7 +1312,7 @@ namespace UltraGauge
                     }
                 }
 
-                Marshal.ReleaseComObject(ppEninm);
+                if (Marshal.IsComObject(ppEninm)) Marshal.ReleaseComObject(ppEninm);
 
                 if (ppFetched == 0)
                 {
@@ -1320,7 +1320,7 @@ namespace UltraGauge
                 }
             }
 
-            Marshal.ReleaseComObject(ppEnum);
+            if (Marshal.IsComObject(ppEnum)) Marshal.ReleaseComObject(ppEnum);
 
             // Removal is deferred until enumeration finishes, because changing the graph
             // invalidates the filter enumerator.

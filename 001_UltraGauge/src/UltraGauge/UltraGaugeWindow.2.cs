@@ -22,9 +22,9 @@ namespace UltraGauge
     using System.Windows.Markup;
     using UltraGaugeBridge;
 
-    public partial class UltraGaugeWindow : Window, MainWindowActions.IActionHandler, 
+    public partial class UltraGaugeWindow : Window, Actions.MainWindowActions.IActionHandler, 
                        INotifyPropertyChanged, IGaugeResizeHandler, 
-                       IStyleConnector, IComponentConnector
+                       IComponentConnector
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SaveLayout()
@@ -82,7 +82,7 @@ namespace UltraGauge
                     this.ApplyLayoutSizes();
                     // Paths must be set up before data types, calculators and profiles are
                     // enumerated. ProfileList is bound to the combo box further down.
-                    FilterHolder.PathsProvider.Instance().Initialize();
+                    FilterHolder.PathsProvider.GetInstance().Initialize();
                     DataProfileManager.Singleton.EnumerateDataTypes();
                     DataProfileManager.Singleton.EnumerateCalculators();
                     DataProfileManager.Singleton.EnumerateProfiles();
@@ -109,7 +109,7 @@ namespace UltraGauge
                     this.MediaIsLoaded = false;
                     Binding binding4 = new Binding
                     {
-                        Source = FilterHolder.PathsProvider.Instance().ProfileList
+                        Source = FilterHolder.PathsProvider.GetInstance().ProfileList
                     };
                     this.ProfileComboBox.SetBinding(ItemsControl.ItemsSourceProperty, binding4);
                     try
@@ -117,7 +117,7 @@ namespace UltraGauge
                         // This starts as true and is passed by reference. The watermark is hidden
                         // only if it is still true after the check.
                         bool isLicensed = true;
-                        LicenseService.LicenseManager.Instance().CheckLicense(ref isLicensed);
+                        Licensing.LicenseManager.GetInstance().CheckLicense(); Licensing.LicenseManager.GetInstance().GetIsActivated(ref isLicensed);
                         if (isLicensed)
                         {
                             this.markerImage.Visibility = Visibility.Hidden;

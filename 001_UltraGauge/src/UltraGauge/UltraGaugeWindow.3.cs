@@ -579,11 +579,11 @@ namespace UltraGauge
             e.Handled = true;
             try
             {
-                ua("UNREADABLE_STRING_1");
-                ua("UNREADABLE_STRING_2");
-                ua("UNREADABLE_STRING_3");
+                OnPropertyChanged("UNREADABLE_STRING_1");
+                OnPropertyChanged("UNREADABLE_STRING_2");
+                OnPropertyChanged("UNREADABLE_STRING_3");
                 if (tMpmo1NJmB.SelectedIndex != -1)
-                    uiOKEHmN8m(tMpmo1NJmB);
+                    ClearSelectionsExcept(tMpmo1NJmB);
                 RestoreGaugeSelection();
             }
             catch (Exception ex)

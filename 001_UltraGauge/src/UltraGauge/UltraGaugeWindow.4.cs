@@ -145,7 +145,7 @@ namespace UltraGauge
                y = (float)(videoCanvas.Height / 2.0 - 100.0);
 
                // Create and queue the new gauge action.
-               AddGaugeAction act = new AddGaugeAction(this, dialog.GaugeName, x, y);
+               GaugeActions3.AddGaugeAction act = new GaugeActions3.AddGaugeAction(this, dialog.GaugeName, x, y, new List<Input>());
                act.Do();
 
                AddAction(act);
@@ -710,12 +710,12 @@ namespace UltraGauge
 
             // Control falls through to the last used profile; if that name is missing too, the
             // selection is left unchanged.
-            System.Windows.MessageBox.Show("Project's stored video profile " + project.VideoProfileName + " cannot be found and will be replaced by " + Settings.Default.LastVideoProfileName);
+            System.Windows.MessageBox.Show("Project's stored video profile " + project.VideoProfileName + " cannot be found and will be replaced by " + Properties.Settings.Default.LastVideoProfileName);
          }
 
          // Fall thru code.
          foreach (VideoProfile vp in ProfileComboBox.Items) {
-            if (vp.ProfileName == Settings.Default.LastVideoProfileName) {
+            if (vp.ProfileName == Properties.Settings.Default.LastVideoProfileName) {
                ProfileComboBox.SelectedIndex = ProfileComboBox.Items.IndexOf(vp);
                return;
             }
@@ -794,6 +794,7 @@ namespace UltraGauge
             // The field is cleared straight after disposal so no later call reaches the disposed
             // project.
             project = null;
+            EnableDisableUIElement("Close");
 
             ResetMedia();
 
@@ -820,7 +821,7 @@ namespace UltraGauge
             Mouse.OverrideCursor = Cursors.Wait;
 
             // Make sure everything is closed.
-            ReleaseCurrentProject();
+            CloseProject();
 
             // Load the new project.
             Project loadedProject = null;
@@ -953,7 +954,7 @@ namespace UltraGauge
 
          // Syncs image to slider time.
          if (currentTimeSeconds == 0) {
-            SliderScrollbarValueChanged(null, null);
+            OnTimerSliderChanged(null, null);
          } else {
             // Set to zero first to force event to fire.
             timeSlider.Value = 0.0;

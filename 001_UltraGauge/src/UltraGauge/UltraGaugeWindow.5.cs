@@ -220,11 +220,11 @@ namespace UltraGauge
                 }
                 else if (this.gaugeListBox.SelectedIndex != -1)
                 {
-                    this.OnRemoveGaugeClick(null, null);
+                    this.DeleteTriggered(null, null);
                 }
                 else if (this.tMpmo1NJmB.SelectedIndex != -1)
                 {
-                    this.OnRemoveListItemClick(null, null);
+                    this.OnRemoveSplit(null, null);
                 }
                 else if (this.DataInputListBox.SelectedIndex != -1)
                 {
@@ -492,17 +492,17 @@ namespace UltraGauge
                     return;
                 }
                 this.CloseProject();
-                QuickProjectCreatorDialog dialog = new QuickProjectCreatorDialog(this, Configuration.LayoutSettings.Instance().ColorChooserSettings().GetDontShowOnStartup(), Configuration.LayoutSettings.Instance().ColorChooserSettings().GetCopyFileToProject());
+                QuickProjectCreatorDialog dialog = new QuickProjectCreatorDialog(this, Configuration.LayoutSettings.Instance().ColorChooserSettings().QuickProjectCreatorDontShowAtStartup(), Configuration.LayoutSettings.Instance().ColorChooserSettings().CopyFileToProjectDir());
 
                 dialog.ShowDialog();
                 // The two dialog preferences are stored even when the dialog is cancelled.
-                Configuration.LayoutSettings.Instance().ColorChooserSettings().SetDontShowOnStartup(dialog.DontShowOnStartup);
-                Configuration.LayoutSettings.Instance().ColorChooserSettings().SetCopyFileToProject(dialog.CopyFileToProject);
+                Configuration.LayoutSettings.Instance().ColorChooserSettings().SetDontShowAtStartup(dialog.DontShowOnStartup);
+                Configuration.LayoutSettings.Instance().ColorChooserSettings().SetCopyFileToProjectDir(dialog.CopyFileToProject);
                 if (dialog.Cancelled)
                 {
                     return;
                 }
-                this.CreateProject(dialog.ProjectName, Configuration.LayoutSettings.Instance().NameSettings().GetProjectDirectory());
+                this.CreateProject(dialog.ProjectName, Configuration.LayoutSettings.Instance().ProjectsRootDirectory());
                 FileInfo info = new FileInfo(dialog.VideoFilename);
                 if (dialog.CopyFileToProject)
                 {

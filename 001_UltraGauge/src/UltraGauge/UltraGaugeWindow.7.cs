@@ -19,6 +19,7 @@ namespace UltraGauge {
     using Microsoft.Win32;
     using HookUpActions;
     using UltraGauge.Hosting;
+    using StringTable = global::StringTable.StringTable;
 
     public partial class UltraGaugeWindow : System.Windows.Window, IActionHandler, INotifyPropertyChanged, IGaugeResizeHandler {
 
@@ -713,7 +714,7 @@ namespace UltraGauge {
             try {
                 if (isInitialized2 && !inActionStack) {
                     CheckBox check = (CheckBox)sender;
-                    Chart chart = project.ChartManager.Charts[selectedAnalysisIndex];
+                    ChartManager.ChartInfo chart = project.ChartManager.Charts[selectedAnalysisIndex];
 
                     int lap = (int)check.Tag;
 

@@ -31,6 +31,12 @@ namespace UltraGauge
 
         GraphPane paneP;
 
+        public PlotChart(ChartType chartType) : base(chartType)
+        {
+            innerellipses = new LineItem[0];
+            z1.Resize += Plot_Resize;
+        }
+
         private GraphPane PlotPane
         {
             get { return paneP; }

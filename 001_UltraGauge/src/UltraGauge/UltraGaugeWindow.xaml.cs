@@ -1,6 +1,6 @@
 namespace UltraGauge
 {
-	public partial class UltraGaugeWindow : System.Windows.Window, UltraGauge.Actions.MainWindowActions.IActionHandler, System.ComponentModel.INotifyPropertyChanged , UltraGauge.Hosting.IGaugeResizeHandler, System.Windows.Markup.IStyleConnector, System.Windows.Markup.IComponentConnector
+	public partial class UltraGaugeWindow : System.Windows.Window, UltraGauge.Actions.MainWindowActions.IActionHandler, System.ComponentModel.INotifyPropertyChanged , UltraGauge.Hosting.IGaugeResizeHandler, System.Windows.Markup.IComponentConnector
 	{
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		static UltraGaugeWindow()

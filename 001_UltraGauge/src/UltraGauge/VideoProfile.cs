@@ -282,7 +282,7 @@ namespace UltraGauge
       {
           // The file name is the profile name plus ".xml" in the profiles folder. A profile named
           // "Fast" is written as "<folder>\Fast.xml".
-          string fileName = FilterHolder.PathsProvider.Instance().XmlProfilesPath();
+          string fileName = FilterHolder.PathsProvider.GetInstance().XmlProfilesPath();
           fileName = fileName + @"\" + ProfileName + @".xml";
         // Save writes only what CacheProfile last built. Nothing is written if CacheProfile was
         // never called, and later edits are not saved until it is called again.

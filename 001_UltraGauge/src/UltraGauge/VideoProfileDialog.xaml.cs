@@ -106,7 +106,7 @@ namespace UltraGauge
                 if (!m_IsWindowLoaded)
                 {
                     m_IsWindowLoaded = true;
-                    Configuration.LayoutSettings.Instance().VideoProfileLayout().RestoreLayout(this);
+                    Configuration.LayoutSettings.Instance().VideoProfileLayout().ApplyToWindow(this);
                 }
             }
             catch (Exception x)
@@ -128,7 +128,7 @@ namespace UltraGauge
                     e.Cancel = true;
                     return;
                 }
-                Configuration.LayoutSettings.Instance().VideoProfileLayout().SaveLayout(this);
+                Configuration.LayoutSettings.Instance().VideoProfileLayout().CaptureFromWindow(this);
             }
             catch (Exception x)
             {

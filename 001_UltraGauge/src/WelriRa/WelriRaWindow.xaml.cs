@@ -4,20 +4,20 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using WelriRa.Actions.MainWindowActions;
-using WelriRa.Hosting;
+using UltraGauge.Actions.MainWindowActions;
+using UltraGauge.Hosting;
 using ChartZoomActions;
 using System.Windows.Forms.Integration;
 using ZedGraph;
 using MessageBox = System.Windows.Forms.MessageBox;
-using WelriRa.Resources;
+using UltraGauge.Resources;
 
-namespace WelriRa
+namespace UltraGauge
 {
     /// <summary>
     /// Interaction logic for WelriRaWindow.xaml
     /// </summary>
-    public partial class WelriRaWindow : Window, IActionHandler, INotifyPropertyChanged, IGaugeResizeHandler
+    public partial class UltraGaugeWindow : Window, IActionHandler, INotifyPropertyChanged, IGaugeResizeHandler
     {
         #region Events
         /// <summary>
@@ -207,7 +207,7 @@ namespace WelriRa
             // distance, with no fallback.
             if (selectedAnalysisIndex == 0)
             {
-                int yAxisIndex = dataLogger.GetColumnIndex(WelriRa.Resources.Constants.BRAKE_DATA_TYPE_NAME);
+                int yAxisIndex = dataLogger.GetColumnIndex(Constants.BRAKE_DATA_TYPE_NAME);
                 if (yAxisIndex == -1)
                 {
                     yAxisIndex = dataLogger.TimeColumnIndex;
@@ -216,8 +216,8 @@ namespace WelriRa
             }
             else
             {
-                int yAxisIndex = dataLogger.GetColumnIndex(WelriRa.Resources.Constants.DISTANCE_DATA_TYPE_NAME);
-                project.ChartManager.Charts[selectedAnalysisIndex].LineChart.InsertLapIntoGraph(dataLogger, refDataLogger, ti.inputComboBox.SelectedIndex, dataLogger.GetColumnIndex(WelriRa.Resources.Constants.DISTANCE_DATA_TYPE_NAME), lapsList);
+                int yAxisIndex = dataLogger.GetColumnIndex(Constants.DISTANCE_DATA_TYPE_NAME);
+                project.ChartManager.Charts[selectedAnalysisIndex].LineChart.InsertLapIntoGraph(dataLogger, refDataLogger, ti.inputComboBox.SelectedIndex, dataLogger.GetColumnIndex(Constants.DISTANCE_DATA_TYPE_NAME), lapsList);
 
             }
         }
@@ -255,14 +255,14 @@ namespace WelriRa
             }
             // The track and G-meter boxes are matched by their label and draw the map and plot
             // charts. Every other label is taken as a data column name.
-            if (graphMode.Content.ToString() == WelriRa.Resources.Constants.TRACK_DATA_TYPE_NAME)
+            if (graphMode.Content.ToString() == Constants.TRACK_DATA_TYPE_NAME)
             {
                 // Map Chart
                 AddMapGraph(ti);
                 return;
             }
 
-            if (graphMode.Content.ToString() == WelriRa.Resources.Constants.G_METER_DATA_TYPE_NAME)
+            if (graphMode.Content.ToString() == Constants.G_METER_DATA_TYPE_NAME)
             {
                 // GMeter Chart
                 AddPlotGraph(ti);
@@ -282,7 +282,7 @@ namespace WelriRa
             // would use a different x axis from the lines inserted with the laps.
             if (selectedAnalysisIndex == 0)
             {
-                xAxisIndex = dataLogger.GetColumnIndex(WelriRa.Resources.Constants.BRAKE_DATA_TYPE_NAME);
+                xAxisIndex = dataLogger.GetColumnIndex(Constants.BRAKE_DATA_TYPE_NAME);
                 if (xAxisIndex == -1)
                 {
                     xAxisIndex = dataLogger.TimeColumnIndex;
@@ -290,7 +290,7 @@ namespace WelriRa
             }
             else
             {
-                xAxisIndex = dataLogger.GetColumnIndex(WelriRa.Resources.Constants.DISTANCE_DATA_TYPE_NAME);
+                xAxisIndex = dataLogger.GetColumnIndex(Constants.DISTANCE_DATA_TYPE_NAME);
             }
 
             string dataType = null;
@@ -302,7 +302,7 @@ namespace WelriRa
             }
 
             // The action is run at once and then stored, so it can be undone later.
-            var action = new LineGraphAction(this, project.ChartManager.Charts[selectedAnalysisIndex].LineChart, project.ChartManager.Charts[selectedAnalysisIndex].LineChart.WindowsFormsHost, dataLogger, refDataLogger, ti.inputComboBox.SelectedIndex, xAxisIndex, columnName, dataType, lapList);
+            var action = new AddGraphAction(this, project.ChartManager.Charts[selectedAnalysisIndex].LineChart, project.ChartManager.Charts[selectedAnalysisIndex].LineChart.WindowsFormsHost, dataLogger, refDataLogger, ti.inputComboBox.SelectedIndex, xAxisIndex, columnName, dataType, lapList);
             action.Do();
             this.AddAction(action);
         }
@@ -353,11 +353,11 @@ namespace WelriRa
 
             // The track box always sits at index 0 and the G-meter box at index 1, ahead of the
             // column boxes.
-            checkBoxList.Add(new CheckBox { Content = WelriRa.Resources.Constants.TRACK_DATA_TYPE_NAME });
+            checkBoxList.Add(new CheckBox { Content = Constants.TRACK_DATA_TYPE_NAME });
             // IndexOf(ti) gives the section number (0 or 1) that the chart manager uses as its
             // key.
             checkBoxList[0].IsChecked = project.ChartManager.IsMapGraphed(((DataProfile)ti.inputComboBox.SelectedItem).DataFilename, analysisTabs.IndexOf(ti));
-            checkBoxList.Add(new CheckBox { Content = WelriRa.Resources.Constants.G_METER_DATA_TYPE_NAME });
+            checkBoxList.Add(new CheckBox { Content = Constants.G_METER_DATA_TYPE_NAME });
             checkBoxList[1].IsChecked = project.ChartManager.IsPlotGraphed(((DataProfile)ti.inputComboBox.SelectedItem).DataFilename, analysisTabs.IndexOf(ti));
 
             for (int i = 0; i < columnCount; i++)
@@ -384,10 +384,10 @@ namespace WelriRa
 
             foreach (CheckBox cb in checkBoxList)
             {
-                // Checked goes to OnGraphColumnChecked and Unchecked to OnGraphColumnToggled.
+                // Checked goes to OnGraphCheckBoxClick and Unchecked to OnGraphColumnToggled.
                 // Removing the handler first keeps a single Checked subscription per box.
-                cb.Checked -= OnGraphColumnChecked;
-                cb.Checked += OnGraphColumnChecked;
+                cb.Checked -= OnGraphCheckBoxClick;
+                cb.Checked += OnGraphCheckBoxClick;
                 cb.Unchecked += OnGraphColumnToggled;
             }
         }
@@ -496,7 +496,7 @@ namespace WelriRa
         {
 
             // With no project or no loggers, both sections are cleared.
-            if(project == null || project.DataLoggerList == null || ProjectDataLoggerList.Count == 0)
+            if(project == null || project.DataLoggerList == null || project.DataLoggerList.Count == 0)
             {
                 for (int i = 0; i < 2; i++)
                 {
@@ -596,7 +596,7 @@ namespace WelriRa
             ti.MainGrid = this.RootGrid;
             ti.ChartGroupBox = this.FirstChartGroupBox;
             ti.ChartGroupBox.SizeChanged += OnGroupBoxSizeChanged;
-            ti.MapGroupBox = this.Xinm5ATf2t;
+            ti.MapGroupBox = this.FirstMapGroupBox;
             ti.MapGroupBox.SizeChanged += OnGroupBoxSizeChanged;
             ti.MapGroupBox.LayoutUpdated += OnGroupBoxLayoutUpdated;
             ti.PlotGroupBox = this.FirstPlotGroupBox;
@@ -663,12 +663,12 @@ namespace WelriRa
             // gives the sign, 1, the separator, then 15.5 formatted by TIME_FORMAT.
             if (time < 0)
             {
-                sum = WelriRa.Resources.Constants.NEGATIVE_TIME_SIGN;
+                sum = Constants.NEGATIVE_TIME_SIGN;
                 time *= -1;
             }
 
-            sum += Math.Truncate(time / 60) + WelriRa.Resources.Constants.TIME_SEPARATOR;
-            sum += String.Format(WelriRa.Resources.Constants.TIME_FORMAT, time % 60);
+            sum += Math.Truncate(time / 60) + Constants.TIME_SEPARATOR;
+            sum += String.Format(Constants.TIME_FORMAT, time % 60);
             return sum;
         }
 
@@ -701,10 +701,10 @@ namespace WelriRa
                         // Tags -1 and -2 mark the "all laps" and "fastest lap" boxes. Lap boxes
                         // carry the zero-based lap index, while their label counts from one: j = 0
                         // shows lap 1 and has Tag 0.
-                        newCheckBoxList.Add(new CheckBox { Content = WelriRa.Resources.Constants.ALL_LAPS_CHKBOX_LABEL, Tag = -1 });
+                        newCheckBoxList.Add(new CheckBox { Content = Constants.ALL_LAPS_CHKBOX_LABEL, Tag = -1 });
                         newCheckBoxList.Add(new CheckBox
                         {
-                            Content = WelriRa.Resources.Constants.FASTEST_LAP_CHKBOX_LABEL,
+                            Content = Constants.FASTEST_LAP_CHKBOX_LABEL,
                             Tag = -2,
                             IsChecked = false
                         });
@@ -712,7 +712,7 @@ namespace WelriRa
                         int lap = 1;
                         for (int j = 0; j < logger.LapCount; ++j)
                         {
-                            CheckBox cb = new CheckBox { Content = WelriRa.Resources.Constants.LAP_CHKBOX_LABEL + lap + " " + FormatLapTime(logger.GetLapTime(lap - 1)), Tag = lap - 1 };
+                            CheckBox cb = new CheckBox { Content = Constants.LAP_CHKBOX_LABEL + lap + " " + FormatLapTime(logger.GetLapTime(lap - 1)), Tag = lap - 1 };
                             newCheckBoxList.Add(cb);
                             // The chart manager must already hold a lap list for this file, or the
                             // lookup throws. Checked laps are restored from that list.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using UltraGauge;
-using UltraGauge.Actions;
+using MainWindowActions = UltraGauge.Actions.MainWindowActions;
 
 namespace App.DataLoggerActions
 {
@@ -12,7 +12,7 @@ namespace App.DataLoggerActions
     /// mIndexes, mProfiles and mDataFilePaths are parallel lists; the same position in each
     /// describes the same profile.
     /// </summary>
-    internal class DataLoggerInputAction : MainWindowActions.MainWindowAction
+    internal partial class DataLoggerInputAction : MainWindowActions.MainWindowAction
     {
         /// <summary>
         /// Indexes of profiles to remove.

@@ -41,13 +41,13 @@ namespace App.Filters
                 // holder.
                 if (clsid == "H264")
                 {
-                    if (FilterHolder.PathsProvider.Instance().GetH264Filter() == null)
+                    if (FilterHolder.PathsProvider.GetInstance().GetH264Filter() == null)
                     {
                         // The file is resolved two directories above the layout root directory.
                         string tmp = LayoutSettings.Instance().RootDirectory() + "../../" + file;
-                        FilterHolder.PathsProvider.Instance().SetH264Filter(RenderVideo.CreateLocalComObject(tmp, displayName));
+                        FilterHolder.PathsProvider.GetInstance().SetH264Filter(RenderVideo.CreateLocalComObject(tmp, displayName));
                     }
-                    filt = FilterHolder.PathsProvider.Instance().GetH264Filter();
+                    filt = FilterHolder.PathsProvider.GetInstance().GetH264Filter();
                 }
                 else
                 {
@@ -59,11 +59,11 @@ namespace App.Filters
             {
                 if (clsid == "AlmeVo H264 Encoder")
                 {
-                    if (FilterHolder.PathsProvider.Instance().GetH264Filter() == null)
+                    if (FilterHolder.PathsProvider.GetInstance().GetH264Filter() == null)
                     {
-                        FilterHolder.PathsProvider.Instance().SetH264Filter(FilterGraphTools.GetFilter("AlmeVo H264 Encoder", FilterCategory.LegacyAmFilterCategory));
+                        FilterHolder.PathsProvider.GetInstance().SetH264Filter(FilterGraphTools.GetFilter("AlmeVo H264 Encoder", FilterCategory.LegacyAmFilterCategory));
                     }
-                    filt = FilterHolder.PathsProvider.Instance().GetH264Filter();
+                    filt = FilterHolder.PathsProvider.GetInstance().GetH264Filter();
                 }
                 else
                 {

@@ -280,14 +280,14 @@ namespace Gauges.NeedleGauges
 				// Configure honours.
 				propertyGroup.Properties.Add(new BoolProperty(StringTable.StringTable.Get(171228), StringTable.StringTable.Get(171280) + Resources.AnalogFace_FriendlyName + StringTable.StringTable.Get(171328)));
 			}
-			propertyGroup.Properties.Add(new DoubleProperty(StringTable.StringTable.Get(171346), StringTable.StringTable.Get(171366), base.MinDoubleDataValue, base.MaxDoubleDataValue, 1.0, this, StringTable.StringTable.Get(171388)));
-			propertyGroup.Properties.Add(new DoubleProperty(StringTable.StringTable.Get(171450), StringTable.StringTable.Get(171470), base.MinDoubleDataValue, base.MaxDoubleDataValue, 1.0, this, StringTable.StringTable.Get(171492)));
+			propertyGroup.Properties.Add(new DoubleProperty(StringTable.StringTable.Get(171346), StringTable.StringTable.Get(171366), Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1.0, this, StringTable.StringTable.Get(171388)));
+			propertyGroup.Properties.Add(new DoubleProperty(StringTable.StringTable.Get(171450), StringTable.StringTable.Get(171470), Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1.0, this, StringTable.StringTable.Get(171492)));
 			if (analogFace != null)
 			{
 				propertyGroup.Properties.Add(new BoolProperty(StringTable.StringTable.Get(171554), StringTable.StringTable.Get(171606) + Resources.AnalogFace_FriendlyName + StringTable.StringTable.Get(171654)));
 			}
-			propertyGroup.Properties.Add(new FloatProperty(StringTable.StringTable.Get(171672), StringTable.StringTable.Get(171692), base.MinAngleValue, base.MaxAngleValue, 1f, this, StringTable.StringTable.Get(171714)));
-			propertyGroup.Properties.Add(new FloatProperty(StringTable.StringTable.Get(171776), StringTable.StringTable.Get(171796), base.MinAngleValue, base.MaxAngleValue, 1f, this, StringTable.StringTable.Get(171818)));
+			propertyGroup.Properties.Add(new FloatProperty(StringTable.StringTable.Get(171672), StringTable.StringTable.Get(171692), Component.MinAngleValue, Component.MaxAngleValue, 1f, this, StringTable.StringTable.Get(171714)));
+			propertyGroup.Properties.Add(new FloatProperty(StringTable.StringTable.Get(171776), StringTable.StringTable.Get(171796), Component.MinAngleValue, Component.MaxAngleValue, 1f, this, StringTable.StringTable.Get(171818)));
 			propertyGroup.Properties.Add(new AnalogStepProperty(StringTable.StringTable.Get(171880), StringTable.StringTable.Get(171920), this, StringTable.StringTable.Get(171934), StringTable.StringTable.Get(171954)));
 			propertyGroup = new PropertyGroup(StringTable.StringTable.Get(171974));
 			propertyGroups.Add(propertyGroup);
@@ -297,7 +297,7 @@ namespace Gauges.NeedleGauges
 			propertyGroup.Properties.Add(new PenProperty(StringTable.StringTable.Get(172046), StringTable.StringTable.Get(172072)));
 			propertyGroup = new PropertyGroup(StringTable.StringTable.Get(172084));
 			propertyGroups.Add(propertyGroup);
-			propertyGroup.Properties.Add(new DoubleProperty(StringTable.StringTable.Get(172114), StringTable.StringTable.Get(172136), base.MinDoubleDataValue, base.MaxDoubleDataValue, 1.0));
+			propertyGroup.Properties.Add(new DoubleProperty(StringTable.StringTable.Get(172114), StringTable.StringTable.Get(172136), Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1.0));
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -67,7 +67,7 @@ namespace UltraGauge.DataLoggers
             // move the window back to its stored position.
             if (!locHasBeenActivatedBefore)
             {
-                LayoutSettings.Instance().DataCategoryLayout().OnWindowLoadFinished(this);
+                LayoutSettings.Instance().DataCategoryLayout().ApplyToWindow(this);
                 locHasBeenActivatedBefore = true;
             }
         }
@@ -76,7 +76,7 @@ namespace UltraGauge.DataLoggers
         {
             base.OnClosing(e);
 
-            LayoutSettings.Instance().DataCategoryLayout().OnWindowClosed(this);
+            LayoutSettings.Instance().DataCategoryLayout().CaptureFromWindow(this);
         }
 
         void OkButton_Click(object sender, RoutedEventArgs e)

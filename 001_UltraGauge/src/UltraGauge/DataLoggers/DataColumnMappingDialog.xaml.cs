@@ -88,7 +88,7 @@ namespace UltraGauge.DataLoggers
             // overwrite the user's edits.
             if (!this.loaded)
             {
-                Configuration.LayoutSettings.Instance().MessagingPump().registerWindowWithMessagePump(this);
+                Configuration.LayoutSettings.Instance().DataColumnMappingLayout().ApplyToWindow(this);
 
                 if (this.oldColumnMapping != null)
                 {
@@ -146,7 +146,7 @@ namespace UltraGauge.DataLoggers
 
             // Every close path, OK and Cancel, passes through here, so the registration made in
             // OnActivated is always removed.
-            Configuration.LayoutSettings.Instance().MessagingPump().unregisterWindowWithMessagePump(this);
+            Configuration.LayoutSettings.Instance().DataColumnMappingLayout().CaptureFromWindow(this);
         }
 
         /// <summary>

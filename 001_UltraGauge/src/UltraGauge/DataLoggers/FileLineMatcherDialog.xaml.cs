@@ -34,7 +34,7 @@ namespace UltraGauge.DataLoggers
                 initialized = true;
                 // The saved layout is restored on the first activation only, since later
                 // activations happen each time the window regains focus.
-                LayoutSettings.Instance().FileLineMatcherLayout().RestoreWindow(this);
+                LayoutSettings.Instance().FileLineMatcherLayout().ApplyToWindow(this);
                 // DataContext is set again after the layout is restored, so the bindings show the
                 // current field values.
                 this.DataContext = this;
@@ -44,7 +44,7 @@ namespace UltraGauge.DataLoggers
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             base.OnClosing(e);
-            LayoutSettings.Instance().FileLineMatcherLayout().SaveWindow(this);
+            LayoutSettings.Instance().FileLineMatcherLayout().CaptureFromWindow(this);
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)

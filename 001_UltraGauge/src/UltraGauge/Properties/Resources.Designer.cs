@@ -196,6 +196,18 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string Bar_Description_MaxValue {
+            get {
+                return ResourceManager.GetString("Bar_Description_MaxValue", resourceCulture);
+            }
+        }
+        
+        internal static string Bar_Description_MinValue {
+            get {
+                return ResourceManager.GetString("Bar_Description_MinValue", resourceCulture);
+            }
+        }
+        
         internal static string Bar_FriendlyName {
             get {
                 return ResourceManager.GetString("Bar_FriendlyName", resourceCulture);
@@ -211,6 +223,18 @@ namespace UltraGauge.Properties {
         internal static string Bar_XmlNodeName {
             get {
                 return ResourceManager.GetString("Bar_XmlNodeName", resourceCulture);
+            }
+        }
+        
+        internal static string Border {
+            get {
+                return ResourceManager.GetString("Border", resourceCulture);
+            }
+        }
+        
+        internal static string Border_Desc {
+            get {
+                return ResourceManager.GetString("Border_Desc", resourceCulture);
             }
         }
         
@@ -250,6 +274,102 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string ColorFill_CaptionColor {
+            get {
+                return ResourceManager.GetString("ColorFill_CaptionColor", resourceCulture);
+            }
+        }
+        
+        internal static string ColorSettings_End {
+            get {
+                return ResourceManager.GetString("ColorSettings_End", resourceCulture);
+            }
+        }
+        
+        internal static string ColorSettings_Start {
+            get {
+                return ResourceManager.GetString("ColorSettings_Start", resourceCulture);
+            }
+        }
+        
+        internal static string ColumnSelectProperty_Distance {
+            get {
+                return ResourceManager.GetString("ColumnSelectProperty_Distance", resourceCulture);
+            }
+        }
+        
+        internal static string Common_Description_Height {
+            get {
+                return ResourceManager.GetString("Common_Description_Height", resourceCulture);
+            }
+        }
+        
+        internal static string Common_Description_Width {
+            get {
+                return ResourceManager.GetString("Common_Description_Width", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionAngles {
+            get {
+                return ResourceManager.GetString("Component_CaptionAngles", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionArea {
+            get {
+                return ResourceManager.GetString("Component_CaptionArea", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionLength {
+            get {
+                return ResourceManager.GetString("Component_CaptionLength", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionMaxAngle {
+            get {
+                return ResourceManager.GetString("Component_CaptionMaxAngle", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionMaxValue {
+            get {
+                return ResourceManager.GetString("Component_CaptionMaxValue", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionMinAngle {
+            get {
+                return ResourceManager.GetString("Component_CaptionMinAngle", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionMinValue {
+            get {
+                return ResourceManager.GetString("Component_CaptionMinValue", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionRuntimeDebug {
+            get {
+                return ResourceManager.GetString("Component_CaptionRuntimeDebug", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionSynchronizeWith {
+            get {
+                return ResourceManager.GetString("Component_CaptionSynchronizeWith", resourceCulture);
+            }
+        }
+        
+        internal static string Component_CaptionValues {
+            get {
+                return ResourceManager.GetString("Component_CaptionValues", resourceCulture);
+            }
+        }
+        
         internal static string Component_FriendlyName {
             get {
                 return ResourceManager.GetString("Component_FriendlyName", resourceCulture);
@@ -283,6 +403,12 @@ namespace UltraGauge.Properties {
         internal static string CurrentGearCalculator_XmlNodeName {
             get {
                 return ResourceManager.GetString("CurrentGearCalculator_XmlNodeName", resourceCulture);
+            }
+        }
+        
+        internal static string Data_PropertyGroup {
+            get {
+                return ResourceManager.GetString("Data_PropertyGroup", resourceCulture);
             }
         }
         
@@ -346,9 +472,57 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string Digit_PropDesc_CalculationProperties_Divisor {
+            get {
+                return ResourceManager.GetString("Digit_PropDesc_CalculationProperties_Divisor", resourceCulture);
+            }
+        }
+        
+        internal static string Digit_PropDesc_VisualisationProperties_Bitmap {
+            get {
+                return ResourceManager.GetString("Digit_PropDesc_VisualisationProperties_Bitmap", resourceCulture);
+            }
+        }
+        
+        internal static string Digit_PropDesc_VisualisationProperties_Height {
+            get {
+                return ResourceManager.GetString("Digit_PropDesc_VisualisationProperties_Height", resourceCulture);
+            }
+        }
+        
+        internal static string Digit_PropDesc_VisualisationProperties_Transparency {
+            get {
+                return ResourceManager.GetString("Digit_PropDesc_VisualisationProperties_Transparency", resourceCulture);
+            }
+        }
+        
+        internal static string Digit_PropDesc_VisualisationProperties_ValueType {
+            get {
+                return ResourceManager.GetString("Digit_PropDesc_VisualisationProperties_ValueType", resourceCulture);
+            }
+        }
+        
+        internal static string Digit_PropDesc_VisualisationProperties_Width {
+            get {
+                return ResourceManager.GetString("Digit_PropDesc_VisualisationProperties_Width", resourceCulture);
+            }
+        }
+        
         internal static string Digit_PropertiesHelpTopic {
             get {
                 return ResourceManager.GetString("Digit_PropertiesHelpTopic", resourceCulture);
+            }
+        }
+        
+        internal static string Digit_PropName_CalculationProperties {
+            get {
+                return ResourceManager.GetString("Digit_PropName_CalculationProperties", resourceCulture);
+            }
+        }
+        
+        internal static string Digit_PropName_VisualisationProperties {
+            get {
+                return ResourceManager.GetString("Digit_PropName_VisualisationProperties", resourceCulture);
             }
         }
         
@@ -364,6 +538,30 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string DistanceConverter_DistanceColumnInputDescription {
+            get {
+                return ResourceManager.GetString("DistanceConverter_DistanceColumnInputDescription", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceConverter_DistanceColumnInputNameProperty {
+            get {
+                return ResourceManager.GetString("DistanceConverter_DistanceColumnInputNameProperty", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceConverter_DistanceColumnOutputDescription {
+            get {
+                return ResourceManager.GetString("DistanceConverter_DistanceColumnOutputDescription", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceConverter_DistanceColumnOutputNameProperty {
+            get {
+                return ResourceManager.GetString("DistanceConverter_DistanceColumnOutputNameProperty", resourceCulture);
+            }
+        }
+        
         internal static string DistanceConverter_FriendlyName {
             get {
                 return ResourceManager.GetString("DistanceConverter_FriendlyName", resourceCulture);
@@ -373,6 +571,36 @@ namespace UltraGauge.Properties {
         internal static string DistanceConverter_PropertiesHelpTopic {
             get {
                 return ResourceManager.GetString("DistanceConverter_PropertiesHelpTopic", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceConverter_PropertyFriendlyInputUnits {
+            get {
+                return ResourceManager.GetString("DistanceConverter_PropertyFriendlyInputUnits", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceConverter_PropertyFriendlyOutputUnits {
+            get {
+                return ResourceManager.GetString("DistanceConverter_PropertyFriendlyOutputUnits", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceConverter_PropertyGroupUnitNames {
+            get {
+                return ResourceManager.GetString("DistanceConverter_PropertyGroupUnitNames", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceConverter_PropertyTextInputUnits {
+            get {
+                return ResourceManager.GetString("DistanceConverter_PropertyTextInputUnits", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceConverter_PropertyTextOutputUnits {
+            get {
+                return ResourceManager.GetString("DistanceConverter_PropertyTextOutputUnits", resourceCulture);
             }
         }
         
@@ -391,6 +619,36 @@ namespace UltraGauge.Properties {
         internal static string DistanceToSpeedCalculator_FriendlyName {
             get {
                 return ResourceManager.GetString("DistanceToSpeedCalculator_FriendlyName", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceToSpeedCalculator_InputColumnDescription1 {
+            get {
+                return ResourceManager.GetString("DistanceToSpeedCalculator_InputColumnDescription1", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceToSpeedCalculator_InputUnit {
+            get {
+                return ResourceManager.GetString("DistanceToSpeedCalculator_InputUnit", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceToSpeedCalculator_OutputColumnDescription {
+            get {
+                return ResourceManager.GetString("DistanceToSpeedCalculator_OutputColumnDescription", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceToSpeedCalculator_OutputColumnNameProperty {
+            get {
+                return ResourceManager.GetString("DistanceToSpeedCalculator_OutputColumnNameProperty", resourceCulture);
+            }
+        }
+        
+        internal static string DistanceToSpeedCalculator_OutputUnit {
+            get {
+                return ResourceManager.GetString("DistanceToSpeedCalculator_OutputUnit", resourceCulture);
             }
         }
         
@@ -538,6 +796,18 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string Gauge_HeightDescription {
+            get {
+                return ResourceManager.GetString("Gauge_HeightDescription", resourceCulture);
+            }
+        }
+        
+        internal static string Gauge_WidthDescription {
+            get {
+                return ResourceManager.GetString("Gauge_WidthDescription", resourceCulture);
+            }
+        }
+        
         internal static string Gauge_XmlNodeName {
             get {
                 return ResourceManager.GetString("Gauge_XmlNodeName", resourceCulture);
@@ -640,6 +910,18 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string HorizontalRadius {
+            get {
+                return ResourceManager.GetString("HorizontalRadius", resourceCulture);
+            }
+        }
+        
+        internal static string HorizontalRadius_Desc {
+            get {
+                return ResourceManager.GetString("HorizontalRadius_Desc", resourceCulture);
+            }
+        }
+        
         internal static string HPAndTorqueCalculator_Description {
             get {
                 return ResourceManager.GetString("HPAndTorqueCalculator_Description", resourceCulture);
@@ -730,6 +1012,12 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string Licensing_Incomplete_Activation {
+            get {
+                return ResourceManager.GetString("Licensing_Incomplete_Activation", resourceCulture);
+            }
+        }
+        
         internal static string Licensing_NeedToActivateToCreateVideo {
             get {
                 return ResourceManager.GetString("Licensing_NeedToActivateToCreateVideo", resourceCulture);
@@ -781,6 +1069,42 @@ namespace UltraGauge.Properties {
         internal static string LinearInterpolator_XmlNodeName {
             get {
                 return ResourceManager.GetString("LinearInterpolator_XmlNodeName", resourceCulture);
+            }
+        }
+        
+        internal static string MainWindow_Description_BarDirection {
+            get {
+                return ResourceManager.GetString("MainWindow_Description_BarDirection", resourceCulture);
+            }
+        }
+        
+        internal static string MainWindow_Description_TestValue {
+            get {
+                return ResourceManager.GetString("MainWindow_Description_TestValue", resourceCulture);
+            }
+        }
+        
+        internal static string MainWindow_PropertyGroup_BarAppearance {
+            get {
+                return ResourceManager.GetString("MainWindow_PropertyGroup_BarAppearance", resourceCulture);
+            }
+        }
+        
+        internal static string MainWindow_PropertyGroup_BarDataRange {
+            get {
+                return ResourceManager.GetString("MainWindow_PropertyGroup_BarDataRange", resourceCulture);
+            }
+        }
+        
+        internal static string MainWindow_PropertyGroup_BarSize {
+            get {
+                return ResourceManager.GetString("MainWindow_PropertyGroup_BarSize", resourceCulture);
+            }
+        }
+        
+        internal static string MainWindow_PropertyGroup_BarTesting {
+            get {
+                return ResourceManager.GetString("MainWindow_PropertyGroup_BarTesting", resourceCulture);
             }
         }
         
@@ -880,6 +1204,18 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string Message_IssueExtractingGPSData {
+            get {
+                return ResourceManager.GetString("Message_IssueExtractingGPSData", resourceCulture);
+            }
+        }
+        
+        internal static string Misc {
+            get {
+                return ResourceManager.GetString("Misc", resourceCulture);
+            }
+        }
+        
         internal static string Needle_Description {
             get {
                 return ResourceManager.GetString("Needle_Description", resourceCulture);
@@ -895,6 +1231,30 @@ namespace UltraGauge.Properties {
         internal static string Needle_PropertiesHelpTopic {
             get {
                 return ResourceManager.GetString("Needle_PropertiesHelpTopic", resourceCulture);
+            }
+        }
+        
+        internal static string Needle_TooltipMaxAngle {
+            get {
+                return ResourceManager.GetString("Needle_TooltipMaxAngle", resourceCulture);
+            }
+        }
+        
+        internal static string Needle_TooltipMaxValue {
+            get {
+                return ResourceManager.GetString("Needle_TooltipMaxValue", resourceCulture);
+            }
+        }
+        
+        internal static string Needle_TooltipMinAngle {
+            get {
+                return ResourceManager.GetString("Needle_TooltipMinAngle", resourceCulture);
+            }
+        }
+        
+        internal static string Needle_TooltipMinValue {
+            get {
+                return ResourceManager.GetString("Needle_TooltipMinValue", resourceCulture);
             }
         }
         
@@ -919,6 +1279,12 @@ namespace UltraGauge.Properties {
         internal static string NonLinearAnimatedArcComponent_PropertiesHelpTopic {
             get {
                 return ResourceManager.GetString("NonLinearAnimatedArcComponent_PropertiesHelpTopic", resourceCulture);
+            }
+        }
+        
+        internal static string NonLinearAnimatedArcComponent_PropertyGroup_General {
+            get {
+                return ResourceManager.GetString("NonLinearAnimatedArcComponent_PropertyGroup_General", resourceCulture);
             }
         }
         
@@ -1066,9 +1432,63 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string PressureConverter_Property_InputUnit {
+            get {
+                return ResourceManager.GetString("PressureConverter_Property_InputUnit", resourceCulture);
+            }
+        }
+        
+        internal static string PressureConverter_Property_InputUnit_Desription {
+            get {
+                return ResourceManager.GetString("PressureConverter_Property_InputUnit_Desription", resourceCulture);
+            }
+        }
+        
+        internal static string PressureConverter_Property_MakeRelative {
+            get {
+                return ResourceManager.GetString("PressureConverter_Property_MakeRelative", resourceCulture);
+            }
+        }
+        
+        internal static string PressureConverter_Property_MakeRelative_Desription {
+            get {
+                return ResourceManager.GetString("PressureConverter_Property_MakeRelative_Desription", resourceCulture);
+            }
+        }
+        
+        internal static string PressureConverter_Property_OutputUnit {
+            get {
+                return ResourceManager.GetString("PressureConverter_Property_OutputUnit", resourceCulture);
+            }
+        }
+        
+        internal static string PressureConverter_Property_OutputUnit_Desription {
+            get {
+                return ResourceManager.GetString("PressureConverter_Property_OutputUnit_Desription", resourceCulture);
+            }
+        }
+        
+        internal static string PressureConverter_PropertyGroup_Config {
+            get {
+                return ResourceManager.GetString("PressureConverter_PropertyGroup_Config", resourceCulture);
+            }
+        }
+        
         internal static string PressureConverter_XmlNodeName {
             get {
                 return ResourceManager.GetString("PressureConverter_XmlNodeName", resourceCulture);
+            }
+        }
+        
+        internal static string PropertyGroup_GForce_MaxValue {
+            get {
+                return ResourceManager.GetString("PropertyGroup_GForce_MaxValue", resourceCulture);
+            }
+        }
+        
+        internal static string PropertyGroup_GForce_Name {
+            get {
+                return ResourceManager.GetString("PropertyGroup_GForce_Name", resourceCulture);
             }
         }
         
@@ -1093,6 +1513,18 @@ namespace UltraGauge.Properties {
         internal static string RectangleComponent_XmlNodeName {
             get {
                 return ResourceManager.GetString("RectangleComponent_XmlNodeName", resourceCulture);
+            }
+        }
+        
+        internal static string SingleInputComponent_Value {
+            get {
+                return ResourceManager.GetString("SingleInputComponent_Value", resourceCulture);
+            }
+        }
+        
+        internal static string Size {
+            get {
+                return ResourceManager.GetString("Size", resourceCulture);
             }
         }
         
@@ -1156,6 +1588,12 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string TemperatureConverter_OptionsGroupName {
+            get {
+                return ResourceManager.GetString("TemperatureConverter_OptionsGroupName", resourceCulture);
+            }
+        }
+        
         internal static string TemperatureConverter_PropertiesHelpTopic {
             get {
                 return ResourceManager.GetString("TemperatureConverter_PropertiesHelpTopic", resourceCulture);
@@ -1165,6 +1603,12 @@ namespace UltraGauge.Properties {
         internal static string TemperatureConverter_XmlNodeName {
             get {
                 return ResourceManager.GetString("TemperatureConverter_XmlNodeName", resourceCulture);
+            }
+        }
+        
+        internal static string TextXY_CaptionTestValue {
+            get {
+                return ResourceManager.GetString("TextXY_CaptionTestValue", resourceCulture);
             }
         }
         
@@ -1192,6 +1636,18 @@ namespace UltraGauge.Properties {
             }
         }
         
+        internal static string VerticalRadius {
+            get {
+                return ResourceManager.GetString("VerticalRadius", resourceCulture);
+            }
+        }
+        
+        internal static string VerticalRadius_Desc {
+            get {
+                return ResourceManager.GetString("VerticalRadius_Desc", resourceCulture);
+            }
+        }
+        
         internal static string VideoCanvasAttributes_FriendlyName {
             get {
                 return ResourceManager.GetString("VideoCanvasAttributes_FriendlyName", resourceCulture);
@@ -1201,6 +1657,12 @@ namespace UltraGauge.Properties {
         internal static string VideoCanvasAttributes_PropertiesHelpTopic {
             get {
                 return ResourceManager.GetString("VideoCanvasAttributes_PropertiesHelpTopic", resourceCulture);
+            }
+        }
+        
+        internal static string Warning {
+            get {
+                return ResourceManager.GetString("Warning", resourceCulture);
             }
         }
         

@@ -12,5 +12,23 @@ namespace UltraGauge.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string LastVideoProfileName {
+            get {
+                return ((string)(this["LastVideoProfileName"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8731/Licensing/")]
+        public string LicenseServerAddress {
+            get {
+                return ((string)(this["LicenseServerAddress"]));
+            }
+        }
     }
 }

@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Reflection;
 using UltraGauge.Resources;
 using System.Windows.Shapes;
-using UltraGauge.Designer.Properties;
 
 namespace UltraGauge.Property
 {
@@ -17,6 +16,7 @@ namespace UltraGauge.Property
     /// </summary>
     public abstract class Property
     {
+        public const string GroupColumnName = "PropertyNameColumn";
         public abstract void InitializeFrom(object component);
         public abstract void ApplyTo(object component);
         public abstract void AddUIControls(StackPanel stackPanel, PropertyChangedDelegate propertyChangedDelegate);

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.ComponentModel;
 
-namespace WelriRa.DataLoggers
+namespace UltraGauge.DataLoggers
 {
 	public partial class DataTypesDialog : Window, INotifyPropertyChanged
 	{
@@ -50,7 +50,7 @@ namespace WelriRa.DataLoggers
 				
 				// Done on first activation rather than in the constructor, and DataContext is
 				// assigned only then, so bindings evaluate once the window is shown.
-				Configuration.LayoutSettings.Instance().DataTypesLayout().RestoreWindowState(this);
+				Configuration.LayoutSettings.Instance().DataTypesLayout().ApplyToWindow(this);
 				this.DataContext = this;
 			}
 		}
@@ -66,7 +66,7 @@ namespace WelriRa.DataLoggers
 			}
 			base.OnClosing(e);
 			
-			Configuration.LayoutSettings.Instance().DataTypesLayout().SaveWindowState(this);
+			Configuration.LayoutSettings.Instance().DataTypesLayout().CaptureFromWindow(this);
 		}
 		
 		#region Event Handlers

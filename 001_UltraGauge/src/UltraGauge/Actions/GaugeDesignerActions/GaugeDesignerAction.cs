@@ -6,7 +6,7 @@ namespace UltraGauge.Actions.GaugeDesignerActions
 	/// Base for undoable gauge designer steps. Subclasses hold the state needed to reverse what Do
 	/// changed.
 	/// </summary>
-	abstract class GaugeDesignerAction
+	public abstract class GaugeDesignerAction : UltraGauge.Actions.Action
 	{
 		public GaugeDesignerAction(IActionHandler handler)
 		{
@@ -14,9 +14,6 @@ namespace UltraGauge.Actions.GaugeDesignerActions
 		}
 
 		//subclasses must implement the do/undo and describe themselves.
-		public abstract void Do();
-		public abstract void Undo();
-		public abstract string Tag { get; }
 
 		public bool ThrowDesignerChangedEvent {get; set;}
 		

@@ -20,7 +20,7 @@ namespace UltraGauge.Actions.GaugeDesignerActions
 
 		public override void Do()
 		{
-			Component selectedComponent = actionHandler.GetComponent();
+			Component selectedComponent = actionHandler.GetComponent(null);
 			selectedComponent.Width = newWidth;
 			selectedComponent.Height = newHeight;
 			actionHandler.OnGaugeChanged();
@@ -28,7 +28,7 @@ namespace UltraGauge.Actions.GaugeDesignerActions
 
 		public override void Undo()
 		{
-			Component selectedComponent = actionHandler.GetComponent();
+			Component selectedComponent = actionHandler.GetComponent(null);
 			selectedComponent.Width = oldWidth;
 			selectedComponent.Height = oldHeight;
 			actionHandler.OnGaugeChanged();

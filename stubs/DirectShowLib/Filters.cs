@@ -1,0 +1,538 @@
+// Stand-in for the media framework's filters (DirectShow's File Source (Async.), SampleGrabber, File
+// writer, and the codec filters the program loads from its own filter files). Filters and pins are
+// plain managed objects; frames are pushed through the connections in memory.
+//
+// The stand-in's frame file (read by AsyncReader, written by the file writer), little-endian:
+//   8 bytes  ASCII "FRAMES24"
+//   int32    width in pixels
+//   int32    height in pixels
+//   int32    frame count
+//   int64    frame duration in 100 ns units
+//   then the frames, one after the other: each is a bottom-up RGB24 bitmap as the framework delivers
+//   it, rows of width * 3 bytes (blue, green, red) each padded to a multiple of 4 bytes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace DirectShowLib
+{
+	/// <summary>The size and rate of the uncompressed RGB24 video the stand-in carries.</summary>
+	internal class FrameFormat
+	{
+		public const string Magic = "FRAMES24";
+		public int Width;
+		public int Height;
+		public long FrameDuration;
+
+		public int Stride { get { return (Width * 3 + 3) & ~3; } }
+		public int FrameSize { get { return Stride * Height; } }
+
+		/// <summary>Fills a media type (Video / RGB24 / VideoInfo) with a newly allocated VIDEOINFOHEADER.</summary>
+		public void ToMediaType(AMMediaType mt)
+		{
+			VideoInfoHeader vih = new VideoInfoHeader();
+			vih.AvgTimePerFrame = FrameDuration;
+			vih.BmiHeader = new BitmapInfoHeader();
+			vih.BmiHeader.Size = Marshal.SizeOf(typeof(BitmapInfoHeader));
+			vih.BmiHeader.Width = Width;
+			vih.BmiHeader.Height = Height;
+			vih.BmiHeader.Planes = 1;
+			vih.BmiHeader.BitCount = 24;
+			vih.BmiHeader.ImageSize = FrameSize;
+			mt.majorType = MediaType.Video;
+			mt.subType = MediaSubType.RGB24;
+			mt.formatType = FormatType.VideoInfo;
+			mt.fixedSizeSamples = true;
+			mt.sampleSize = FrameSize;
+			mt.formatSize = Marshal.SizeOf(typeof(VideoInfoHeader));
+			mt.formatPtr = Marshal.AllocCoTaskMem(mt.formatSize);
+			Marshal.StructureToPtr(vih, mt.formatPtr, false);
+		}
+	}
+
+	internal class StandInPin : IPin
+	{
+		public readonly StandInFilter Filter;
+		public readonly PinDirection Direction;
+		public readonly string Name;
+		public StandInPin Peer;
+
+		public StandInPin(StandInFilter filter, PinDirection direction, string name)
+		{
+			Filter = filter;
+			Direction = direction;
+			Name = name;
+		}
+
+		/// <summary>The format on this pin: an output offers its filter's, an input carries its peer's.</summary>
+		public FrameFormat Format
+		{
+			get
+			{
+				if (Direction == PinDirection.Output)
+				{
+					return Filter.OutputFormat;
+				}
+				return Peer == null ? null : Peer.Format;
+			}
+		}
+
+		public int Disconnect()
+		{
+			if (Peer == null)
+			{
+				return HResults.S_FALSE;
+			}
+			Peer = null;
+			return HResults.S_OK;
+		}
+
+		public int ConnectedTo(out IPin ppPin)
+		{
+			ppPin = Peer;
+			return Peer == null ? HResults.VFW_E_NOT_CONNECTED : HResults.S_OK;
+		}
+
+		public int QueryPinInfo(out PinInfo pInfo)
+		{
+			pInfo.filter = Filter;
+			pInfo.dir = Direction;
+			pInfo.name = Name;
+			return HResults.S_OK;
+		}
+
+		public int QueryDirection(out PinDirection pPinDir)
+		{
+			pPinDir = Direction;
+			return HResults.S_OK;
+		}
+
+		public int EnumMediaTypes(out IEnumMediaTypes ppEnum)
+		{
+			List<AMMediaType> types = new List<AMMediaType>();
+			if (Format != null)
+			{
+				AMMediaType mt = new AMMediaType();
+				Format.ToMediaType(mt);
+				types.Add(mt);
+			}
+			ppEnum = new Enumerator<AMMediaType>(types);
+			return HResults.S_OK;
+		}
+	}
+
+	/// <summary>Hands out a snapshot of items one by one (IEnumFilters, IEnumPins, IEnumMediaTypes).</summary>
+	internal class Enumerator<T> : IEnumFilters, IEnumPins, IEnumMediaTypes
+	{
+		private readonly List<T> m_items;
+		private int m_next;
+
+		public Enumerator(IEnumerable<T> items)
+		{
+			m_items = new List<T>(items);
+		}
+
+		private int Next(int count, object[] target)
+		{
+			int fetched = 0;
+			while (fetched < count && m_next < m_items.Count)
+			{
+				target[fetched++] = m_items[m_next++];
+			}
+			return fetched == count ? HResults.S_OK : HResults.S_FALSE;
+		}
+
+		public int Next(int cFilters, IBaseFilter[] ppFilter, IntPtr pcFetched) { return Next(cFilters, (object[])ppFilter); }
+		public int Next(int cPins, IPin[] ppPins, IntPtr pcFetched) { return Next(cPins, (object[])ppPins); }
+		public int Next(int cMediaTypes, AMMediaType[] ppMediaTypes, IntPtr pcFetched) { return Next(cMediaTypes, (object[])ppMediaTypes); }
+	}
+
+	/// <summary>
+	/// A filter with one input and one output that passes every frame on unchanged: the stand-in for
+	/// the codec, tee and muxer filters (frames stay uncompressed RGB24 all the way). Subclasses
+	/// override Receive to act on the frames.
+	/// </summary>
+	public class StandInFilter : IBaseFilter
+	{
+		internal readonly List<StandInPin> m_pins = new List<StandInPin>();
+		private Guid m_classId;
+		private IFilterGraph m_graph;
+		private string m_name;
+		private IReferenceClock m_clock;
+
+		public StandInFilter(Guid classId) : this(classId, 1, 1)
+		{
+		}
+
+		internal StandInFilter(Guid classId, int inputs, int outputs)
+		{
+			m_classId = classId;
+			for (int i = 0; i < inputs; i++)
+			{
+				m_pins.Add(new StandInPin(this, PinDirection.Input, "Input"));
+			}
+			for (int i = 0; i < outputs; i++)
+			{
+				m_pins.Add(new StandInPin(this, PinDirection.Output, "Output"));
+			}
+		}
+
+		/// <summary>The format of the frames this filter sends: by default, that of its input.</summary>
+		internal virtual FrameFormat OutputFormat
+		{
+			get
+			{
+				StandInPin input = m_pins.Find(p => p.Direction == PinDirection.Input);
+				return input == null ? null : input.Format;
+			}
+		}
+
+		/// <summary>Takes one frame (time in 100 ns units from the start of the run); by default passes it on.</summary>
+		protected virtual void Receive(long time, IntPtr buffer, int length)
+		{
+			Send(time, buffer, length);
+		}
+
+		/// <summary>Sends a frame to every filter connected downstream.</summary>
+		protected void Send(long time, IntPtr buffer, int length)
+		{
+			foreach (StandInPin pin in m_pins)
+			{
+				if (pin.Direction == PinDirection.Output && pin.Peer != null)
+				{
+					pin.Peer.Filter.Receive(time, buffer, length);
+				}
+			}
+		}
+
+		/// <summary>The stream has ended; by default the end is passed downstream.</summary>
+		protected virtual void EndOfStream()
+		{
+			foreach (StandInPin pin in m_pins)
+			{
+				if (pin.Direction == PinDirection.Output && pin.Peer != null)
+				{
+					pin.Peer.Filter.EndOfStream();
+				}
+			}
+		}
+
+		/// <summary>The graph starts running.</summary>
+		internal virtual void Running()
+		{
+		}
+
+		/// <summary>The graph stops.</summary>
+		internal virtual void Stopped()
+		{
+		}
+
+		internal void DeliverEndOfStream()
+		{
+			EndOfStream();
+		}
+
+		internal void Deliver(long time, IntPtr buffer, int length)
+		{
+			Send(time, buffer, length);
+		}
+
+		internal IFilterGraph Graph { get { return m_graph; } }
+		internal string Name { get { return m_name; } }
+
+		public int GetClassID(out Guid pClassID)
+		{
+			pClassID = m_classId;
+			return HResults.S_OK;
+		}
+
+		public int SetSyncSource(IReferenceClock pClock)
+		{
+			m_clock = pClock;
+			return HResults.S_OK;
+		}
+
+		public int EnumPins(out IEnumPins ppEnum)
+		{
+			ppEnum = new Enumerator<StandInPin>(m_pins);
+			return HResults.S_OK;
+		}
+
+		public int QueryFilterInfo(out FilterInfo pInfo)
+		{
+			pInfo.achName = m_name ?? "";
+			pInfo.pGraph = m_graph;
+			return HResults.S_OK;
+		}
+
+		public int JoinFilterGraph(IFilterGraph pGraph, string pName)
+		{
+			m_graph = pGraph;
+			m_name = pName;
+			return HResults.S_OK;
+		}
+	}
+
+	/// <summary>The filters the program loads from its filter files (.ax): the stand-in plays each by class id.</summary>
+	public static class StandInFilters
+	{
+		/// <summary>The framework's File writer.</summary>
+		public static readonly Guid FileWriterClassId = new Guid("8596E5F0-0DA5-11D0-BD21-00A0C911CE86");
+
+		/// <summary>A new filter of the class: the file writer for its class id, a pass-through filter for any other.</summary>
+		public static IBaseFilter FromClassId(Guid classId)
+		{
+			if (classId == FileWriterClassId)
+			{
+				return new StandInFileWriter();
+			}
+			return new StandInFilter(classId);
+		}
+	}
+
+	/// <summary>File Source (Async.): reads the stand-in's frame file and sends its frames.</summary>
+	public class AsyncReader : StandInFilter, IFileSourceFilter
+	{
+		private string m_fileName;
+		private FrameFormat m_format;
+		private int m_frameCount;
+
+		public AsyncReader() : base(new Guid("E436EBB5-524F-11CE-9F53-0020AF0BA770"), 0, 1)
+		{
+		}
+
+		internal override FrameFormat OutputFormat { get { return m_format; } }
+
+		internal bool CanStream { get { return m_format != null && m_pins[0].Peer != null; } }
+
+		public int Load(string pszFileName, AMMediaType pmt)
+		{
+			try
+			{
+				using (BinaryReader reader = new BinaryReader(File.OpenRead(pszFileName)))
+				{
+					if (Encoding.ASCII.GetString(reader.ReadBytes(FrameFormat.Magic.Length)) != FrameFormat.Magic)
+					{
+						return HResults.VFW_E_INVALID_FILE_FORMAT;
+					}
+					FrameFormat format = new FrameFormat();
+					format.Width = reader.ReadInt32();
+					format.Height = reader.ReadInt32();
+					m_frameCount = reader.ReadInt32();
+					format.FrameDuration = reader.ReadInt64();
+					m_format = format;
+					m_fileName = pszFileName;
+				}
+				return HResults.S_OK;
+			}
+			catch (Exception e)
+			{
+				return Marshal.GetHRForException(e);
+			}
+		}
+
+		/// <summary>
+		/// Sends the frames whose time lies in [start, stop), stamped from the start (as after a seek),
+		/// then the end of the stream. Returns early when stopRequested turns true.
+		/// </summary>
+		internal void Stream(long start, long stop, Func<bool> stopRequested)
+		{
+			int headerSize = FrameFormat.Magic.Length + 20;
+			IntPtr buffer = Marshal.AllocHGlobal(m_format.FrameSize);
+			try
+			{
+				using (FileStream file = File.OpenRead(m_fileName))
+				{
+					byte[] frame = new byte[m_format.FrameSize];
+					for (int i = 0; i < m_frameCount && !stopRequested(); i++)
+					{
+						long time = i * m_format.FrameDuration;
+						if (time < start)
+						{
+							continue;
+						}
+						if (time >= stop)
+						{
+							break;
+						}
+						file.Position = headerSize + (long)i * frame.Length;
+						if (file.Read(frame, 0, frame.Length) != frame.Length)
+						{
+							break;
+						}
+						Marshal.Copy(frame, 0, buffer, frame.Length);
+						Deliver(time - start, buffer, frame.Length);
+					}
+				}
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(buffer);
+			}
+			if (!stopRequested())
+			{
+				DeliverEndOfStream();
+			}
+		}
+	}
+
+	/// <summary>SampleGrabber: hands every frame to the callback before passing it on.</summary>
+	public class SampleGrabber : StandInFilter, ISampleGrabber
+	{
+		private AMMediaType m_mediaType = new AMMediaType();
+		private ISampleGrabberCB m_callback;
+		private int m_whichMethod;
+
+		public SampleGrabber() : base(new Guid("C1F400A0-3F08-11D3-9F0B-006008039E37"))
+		{
+		}
+
+		public int SetMediaType(AMMediaType pmt)
+		{
+			m_mediaType.majorType = pmt.majorType;
+			m_mediaType.subType = pmt.subType;
+			m_mediaType.formatType = pmt.formatType;
+			return HResults.S_OK;
+		}
+
+		public int GetConnectedMediaType(AMMediaType pmt)
+		{
+			FrameFormat format = m_pins[0].Format;
+			if (format == null)
+			{
+				return HResults.VFW_E_NOT_CONNECTED;
+			}
+			format.ToMediaType(pmt);
+			return HResults.S_OK;
+		}
+
+		public int SetCallback(ISampleGrabberCB pCallback, int WhichMethodToCallback)
+		{
+			m_callback = pCallback;
+			m_whichMethod = WhichMethodToCallback;
+			return HResults.S_OK;
+		}
+
+		protected override void Receive(long time, IntPtr buffer, int length)
+		{
+			if (m_callback != null)
+			{
+				double seconds = time / 10000000.0;
+				if (m_whichMethod == 1)
+				{
+					m_callback.BufferCB(seconds, buffer, length);
+				}
+				else
+				{
+					m_callback.SampleCB(seconds, new Sample(buffer, length));
+				}
+			}
+			Send(time, buffer, length);
+		}
+
+		private class Sample : IMediaSample
+		{
+			private IntPtr m_buffer;
+			private int m_length;
+
+			public Sample(IntPtr buffer, int length)
+			{
+				m_buffer = buffer;
+				m_length = length;
+			}
+
+			public int GetPointer(out IntPtr ppBuffer)
+			{
+				ppBuffer = m_buffer;
+				return HResults.S_OK;
+			}
+
+			public int GetActualDataLength()
+			{
+				return m_length;
+			}
+		}
+	}
+
+	/// <summary>File writer: writes the frames it receives to a frame file of the stand-in's format.</summary>
+	public class StandInFileWriter : StandInFilter, IFileSinkFilter
+	{
+		private string m_fileName;
+		private BinaryWriter m_writer;
+		private int m_frameCount;
+		// Frames and the end of the stream arrive on the streaming thread, Stop on the caller's.
+		private readonly object m_lock = new object();
+
+		public StandInFileWriter() : base(StandInFilters.FileWriterClassId, 1, 0)
+		{
+		}
+
+		public int SetFileName(string pszFileName, AMMediaType pmt)
+		{
+			m_fileName = pszFileName;
+			return HResults.S_OK;
+		}
+
+		/// <summary>Creates the file and writes the header; the frame count is filled in at the end.</summary>
+		internal override void Running()
+		{
+			FrameFormat format = m_pins[0].Format;
+			if (m_fileName == null || format == null)
+			{
+				return;
+			}
+			lock (m_lock)
+			{
+				m_frameCount = 0;
+				m_writer = new BinaryWriter(File.Create(m_fileName));
+				m_writer.Write(Encoding.ASCII.GetBytes(FrameFormat.Magic));
+				m_writer.Write(format.Width);
+				m_writer.Write(format.Height);
+				m_writer.Write(0);
+				m_writer.Write(format.FrameDuration);
+			}
+		}
+
+		protected override void Receive(long time, IntPtr buffer, int length)
+		{
+			lock (m_lock)
+			{
+				if (m_writer == null)
+				{
+					return;
+				}
+				byte[] frame = new byte[length];
+				Marshal.Copy(buffer, frame, 0, length);
+				m_writer.Write(frame);
+				m_frameCount++;
+			}
+		}
+
+		protected override void EndOfStream()
+		{
+			Close();
+		}
+
+		internal override void Stopped()
+		{
+			Close();
+		}
+
+		private void Close()
+		{
+			lock (m_lock)
+			{
+				if (m_writer == null)
+				{
+					return;
+				}
+				m_writer.Seek(FrameFormat.Magic.Length + 8, SeekOrigin.Begin);
+				m_writer.Write(m_frameCount);
+				m_writer.Close();
+				m_writer = null;
+			}
+		}
+	}
+}
