@@ -12,6 +12,7 @@
 //   it, rows of width * 3 bytes (blue, green, red) each padded to a multiple of 4 bytes.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -420,13 +421,22 @@ namespace DirectShowLib
 			if (m_callback != null)
 			{
 				double seconds = time / 10000000.0;
-				if (m_whichMethod == 1)
+				// As the framework's grabber does, the callback's result is ignored: a failing callback
+				// (a managed exception reaches the native grabber as a failure code) does not stop the frame.
+				try
 				{
-					m_callback.BufferCB(seconds, buffer, length);
+					if (m_whichMethod == 1)
+					{
+						m_callback.BufferCB(seconds, buffer, length);
+					}
+					else
+					{
+						m_callback.SampleCB(seconds, new Sample(buffer, length));
+					}
 				}
-				else
+				catch (Exception e)
 				{
-					m_callback.SampleCB(seconds, new Sample(buffer, length));
+					Trace.WriteLine("SampleGrabber: the callback failed: " + e);
 				}
 			}
 			Send(time, buffer, length);

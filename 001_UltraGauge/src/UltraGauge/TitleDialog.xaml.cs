@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
+using Configuration;
 using WF = System.Windows.Forms;
 
 namespace UltraGauge
@@ -25,6 +27,7 @@ namespace UltraGauge
             this.titleChanged = titleChanged;
             oldTitleData = new TitleData(titleData);
             Title = isStartTitle ? "Start Title" : "End Credits";
+            LayoutSettings.Instance().TitleLayout().ApplyToWindow(this);
 
             // The controls are filled without writing back, so nothing changes until the user
             // does.
@@ -117,6 +120,11 @@ namespace UltraGauge
                 colorSettings.PreColor = dlg.Color;
             }
             titleChanged();
+        }
+
+        private void OnClosing(object sender, CancelEventArgs e)
+        {
+            LayoutSettings.Instance().TitleLayout().CaptureFromWindow(this);
         }
 
         private void OnOkClick(object sender, RoutedEventArgs e)
