@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace DirectShowLib.Utils
 {
@@ -51,25 +50,15 @@ namespace DirectShowLib.Utils
 			}
 		}
 
-		/// <summary>The registered filter with the friendly name in the category, or null.</summary>
+		/// <summary>
+		/// The registered filter with the friendly name in the category, or null. The stand-in has no
+		/// installed codecs; of the framework's own filters registered by name, it has the File writer.
+		/// </summary>
 		public static IBaseFilter GetFilter(string friendlyName, Guid category)
 		{
-			IEnumMoniker monikers;
-			DsError.ThrowExceptionForHR(((ICreateDevEnum)new CreateDevEnum()).CreateClassEnumerator(category, out monikers, CDef.None));
-			IMoniker[] moniker = new IMoniker[1];
-			while (monikers.Next(1, moniker, IntPtr.Zero) == 0)
+			if (category == FilterCategory.LegacyAmFilterCategory && friendlyName == StandInFileWriter.FriendlyName)
 			{
-				object bag;
-				Guid bagId = typeof(IPropertyBag).GUID;
-				moniker[0].BindToStorage(null, null, ref bagId, out bag);
-				object name;
-				if (((IPropertyBag)bag).Read("FriendlyName", out name, null) == 0 && friendlyName.Equals(name))
-				{
-					object filter;
-					Guid filterId = typeof(IBaseFilter).GUID;
-					moniker[0].BindToObject(null, null, ref filterId, out filter);
-					return (IBaseFilter)filter;
-				}
+				return new StandInFileWriter();
 			}
 			return null;
 		}

@@ -152,8 +152,8 @@ namespace DirectShowLib
 
 	/// <summary>
 	/// A filter with one input and one output that passes every frame on unchanged: the stand-in for
-	/// the codec, tee and muxer filters (frames stay uncompressed RGB24 all the way). Subclasses
-	/// override Receive to act on the frames.
+	/// the codec, tee and muxer filters the program loads from its filter files (frames stay
+	/// uncompressed RGB24 all the way). Subclasses override Receive to act on the frames.
 	/// </summary>
 	public class StandInFilter : IBaseFilter
 	{
@@ -273,23 +273,6 @@ namespace DirectShowLib
 			m_graph = pGraph;
 			m_name = pName;
 			return HResults.S_OK;
-		}
-	}
-
-	/// <summary>The filters the program loads from its filter files (.ax): the stand-in plays each by class id.</summary>
-	public static class StandInFilters
-	{
-		/// <summary>The framework's File writer.</summary>
-		public static readonly Guid FileWriterClassId = new Guid("8596E5F0-0DA5-11D0-BD21-00A0C911CE86");
-
-		/// <summary>A new filter of the class: the file writer for its class id, a pass-through filter for any other.</summary>
-		public static IBaseFilter FromClassId(Guid classId)
-		{
-			if (classId == FileWriterClassId)
-			{
-				return new StandInFileWriter();
-			}
-			return new StandInFilter(classId);
 		}
 	}
 
@@ -469,13 +452,14 @@ namespace DirectShowLib
 	/// <summary>File writer: writes the frames it receives to a frame file of the stand-in's format.</summary>
 	public class StandInFileWriter : StandInFilter, IFileSinkFilter
 	{
+		public const string FriendlyName = "File writer";
 		private string m_fileName;
 		private BinaryWriter m_writer;
 		private int m_frameCount;
 		// Frames and the end of the stream arrive on the streaming thread, Stop on the caller's.
 		private readonly object m_lock = new object();
 
-		public StandInFileWriter() : base(StandInFilters.FileWriterClassId, 1, 0)
+		public StandInFileWriter() : base(new Guid("8596E5F0-0DA5-11D0-BD21-00A0C911CE86"), 1, 0)
 		{
 		}
 

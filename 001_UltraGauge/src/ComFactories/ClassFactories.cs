@@ -61,7 +61,7 @@ namespace ComFactories
 
             public void CreateInstance(object pUnkOuter, ref Guid refiid, out object ppunk)
             {
-                ppunk = DirectShowLib.StandInFilters.FromClassId(classId);
+                ppunk = new DirectShowLib.StandInFilter(classId);
             }
 
             public void LockServer(bool fLock)

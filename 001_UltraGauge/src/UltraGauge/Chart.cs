@@ -68,7 +68,7 @@ namespace UltraGauge
 
         private const string ChartNodeName = "Chart";
         private const string GraphNodeName = "Graph";
-        // Marker diameter in pixels; ResizeMarker keeps it so whatever the zoom.
+        // Marker diameter in pixels; ResizeMarker keeps it that size at any zoom.
         private const float MarkerPixelSize = 10;
 
         protected ZedGraphControl z1;
