@@ -230,19 +230,6 @@ namespace DirectShowLib
 		{
 		}
 
-		internal void DeliverEndOfStream()
-		{
-			EndOfStream();
-		}
-
-		internal void Deliver(long time, IntPtr buffer, int length)
-		{
-			Send(time, buffer, length);
-		}
-
-		internal IFilterGraph Graph { get { return m_graph; } }
-		internal string Name { get { return m_name; } }
-
 		public int GetClassID(out Guid pClassID)
 		{
 			pClassID = m_classId;
@@ -347,7 +334,7 @@ namespace DirectShowLib
 							break;
 						}
 						Marshal.Copy(frame, 0, buffer, frame.Length);
-						Deliver(time - start, buffer, frame.Length);
+						Send(time - start, buffer, frame.Length);
 					}
 				}
 			}
@@ -357,7 +344,7 @@ namespace DirectShowLib
 			}
 			if (!stopRequested())
 			{
-				DeliverEndOfStream();
+				EndOfStream();
 			}
 		}
 	}

@@ -11,6 +11,7 @@ namespace UltraGauge
     /// Two thumbs over the video slider that mark the part of the video to render (the trim).
     /// SelectionStart and SelectionEnd are in the slider's units (milliseconds) and are copied to
     /// the slider's selection; a finished drag stores the trim in the project through the window.
+    /// The thumbs move only while the slider is enabled (a video is loaded).
     /// </summary>
     public class SliderRangeAdorner : Adorner
     {
@@ -123,21 +124,37 @@ namespace UltraGauge
 
         private void OnStartThumbDragDelta(object sender, DragDeltaEventArgs e)
         {
+            if (!m_slider.IsEnabled)
+            {
+                return;
+            }
             SelectionStart = Math.Max(m_slider.Minimum, Math.Min(SelectionEnd, SelectionStart + e.HorizontalChange * UnitsPerPixel));
         }
 
         private void OnEndThumbDragDelta(object sender, DragDeltaEventArgs e)
         {
+            if (!m_slider.IsEnabled)
+            {
+                return;
+            }
             SelectionEnd = Math.Min(m_slider.Maximum, Math.Max(SelectionStart, SelectionEnd + e.HorizontalChange * UnitsPerPixel));
         }
 
         private void OnStartThumbDragCompleted(object sender, DragCompletedEventArgs e)
         {
+            if (!m_slider.IsEnabled)
+            {
+                return;
+            }
             m_window.SetVideoTrim(true, SelectionStart);
         }
 
         private void OnEndThumbDragCompleted(object sender, DragCompletedEventArgs e)
         {
+            if (!m_slider.IsEnabled)
+            {
+                return;
+            }
             m_window.SetVideoTrim(false, SelectionEnd);
         }
 

@@ -53,6 +53,8 @@ namespace eTYv5DKm6TvYoxjoD5v
             m_handle.DragDelta += OnDragDelta;
             m_handle.DragCompleted += OnDragCompleted;
             m_children.Add(m_handle);
+            // The selection box starts hidden; UpdateSelectionBox shows both together.
+            Visibility = Visibility.Hidden;
         }
 
         /// <summary>
