@@ -74,10 +74,10 @@ namespace FilterHolder
             }
         }
 
-        /// <summary>The folder the program runs from.</summary>
+        /// <summary>The folder the program runs from (not where a host may have shadow-copied the assembly).</summary>
         public string InstallationDirectory()
         {
-            return Path.GetDirectoryName(typeof(PathsProvider).Assembly.Location);
+            return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
         }
 
         /// <summary>The folder of the video profiles, one ProfileName.xml each.</summary>

@@ -823,7 +823,7 @@ namespace UltraGauge
                         distancesFromStart[row] = distancesFromStart[row - 1] + DistanceBetweenRows(row - 1, row);
                 }
             }
-            if (lapToDraw >= LapCount)
+            if (lapToDraw > LapCount)
                 lapToDraw = 0;
             currentLap = rowLaps.Length > currentRow ? rowLaps[currentRow] : 0;
 
@@ -961,6 +961,10 @@ namespace UltraGauge
             return row;
         }
 
+        /// <summary>
+        /// The index in the window's lap list: 0 is "Merged" (all laps), n is the n-th lap, so
+        /// LapCount is a valid value.
+        /// </summary>
         public int LapToDraw
         {
             get { return lapToDraw; }

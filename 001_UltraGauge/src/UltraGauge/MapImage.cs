@@ -45,7 +45,8 @@ namespace UltraGauge
                 g.Clear(Color.Transparent);
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 DrawTrack(g, trackPen, dataProfile, xColumnIndex, yColumnIndex, 0, dataProfile.RowCount);
-                int lap = dataProfile.LapToDraw;
+                // LapToDraw 0 is the merged laps (no lap stands out); lap n is LapToDraw n.
+                int lap = dataProfile.LapToDraw - 1;
                 if (lap >= 0 && lap < dataProfile.LapCount)
                 {
                     int firstRow = dataProfile.GetLapOffset(lap);

@@ -1,0 +1,312 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Xml.XPath;
+using DistanceCalculators;
+using Xunit;
+
+namespace UltraGauge.Tests
+{
+	[Collection("Program")]
+	public class DataProfileTests
+	{
+		private readonly ProgramFixture fixture;
+
+		public DataProfileTests(ProgramFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		/// <summary>Writes a data file of the given lines in a temp folder of its own.</summary>
+		private string WriteFile(string name, IEnumerable<string> lines)
+		{
+			string path = Path.Combine(Path.Combine(fixture.TempRoot, Guid.NewGuid().ToString("N")), name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllLines(path, lines.ToArray());
+			return path;
+		}
+
+		private static string F(double value)
+		{
+			return value.ToString("0.0000000", CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>Opens a file through the profile FindBestProfile picks, as the window does.</summary>
+		private DataProfile Open(string path)
+		{
+			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(path);
+			Assert.NotNull(profile);
+			Assert.Null(profile.OpenDataFile(path));
+			return profile;
+		}
+
+		/// <summary>
+		/// Three laps of a 100 m circle at 1 Hz (60, 50 and 55 rows), then 5 rows into a fourth
+		/// lap. Every row of lap k has that lap's speed (m/s).
+		/// </summary>
+		private string WriteCircuit(out double[] lapSpeeds)
+		{
+			int[] lapRows = { 60, 50, 55, 5 };
+			int[] fullLapRows = { 60, 50, 55, 55 };
+			double radius = 100.0;
+			lapSpeeds = fullLapRows.Select(n => 2 * Math.PI * radius / n).ToArray();
+			List<string> lines = new List<string> { "Time,Latitude,Longitude,Speed" };
+			int t = 0;
+			for (int lap = 0; lap < lapRows.Length; lap++)
+			{
+				for (int i = 0; i < lapRows[lap]; i++, t++)
+				{
+					double a = 2 * Math.PI * i / fullLapRows[lap];
+					double lat = 52.0 + radius * (1 - Math.Cos(a)) / 111320.0;
+					double lon = 4.0 + radius * Math.Sin(a) / (111320.0 * Math.Cos(52.0 * Math.PI / 180.0));
+					lines.Add(t + "," + F(lat) + "," + F(lon) + "," + lapSpeeds[lap].ToString(CultureInfo.InvariantCulture));
+				}
+			}
+			return WriteFile("circuit.csv", lines);
+		}
+
+		[Fact]
+		public void SampleFileOpensThroughThePreviewProfileWithItsColumnsMapped()
+		{
+			DataProfile profile = Open(fixture.SampleFile);
+
+			// The preview profile's line matcher makes it a better fit than the generic profile.
+			Assert.Equal(ProfileNameStrings.DefaultGaugePreviewProfileName, profile.Name);
+			Assert.Equal(8, profile.RawHeaderCount);
+			string[] lapNames = DataProfileManager.LAP_RELATED_CALCULATED_DATA_TYPE_NAMES;
+			Assert.Equal(8 + lapNames.Length, profile.DataColumns.Count);
+			Assert.Equal(lapNames, profile.ColumnNames.Skip(8).ToArray());
+			Assert.Equal(0, profile.TimeColumnIndex);
+			Assert.Equal(2, profile.GpsXColumnIndex);
+			Assert.Equal(1, profile.GpsYColumnIndex);
+			Assert.Equal(6, profile.LatGColumnIndex);
+			Assert.Equal(7, profile.AccelGColumnIndex);
+			Assert.Equal(4, profile.GetMappedColumnIndex(new DataProfileManager.DataType("Engine", "RPM", false)));
+			Assert.Equal(-1, profile.GetMappedColumnIndex(new DataProfileManager.DataType("Body", "Power", false)));
+			Assert.Equal(-1, profile.GetColumnIndex("No such column"));
+
+			// The file opens at its start; setting the time moves the current row.
+			Assert.Equal(profile.StartTime, profile.CurrentTime);
+			profile.CurrentTime = 1.05;
+			Assert.Equal(10, profile.CurrentRow);
+			Assert.Equal(2.78, profile.GetCurrentDataValue(profile.GetColumnIndex("Speed")));
+			Assert.Equal(1.0, profile.GetDataValueAtRowIndex(profile.CurrentRow, profile.TimeColumnIndex));
+			Assert.True(double.IsNaN(profile.GetRawDataValueAtRowIndex(profile.RowCount, 0)));
+		}
+
+		[Fact]
+		public void FileWithoutThePreviewLineGetsTheGenericProfileAndUnreadableFilesAnError()
+		{
+			string generic = WriteFile("generic.csv", new[] { "Time,GPS Speed (MPH),Heart Rate", "0,1,", "1,2,90" });
+			DataProfile profile = Open(generic);
+			Assert.Equal(DataProfileManager.GENERIC, profile.Name);
+			Assert.Equal(1, profile.GetMappedColumnIndex(new DataProfileManager.DataType("GPS", "Speed", false)));
+			Assert.True(double.IsNaN(profile.GetDataValueAtRowIndex(0, 2)));
+
+			// OpenDataFile reports (Project.Load shows the text and drops the file), it doesn't throw.
+			string noRows = WriteFile("text.csv", new[] { "Just text", "Time,Speed", "a,b" });
+			Assert.NotNull(new DataProfile(profile).OpenDataFile(noRows));
+			Assert.NotNull(new DataProfile(profile).OpenDataFile(noRows + ".missing"));
+		}
+
+		[Fact]
+		public void ProjectDataFileNodeRoundTripsThroughLoad()
+		{
+			DataProfile profile = Open(fixture.SampleFile);
+			profile.CurrentTime = 1.0;
+			profile.SetOpenCourseStart();
+			profile.CurrentTime = 3.0;
+			profile.SetOpenCourseFinish();
+			profile.CurrentTime = 2.0;
+			profile.Sync(1.5);
+			profile.StartFinishDistanceThreshold = 5.0;
+			profile.ShowDistanceThreshold = true;
+			profile.IgnoreFirstLap = true;
+			profile.LapTimeHoldSecs = 3.0;
+			profile.Splits.Add(new DataProfile.SplitElement { Name = "Split 1", Number = 1, X = 4.0, Y = 52.00001 });
+			Assert.Equal(3, profile.LapCount);
+			// The window's lap list: 0 is "Merged", lap n at index n; here the last lap.
+			profile.LapToDraw = profile.LapCount;
+
+			// Project.Save writes one <DataFile> per logger ...
+			XmlDocument doc = new XmlDocument();
+			XmlElement dataFiles = XMLTools.AddSubNode(doc, doc, "DataFiles");
+			profile.SerializeProjectData(doc, XMLTools.AddSubNode(doc, dataFiles, "DataFile"));
+
+			// ... and Project.Load reads it back in this order.
+			XPathNavigator node = new XPathDocument(new StringReader(doc.OuterXml)).CreateNavigator().SelectSingleNode("DataFiles/DataFile");
+			DataProfile loaded = DataProfileManager.Singleton.LoadProjectDataProfile(fixture.TempRoot, XMLTools.GetRequiredStringAttribute(node, "name"));
+			loaded.DeSerializeProjectData(node);
+			Assert.Null(loaded.OpenDataFile(XMLTools.GetRequiredStringAttribute(node, "file")));
+
+			Assert.Equal(20, loaded.CurrentRow);
+			Assert.True(loaded.Synced);
+			Assert.Equal(1.5, loaded.SyncOffset);
+			Assert.False(loaded.ClosedCourse);
+			Assert.Equal(profile.LapCount, loaded.LapCount);
+			Assert.Equal(profile.GetLapOffset(1), loaded.GetLapOffset(1));
+			Assert.Equal(3, loaded.LapToDraw);
+			Assert.Equal("Split 1", loaded.Splits.Single().Name);
+			XmlElement again = XMLTools.AddSubNode(doc, dataFiles, "DataFile");
+			loaded.SerializeProjectData(doc, again);
+			Assert.Equal(dataFiles.FirstChild.OuterXml, again.OuterXml);
+		}
+
+		[Fact]
+		public void ProfileSavedInTheProjectIsTheOneItLoads()
+		{
+			DataProfile library = DataProfileManager.Singleton.GetProfile(ProfileNameStrings.DefaultGaugePreviewProfileName);
+			DataProfile copy = new DataProfile(library);
+			copy.ColumnMappings.RemoveAt(copy.ColumnMappings.IndexOf(copy.GetColumnMapping("RPM")));
+			string projectDir = Path.Combine(fixture.TempRoot, Guid.NewGuid().ToString("N"));
+			copy.Save(Path.Combine(projectDir, DataProfileManager.TrackLayoutsDirName));
+
+			DataProfile loaded = DataProfileManager.Singleton.LoadProjectDataProfile(projectDir, copy.Name);
+			Assert.Null(loaded.OpenDataFile(fixture.SampleFile));
+			Assert.Equal(-1, loaded.GetMappedColumnIndex(new DataProfileManager.DataType("Engine", "RPM", false)));
+			Assert.Equal(library.ColumnMappings.Count - 1, loaded.ColumnMappings.Count);
+			Assert.Equal(library.LineMatchers.Single().MatchString, loaded.LineMatchers.Single().MatchString);
+
+			Assert.Throws<Exception>(() => DataProfileManager.Singleton.LoadProjectDataProfile(projectDir, "No such profile"));
+		}
+
+		[Fact]
+		public void ClosedCourseSplitsIntoLapsAndFindsTheFastest()
+		{
+			double[] lapSpeeds;
+			DataProfile profile = Open(WriteCircuit(out lapSpeeds));
+
+			// The start/finish defaults to the first point of the track.
+			Assert.True(profile.ClosedCourse);
+			Assert.Equal(4, profile.LapCount);
+			Assert.Equal(new[] { 0, 60, 110, 165, 170 }, Enumerable.Range(0, 5).Select(profile.GetLapOffset).ToArray());
+			Assert.Equal(50.0, profile.GetLapTime(1));
+			profile.IgnoreLastLap = true;
+			Assert.Equal(1, profile.FastestLap);
+
+			int lapNumber = profile.GetColumnIndex("Lap Number");
+			int lapTime = profile.GetColumnIndex("Lap Time");
+			int distance = profile.GetColumnIndex("Distance From Start");
+			profile.CurrentTime = 70.0;
+			Assert.Equal(1, profile.CurrentLap);
+			Assert.Equal(1.0, profile.GetCurrentDataValue(lapNumber));
+			Assert.Equal(10.0, profile.GetCurrentDataValue(lapTime));
+			Assert.Equal(0.0, profile.GetDataValueAtRowIndex(60, distance));
+			Assert.InRange(profile.GetDataValueAtRowIndex(85, distance), 300.0, 320.0);
+
+			// An input reading from the fastest lap at the same point of the lap.
+			Input gaugeInput = new Input("Speed");
+			gaugeInput.Configure(new InputMapping("Speed", 0, "Speed", true));
+			Input input = new Input("Speed");
+			input.Configure(new[] { gaugeInput }, new[] { profile });
+			profile.CurrentTime = 10.0;
+			Assert.Equal(lapSpeeds[0], profile.GetCurrentDataValue(input.DataColumnIndex), 6);
+			Assert.Equal(lapSpeeds[1], input.GetCurrentValue(new[] { profile }), 6);
+		}
+
+		[Fact]
+		public void OpenCourseTimesOnlyTheRunFromStartToFinish()
+		{
+			// North at 10 m a second; start placed at 20 s, finish at 70 s (as the window does, at
+			// the current position).
+			string path = WriteFile("straight.csv", Enumerable.Range(0, 100)
+				.Select(i => i + "," + F(52.0 + i * 10.0 / 111320.0) + ",4.0000000")
+				.Prepend("Time,Latitude,Longitude"));
+			DataProfile profile = Open(path);
+			profile.CurrentTime = 20.0;
+			profile.SetOpenCourseStart();
+			profile.CurrentTime = 70.0;
+			profile.SetOpenCourseFinish();
+
+			Assert.False(profile.ClosedCourse);
+			Assert.Equal(3, profile.LapCount);
+			Assert.Equal(20, profile.GetLapOffset(1));
+			Assert.Equal(70, profile.GetLapOffset(2));
+			Assert.Equal(1, profile.FastestLap);
+			Assert.Equal(50.0, profile.GetLapTime(profile.FastestLap));
+		}
+
+		[Fact]
+		public void SyncMapsVideoTimeToDataTime()
+		{
+			DataProfile profile = Open(fixture.SampleFile);
+			Assert.False(profile.Synced);
+			profile.Sync(1.5);
+			Assert.True(profile.Synced);
+
+			// The window's step while the video plays (slider in milliseconds), and back.
+			profile.CurrentTime = profile.GetVideoTimeValue(2500 / 1000.0);
+			Assert.Equal(10, profile.CurrentRow);
+			Assert.Equal(2.5, profile.GetVideoTimeFromData(profile.CurrentTime));
+		}
+
+		[Fact]
+		public void ComponentInputReadsTheColumnItsGaugeInputIsMappedTo()
+		{
+			DataProfile profile = Open(fixture.SampleFile);
+			IList<DataProfile> loggers = new[] { profile };
+			Input speed = new Input("Speed", new DataProfileManager.DataType("GPS", "Speed", false), false);
+			Input rpm = new Input("RPM", new DataProfileManager.DataType("Engine", "RPM", false), false);
+			speed.Configure(new InputMapping("Speed", 0, "Speed", false));
+			rpm.Configure(new InputMapping("RPM", -1, "RPM", false));
+			Input[] gaugeInputs = { speed, rpm };
+
+			Input needle = new Input("Speed");
+			needle.Configure(gaugeInputs, loggers);
+			Assert.Equal(3, needle.DataColumnIndex);
+			Assert.Equal("GPS", needle.Type.Category);
+			profile.CurrentTime = 1.0;
+			Assert.Equal(2.78, needle.GetCurrentValue(loggers));
+
+			// Unbound: no data file chosen, no gauge input of that name, no such column.
+			Input unmappedFile = new Input("RPM");
+			unmappedFile.Configure(gaugeInputs, loggers);
+			Assert.True(double.IsNaN(unmappedFile.GetCurrentValue(loggers)));
+			Input noGaugeInput = new Input("Throttle");
+			noGaugeInput.Configure(gaugeInputs, loggers);
+			Assert.True(double.IsNaN(noGaugeInput.GetCurrentValue(loggers)));
+			speed.Configure(new InputMapping("Speed", 0, "Boost", false));
+			needle.Configure(gaugeInputs, loggers);
+			Assert.True(double.IsNaN(needle.GetCurrentValue(loggers)));
+		}
+
+		[Fact]
+		public void CalculatorsAddDerivedColumnsThatLaterCalculatorsRead()
+		{
+			// 0.01 mile a second: converted to km, then to km/h (57.936).
+			string path = WriteFile("distance.csv", Enumerable.Range(0, 20)
+				.Select(i => i + "," + (i * 0.01).ToString(CultureInfo.InvariantCulture))
+				.Prepend("Time,Distance"));
+			DataProfile profile = new DataProfile(DataProfileManager.Singleton.FindBestProfile(path));
+			// As the data-profile dialog adds them (a new one from its prototype, its properties set
+			// by the property editors).
+			profile.Calculators.Add(new DistanceConversion.DistanceCalculator
+			{
+				InputDistanceColumnName = "Distance",
+				OutputDistanceColumnName = "Distance km",
+			});
+			profile.Calculators.Add(new DistanceToSpeedCalculator
+			{
+				InputDistanceColumnName = "Distance km",
+				OutputSpeedColumnName = "Speed km/h",
+				InputUnit = DistanceToSpeedCalculator.DistanceUnit.Kilometers,
+				OutputUnit = DistanceToSpeedCalculator.SpeedUnit.KPH,
+			});
+			Assert.Null(profile.OpenDataFile(path));
+
+			Assert.Equal(new[] { "Time", "Distance", "Distance km", "Speed km/h" }, profile.ColumnNames.Take(4).ToArray());
+			Assert.Equal(2 + 2 + DataProfileManager.LAP_RELATED_CALCULATED_DATA_TYPE_NAMES.Length, profile.DataColumns.Count);
+			int speed = profile.GetColumnIndex("Speed km/h");
+			Assert.Equal(0.05 * 1.609344, profile.GetDataValueAtRowIndex(5, 2), 9);
+			profile.CurrentTime = 5.0;
+			Assert.Equal(57.936, profile.GetCurrentDataValue(speed), 3);
+			Assert.Equal(57.936, profile.GetDataValueAtRowIndex(0, speed), 3);
+
+			// An undo snapshot computes the same columns.
+			Assert.Equal(57.936, new DataProfile(profile).GetDataValueAtRowIndex(12, speed), 3);
+		}
+	}
+}

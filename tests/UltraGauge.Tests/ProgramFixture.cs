@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Configuration;
+using FilterHolder;
+using Xunit;
+
+namespace UltraGauge.Tests
+{
+	/// <summary>
+	/// The program's global state, set once as its start sets it: App.Application_Startup's folders,
+	/// then the main window's first activation. The root is the output folder (Root/ is copied there);
+	/// the projects root (given what the install puts there: ProjectsRoot/) and the documents folder
+	/// lie in one temp folder, deleted at the end with the project sandbox. Every class that touches
+	/// this state is in the collection, which runs alone.
+	/// </summary>
+	public class ProgramFixture : IDisposable
+	{
+		public readonly string Root = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+		public readonly string TempRoot = Path.Combine(Path.GetTempPath(), "UltraGaugeTests-" + Guid.NewGuid().ToString("N"));
+
+		public ProgramFixture()
+		{
+			LayoutSettings settings = LayoutSettings.Instance();
+			settings.SetRootDirectory(Root);
+			settings.SetProjectsRootDirectory(Path.Combine(TempRoot, "ProjectsRoot"));
+			ProjectManager.CopyAll(new DirectoryInfo(Path.Combine(Root, "ProjectsRoot")), new DirectoryInfo(settings.ProjectsRootDirectory()));
+
+			// The window's first activation. LoadSettings names a WPF message box and cannot run under
+			// Mono; with no Settings.xml it loads the defaults, which point the documents folder at the
+			// user's: it is then set to the temp one, as the options dialog would.
+			typeof(LayoutSettings).GetMethod("LoadDefaults", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(settings, null);
+			settings.SetDocumentsFolder(Path.Combine(TempRoot, "Documents"));
+			PathsProvider.GetInstance().Initialize();
+			DataProfileManager.Singleton.EnumerateDataTypes();
+			// EnumerateCalculators is left out: Assembly.GetTypes() throws under Mono, where the
+			// program's WPF types cannot load; the shipped profiles use no calculator.
+			DataProfileManager.Singleton.EnumerateProfiles();
+			Component.LoadSampleData();
+		}
+
+		public string SampleFile
+		{
+			get { return Path.Combine(Root, "0-50-0 Rev3.csv"); }
+		}
+
+		public void Dispose()
+		{
+			ProjectManager.Singleton.DeleteProjectSandboxDir();
+			Directory.Delete(TempRoot, true);
+		}
+	}
+
+	[CollectionDefinition("Program", DisableParallelization = true)]
+	public class ProgramCollection : ICollectionFixture<ProgramFixture>
+	{
+	}
+}

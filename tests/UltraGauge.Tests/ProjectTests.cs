@@ -1,0 +1,307 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Xml.XPath;
+using Xunit;
+
+namespace UltraGauge.Tests
+{
+	[Collection("Program")]
+	public class ProjectTests
+	{
+		private const string ToolboxGauge = "LateralG";
+		private readonly ProgramFixture fixture;
+
+		public ProjectTests(ProgramFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		private static XPathNavigator ReadProjectFile(string projectDir)
+		{
+			return new XPathDocument(Path.Combine(projectDir, Project.PROJECT_FILENAME)).CreateNavigator().SelectSingleNode("Project");
+		}
+
+		/// <summary>
+		/// UltraGaugeWindow.CreateProject's new project, with an empty sandbox. OpenProject's next
+		/// step, Project.Load, names WPF message boxes and cannot run under Mono.
+		/// </summary>
+		private static Project CreateProject(string name)
+		{
+			string projectDir = Path.Combine(ProjectManager.Singleton.ProjectsRootDir, name);
+			Directory.CreateDirectory(projectDir);
+			Project project = new Project(projectDir);
+			project.Save(false);
+			ProjectManager.Singleton.DeleteProjectSandboxDir();
+			return project;
+		}
+
+		/// <summary>
+		/// AddDataInputFileAction.Do with the profile the library finds for the file; its last
+		/// step, ChartManager.AddInput, reaches LineChart.AddGraph, which names the WPF
+		/// WindowsFormsHost and cannot run under Mono.
+		/// </summary>
+		private DataProfile AddDataFile(Project project)
+		{
+			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(fixture.SampleFile);
+			Assert.Null(profile.OpenDataFile(fixture.SampleFile));
+			profile.Save(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName));
+			project.AddDataProfile(profile, true);
+			return profile;
+		}
+
+		/// <summary>AddGaugeAction.Do, then the binding the window's AutoHookUpGauge makes.</summary>
+		private static GaugeSettings PlaceGauge(Project project, float x, float y)
+		{
+			string tempDir = GaugeManager.Singleton.CopyToolboxGaugeToTempDir(ToolboxGauge);
+			string sandboxGaugeId = GaugeManager.Singleton.CopyTempDirGaugeToProjectSandbox(tempDir, ToolboxGauge);
+			// The action keeps the copy for a redo; the test has none.
+			Directory.Delete(tempDir, true);
+			GaugeSettings settings = new GaugeSettings(sandboxGaugeId);
+			settings.X = x;
+			settings.Y = y;
+			project.GaugeSettingsList.Add(settings);
+			Gauge gauge = new Gauge(Path.Combine(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, Gauge.GaugesRootDir), sandboxGaugeId));
+			project.Gauges.Add(gauge);
+			foreach (Input input in gauge.Inputs)
+			{
+				int column = project.DataLoggerList[0].GetMappedColumnIndex(input.Type);
+				settings.InputMappings[input.Name] = new InputMapping(input.Name, 0, project.DataLoggerList[0].DataColumns[column].Name, input.FromFastestLapSamePos);
+			}
+			return settings;
+		}
+
+		/// <summary>UltraGaugeWindow.SaveProject.</summary>
+		private static XPathNavigator SaveProject(Project project, bool template)
+		{
+			project.Save(template);
+			GaugeManager.Singleton.CopySandboxGaugesToProject(project);
+			DataProfileManager.Singleton.CopySandboxDataProfilesToProject(project);
+			XPathNavigator root = ReadProjectFile(project.DirName);
+			Assert.Equal("2", root.GetAttribute("version", ""));
+			return root;
+		}
+
+		[Fact]
+		public void SavedProjectReadsBackItsDataFileGaugeBindingAndTitle()
+		{
+			using (Project project = CreateProject("Race1"))
+			{
+				AddDataFile(project);
+				PlaceGauge(project, 30, 40);
+				project.Notes = "wet track";
+				project.StartTitle.Enabled = true;
+				project.StartTitle.Text = "Heat 1";
+				project.StartTitle.DurationSecs = 3;
+				project.StartTitle.FadeIn = false;
+				project.StartTitle.FadeOutDurationSecs = 2.5;
+				project.StartTitle.BackgroundColor.SetToDefaults(Color.Navy);
+				XPathNavigator root = SaveProject(project, false);
+
+				// Project.Load's steps for the parts that need no message box.
+				TitleData title = new TitleData();
+				title.DeSerialize(root.SelectSingleNode("Information/StartTitle"));
+				Assert.True(title.Enabled);
+				Assert.Equal("Heat 1", title.Text);
+				Assert.Equal(3, title.DurationSecs);
+				Assert.False(title.FadeIn);
+				Assert.True(title.FadeOut);
+				Assert.Equal(2.5, title.FadeOutDurationSecs);
+				title.Configure();
+				Assert.Equal(Color.Navy.ToArgb(), title.BackgroundColor.Color.ToArgb());
+				Assert.Equal(Color.White.ToArgb(), title.TextSettings.ColorSettings.Color.ToArgb());
+				Assert.Equal(36f, title.TextSettings.Font.Size);
+				Assert.Equal(StringAlignment.Center, title.TextSettings.StringFormat.Alignment);
+				title.Dispose();
+				Assert.Equal("wet track", root.SelectSingleNode("Information/Notes").Value);
+
+				XPathNavigator dataFileNode = root.SelectSingleNode("InputSettings/DataFiles/DataFile");
+				Assert.Equal(fixture.SampleFile, dataFileNode.GetAttribute("file", ""));
+				string profileName = dataFileNode.GetAttribute("name", "");
+				Assert.True(File.Exists(Path.Combine(Path.Combine(project.DirName, DataProfileManager.TrackLayoutsDirName), profileName + DataProfileManager.ProfileFileExtension)));
+				DataProfile dataProfile = DataProfileManager.Singleton.LoadProjectDataProfile(project.DirName, profileName);
+				dataProfile.DeSerializeProjectData(dataFileNode);
+				Assert.Null(dataProfile.OpenDataFile(fixture.SampleFile));
+
+				GaugeSettings settings = new GaugeSettings(root.SelectSingleNode("GaugeSettings/Gauge"), false);
+				Assert.Equal(30f, settings.X);
+				Assert.Equal(40f, settings.Y);
+				InputMapping mapping = Assert.Single(settings.InputMappings).Value;
+				Assert.Equal(0, mapping.DataFileIndex);
+				Assert.Equal("Lateral G", mapping.DataColumn);
+				Gauge gauge = settings.GetConfiguredGauge(new List<DataProfile> { dataProfile });
+				Assert.NotNull(gauge);
+				gauge.Dispose();
+				Assert.True(Directory.Exists(Path.Combine(Path.Combine(project.DirName, Gauge.GaugesRootDir), settings.GaugeName)));
+			}
+		}
+
+		[Fact]
+		public void TemplateLeavesOutDataAndBindingsAndRegistryListsProjectsAndTemplates()
+		{
+			ProjectManager manager = ProjectManager.Singleton;
+			// The manager keeps the templates folder it found when first touched.
+			string templateDir = Path.Combine(manager.TemplatesRootDir, "Club");
+			try
+			{
+				string projectDir;
+				using (Project project = CreateProject("Race2"))
+				{
+					AddDataFile(project);
+					PlaceGauge(project, 5, 6);
+					SaveProject(project, false);
+					projectDir = project.DirName;
+
+					// ProjectManager.SaveProjectAsTemplate's steps after its Load(true), which names
+					// WPF message boxes.
+					Directory.CreateDirectory(templateDir);
+					project.DirName = templateDir;
+					project.Save(true);
+					ProjectManager.CopyAll(new DirectoryInfo(Path.Combine(projectDir, Gauge.GaugesRootDir)), new DirectoryInfo(Path.Combine(templateDir, Gauge.GaugesRootDir)));
+				}
+				XPathNavigator root = ReadProjectFile(templateDir);
+				Assert.Null(root.SelectSingleNode("InputSettings/DataFiles"));
+				Assert.Null(root.SelectSingleNode("InputSettings/VideoFiles"));
+				Assert.Null(root.SelectSingleNode("Information/Notes"));
+				XPathNavigator gaugeNode = root.SelectSingleNode("GaugeSettings/Gauge");
+				Assert.Null(gaugeNode.SelectSingleNode("*/@dataFileIndex"));
+				GaugeSettings settings = new GaugeSettings(gaugeNode, true);
+				Assert.Equal(-1, Assert.Single(settings.InputMappings).Value.DataFileIndex);
+				Assert.True(Directory.Exists(Path.Combine(Path.Combine(templateDir, Gauge.GaugesRootDir), settings.GaugeName)));
+
+				manager.EnumerateProjects();
+				manager.EnumerateTemplates();
+				Assert.Contains(manager.ProjectCache, p => p.Name == "Race2");
+				Assert.Equal(ProjectManager.PROJECT_NONE_STRING, manager.TemplateCache[0].Name);
+				Assert.Contains(manager.TemplateCache, p => p.Name == "Club");
+
+				// The project dialog's name checks against the caches.
+				string error;
+				Assert.False(manager.IsProjectNameValid("race2", out error));
+				Assert.Contains("already used", error);
+				Assert.False(manager.IsProjectNameValid("", out error));
+				Assert.False(manager.IsProjectNameValid("my-race", out error));
+				Assert.Contains("'-'", error);
+				Assert.True(manager.IsProjectNameValid("Race3", out error));
+				Assert.Null(error);
+				Assert.False(manager.IsTemplateNameValid("CLUB", out error));
+				Assert.True(manager.IsTemplateNameValid("Club2", out error));
+			}
+			finally
+			{
+				if (Directory.Exists(templateDir))
+				{
+					Directory.Delete(templateDir, true);
+				}
+			}
+		}
+
+		/// <summary>The colour DrawGauges leaves on a white frame at time t, away from the text.</summary>
+		private static Color DrawnAt(Project project, double t)
+		{
+			using (Bitmap frame = new Bitmap(RenderVideo.SourceWidth, RenderVideo.SourceHeight))
+			using (Graphics g = Graphics.FromImage(frame))
+			{
+				g.Clear(Color.White);
+				project.DrawGauges(g, frame.Width, frame.Height, t, false);
+				return frame.GetPixel(2, 2);
+			}
+		}
+
+		[Fact]
+		public void DrawGaugesFadesTheStartTitleInAndOut()
+		{
+			RenderVideo.SourceWidth = RenderVideo.DestWidth = 64;
+			RenderVideo.SourceHeight = RenderVideo.DestHeight = 48;
+			using (Project project = CreateProject("Titles"))
+			{
+				project.StartTitle.Enabled = true;
+				project.StartTitle.Text = "Heat 1";
+				project.StartTitle.DurationSecs = 4;
+				project.StartTitle.FadeInDurationSecs = 1;
+				project.StartTitle.FadeOutDurationSecs = 2;
+				// The window's OpenProject step that builds the titles' fonts and brushes.
+				project.SetupTitles();
+
+				// Black background over white: half faded is mid grey, full is black.
+				Assert.InRange(DrawnAt(project, 0.5).R, 120, 135);
+				Assert.Equal(0, DrawnAt(project, 1.5).R);
+				Assert.InRange(DrawnAt(project, 3.5).R, 185, 195);
+				Assert.Equal(255, DrawnAt(project, 4.5).R);
+				Assert.True(project.IsTitleTime(3.9));
+				Assert.False(project.IsTitleTime(4.1));
+
+				// The start trim (milliseconds) lengthens the title and moves its fade-out.
+				project.VideoStartTrim = 2000;
+				Assert.Equal(0, DrawnAt(project, 3.5).R);
+				Assert.InRange(DrawnAt(project, 4.5).R, 60, 68);
+			}
+		}
+
+		[Fact]
+		public void MapImageDrawsTheSampleGpsTrackWithEqualMetresOnBothAxes()
+		{
+			using (Project project = CreateProject("Map"))
+			using (Pen trackPen = new Pen(Color.Red, 3))
+			using (Pen lapPen = new Pen(Color.Blue, 3))
+			{
+				DataProfile profile = AddDataFile(project);
+				Assert.True(profile.HasGpsXYData);
+				// MainWindow3's track map for the chosen logger.
+				using (MapImage map = new MapImage(200, 200, trackPen, lapPen, profile, profile.GpsXColumnIndex, profile.GpsYColumnIndex))
+				{
+					Bitmap bitmap = map.MapBitmap;
+					Assert.Equal(0, bitmap.GetPixel(0, 0).A);
+
+					// The track spans 240 m east-west and 216 m north-south at 52 degrees north: the
+					// longer side fills the bitmap inside the 16 px margin, the other is centred.
+					PointF min = map.TranslateWorldToPixelCoords(profile, profile.MinGpsX, profile.MinGpsY);
+					PointF max = map.TranslateWorldToPixelCoords(profile, profile.MaxGpsX, profile.MaxGpsY);
+					Assert.Equal(16f, min.X, 1);
+					Assert.Equal(184f, max.X, 1);
+					Assert.Equal(24.5f, min.Y, 0);
+					Assert.Equal(175.5f, max.Y, 0);
+					Assert.Equal(0.7, map.WorldToPixelDistance(1.0), 3);
+
+					int last = profile.RowCount - 1;
+					foreach (int row in new[] { 0, last / 2, last })
+					{
+						PointF p = map.TranslateWorldToPixelCoords(profile,
+							profile.GetDataValueAtRowIndex(row, profile.GpsXColumnIndex),
+							profile.GetDataValueAtRowIndex(row, profile.GpsYColumnIndex));
+						// Y counts upwards on the map, downwards in the bitmap.
+						Assert.NotEqual(0, bitmap.GetPixel((int)Math.Round(p.X), bitmap.Height - (int)Math.Round(p.Y)).A);
+					}
+
+					// The driver's marker (UltraGaugeWindow.RepositionDriver) sits at the row of the
+					// logger's current time.
+					profile.CurrentTime = 20.0;
+					PointF expected = map.TranslateWorldToPixelCoords(profile,
+						profile.GetDataValueAtRowIndex(200, profile.GpsXColumnIndex),
+						profile.GetDataValueAtRowIndex(200, profile.GpsYColumnIndex));
+					Assert.Equal(expected, map.GetCurrentPosXY(profile));
+					Assert.NotEqual(map.TranslateWorldToPixelCoords(profile, profile.MinGpsX, profile.MinGpsY), expected);
+				}
+
+				// The lap chosen in the window's list (0 "Merged", lap n at n) is drawn in the lap pen.
+				profile.CurrentTime = 1.0;
+				profile.SetOpenCourseStart();
+				profile.CurrentTime = 3.0;
+				profile.SetOpenCourseFinish();
+				foreach (int lapToDraw in new[] { 0, 2 })
+				{
+					profile.LapToDraw = lapToDraw;
+					using (MapImage map = new MapImage(200, 200, trackPen, lapPen, profile, profile.GpsXColumnIndex, profile.GpsYColumnIndex))
+					{
+						PointF inLap = map.TranslateWorldToPixelCoords(profile,
+							profile.GetDataValueAtRowIndex(20, profile.GpsXColumnIndex),
+							profile.GetDataValueAtRowIndex(20, profile.GpsYColumnIndex));
+						Color drawn = map.MapBitmap.GetPixel((int)Math.Round(inLap.X), map.MapBitmap.Height - (int)Math.Round(inLap.Y));
+						Assert.Equal(lapToDraw == 2, drawn.B > drawn.R);
+					}
+				}
+			}
+		}
+	}
+}

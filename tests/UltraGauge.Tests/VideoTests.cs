@@ -1,0 +1,323 @@
+// LicenseManager's getters are [Conditional("LICENSING_ENABLED")]: calls to them are kept only where
+// the symbol is defined, as the program defines it.
+#define LICENSING_ENABLED
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using AlmeVo.ModuleConfigInterface;
+using DirectShowLib;
+using FilterHolder;
+using LicenseService;
+using Licensing;
+using Xunit;
+
+namespace UltraGauge.Tests
+{
+	[Collection("Program")]
+	public class VideoTests : IDisposable
+	{
+		private const int Width = 4, Height = 2, Stride = 12, FrameCount = 20;
+		private const long FrameDuration = 1000000; // 10 frames a second, in 100 ns units
+		private static readonly Guid Bitrate = new Guid("9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2");
+		private static readonly Guid AspectRatio = new Guid("EF80C30C-1055-4DAB-A650-1E3F03AB5AA8");
+
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "VideoTests-" + Guid.NewGuid().ToString("N"));
+
+		public VideoTests()
+		{
+			Directory.CreateDirectory(dir);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(dir, true);
+		}
+
+		// A profile file as VideoProfile.Load reads it, with codec parameters as the Parameter children
+		// ApplyParameterSettings reads (the profile dialog nests them under Parameters: a listed slip).
+		// The video encoder's name is no AlmeVo name, so the render passes by EnableFilterParameter,
+		// which a listed slip breaks (new Guid("parameter")): the shipped Default profile stops there.
+		private const string ProfileXml = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<Profile version=""1"" ProfileName=""Render"" OutputType=""MP4"" isEditable=""True"" resize=""False"">
+  <Filters>
+    <VideoEncoderFilter name=""Stand-in AVC Encoder"" IsAlmeVoFilter=""True"" guid=""669EB16A-BBC0-4416-9909-33C8E1DEC617"" filename=""filters\669EB16A-BBC0-4416-9909-33C8E1DEC617.ax"" />
+    <AudioEncoderFilter name=""AlmeVo AAC Encoder"" IsAlmeVoFilter=""True"" guid=""3584BA08-5B83-4E6A-BC91-4586972AE239"" filename=""filters\3584BA08-5B83-4E6A-BC91-4586972AE239.ax"">
+      <Parameter name=""Bitrate"" guid=""9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2"" value=""192"" />
+      <Parameter name=""AspectRatio"" guid=""EF80C30C-1055-4DAB-A650-1E3F03AB5AA8"" value=""4:3"" />
+      <Parameter name=""Gone"" guid=""00000000-0000-0000-0000-0000000000AB"" value=""1"" />
+    </AudioEncoderFilter>
+    <MuxerFilter name=""AlmeVo MP4 Muxer"" IsAlmeVoFilter=""True"" guid=""B4633EA7-2795-4120-8DB1-55A3B1510B61"" filename=""filters\B4633EA7-2795-4120-8DB1-55A3B1510B61.ax"" />
+    <FileWriterFilter name=""File writer"" IsAlmeVoFilter=""False"" />
+  </Filters>
+</Profile>";
+
+		private VideoProfile LoadProfile(string videoEncoderName = "Stand-in AVC Encoder")
+		{
+			string file = Path.Combine(dir, "Render.xml");
+			File.WriteAllText(file, ProfileXml.Replace("Stand-in AVC Encoder", videoEncoderName));
+			return new VideoProfile(file);
+		}
+
+		/// <summary>A frame file of the media framework stand-in's format; every byte of frame i is i + 1.</summary>
+		private string WriteVideo()
+		{
+			string file = Path.Combine(dir, "in.avi");
+			using (BinaryWriter w = new BinaryWriter(File.Create(file)))
+			{
+				w.Write(Encoding.ASCII.GetBytes("FRAMES24"));
+				w.Write(Width);
+				w.Write(Height);
+				w.Write(FrameCount);
+				w.Write(FrameDuration);
+				for (int i = 0; i < FrameCount; i++)
+				{
+					w.Write(Enumerable.Repeat((byte)(i + 1), Stride * Height).ToArray());
+				}
+			}
+			return file;
+		}
+
+		private static int Committed(IBaseFilter filter, Guid param)
+		{
+			IntPtr unk = Marshal.GetIUnknownForObject(filter);
+			try
+			{
+				using (ModuleConfig config = ModuleConfigAdapter.GetConfigInterface(unk))
+				{
+					return (int)config.GetParamConfig(param).GetValue(true);
+				}
+			}
+			finally
+			{
+				Marshal.Release(unk);
+			}
+		}
+
+		[Fact]
+		public void CreateVideoRendersTheSelectionToFileAndPositionsSyncedLoggers()
+		{
+			// What UltraGaugeWindow.CreateVideo does once the licence check passed, with the handlers
+			// its constructor attaches (OnRenderFinished stops the render).
+			Project project = new Project(dir);
+			project.VideoInputFile = WriteVideo();
+			project.VideoStartTrim = 500;
+			string loggerFile = Path.Combine(dir, "logger.xml");
+			File.WriteAllText(loggerFile, "<DataProfile name=\"Logger\" />");
+			DataProfile logger = new DataProfile(loggerFile);
+			logger.Sync(0.25);
+			project.DataLoggerList.Add(logger);
+
+			string output = Path.Combine(dir, "out.mp4");
+			double duration = -1;
+			ManualResetEvent finished = new ManualResetEvent(false);
+			EventCode result = 0;
+			RenderVideo render = new RenderVideo(d => duration = d, p => { }, () => { });
+			render.videoCompleteEvent += (s, e) =>
+			{
+				result = ((RenderVideo.CompletedArgs)e).Result;
+				render.Stop();
+				finished.Set();
+			};
+			try
+			{
+				render.BuildAlmeVoGraph(project, LoadProfile(), output, 500, 1500);
+				render.StartFilterGraph(500, 1500);
+				Assert.True(finished.WaitOne(10000), "the render never completed");
+			}
+			finally
+			{
+				render.ReleaseInterfaces();
+			}
+
+			Assert.Equal(EventCode.Complete, result);
+			Assert.Equal(1.0, duration);
+			// Frames at 0.5 s up to, not including, 1.5 s: ten of them, stamped from the start of the
+			// selection. At each frame the loggers are set to the source time (the selection start added
+			// back) less their offset. (Under libgdiplus the gauges cannot be drawn into the frame, a
+			// 24-bit bitmap over the frame's own buffer, so that step and the progress report after it
+			// fail each frame; the frame flows on unchanged.)
+			Assert.Equal(1.4 - 0.25, logger.CurrentTime, 6);
+			using (BinaryReader r = new BinaryReader(File.OpenRead(output)))
+			{
+				Assert.Equal("FRAMES24", Encoding.ASCII.GetString(r.ReadBytes(8)));
+				Assert.Equal(new[] { Width, Height, 10 }, new[] { r.ReadInt32(), r.ReadInt32(), r.ReadInt32() });
+				Assert.Equal(FrameDuration, r.ReadInt64());
+				for (int i = 5; i < 15; i++)
+				{
+					Assert.Equal(Enumerable.Repeat((byte)(i + 1), Stride * Height), r.ReadBytes(Stride * Height));
+				}
+				Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
+			}
+		}
+
+		[Fact]
+		public void MissingInputVideoStopsTheRenderBeforeAnyFileIsWritten()
+		{
+			Project project = new Project(dir);
+			project.VideoInputFile = Path.Combine(dir, "missing.avi");
+			RenderVideo render = new RenderVideo(d => { }, p => { }, () => { });
+			string output = Path.Combine(dir, "out.mp4");
+			try
+			{
+				Assert.ThrowsAny<Exception>(() => render.BuildAlmeVoGraph(project, LoadProfile(), output, 0, 1000));
+			}
+			finally
+			{
+				render.ReleaseInterfaces();
+			}
+			Assert.False(File.Exists(output));
+		}
+
+		[Fact]
+		public void CodecParametersOfAProfileAreCommittedToItsFilterWhenTheGraphIsBuilt()
+		{
+			VideoProfile profile = LoadProfile();
+			// BuildAlmeVoGraph takes the audio encoder this way.
+			IBaseFilter encoder = profile.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter);
+			Assert.Same(profile.AudioEncoder, encoder);
+			// A plain value and a meaning ("4:3" is the third option); a parameter the filter does not
+			// have is passed over.
+			Assert.Equal(192, Committed(encoder, Bitrate));
+			Assert.Equal(2, Committed(encoder, AspectRatio));
+		}
+
+		[Fact]
+		public void ProfilesLoadFromTheProfilesFolderAndTheirNamesAreChecked()
+		{
+			// The start loads them (Initialize); the profile dialog reloads them after a save.
+			PathsProvider paths = PathsProvider.GetInstance();
+			paths.HandleProfilesChanged();
+			VideoProfile profile = Assert.Single(paths.ProfileList);
+			Assert.Equal("Default", profile.ProfileName);
+			Assert.Equal("MP4", profile.OutputFileType);
+			Assert.False(profile.Resize);
+			Assert.Equal("AlmeVo AVC / H.264 Encoder", profile.VideoEncoderName);
+			Assert.True(profile.GetFilterDescription(VideoProfile.FilterTypes.MuxerFilter).IsAlmeVoFilter);
+			Assert.False(profile.GetFilterDescription(VideoProfile.FilterTypes.FileWriterFilter).IsAlmeVoFilter);
+			Assert.IsAssignableFrom<IFileSinkFilter>(profile.FileWriter);
+			Assert.Contains("AlmeVo AAC Encoder", paths.AlmeVoFilterNameList);
+
+			// New and cloned profiles are named so that no two share a name, ignoring case and spaces.
+			Assert.False(paths.IsProfileNameUnique(" default"));
+			Assert.True(paths.IsProfileNameUnique("New Profile"));
+			string reason;
+			Assert.True(paths.VerifyProfileName("Default", out reason));
+			Assert.False(paths.VerifyProfileName("  ", out reason));
+			Assert.NotNull(reason);
+			paths.ProfileList.Add(new VideoProfile { ProfileName = "DEFAULT " });
+			try
+			{
+				Assert.False(paths.VerifyProfileName("Default", out reason));
+			}
+			finally
+			{
+				paths.HandleProfilesChanged();
+			}
+		}
+
+		[Fact]
+		public void SavedProfileHoldsItsCodecParametersAndLoadsBack()
+		{
+			// VideoProfileDialog's OK: the edited profile is cached, its name checked, it is saved and the
+			// profile list is loaded again from the folder.
+			PathsProvider paths = PathsProvider.GetInstance();
+			VideoProfile profile = LoadProfile("AlmeVo AVC / H.264 Encoder");
+			profile.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter);
+			profile.ProfileName = "VideoTests " + Guid.NewGuid().ToString("N");
+			profile.CacheProfile();
+			string reason;
+			Assert.True(paths.VerifyProfileName(profile.ProfileName, out reason));
+			profile.SetAlmeVoFilterFlags();
+			paths.SaveProfile(profile);
+			string saved = Path.Combine(paths.XmlProfilesPath(), profile.ProfileName + ".xml");
+			try
+			{
+				paths.HandleProfilesChanged();
+				XmlDocument doc = new XmlDocument();
+				doc.Load(saved);
+				XmlElement audio = (XmlElement)doc.SelectSingleNode("/Profile/Filters/AudioEncoderFilter");
+				Assert.Equal("192", ((XmlElement)audio.SelectSingleNode("Parameters/Parameter[@name='Bitrate']")).GetAttribute("value"));
+				Assert.Equal("4:3", ((XmlElement)audio.SelectSingleNode("Parameters/Parameter[@name='AspectRatio']")).GetAttribute("value"));
+				Assert.Null(doc.SelectSingleNode("//Parameter[@name='_CLSID']"));
+
+				VideoProfile loaded = Assert.Single(paths.ProfileList, p => p.ProfileName == profile.ProfileName);
+				Assert.NotSame(profile, loaded);
+				Assert.Equal(profile.ProfileName, loaded.ProfileName);
+				Assert.Equal("MP4", loaded.OutputFileType);
+				Assert.True(loaded.IsEditable);
+				Assert.Equal(new[] { "AlmeVo AVC / H.264 Encoder", "AlmeVo AAC Encoder", "AlmeVo MP4 Muxer", "File writer" },
+					new[] { loaded.VideoEncoderName, loaded.AudioEncoderName, loaded.VideoMuxerName, loaded.FileWriterName });
+				Assert.True(loaded.GetFilterDescription(VideoProfile.FilterTypes.AudioEncoderFilter).IsAlmeVoFilter);
+			}
+			finally
+			{
+				File.Delete(saved);
+				paths.HandleProfilesChanged();
+			}
+		}
+
+		[Fact]
+		public void RefusedActivationLeavesTheCopyUnactivatedAndVideoCreationBlocked()
+		{
+			// The licence server stand-in, on a free port the server address setting is pointed at.
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Thread server = new Thread(() => LicenseServer.Program.Main(new[] { port.ToString() })) { IsBackground = true };
+			server.Start();
+			WaitForListener(port);
+			Properties.Settings settings = Properties.Settings.Default;
+			object address = settings["LicenseServerAddress"];
+			settings["LicenseServerAddress"] = "http://127.0.0.1:" + port + "/Licensing/";
+			try
+			{
+				// ActivationDialog's Activate button.
+				LicenseManager manager = LicenseManager.GetInstance();
+				string message = manager.SendActivationRequest("Test User", "Test Org", "ABCDE-12345-ABCDE-12345-ABCDE", 0);
+				Assert.Equal("This licence server grants no licences: request refused.", message);
+
+				bool activated = true;
+				manager.GetIsActivated(ref activated);
+				Assert.False(activated);
+				// CreateVideo's check.
+				bool canCreate = true;
+				Validator.Instance().CheckVideoCreation(ref canCreate);
+				Assert.False(canCreate);
+			}
+			finally
+			{
+				settings["LicenseServerAddress"] = address;
+			}
+		}
+
+		private static void WaitForListener(int port)
+		{
+			for (int i = 0; ; i++)
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient())
+					{
+						client.Connect(IPAddress.Loopback, port);
+						return;
+					}
+				}
+				catch (SocketException)
+				{
+					if (i == 100)
+					{
+						throw;
+					}
+					Thread.Sleep(50);
+				}
+			}
+		}
+	}
+}
