@@ -134,6 +134,9 @@ namespace UltraGauge.Tests
 				Assert.NotNull(gauge);
 				gauge.Dispose();
 				Assert.True(Directory.Exists(Path.Combine(Path.Combine(project.DirName, Gauge.GaugesRootDir), settings.GaugeName)));
+
+				// The chart settings Save wrote are read back by the chart manager.
+				project.ChartManager.DeSerialize(project, root.SelectSingleNode("ChartSettings"), new Dictionary<string, string>(), false);
 			}
 		}
 

@@ -76,7 +76,7 @@ namespace GaugeSettingsActions {
     /// A member of the MainWindowAction pure virtual functions.
     /// </summary>
     public override string Tag {
-      get { return "DeleteGaugeAction"; }
+      get { return "GaugeSettingsChangeAction"; }
     }
   }
 }

@@ -379,7 +379,7 @@ namespace UltraGauge
                 }
 
                 // Deserialize the MapChart, PlotChart and LineChart
-                XPathNodeIterator chartChildren = chart.Select("*");
+                XPathNodeIterator chartChildren = chart.Select(strCharts + "/*");
                 while (chartChildren.MoveNext())
                 {
                     XPathNavigator childChart = chartChildren.Current;

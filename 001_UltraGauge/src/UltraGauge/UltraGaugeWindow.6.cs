@@ -497,7 +497,7 @@ namespace UltraGauge
             {
                 actionDescriptionText.Text = "Undo " + actionStack.NextAction.Tag;
                 actionListBox.SelectedIndex = actionStack.ActionIndex;
-                ProjectNeedToSave = true;
+                ProjectNeedToSave = actionStack.ActionIndex != actionStack.LastSaveActionIndex;
                 OnPropertyChanged(nameof(CanUndo));
                 OnPropertyChanged(nameof(CanRedo));
             }
@@ -509,7 +509,7 @@ namespace UltraGauge
             {
                 actionDescriptionText.Text = "Redo " + actionStack.LastAction.Tag;
                 actionListBox.SelectedIndex = actionStack.ActionIndex;
-                ProjectNeedToSave = true;
+                ProjectNeedToSave = actionStack.ActionIndex != actionStack.LastSaveActionIndex;
                 OnPropertyChanged(nameof(CanUndo));
                 OnPropertyChanged(nameof(CanRedo));
             }
