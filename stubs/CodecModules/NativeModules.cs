@@ -28,7 +28,6 @@ namespace CodecModules
 			public bool ReadOnly;
 			public object Committed;
 			public object Pending;
-			public Module Owner;
 		}
 
 		private sealed class Module
@@ -54,7 +53,7 @@ namespace CodecModules
 
 		private static void Add(Module m, Guid id, string name, object def, int min, int max, string[] meanings, bool readOnly)
 		{
-			m.Params.Add(new Param { Id = id, Name = name, Default = def, Min = min, Max = max, Meanings = meanings, ReadOnly = readOnly, Committed = def, Owner = m });
+			m.Params.Add(new Param { Id = id, Name = name, Default = def, Min = min, Max = max, Meanings = meanings, ReadOnly = readOnly, Committed = def });
 		}
 
 		private static IntPtr NewHandle(object target)

@@ -83,8 +83,6 @@ namespace DirectShowLib
 
 	public interface IMediaSample
 	{
-		int GetPointer(out IntPtr ppBuffer);
-		int GetActualDataLength();
 	}
 
 	public interface IFileSourceFilter
@@ -147,30 +145,15 @@ namespace DirectShowLib
 		public Guid majorType;
 		public Guid subType;
 		[MarshalAs(UnmanagedType.Bool)] public bool fixedSizeSamples;
-		[MarshalAs(UnmanagedType.Bool)] public bool temporalCompression;
 		public int sampleSize;
 		public Guid formatType;
-		public IntPtr unkPtr;
 		public int formatSize;
 		public IntPtr formatPtr;
 	}
 
 	[StructLayout(LayoutKind.Sequential)]
-	public struct DsRect
-	{
-		public int left;
-		public int top;
-		public int right;
-		public int bottom;
-	}
-
-	[StructLayout(LayoutKind.Sequential)]
 	public class VideoInfoHeader
 	{
-		public DsRect SrcRect;
-		public DsRect TargetRect;
-		public int BitRate;
-		public int BitErrorRate;
 		public long AvgTimePerFrame;
 		public BitmapInfoHeader BmiHeader;
 	}
@@ -185,16 +168,11 @@ namespace DirectShowLib
 		public short BitCount;
 		public int Compression;
 		public int ImageSize;
-		public int XPelsPerMeter;
-		public int YPelsPerMeter;
-		public int ClrUsed;
-		public int ClrImportant;
 	}
 
 	public struct FilterInfo
 	{
 		public string achName;
-		public IFilterGraph pGraph;
 	}
 
 	public struct PinInfo
@@ -228,17 +206,6 @@ namespace DirectShowLib
 	/// <summary>A GUID passed by reference; null stands for "any".</summary>
 	public class DsGuid
 	{
-		private Guid m_guid;
-
-		public DsGuid(Guid guid)
-		{
-			m_guid = guid;
-		}
-
-		public static implicit operator DsGuid(Guid guid)
-		{
-			return new DsGuid(guid);
-		}
 	}
 
 	public enum PinDirection
@@ -250,20 +217,17 @@ namespace DirectShowLib
 	[Flags]
 	public enum CDef
 	{
-		None = 0
 	}
 
 	[Flags]
 	public enum AMSeekingSeekingFlags
 	{
-		NoPositioning = 0,
 		AbsolutePositioning = 1
 	}
 
 	[Flags]
 	public enum AMSeekingSeekingCapabilities
 	{
-		None = 0,
 		CanSeekAbsolute = 0x001,
 		CanSeekForwards = 0x002,
 		CanSeekBackwards = 0x004

@@ -159,9 +159,7 @@ namespace DirectShowLib
 	{
 		internal readonly List<StandInPin> m_pins = new List<StandInPin>();
 		private Guid m_classId;
-		private IFilterGraph m_graph;
 		private string m_name;
-		private IReferenceClock m_clock;
 
 		public StandInFilter(Guid classId) : this(classId, 1, 1)
 		{
@@ -238,7 +236,6 @@ namespace DirectShowLib
 
 		public int SetSyncSource(IReferenceClock pClock)
 		{
-			m_clock = pClock;
 			return HResults.S_OK;
 		}
 
@@ -251,13 +248,11 @@ namespace DirectShowLib
 		public int QueryFilterInfo(out FilterInfo pInfo)
 		{
 			pInfo.achName = m_name ?? "";
-			pInfo.pGraph = m_graph;
 			return HResults.S_OK;
 		}
 
 		public int JoinFilterGraph(IFilterGraph pGraph, string pName)
 		{
-			m_graph = pGraph;
 			m_name = pName;
 			return HResults.S_OK;
 		}
@@ -354,7 +349,6 @@ namespace DirectShowLib
 	{
 		private AMMediaType m_mediaType = new AMMediaType();
 		private ISampleGrabberCB m_callback;
-		private int m_whichMethod;
 
 		public SampleGrabber() : base(new Guid("C1F400A0-3F08-11D3-9F0B-006008039E37"))
 		{
@@ -382,7 +376,6 @@ namespace DirectShowLib
 		public int SetCallback(ISampleGrabberCB pCallback, int WhichMethodToCallback)
 		{
 			m_callback = pCallback;
-			m_whichMethod = WhichMethodToCallback;
 			return HResults.S_OK;
 		}
 
@@ -395,14 +388,7 @@ namespace DirectShowLib
 				// (a managed exception reaches the native grabber as a failure code) does not stop the frame.
 				try
 				{
-					if (m_whichMethod == 1)
-					{
-						m_callback.BufferCB(seconds, buffer, length);
-					}
-					else
-					{
-						m_callback.SampleCB(seconds, new Sample(buffer, length));
-					}
+					m_callback.BufferCB(seconds, buffer, length);
 				}
 				catch (Exception e)
 				{
@@ -410,29 +396,6 @@ namespace DirectShowLib
 				}
 			}
 			Send(time, buffer, length);
-		}
-
-		private class Sample : IMediaSample
-		{
-			private IntPtr m_buffer;
-			private int m_length;
-
-			public Sample(IntPtr buffer, int length)
-			{
-				m_buffer = buffer;
-				m_length = length;
-			}
-
-			public int GetPointer(out IntPtr ppBuffer)
-			{
-				ppBuffer = m_buffer;
-				return HResults.S_OK;
-			}
-
-			public int GetActualDataLength()
-			{
-				return m_length;
-			}
 		}
 	}
 

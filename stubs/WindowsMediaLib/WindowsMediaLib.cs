@@ -1,5 +1,5 @@
 // Stand-in for WindowsMediaLib (the managed declarations of the Windows Media Format SDK): the profile
-// manager, which loads a Windows Media profile from its XML text, and the ASF writer's configuration
+// manager, which hands back a profile for the XML text it is given (the stand-in reads none of it), and the ASF writer's configuration
 // interface. The stand-in has no ASF writer of its own, so nothing here implements IConfigAsfWriter.
 namespace WindowsMediaLib
 {
@@ -30,20 +30,13 @@ namespace WindowsMediaLib
 		{
 			public int LoadProfileByData(string pwszProfile, out IWMProfile ppProfile)
 			{
-				ppProfile = new Profile(pwszProfile);
+				ppProfile = new Profile();
 				return 0;
 			}
 		}
 
-		/// <summary>A profile as loaded: its XML text.</summary>
 		private class Profile : IWMProfile
 		{
-			private readonly string m_data;
-
-			public Profile(string data)
-			{
-				m_data = data;
-			}
 		}
 	}
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Xml;
-using System.Xml.XPath;
 using DistanceCalculators;
 using Xunit;
 
@@ -110,49 +108,6 @@ namespace UltraGauge.Tests
 			string noRows = WriteFile("text.csv", new[] { "Just text", "Time,Speed", "a,b" });
 			Assert.NotNull(new DataProfile(profile).OpenDataFile(noRows));
 			Assert.NotNull(new DataProfile(profile).OpenDataFile(noRows + ".missing"));
-		}
-
-		[Fact]
-		public void ProjectDataFileNodeRoundTripsThroughLoad()
-		{
-			DataProfile profile = Open(fixture.SampleFile);
-			profile.CurrentTime = 1.0;
-			profile.SetOpenCourseStart();
-			profile.CurrentTime = 3.0;
-			profile.SetOpenCourseFinish();
-			profile.CurrentTime = 2.0;
-			profile.Sync(1.5);
-			profile.StartFinishDistanceThreshold = 5.0;
-			profile.ShowDistanceThreshold = true;
-			profile.IgnoreFirstLap = true;
-			profile.LapTimeHoldSecs = 3.0;
-			profile.Splits.Add(new DataProfile.SplitElement { Name = "Split 1", Number = 1, X = 4.0, Y = 52.00001 });
-			Assert.Equal(3, profile.LapCount);
-			// The window's lap list: 0 is "Merged", lap n at index n; here the last lap.
-			profile.LapToDraw = profile.LapCount;
-
-			// Project.Save writes one <DataFile> per logger ...
-			XmlDocument doc = new XmlDocument();
-			XmlElement dataFiles = XMLTools.AddSubNode(doc, doc, "DataFiles");
-			profile.SerializeProjectData(doc, XMLTools.AddSubNode(doc, dataFiles, "DataFile"));
-
-			// ... and Project.Load reads it back in this order.
-			XPathNavigator node = new XPathDocument(new StringReader(doc.OuterXml)).CreateNavigator().SelectSingleNode("DataFiles/DataFile");
-			DataProfile loaded = DataProfileManager.Singleton.LoadProjectDataProfile(fixture.TempRoot, XMLTools.GetRequiredStringAttribute(node, "name"));
-			loaded.DeSerializeProjectData(node);
-			Assert.Null(loaded.OpenDataFile(XMLTools.GetRequiredStringAttribute(node, "file")));
-
-			Assert.Equal(20, loaded.CurrentRow);
-			Assert.True(loaded.Synced);
-			Assert.Equal(1.5, loaded.SyncOffset);
-			Assert.False(loaded.ClosedCourse);
-			Assert.Equal(profile.LapCount, loaded.LapCount);
-			Assert.Equal(profile.GetLapOffset(1), loaded.GetLapOffset(1));
-			Assert.Equal(3, loaded.LapToDraw);
-			Assert.Equal("Split 1", loaded.Splits.Single().Name);
-			XmlElement again = XMLTools.AddSubNode(doc, dataFiles, "DataFile");
-			loaded.SerializeProjectData(doc, again);
-			Assert.Equal(dataFiles.FirstChild.OuterXml, again.OuterXml);
 		}
 
 		[Fact]
@@ -304,8 +259,7 @@ namespace UltraGauge.Tests
 			profile.CurrentTime = 5.0;
 			Assert.Equal(57.936, profile.GetCurrentDataValue(speed), 3);
 			Assert.Equal(57.936, profile.GetDataValueAtRowIndex(0, speed), 3);
-
-			// An undo snapshot computes the same columns.
+			// An undo snapshot (DataLoggerInputAction's copy) computes the same columns.
 			Assert.Equal(57.936, new DataProfile(profile).GetDataValueAtRowIndex(12, speed), 3);
 		}
 	}

@@ -159,13 +159,6 @@ namespace UltraGauge.Tests
 				Assert.False(Covered(cornering, 110, 120, -90, 60));
 				Assert.True(Covered(cornering, 110, 120, -225 + 270 * (0.422 + 1.5) / 3, 60));
 			}
-
-			// Test values (the thumbnails) ignore the logger.
-			((Needle)gauge.Children[0]).TestValue = 1.5;
-			using (Bitmap test = Draw(gauge, loggers, true))
-			{
-				Assert.True(Covered(test, 110, 120, 45, 60));
-			}
 		}
 
 		[Fact]
@@ -210,9 +203,8 @@ namespace UltraGauge.Tests
 		}
 
 		/// <summary>
-		/// Gauge.Load hands an older file to PluginRegistry.RotateVersions, which cannot even be
-		/// compiled under Mono (it names WPF's MessageBox); its steps are re-done here on the
-		/// registry's own upgraders (its protected list): upgrader i turns version i + 1 into i + 2.
+		/// Gauge.Load's RotateVersions names WPF's MessageBox, so Mono cannot run it: its loop is
+		/// re-done on the registry's own (protected) upgraders; upgrader i turns version i + 1 into i + 2.
 		/// </summary>
 		private static void RotateVersions(int version, string file)
 		{

@@ -10,9 +10,9 @@ namespace UltraGauge.Tests
 	/// <summary>
 	/// The program's global state, set once as its start sets it: App.Application_Startup's folders,
 	/// then the main window's first activation. The root is the output folder (Root/ is copied there);
-	/// the projects root (given what the install puts there: ProjectsRoot/) and the documents folder
-	/// lie in one temp folder, deleted at the end with the project sandbox. Every class that touches
-	/// this state is in the collection, which runs alone.
+	/// the projects root (with what the install puts there: ProjectsRoot/), the documents folder and
+	/// the program's temp folder (sandbox, gauge copies, backups) lie in one temp folder of this run,
+	/// deleted at the end. Every class that touches this state is in the collection, which runs alone.
 	/// </summary>
 	public class ProgramFixture : IDisposable
 	{
@@ -31,6 +31,9 @@ namespace UltraGauge.Tests
 			// user's: it is then set to the temp one, as the options dialog would.
 			typeof(LayoutSettings).GetMethod("LoadDefaults", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(settings, null);
 			settings.SetDocumentsFolder(Path.Combine(TempRoot, "Documents"));
+			// The temp folder has no setter; the program's own (one per user) would be shared with
+			// other runs and outlive this one.
+			typeof(LayoutSettings).GetField("tempDirectory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, Path.Combine(TempRoot, "Temp"));
 			PathsProvider.GetInstance().Initialize();
 			DataProfileManager.Singleton.EnumerateDataTypes();
 			// EnumerateCalculators is left out: Assembly.GetTypes() throws under Mono, where the
@@ -46,7 +49,6 @@ namespace UltraGauge.Tests
 
 		public void Dispose()
 		{
-			ProjectManager.Singleton.DeleteProjectSandboxDir();
 			Directory.Delete(TempRoot, true);
 		}
 	}

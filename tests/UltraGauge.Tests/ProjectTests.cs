@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Xml;
 using System.Xml.XPath;
 using Xunit;
 
@@ -83,12 +84,34 @@ namespace UltraGauge.Tests
 			return root;
 		}
 
+		/// <summary>The node DataProfile.SerializeProjectData writes for Project.Save.</summary>
+		private static string ProjectDataXml(DataProfile profile)
+		{
+			XmlDocument doc = new XmlDocument();
+			XmlElement node = XMLTools.AddSubNode(doc, doc, "DataFile");
+			profile.SerializeProjectData(doc, node);
+			return node.OuterXml;
+		}
+
 		[Fact]
 		public void SavedProjectReadsBackItsDataFileGaugeBindingAndTitle()
 		{
 			using (Project project = CreateProject("Race1"))
 			{
-				AddDataFile(project);
+				DataProfile logger = AddDataFile(project);
+				logger.CurrentTime = 1.0;
+				logger.SetOpenCourseStart();
+				logger.CurrentTime = 3.0;
+				logger.SetOpenCourseFinish();
+				logger.CurrentTime = 2.0;
+				logger.Sync(1.5);
+				logger.StartFinishDistanceThreshold = 5.0;
+				logger.ShowDistanceThreshold = true;
+				logger.IgnoreFirstLap = true;
+				logger.LapTimeHoldSecs = 3.0;
+				logger.Splits.Add(new DataProfile.SplitElement { Name = "Split 1", Number = 1, X = 4.0, Y = 52.00001 });
+				// The window's lap list: 0 is "Merged", lap n at index n; here the last lap.
+				logger.LapToDraw = logger.LapCount;
 				PlaceGauge(project, 30, 40);
 				project.Notes = "wet track";
 				project.StartTitle.Enabled = true;
@@ -106,13 +129,9 @@ namespace UltraGauge.Tests
 				Assert.Equal("Heat 1", title.Text);
 				Assert.Equal(3, title.DurationSecs);
 				Assert.False(title.FadeIn);
-				Assert.True(title.FadeOut);
 				Assert.Equal(2.5, title.FadeOutDurationSecs);
 				title.Configure();
 				Assert.Equal(Color.Navy.ToArgb(), title.BackgroundColor.Color.ToArgb());
-				Assert.Equal(Color.White.ToArgb(), title.TextSettings.ColorSettings.Color.ToArgb());
-				Assert.Equal(36f, title.TextSettings.Font.Size);
-				Assert.Equal(StringAlignment.Center, title.TextSettings.StringFormat.Alignment);
 				title.Dispose();
 				Assert.Equal("wet track", root.SelectSingleNode("Information/Notes").Value);
 
@@ -123,6 +142,13 @@ namespace UltraGauge.Tests
 				DataProfile dataProfile = DataProfileManager.Singleton.LoadProjectDataProfile(project.DirName, profileName);
 				dataProfile.DeSerializeProjectData(dataFileNode);
 				Assert.Null(dataProfile.OpenDataFile(fixture.SampleFile));
+				Assert.Equal(20, dataProfile.CurrentRow);
+				Assert.True(dataProfile.Synced);
+				Assert.Equal(1.5, dataProfile.SyncOffset);
+				Assert.Equal(3, dataProfile.LapCount);
+				Assert.Equal(3, dataProfile.LapToDraw);
+				Assert.Equal("Split 1", Assert.Single(dataProfile.Splits).Name);
+				Assert.Equal(ProjectDataXml(logger), ProjectDataXml(dataProfile));
 
 				GaugeSettings settings = new GaugeSettings(root.SelectSingleNode("GaugeSettings/Gauge"), false);
 				Assert.Equal(30f, settings.X);

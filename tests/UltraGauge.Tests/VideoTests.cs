@@ -137,11 +137,9 @@ namespace UltraGauge.Tests
 
 			Assert.Equal(EventCode.Complete, result);
 			Assert.Equal(1.0, duration);
-			// Frames at 0.5 s up to, not including, 1.5 s: ten of them, stamped from the start of the
-			// selection. At each frame the loggers are set to the source time (the selection start added
-			// back) less their offset. (Under libgdiplus the gauges cannot be drawn into the frame, a
-			// 24-bit bitmap over the frame's own buffer, so that step and the progress report after it
-			// fail each frame; the frame flows on unchanged.)
+			// Ten frames, 0.5 s to before 1.5 s, stamped from the selection's start; the loggers follow
+			// the source time less their offset. (libgdiplus cannot draw into the frame's own 24-bit
+			// buffer, so the frames flow on unchanged.)
 			Assert.Equal(1.4 - 0.25, logger.CurrentTime, 6);
 			using (BinaryReader r = new BinaryReader(File.OpenRead(output)))
 			{
@@ -165,7 +163,9 @@ namespace UltraGauge.Tests
 			string output = Path.Combine(dir, "out.mp4");
 			try
 			{
-				Assert.ThrowsAny<Exception>(() => render.BuildAlmeVoGraph(project, LoadProfile(), output, 0, 1000));
+				// The source's refusal (file not found), not a later step's failure.
+				Exception e = Assert.ThrowsAny<Exception>(() => render.BuildAlmeVoGraph(project, LoadProfile(), output, 0, 1000));
+				Assert.Equal(unchecked((int)0x80070002), e.HResult);
 			}
 			finally
 			{

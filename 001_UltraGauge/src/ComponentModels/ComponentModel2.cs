@@ -11,10 +11,6 @@ namespace ComponentModels
     {
         private const string NodeName = "ComponentSettings";
 
-        public ComponentModel2()
-        {
-        }
-
         public void LoadFromXml(XPathNavigator parent)
         {
             // Nothing is stored in the section, so there is nothing to read from it.

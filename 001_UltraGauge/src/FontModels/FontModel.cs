@@ -11,10 +11,6 @@ namespace FontModels
     {
         private const string NodeName = "FontSettings";
 
-        public FontModel()
-        {
-        }
-
         public void LoadFromXml(XPathNavigator parent)
         {
             // Nothing is stored in the section, so there is nothing to read from it.

@@ -96,10 +96,6 @@ namespace UltraGauge
         /// </summary>
         public class SplitElement
         {
-            public SplitElement()
-            {
-            }
-
             public string Name { get; set; }
             public int Number { get; set; }
             public double X { get; set; }
