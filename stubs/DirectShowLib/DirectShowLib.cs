@@ -300,27 +300,26 @@ namespace DirectShowLib
 		/// <summary>The iIndex-th pin of the given direction, or null.</summary>
 		public static IPin ByDirection(IBaseFilter vSource, PinDirection vDir, int iIndex)
 		{
-			if (vSource == null)
-			{
-				return null;
-			}
-			IEnumPins pins;
-			vSource.EnumPins(out pins);
-			IPin[] pin = new IPin[1];
-			while (pins.Next(1, pin, IntPtr.Zero) == HResults.S_OK)
+			return Find(vSource, pin =>
 			{
 				PinDirection dir;
-				pin[0].QueryDirection(out dir);
-				if (dir == vDir && iIndex-- == 0)
-				{
-					return pin[0];
-				}
-			}
-			return null;
+				pin.QueryDirection(out dir);
+				return dir == vDir && iIndex-- == 0;
+			});
 		}
 
 		/// <summary>The pin with the given name, or null.</summary>
 		public static IPin ByName(IBaseFilter vSource, string vPinName)
+		{
+			return Find(vSource, pin =>
+			{
+				PinInfo info;
+				pin.QueryPinInfo(out info);
+				return info.name == vPinName;
+			});
+		}
+
+		private static IPin Find(IBaseFilter vSource, Func<IPin, bool> match)
 		{
 			if (vSource == null)
 			{
@@ -331,9 +330,7 @@ namespace DirectShowLib
 			IPin[] pin = new IPin[1];
 			while (pins.Next(1, pin, IntPtr.Zero) == HResults.S_OK)
 			{
-				PinInfo info;
-				pin[0].QueryPinInfo(out info);
-				if (info.name == vPinName)
+				if (match(pin[0]))
 				{
 					return pin[0];
 				}
