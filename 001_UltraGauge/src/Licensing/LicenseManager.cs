@@ -687,14 +687,15 @@ namespace Licensing
                 {
                     UltraGaugeKey = LanvaVanKey.CreateSubKey(ApplicationKey);
                 }
-                var thisInstance = random.Next().ToString() + "\n"
-                    + processorId + "" + "\n"
-                    + motherboardId + "" + "\n"
-                    + driveId + "" + "\n"
-                    + trialMode + "" + "\n"
-                    + trialStarted + "" + "\n"
-                    + trialStartTime + "" + "\n"
-                    + fullyActivated + "" + "\n"
+                var thisInstance = random.Next().ToString() + ","
+                    + "LANVAVAN" + ","
+                    + processorId + "" + ","
+                    + motherboardId + "" + ","
+                    + driveId + "" + ","
+                    + trialMode + "" + ","
+                    + trialStarted + "" + ","
+                    + trialStartTime + "" + ","
+                    + fullyActivated + "" + ","
                     + random.Next();
                 byte[] data = EncryptString(thisInstance);
 
