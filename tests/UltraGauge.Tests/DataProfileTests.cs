@@ -262,5 +262,25 @@ namespace UltraGauge.Tests
 			// An undo snapshot (DataLoggerInputAction's copy) computes the same columns.
 			Assert.Equal(57.936, new DataProfile(profile).GetDataValueAtRowIndex(12, speed), 3);
 		}
+
+		[Fact]
+		public void CalculatorSavedInAProjectProfileComputesInTheFileItOpens()
+		{
+			// The prototype EnumerateCalculators registers (it cannot run under Mono: ProgramFixture).
+			DataProfileManager.Singleton.Calculators.Add(new DistanceConversion.DistanceCalculator());
+			string path = WriteFile("miles.csv", Enumerable.Range(0, 10).Select(i => i + "," + i).Prepend("Time,Distance"));
+			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(path);
+			profile.Calculators.Add(new DistanceConversion.DistanceCalculator
+			{
+				InputDistanceColumnName = "Distance",
+				OutputDistanceColumnName = "Distance km",
+			});
+			string projectDir = Path.Combine(fixture.TempRoot, Guid.NewGuid().ToString("N"));
+			profile.Save(Path.Combine(projectDir, DataProfileManager.TrackLayoutsDirName));
+
+			DataProfile loaded = DataProfileManager.Singleton.LoadProjectDataProfile(projectDir, profile.Name);
+			Assert.Null(loaded.OpenDataFile(path));
+			Assert.Equal(5 * 1.609344, loaded.GetDataValueAtRowIndex(5, loaded.GetColumnIndex("Distance km")), 9);
+		}
 	}
 }

@@ -124,7 +124,7 @@ namespace UltraGauge
             {
                 if (i >= inputColumnNames.Length)
                     break;  // should not happen
-                inputColumnNames[i] = XMLTools.GetRequiredStringValue(iter.Current, XN_INPUT_COLUMN);
+                inputColumnNames[i] = iter.Current.Value;
                 i++;
             }
 
@@ -134,7 +134,7 @@ namespace UltraGauge
             {
                 if (i >= outputColumnNames.Length)
                     break;  // should not happen
-                outputColumnNames[i] = XMLTools.GetRequiredStringValue(iter.Current, XN_OUTPUT_COLUMN);
+                outputColumnNames[i] = iter.Current.Value;
                 i++;
             }
         }
