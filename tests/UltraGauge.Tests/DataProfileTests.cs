@@ -282,5 +282,22 @@ namespace UltraGauge.Tests
 			Assert.Null(loaded.OpenDataFile(path));
 			Assert.Equal(5 * 1.609344, loaded.GetDataValueAtRowIndex(5, loaded.GetColumnIndex("Distance km")), 9);
 		}
+
+		[Fact]
+		public void PressureAndAveragingColumnsGiveEachRowItsOwnValue()
+		{
+			string path = WriteFile("pressure.csv", Enumerable.Range(0, 10).Select(i => i + "," + (30 + i)).Prepend("Time,Pressure"));
+			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(path);
+			// psi to kPa by default; the averaging window (half a second each way) holds only the row itself at 1 Hz.
+			Calculator kpa = new PressureCalculators.PressureConverter();
+			kpa.InputColumnNames[0] = "Pressure";
+			kpa.OutputColumnNames[0] = "Pressure kPa";
+			profile.Calculators.Add(kpa);
+			profile.Calculators.Add(new Calculators.AveragingCalculator { InputValueColumnName = "Pressure", OutputValueColumnName = "Mean" });
+			Assert.Null(profile.OpenDataFile(path));
+
+			Assert.Equal(35 * 6.89475, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Pressure kPa")), 9);
+			Assert.Equal(35.0, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Mean")));
+		}
 	}
 }

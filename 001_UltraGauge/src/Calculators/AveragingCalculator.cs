@@ -253,7 +253,7 @@ namespace Calculators
             // all done
             return data_values [profile.CurrentRow];
         }
-        public override double GetValueAtRowIndex (UltraGauge.DataProfile profile, int calculatorIndex, int row)
+        public override double GetValueAtRowIndex (UltraGauge.DataProfile profile, int row, int calculatorIndex)
         {
             // validate
             if (data_values == null)

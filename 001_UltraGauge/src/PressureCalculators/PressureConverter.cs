@@ -123,7 +123,7 @@ namespace PressureCalculators
             return returnValue;
         }
 
-        public override double GetValueAtRowIndex(DataProfile p, int seriesIndex, int rowIndex)
+        public override double GetValueAtRowIndex(DataProfile p, int rowIndex, int seriesIndex)
         {
             double input = p.GetDataValueAtRowIndex(rowIndex, inputColumnIndices[0]);
             double returnValue = ConvertFromUnit(input);
