@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DistanceCalculators;
 using Xunit;
 
@@ -298,6 +299,40 @@ namespace UltraGauge.Tests
 
 			Assert.Equal(35 * 6.89475, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Pressure kPa")), 9);
 			Assert.Equal(35.0, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Mean")));
+		}
+
+		[Fact]
+		public void ConvertedNmeaLogOpensThroughItsProfile()
+		{
+			// LogConverter.ConvertFile names WPF's Mouse, so it cannot run under Mono: its header lines
+			// are written here as it writes them, its rows by its own UpdateValue, called once per
+			// sentence as its RMC branch calls it (the next time step writes the row before it).
+			string path = WriteFile("log-converted.txt", new[] { "Time:", "NumberSat:CurLatitude:CurLongitude:Altitude:" +
+				"Longitude:Latitude:DOP:Used:Speed:G-LateralG:G-VerticalG:Gauge1:Gauge2:DiffValue-2minus1:CadenceAverage:" +
+				"CadenceRear:CadenceFront:CadenceRight:CadenceLeft:HeartRate:Temperature:Sensor:DashBeat:" +
+				"TotalTimeSec:TimestampOrig:Two-second:TL Pressure:TR Pressure:BL Pressure:BR Pressure:NS" });
+			MethodInfo updateValue = typeof(GpsLog.LogConverter).GetMethod("UpdateValue", BindingFlags.NonPublic | BindingFlags.Static);
+			using (StreamWriter writer = File.AppendText(path))
+			{
+				// gpsTime, mph, latitude, longitude, speed, time, timeend, the writer
+				object[] state = { null, "", "", "", "", null, null, writer };
+				for (int i = 0; i < 4; i++)
+				{
+					state[0] = "13000" + i + ".000";
+					Assert.True((bool)updateValue.Invoke(null, state));
+					state[1] = (18.5 + i).ToString(CultureInfo.InvariantCulture);
+					state[2] = "52.1";
+					state[3] = (4.2 + i).ToString(CultureInfo.InvariantCulture);
+				}
+			}
+
+			DataProfile profile = Open(path);
+			Assert.Equal("NMEA Log", profile.Name);
+			Assert.Equal(3, profile.RowCount);
+			profile.CurrentTime = 1.0;
+			Assert.Equal(52.1, profile.GetCurrentDataValue(profile.GpsYColumnIndex));
+			Assert.Equal(5.2, profile.GetCurrentDataValue(profile.GpsXColumnIndex));
+			Assert.Equal(19.5, profile.GetCurrentDataValue(profile.GetMappedColumnIndex(new DataProfileManager.DataType("GPS", "Speed", false))));
 		}
 	}
 }

@@ -47,7 +47,7 @@ namespace GpsLog
                             string lineId = items[0].ToUpper().Trim();
                             // Only lines with at least 10 comma fields are handled, so fields 1 to
                             // 9 can be indexed without a range check.
-                            if (lineId.EndsWith("GPSx") && items.Length >= 10)
+                            if (lineId.EndsWith("RMC") && items.Length >= 10)
                             {
                                 gpsTime = items[1].Trim();
                                 // When the time field cannot be parsed the whole sentence is
@@ -74,17 +74,8 @@ namespace GpsLog
                                 gpsTime = items[1].Trim();
                                 if (UpdateValue(ref gpsTime, ref mph, ref latitude, ref longitude, ref speed, ref time, ref timeend, sw))
                                 {
-                                    ConvertLatitude(items[3].Trim(), items[4].Trim().ToUpper(), ref latitude);
-                                    ConvertLongitude(items[5].Trim(), items[6].Trim().ToUpper(), ref longitude);
-
-                                    // Field 9 of this sentence fills the speed column of the
-                                    // output row.
-                                    string s = items[9].Trim();
-                                    double d = double.NaN;
-                                    if (double.TryParse(s, out d))
-                                    {
-                                        speed = d.ToString();
-                                    }
+                                    ConvertLatitude(items[2].Trim(), items[3].Trim().ToUpper(), ref latitude);
+                                    ConvertLongitude(items[4].Trim(), items[5].Trim().ToUpper(), ref longitude);
                                 }
                             }
                         }
@@ -118,10 +109,9 @@ namespace GpsLog
         private static bool UpdateValue(ref string gpsTime, ref string mph, ref string latitude, ref string longitude, ref string speed, ref DateTime? time, ref DateTime? timeend, StreamWriter sw)
         {
             DateTime dt;
-            // Tries milliseconds first, then tenths; "hh" is the 12-hour pattern, so hours 13 to
-            // 23 fail to parse and those sentences are dropped.
-            if (!DateTime.TryParseExact(gpsTime, "hhmmss.fff", System.Threading.Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out dt))
-                if (!DateTime.TryParseExact(gpsTime, "hhmmss.f", System.Threading.Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out dt))
+            // Tries milliseconds first, then tenths.
+            if (!DateTime.TryParseExact(gpsTime, "HHmmss.fff", System.Threading.Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out dt))
+                if (!DateTime.TryParseExact(gpsTime, "HHmmss.f", System.Threading.Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out dt))
                     return false;
 
             // The first parsed time becomes the zero point, so every row's time is seconds since
