@@ -127,8 +127,6 @@ namespace GpxTrackExport
                     // first used.
                     double rate = 1.0;
                     double accumulatedTime = 0;
-                    // Row order is Time, Latitude, Longitude, Elevation, Temperature, Hr. This
-                    // differs from the header, which lists Time fourth.
                     string tp;
 
 
@@ -264,7 +262,7 @@ namespace GpxTrackExport
                                         tpTime = seconds.ToString();
                                     }
 
-                                    tp = tpTime + "," + tpLat + "," + tpLon + "," + tpElevation + "," + tpTemperature + "," + tpHr;
+                                    tp = tpLat + "," + tpLon + "," + tpElevation + "," + tpTime + "," + tpTemperature + "," + tpHr;
 
                                     writer.WriteLine(tp);
                                 }
@@ -273,8 +271,6 @@ namespace GpxTrackExport
                     }
                     else
                     {
-                        // The waypoint header lists seven columns. Each row writes Time, Latitude,
-                        // Longitude, Elevation and Speed, with no temperature or heart rate.
                         writer.WriteLine("wpt");
                         // A little individualised CSV file. We don't know what
                         // is going to be in the point extensions, so we can't
@@ -366,7 +362,7 @@ namespace GpxTrackExport
                                 tpTime = seconds.ToString();
                             }
 
-                            tp = tpTime + "," + tpLat + "," + tpLon + "," + tpElevation + "," + tpSpeed;
+                            tp = tpLat + "," + tpLon + "," + tpElevation + "," + tpTime + ",,," + tpSpeed;
 
 
                             writer.WriteLine(tp);

@@ -57,7 +57,7 @@ namespace TcxExport
                 using (StreamWriter output = new StreamWriter(outputFileName, false))
                 {
                     output.WriteLine("TCX Cycle Data");
-                    output.WriteLine("Time,Lap,GPS Speed (MPH),Latitude,Longitude,GPS Alt,Distance,Heart Rate (BPM),Candence (RPM),Power (W)");
+                    output.WriteLine("Time,Lap,Latitude,Longitude,GPS Alt,Distance,Heart Rate (BPM),Candence (RPM),Power (W)");
 
                     // DTD processing is ignored and no resolver is set, so reading the file never
                     // fetches external entities or schemas.
@@ -70,9 +70,7 @@ namespace TcxExport
                     nsManager.AddNamespace("tcxb", "http://www.garmin.com/xmlschemas/TrainingCenterDatabase/v2");
                     nsManager.AddNamespace("actb", "http://www.garmin.com/xmlschemas/ActivityExtension/v2");
 
-                    // Every path starts with "//". This makes each select search descendants of
-                    // the whole document, not only children of the current node.
-                    string prefix = "//tcxb:";
+                    string prefix = "tcxb:";
                     int lap = 0;
                     bool promptForRate = false;
                     DateTime? startTime = null;
@@ -118,15 +116,13 @@ namespace TcxExport
                     string altitudePath = prefix + AltitudeElementStr;
                     string distancePath = prefix + DistanceElementStr;
                     string heartRatePath = prefix + HeartRateElementStr;
-                    string heartRateValuePath = prefix + HeartRateElementStr + "/" + prefix + ValueElementStr;
+                    string heartRateValuePath = prefix + ValueElementStr;
                     string candencePath = prefix + CandenceElementStr;
                     string extensionsPath = prefix + ExtensionsElementStr;
-                    // The TPX paths carry no prefix. They match only elements with no namespace,
-                    // not ones in the activity extension namespace registered above.
-                    string tpxPath = TPXElementStr;
-                    string tpxWattsPath = TPXElementStr + "/" + WATTSElementStr;
+                    string tpxPath = ActivityExtensionPrefixStr + ":" + TPXElementStr;
+                    string tpxWattsPath = ActivityExtensionPrefixStr + ":" + WATTSElementStr;
 
-                    XPathNodeIterator lapCount = lapNode.Select(prefix+LapElementStr, nsManager);
+                    XPathNodeIterator lapCount = activityNode.Select(prefix+LapElementStr, nsManager);
                     while (lapCount.MoveNext())
                     {
                         // Laps are numbered from 1, in document order.
@@ -298,8 +294,6 @@ namespace TcxExport
                                     double d = ts.TotalSeconds;
                                     timeStTime = d.ToString();
                                 }
-                                // Each row has nine values, while the header names ten columns. No
-                                // speed value is written.
                                 output.WriteLine(timeStTime + "," + lap + "," + latitude + "," +
                                                     longitude + "," + altitude + "," + distance
                                                     + "," + heartRate + "," + cadence + "," + watts);
