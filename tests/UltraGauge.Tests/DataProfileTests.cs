@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DistanceCalculators;
 using Xunit;
 
@@ -261,6 +262,77 @@ namespace UltraGauge.Tests
 			Assert.Equal(57.936, profile.GetDataValueAtRowIndex(0, speed), 3);
 			// An undo snapshot (DataLoggerInputAction's copy) computes the same columns.
 			Assert.Equal(57.936, new DataProfile(profile).GetDataValueAtRowIndex(12, speed), 3);
+		}
+
+		[Fact]
+		public void CalculatorSavedInAProjectProfileComputesInTheFileItOpens()
+		{
+			// The prototype EnumerateCalculators registers (it cannot run under Mono: ProgramFixture).
+			DataProfileManager.Singleton.Calculators.Add(new DistanceConversion.DistanceCalculator());
+			string path = WriteFile("miles.csv", Enumerable.Range(0, 10).Select(i => i + "," + i).Prepend("Time,Distance"));
+			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(path);
+			profile.Calculators.Add(new DistanceConversion.DistanceCalculator
+			{
+				InputDistanceColumnName = "Distance",
+				OutputDistanceColumnName = "Distance km",
+			});
+			string projectDir = Path.Combine(fixture.TempRoot, Guid.NewGuid().ToString("N"));
+			profile.Save(Path.Combine(projectDir, DataProfileManager.TrackLayoutsDirName));
+
+			DataProfile loaded = DataProfileManager.Singleton.LoadProjectDataProfile(projectDir, profile.Name);
+			Assert.Null(loaded.OpenDataFile(path));
+			Assert.Equal(5 * 1.609344, loaded.GetDataValueAtRowIndex(5, loaded.GetColumnIndex("Distance km")), 9);
+		}
+
+		[Fact]
+		public void PressureAndAveragingColumnsGiveEachRowItsOwnValue()
+		{
+			string path = WriteFile("pressure.csv", Enumerable.Range(0, 10).Select(i => i + "," + (30 + i)).Prepend("Time,Pressure"));
+			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(path);
+			// psi to kPa by default; the averaging window (half a second each way) holds only the row itself at 1 Hz.
+			Calculator kpa = new PressureCalculators.PressureConverter();
+			kpa.InputColumnNames[0] = "Pressure";
+			kpa.OutputColumnNames[0] = "Pressure kPa";
+			profile.Calculators.Add(kpa);
+			profile.Calculators.Add(new Calculators.AveragingCalculator { InputValueColumnName = "Pressure", OutputValueColumnName = "Mean" });
+			Assert.Null(profile.OpenDataFile(path));
+
+			Assert.Equal(35 * 6.89475, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Pressure kPa")), 9);
+			Assert.Equal(35.0, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Mean")));
+		}
+
+		[Fact]
+		public void ConvertedNmeaLogOpensThroughItsProfile()
+		{
+			// LogConverter.ConvertFile names WPF's Mouse, so it cannot run under Mono: its header lines
+			// are written here as it writes them, its rows by its own UpdateValue, called once per
+			// sentence as its RMC branch calls it (the next time step writes the row before it).
+			string path = WriteFile("log-converted.txt", new[] { "Time:", "NumberSat:CurLatitude:CurLongitude:Altitude:" +
+				"Longitude:Latitude:DOP:Used:Speed:G-LateralG:G-VerticalG:Gauge1:Gauge2:DiffValue-2minus1:CadenceAverage:" +
+				"CadenceRear:CadenceFront:CadenceRight:CadenceLeft:HeartRate:Temperature:Sensor:DashBeat:" +
+				"TotalTimeSec:TimestampOrig:Two-second:TL Pressure:TR Pressure:BL Pressure:BR Pressure:NS" });
+			MethodInfo updateValue = typeof(GpsLog.LogConverter).GetMethod("UpdateValue", BindingFlags.NonPublic | BindingFlags.Static);
+			using (StreamWriter writer = File.AppendText(path))
+			{
+				// gpsTime, mph, latitude, longitude, speed, time, timeend, the writer
+				object[] state = { null, "", "", "", "", null, null, writer };
+				for (int i = 0; i < 4; i++)
+				{
+					state[0] = "13000" + i + ".000";
+					Assert.True((bool)updateValue.Invoke(null, state));
+					state[1] = (18.5 + i).ToString(CultureInfo.InvariantCulture);
+					state[2] = "52.1";
+					state[3] = (4.2 + i).ToString(CultureInfo.InvariantCulture);
+				}
+			}
+
+			DataProfile profile = Open(path);
+			Assert.Equal("NMEA Log", profile.Name);
+			Assert.Equal(3, profile.RowCount);
+			profile.CurrentTime = 1.0;
+			Assert.Equal(52.1, profile.GetCurrentDataValue(profile.GpsYColumnIndex));
+			Assert.Equal(5.2, profile.GetCurrentDataValue(profile.GpsXColumnIndex));
+			Assert.Equal(19.5, profile.GetCurrentDataValue(profile.GetMappedColumnIndex(new DataProfileManager.DataType("GPS", "Speed", false))));
 		}
 	}
 }
