@@ -160,6 +160,9 @@ namespace UltraGauge
 			{
 				System.Diagnostics.Trace.WriteLine(StringTable.StringTable.Get(113600));
 				InitializeComponent();
+				// OnActivated finds the trim thumbs' styles under the string table's keys.
+				Resources.Add(StringTable.StringTable.Get(113986), Resources["trimStartThumbStyle"]);
+				Resources.Add(StringTable.StringTable.Get(114018), Resources["trimEndThumbStyle"]);
 				// The gauge grid stays disabled until something else turns it on.
 				gaugeGrid.IsEnabled = false;
 				// The progress and completion callbacks are handed to RenderVideo here.
