@@ -202,6 +202,8 @@ namespace UltraGauge.Tests
 			Assert.False(profile.GetFilterDescription(VideoProfile.FilterTypes.FileWriterFilter).IsAlmeVoFilter);
 			Assert.IsAssignableFrom<IFileSinkFilter>(profile.FileWriter);
 			Assert.Contains("AlmeVo AAC Encoder", paths.AlmeVoFilterNameList);
+			// SelectCurrentVideoProfile's choice for a new or quick project.
+			Assert.Equal(profile.ProfileName, Properties.Settings.Default.LastVideoProfileName);
 
 			// New and cloned profiles are named so that no two share a name, ignoring case and spaces.
 			Assert.False(paths.IsProfileNameUnique(" default"));

@@ -15,7 +15,7 @@ namespace UltraGauge.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Default")]
         public string LastVideoProfileName {
             get {
                 return ((string)(this["LastVideoProfileName"]));
