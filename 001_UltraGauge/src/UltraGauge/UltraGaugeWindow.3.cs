@@ -416,7 +416,7 @@ namespace UltraGauge
             RepositionStartFinishEllipse(pixelPosition, ellipse);
 
             // if this is the selected driver center on the screen
-            if (followSelectedMarker && driver == loggerComboBox.SelectedIndex)
+            if (isAutoSyncEnabled && driver == loggerComboBox.SelectedIndex)
             {
                 // An unset Canvas.Left or Canvas.Top is NaN, so it is treated as 0 before adding
                 // half the marker size to get its centre.
