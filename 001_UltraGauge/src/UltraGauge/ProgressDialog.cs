@@ -67,6 +67,7 @@ namespace UltraGauge
         // Handles a click on the Cancel button.
         private void cancel_Click(object sender, RoutedEventArgs e)
         {
+            Cancel();
         }
     }
 }
