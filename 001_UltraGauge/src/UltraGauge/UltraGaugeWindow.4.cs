@@ -767,10 +767,12 @@ namespace UltraGauge
 
             if (project == null) {
                gaugeFilterTextBox.Text = string.Empty; // No project is loaded.
+               notesTextBox.Text = string.Empty;
                SafeAreaRectangle.Visibility = Visibility.Hidden;
             } else {
                // The filter box shows the overscan percentage while a project is open.
                gaugeFilterTextBox.Text = project.OverscanPercentage.ToString();
+               notesTextBox.Text = project.Notes;
 
                // Disable the display when we are not using it.
                SafeAreaRectangle.Visibility = project.UseSafeArea && project.ShowSafeArea ? Visibility.Visible : Visibility.Hidden;

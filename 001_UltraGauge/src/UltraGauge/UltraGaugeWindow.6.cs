@@ -562,8 +562,21 @@ namespace UltraGauge
         public void OnProjectAttributesChanged()
         {
             ProjectNeedToSave = true;
+            notesTextBox.Text = project.Notes;
             OnPropertyChanged(nameof(ProjectTitle));
             OnPropertyChanged(nameof(WindowTitle));
+        }
+
+        /// <summary>
+        /// An edit of the project notes goes on the undo list when the notes box loses focus.
+        /// </summary>
+        private void OnNotesLostFocus(object sender, RoutedEventArgs e)
+        {
+            if (project == null || notesTextBox.Text == project.Notes)
+                return;
+            ProjectActions.ChangeNotesAction action = new ProjectActions.ChangeNotesAction(this, project.Notes, notesTextBox.Text);
+            action.Do();
+            AddAction(action);
         }
 
         public void OnProjectDataInputFilesChanged()
