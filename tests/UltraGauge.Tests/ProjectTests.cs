@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using Xunit;
@@ -224,6 +225,17 @@ namespace UltraGauge.Tests
 					Directory.Delete(templateDir, true);
 				}
 			}
+		}
+
+		[Fact]
+		public void ProjectDialogDefaultPlacementIsItsNamedSizeAndPosition()
+		{
+			// What the project dialog's ShowWindow applies while the settings hold their defaults.
+			XmlDocument doc = new XmlDocument();
+			XmlElement settings = doc.CreateElement("Settings");
+			Configuration.LayoutSettings.Instance().NameSettings().SaveToXml(doc, settings);
+			XmlElement window = (XmlElement)settings.SelectSingleNode("ProjectWindow");
+			Assert.Equal(new[] { "0", "400", "175", "450" }, new[] { "left", "top", "width", "height" }.Select(window.GetAttribute));
 		}
 
 		/// <summary>The colour DrawGauges leaves on a white frame at time t, away from the text.</summary>

@@ -65,10 +65,10 @@ namespace ProjectWindow
             // create the window config object with default position/size
             windowLayout = new WindowLayoutModels.LayoutState
             (
-                DEFAULT_WINDOW_WIDTH,
                 DEFAULT_WINDOW_LEFT,
-                DEFAULT_WINDOW_HEIGHT,
                 DEFAULT_WINDOW_TOP,
+                DEFAULT_WINDOW_WIDTH,
+                DEFAULT_WINDOW_HEIGHT,
                 DEFAULT_WINDOW_maximized
             );
 		}

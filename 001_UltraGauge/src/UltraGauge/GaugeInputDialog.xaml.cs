@@ -20,6 +20,7 @@ namespace UltraGauge {
 
         public GaugeInputDialog(Project project, Gauge gauge, List<InputMapping> oldMappings) {
             InitializeComponent();
+            Configuration.LayoutSettings.Instance().GaugeInputLayout().ApplyToWindow(this);
 
             this.project = project;
             this.oldMappings = oldMappings;
@@ -54,6 +55,11 @@ namespace UltraGauge {
                 columnComboBoxes.Add(columnComboBox);
                 fastestLapCheckBoxes.Add(fastestLapCheckBox);
             }
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e) {
+            base.OnClosing(e);
+            Configuration.LayoutSettings.Instance().GaugeInputLayout().CaptureFromWindow(this);
         }
 
         /// <summary>

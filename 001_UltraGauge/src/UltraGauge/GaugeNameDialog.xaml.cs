@@ -31,6 +31,7 @@ namespace UltraGauge {
 
         public GaugeNameDialog(IList<Gauge> gauges, DialogMode mode, string gaugeName) {
             InitializeComponent();
+            Configuration.LayoutSettings.Instance().GaugeNameLayout().ApplyToWindow(this);
 
             this.gauges = gauges;
             this.mode = mode;
@@ -52,6 +53,11 @@ namespace UltraGauge {
             nameTextBox.SelectAll();
             nameTextBox.Focus();
             Validate();
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e) {
+            base.OnClosing(e);
+            Configuration.LayoutSettings.Instance().GaugeNameLayout().CaptureFromWindow(this);
         }
 
         public string GaugeName {

@@ -23,6 +23,7 @@ namespace UltraGauge.DataLoggers
         public DataLoggerDialog(Project project, string file)
         {
             InitializeComponent();
+            Configuration.LayoutSettings.Instance().DataLoggerLayout().ApplyToWindow(this);
             this.project = project;
             profileComboBox.ItemsSource = DataProfileManager.Singleton.Profiles;
             if (file != null)
@@ -30,6 +31,12 @@ namespace UltraGauge.DataLoggers
                 fileTextBox.Text = file;
                 SelectBestProfile();
             }
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            Configuration.LayoutSettings.Instance().DataLoggerLayout().CaptureFromWindow(this);
         }
 
         private void BrowseButton_Click(object sender, RoutedEventArgs e)

@@ -24,6 +24,7 @@ namespace UltraGauge.DataLoggers
         public DataProfileDialog(DataProfile selectedProfile, string dataFilePath)
         {
             InitializeComponent();
+            Configuration.LayoutSettings.Instance().DataProfileNameLayout().ApplyToWindow(this);
             this.dataFilePath = dataFilePath;
             foreach (DataProfile profile in DataProfileManager.Singleton.Profiles)
             {
@@ -35,6 +36,12 @@ namespace UltraGauge.DataLoggers
             calculatorTypesComboBox.ItemsSource = DataProfileManager.Singleton.Calculators;
             profilesListBox.SelectedIndex = selectedProfile == null ? 0 : Math.Max(0, DataProfileManager.Singleton.Profiles.IndexOf(
                 DataProfileManager.Singleton.GetProfile(selectedProfile.Name)));
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            Configuration.LayoutSettings.Instance().DataProfileNameLayout().CaptureFromWindow(this);
         }
 
         private DataProfile Selected

@@ -26,6 +26,7 @@ namespace UltraGauge
         public DataSettingsDialog(bool readOnly, DataProfile profile, DistanceThresholdChangedDelegate thresholdChanged)
         {
             InitializeComponent();
+            Configuration.LayoutSettings.Instance().DataSettingsLayout().ApplyToWindow(this);
             this.profile = profile;
             this.thresholdChanged = thresholdChanged;
             originalThreshold = profile.StartFinishDistanceThreshold;
@@ -61,6 +62,12 @@ namespace UltraGauge
             }
             cancelled = false;
             Close();
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            Configuration.LayoutSettings.Instance().DataSettingsLayout().CaptureFromWindow(this);
         }
 
         protected override void OnClosed(EventArgs e)

@@ -13,6 +13,13 @@ namespace UltraGauge
         public SplitDialog()
         {
             InitializeComponent();
+            Configuration.LayoutSettings.Instance().SplitLayout().ApplyToWindow(this);
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            Configuration.LayoutSettings.Instance().SplitLayout().CaptureFromWindow(this);
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
