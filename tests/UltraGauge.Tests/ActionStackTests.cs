@@ -142,5 +142,22 @@ namespace UltraGauge.Tests
 			Apply(stack, c, 100);
 			Assert.Equal(-2, stack.LastSaveActionIndex);
 		}
+
+		[Fact]
+		public void SavePointIsLostWhenAStepMergesIntoIt()
+		{
+			// Drag, save, drag again: the second drag merges into the saved step.
+			ActionStack stack = new ActionStack();
+			Counter c = new Counter();
+			Apply(stack, c, 1, merges: true);
+			stack.Saved();
+			Apply(stack, c, 2, merges: true);
+			Assert.Single(stack.Stack);
+
+			// The window's test after undo and redo: the changed project is not the saved one.
+			stack.Undo();
+			stack.Redo();
+			Assert.NotEqual(stack.ActionIndex, stack.LastSaveActionIndex);
+		}
 	}
 }

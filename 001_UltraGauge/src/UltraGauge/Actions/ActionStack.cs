@@ -56,6 +56,11 @@ namespace UltraGauge.Actions
                 actions[actions.Count - 1].AggregationBlocked == false)
             {
                 aggregated = actions[actions.Count - 1].AggregateWith(action);
+                // A step merged into the saved one changes it, so the saved state is gone.
+                if (aggregated && lastSavedActionIndex == actions.Count - 1)
+                {
+                    lastSavedActionIndex = -2;
+                }
             }
 
             if (aggregated == false)
