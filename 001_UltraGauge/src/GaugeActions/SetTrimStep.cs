@@ -24,7 +24,7 @@ namespace GaugeActions
     {
         this.parameters = new Dictionary<string, double>();
         this.parameters.Add("trimStartTime", 0.0);
-        this.parameters.Add("trimEndTime", 0.0);
+        this.parameters.Add("trimEndTime", -1.0);
     }
 
     #endregion
@@ -40,8 +40,8 @@ namespace GaugeActions
 
     public void Execute(UltraGaugeWindow uw)
     {
-        // Both keys always exist because the constructor seeds them with 0.0, so this lookup
-        // cannot miss.
+        // Both keys always exist because the constructor seeds them (a negative end trims to the
+        // end of the video), so this lookup cannot miss.
         uw.TestSetTrim(this.parameters["trimStartTime"], this.parameters["trimEndTime"]);
     }
 
