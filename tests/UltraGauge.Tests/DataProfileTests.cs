@@ -129,6 +129,22 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void ExtractedDataAndItsAuxDataMergeInTimeOrder()
+		{
+			// What the extraction writes beside the video: a six-line preamble, a header and rows
+			// (column 0 the time), and the aux file. The merger reads both through the profiles
+			// shipped in the root folder. (With the stand-in, its separators are hidden-id names.)
+			string primary = WriteFile("run.csv", new[] { "UniqueID,1234", "StartTime,2020-01-01 10:00:00", "A,1", "B,2", "C,3", "D,4", "Time,Speed", "0,10", "2,12" });
+			string aux = Path.Combine(Path.GetDirectoryName(primary), "run-aux.csv");
+			File.WriteAllLines(aux, new[] { "Time,Boost", "1,0.5", "3,0.7" });
+
+			string merged = ProfileMerge.ProfileMerger.MergeProfiles(primary, aux);
+			string[] lines = File.ReadAllLines(merged);
+			Assert.Equal("UniqueID,1234", lines[1]);
+			Assert.Equal(new[] { "0", "1", "2", "3" }, lines.Skip(8).Select(line => line.Substring(0, line.IndexOf('S'))).ToArray());
+		}
+
+		[Fact]
 		public void ClosedCourseSplitsIntoLapsAndFindsTheFastest()
 		{
 			double[] lapSpeeds;
