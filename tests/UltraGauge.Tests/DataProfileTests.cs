@@ -145,6 +145,37 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void RemovingADataFileKeepsTheSandboxProfileAnotherFileStillReadsThrough()
+		{
+			// AddDataInputFileAction.Do for two files of one profile, then DataLoggerInputAction.Do's
+			// (or the add's Undo's) steps without the charts: the actions' IActionHandler names WPF
+			// types, which Mono cannot load.
+			string projectDir = Path.Combine(fixture.TempRoot, Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(projectDir);
+			using (Project project = new Project(projectDir))
+			{
+				ProjectManager.Singleton.DeleteProjectSandboxDir();
+				string sandbox = Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName);
+				foreach (string file in new[] { fixture.SampleFile, WriteFile("second.csv", File.ReadAllLines(fixture.SampleFile)) })
+				{
+					DataProfile profile = DataProfileManager.Singleton.FindBestProfile(file);
+					Assert.Null(profile.OpenDataFile(file));
+					profile.Save(sandbox);
+					project.AddDataProfile(profile, true);
+				}
+				string name = project.DataLoggerList[0].Name;
+				string saved = Path.Combine(sandbox, name + DataProfileManager.ProfileFileExtension);
+
+				project.RemoveDataProfile(1, false);
+				DataProfileManager.Singleton.DeleteUnusedSandboxDataProfile(project, name);
+				Assert.True(File.Exists(saved));
+				project.RemoveDataProfile(0, false);
+				DataProfileManager.Singleton.DeleteUnusedSandboxDataProfile(project, name);
+				Assert.False(File.Exists(saved));
+			}
+		}
+
+		[Fact]
 		public void ClosedCourseSplitsIntoLapsAndFindsTheFastest()
 		{
 			double[] lapSpeeds;

@@ -341,6 +341,20 @@ namespace UltraGauge
         }
 
         /// <summary>
+        /// Deletes the sandbox copy of the profile unless another data file of the project still reads
+        /// through it.
+        /// </summary>
+        public void DeleteUnusedSandboxDataProfile(Project project, string name)
+        {
+            foreach (DataProfile dataProfile in project.DataLoggerList)
+            {
+                if (dataProfile.Name == name)
+                    return;
+            }
+            DeleteProfile(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, TrackLayoutsDirName), name);
+        }
+
+        /// <summary>
         /// Copies the profiles of the sandbox into the project folder.
         /// </summary>
         public void CopySandboxDataProfilesToProject(Project project)

@@ -58,7 +58,7 @@ namespace App.DataInputActions
 
             project.ChartManager.RemoveInput(addedProfile);
             project.RemoveDataProfile(addedIndex, true);
-            DataProfileManager.Singleton.DeleteProfile(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName), addedProfile.Name);
+            DataProfileManager.Singleton.DeleteUnusedSandboxDataProfile(project, addedProfile.Name);
             addedProfile = null;
             addedIndex = -1;
 

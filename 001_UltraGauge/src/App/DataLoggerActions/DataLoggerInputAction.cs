@@ -8,7 +8,8 @@ using MainWindowActions = UltraGauge.Actions.MainWindowActions;
 namespace App.DataLoggerActions
 {
     /// <summary>
-    /// Removes one or more data logger profiles from the project and deletes their saved files.
+    /// Removes one or more data logger profiles from the project and deletes their saved files that
+    /// no other data file of the project uses.
     /// mIndexes, mProfiles and mDataFilePaths are parallel lists; the same position in each
     /// describes the same profile.
     /// </summary>
@@ -91,8 +92,7 @@ namespace App.DataLoggerActions
 
                 project.RemoveDataProfile(mIndexes[i], false);
 
-                DataProfileManager.Singleton.DeleteProfile(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, TrackLayoutsDirName),
-                    mProfiles[i].Name);
+                DataProfileManager.Singleton.DeleteUnusedSandboxDataProfile(project, mProfiles[i].Name);
             }
 
             project.InitializeAllGPSData();
