@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml;
+using FileVersions;
 using DistanceCalculators;
 using Xunit;
 
@@ -232,17 +234,38 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
-		public void SyncMapsVideoTimeToDataTime()
+		public void PlainLoggerSyncedFromTheWindowFollowsTheVideoAndReopensSynced()
 		{
 			DataProfile profile = Open(fixture.SampleFile);
 			Assert.False(profile.Synced);
-			profile.Sync(1.5);
+			// The window: the time slider moves the unsynced logger (OnTimerSliderChanged), then the
+			// Synced box switches its AutoSync on (OnSyncedClick), the slider giving the offset.
+			profile.CurrentTime = 1.0;
+			profile.AutoSync = true;
 			Assert.True(profile.Synced);
 
-			// The window's step while the video plays (slider in milliseconds), and back.
-			profile.CurrentTime = profile.GetVideoTimeValue(2500 / 1000.0);
-			Assert.Equal(10, profile.CurrentRow);
-			Assert.Equal(2.5, profile.GetVideoTimeFromData(profile.CurrentTime));
+			// The window's (and the render's) step while the video plays (slider in milliseconds), and back.
+			profile.CurrentTime = profile.GetVideoTimeValue(1500 / 1000.0);
+			Assert.Equal(25, profile.CurrentRow);
+			Assert.Equal(1.5, profile.GetVideoTimeFromData(profile.CurrentTime), 9);
+
+			// Project.Save's node read back as Project.Load reads it; then the node of a project the
+			// version-1 upgrader wrote (its sync pair, defaulted, and the offset it works out).
+			XmlDocument doc = new XmlDocument();
+			XmlElement node = XMLTools.AddSubNode(doc, doc, "DataFile");
+			profile.SerializeProjectData(doc, node);
+			DataProfile reopened = DataProfileManager.Singleton.FindBestProfile(fixture.SampleFile);
+			reopened.DeSerializeProjectData(node.CreateNavigator());
+			Assert.Null(reopened.OpenDataFile(fixture.SampleFile));
+			Assert.True(reopened.Synced);
+			Assert.Equal(-1.0, reopened.SyncOffset);
+			node.RemoveAllAttributes();
+			foreach (string name in new[] { Names.PROJ_USER_DATA_TRIGGER_TIME, Names.PROJ_USER_MEDIA_TRIGGER_TIME, Names.PROJ_SYNC_DATA_TRIGGER_TIME_OFFSET, Names.PROJ_SYNC_MEDIA_TRIGGER_TIME_OFFSET })
+				XMLTools.AddAttribute(doc, node, name, 0);
+			XMLTools.AddAttribute(doc, node, Names.PROJ_SYNC_OFFSET_ATTR, 10.5);
+			reopened.DeSerializeProjectData(node.CreateNavigator());
+			Assert.True(reopened.Synced);
+			Assert.Equal(10.5, reopened.SyncOffset);
 		}
 
 		[Fact]

@@ -47,7 +47,8 @@ namespace UltraGauge
         private const string XA_FILE = "file";
         private const string XA_CURRENT_TIME = "currentTime";
         private const string XA_SYNC_OFFSET = "syncOffset";
-        private const string XA_SYNCED = "synced";
+        private const string XA_DATA_SYNC_TIME = FileVersions.Names.PROJ_USER_DATA_TRIGGER_TIME;
+        private const string XA_MEDIA_SYNC_TIME = FileVersions.Names.PROJ_USER_MEDIA_TRIGGER_TIME;
         private const string XA_CLOSED_COURSE = "closedCourse";
         private const string XA_LAP_START_X = "lapStartX";
         private const string XA_LAP_START_Y = "lapStartY";
@@ -196,6 +197,7 @@ namespace UltraGauge
         private int currentLap;
         private bool synced;
         private double syncOffset;
+        private bool autoSync;
 
         // embedded telemetry
         private string uniqueID;
@@ -287,6 +289,7 @@ namespace UltraGauge
             currentTimeSet = source.currentTimeSet;
             synced = source.synced;
             syncOffset = source.syncOffset;
+            autoSync = source.autoSync;
             uniqueID = source.uniqueID;
             dataStartTime = source.dataStartTime;
             lapToDraw = source.lapToDraw;
@@ -494,6 +497,7 @@ namespace UltraGauge
 
                 dataFilename = path;
                 GetDalteNoDataInfo(path, MATCH_LINE_COUNT, out uniqueID, out dataStartTime);
+                autoSync = IsDalteNoData;
                 BuildDataColumns();
 
                 InitializeGPSExtent();
@@ -724,10 +728,28 @@ namespace UltraGauge
             Synced = true;
         }
 
-        /// <summary>Data extracted from a video syncs to it by itself.</summary>
-        public bool AutoSync { get { return IsDalteNoData; } }
+        /// <summary>
+        /// The profile's own sync switch (the window's Synced box), on from the start for data
+        /// extracted from a video. Switching it on syncs the data at AutoSyncOffset, off unsyncs it.
+        /// </summary>
+        public bool AutoSync
+        {
+            get { return autoSync; }
+            set
+            {
+                autoSync = value;
+                if (value)
+                    Sync(AutoSyncOffset);
+                else
+                    Synced = false;
+            }
+        }
 
-        public double AutoSyncOffset { get { return Configuration.LayoutSettings.Instance().GpsDataOffset(); } }
+        /// <summary>
+        /// Data extracted from a video: the GPS data offset setting. Other data: the offset the
+        /// window's time slider gives it while unsynced, the current time meeting the video's start.
+        /// </summary>
+        public double AutoSyncOffset { get { return IsDalteNoData ? Configuration.LayoutSettings.Instance().GpsDataOffset() : -currentTime; } }
 
         #endregion
 
@@ -1154,7 +1176,12 @@ namespace UltraGauge
             XMLTools.AddAttribute(doc, node, XA_FILE, dataFilename);
             XMLTools.AddAttribute(doc, node, XA_CURRENT_TIME, currentTime);
             XMLTools.AddAttribute(doc, node, XA_SYNC_OFFSET, syncOffset);
-            XMLTools.AddAttribute(doc, node, XA_SYNCED, synced);
+            if (synced)
+            {
+                // The sync pair: a data time and the video time it shows at.
+                XMLTools.AddAttribute(doc, node, XA_DATA_SYNC_TIME, currentTime);
+                XMLTools.AddAttribute(doc, node, XA_MEDIA_SYNC_TIME, GetVideoTimeFromData(currentTime));
+            }
             XMLTools.AddAttribute(doc, node, XA_CLOSED_COURSE, closedCourse);
             XMLTools.AddAttribute(doc, node, XA_LAP_START_X, lapStart.X);
             XMLTools.AddAttribute(doc, node, XA_LAP_START_Y, lapStart.Y);
@@ -1186,7 +1213,7 @@ namespace UltraGauge
             currentTimeSet = time.HasValue;
             currentTime = time.GetValueOrDefault();
             syncOffset = XMLTools.GetDoubleAttribute(node, XA_SYNC_OFFSET, 0.0).Value;
-            synced = XMLTools.GetBoolAttribute(node, XA_SYNCED, false).Value;
+            synced = XMLTools.GetDoubleAttribute(node, XA_DATA_SYNC_TIME, null).HasValue && XMLTools.GetDoubleAttribute(node, XA_MEDIA_SYNC_TIME, null).HasValue;
             closedCourse = XMLTools.GetBoolAttribute(node, XA_CLOSED_COURSE, true).Value;
             double? startX = XMLTools.GetDoubleAttribute(node, XA_LAP_START_X, null);
             startFinishSetInUI = startX.HasValue;

@@ -40,6 +40,20 @@ namespace UltraGauge
             timeSlider.SelectionEnd = Math.Min(timeSlider.Maximum, videoSlider.Maximum / 1000.0 - progressTime);
         }
 
+        // The Synced box switches the selected logger's AutoSync: a plain logger syncs at the offset
+        // its time slider gives it above while unsynced, so its span stays where it is.
+        void OnSyncedClick(object sender, RoutedEventArgs e)
+        {
+            if (loggerComboBox.SelectedIndex == -1 || project == null)
+                return;
+
+            DataProfile DP = project.DataLoggerList[loggerComboBox.SelectedIndex];
+            DP.AutoSync = previewSnapCheckBox.IsChecked == true;
+            SetScrubEnabled(!DP.Synced);
+            UpdateProgressTimeSpanFromTime();
+            ProjectNeedToSave = true;
+        }
+
         // when we change selection
         void OnSlI_DriverList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
