@@ -4,6 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml;
+using FileVersions;
 using DistanceCalculators;
 using Xunit;
 
@@ -130,6 +132,53 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void ExtractedDataAndItsAuxDataMergeInTimeOrder()
+		{
+			// What the extraction writes beside the video: a six-line preamble, a header and rows
+			// (column 0 the time), and the aux file. The merger reads both through the profiles
+			// shipped in the root folder. (With the stand-in, its separators are hidden-id names.)
+			string primary = WriteFile("run.csv", new[] { "UniqueID,1234", "StartTime,2020-01-01 10:00:00", "A,1", "B,2", "C,3", "D,4", "Time,Speed", "0,10", "2,12" });
+			string aux = Path.Combine(Path.GetDirectoryName(primary), "run-aux.csv");
+			File.WriteAllLines(aux, new[] { "Time,Boost", "1,0.5", "3,0.7" });
+
+			string merged = ProfileMerge.ProfileMerger.MergeProfiles(primary, aux);
+			string[] lines = File.ReadAllLines(merged);
+			Assert.Equal("UniqueID,1234", lines[1]);
+			Assert.Equal(new[] { "0", "1", "2", "3" }, lines.Skip(8).Select(line => line.Substring(0, line.IndexOf('S'))).ToArray());
+		}
+
+		[Fact]
+		public void RemovingADataFileKeepsTheSandboxProfileAnotherFileStillReadsThrough()
+		{
+			// AddDataInputFileAction.Do for two files of one profile, then DataLoggerInputAction.Do's
+			// (or the add's Undo's) steps without the charts: the actions' IActionHandler names WPF
+			// types, which Mono cannot load.
+			string projectDir = Path.Combine(fixture.TempRoot, Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(projectDir);
+			using (Project project = new Project(projectDir))
+			{
+				ProjectManager.Singleton.DeleteProjectSandboxDir();
+				string sandbox = Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName);
+				foreach (string file in new[] { fixture.SampleFile, WriteFile("second.csv", File.ReadAllLines(fixture.SampleFile)) })
+				{
+					DataProfile profile = DataProfileManager.Singleton.FindBestProfile(file);
+					Assert.Null(profile.OpenDataFile(file));
+					profile.Save(sandbox);
+					project.AddDataProfile(profile, true);
+				}
+				string name = project.DataLoggerList[0].Name;
+				string saved = Path.Combine(sandbox, name + DataProfileManager.ProfileFileExtension);
+
+				project.RemoveDataProfile(1, false);
+				DataProfileManager.Singleton.DeleteUnusedSandboxDataProfile(project, name);
+				Assert.True(File.Exists(saved));
+				project.RemoveDataProfile(0, false);
+				DataProfileManager.Singleton.DeleteUnusedSandboxDataProfile(project, name);
+				Assert.False(File.Exists(saved));
+			}
+		}
+
+		[Fact]
 		public void ClosedCourseSplitsIntoLapsAndFindsTheFastest()
 		{
 			double[] lapSpeeds;
@@ -186,17 +235,38 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
-		public void SyncMapsVideoTimeToDataTime()
+		public void PlainLoggerSyncedFromTheWindowFollowsTheVideoAndReopensSynced()
 		{
 			DataProfile profile = Open(fixture.SampleFile);
 			Assert.False(profile.Synced);
-			profile.Sync(1.5);
+			// The window: the time slider moves the unsynced logger (OnTimerSliderChanged), then the
+			// Synced box switches its AutoSync on (OnSyncedClick), the slider giving the offset.
+			profile.CurrentTime = 1.0;
+			profile.AutoSync = true;
 			Assert.True(profile.Synced);
 
-			// The window's step while the video plays (slider in milliseconds), and back.
-			profile.CurrentTime = profile.GetVideoTimeValue(2500 / 1000.0);
-			Assert.Equal(10, profile.CurrentRow);
-			Assert.Equal(2.5, profile.GetVideoTimeFromData(profile.CurrentTime));
+			// The window's (and the render's) step while the video plays (slider in milliseconds), and back.
+			profile.CurrentTime = profile.GetVideoTimeValue(1500 / 1000.0);
+			Assert.Equal(25, profile.CurrentRow);
+			Assert.Equal(1.5, profile.GetVideoTimeFromData(profile.CurrentTime), 9);
+
+			// Project.Save's node read back as Project.Load reads it; then the node of a project the
+			// version-1 upgrader wrote (its sync pair, defaulted, and the offset it works out).
+			XmlDocument doc = new XmlDocument();
+			XmlElement node = XMLTools.AddSubNode(doc, doc, "DataFile");
+			profile.SerializeProjectData(doc, node);
+			DataProfile reopened = DataProfileManager.Singleton.FindBestProfile(fixture.SampleFile);
+			reopened.DeSerializeProjectData(node.CreateNavigator());
+			Assert.Null(reopened.OpenDataFile(fixture.SampleFile));
+			Assert.True(reopened.Synced);
+			Assert.Equal(-1.0, reopened.SyncOffset);
+			node.RemoveAllAttributes();
+			foreach (string name in new[] { Names.PROJ_USER_DATA_TRIGGER_TIME, Names.PROJ_USER_MEDIA_TRIGGER_TIME, Names.PROJ_SYNC_DATA_TRIGGER_TIME_OFFSET, Names.PROJ_SYNC_MEDIA_TRIGGER_TIME_OFFSET })
+				XMLTools.AddAttribute(doc, node, name, 0);
+			XMLTools.AddAttribute(doc, node, Names.PROJ_SYNC_OFFSET_ATTR, 10.5);
+			reopened.DeSerializeProjectData(node.CreateNavigator());
+			Assert.True(reopened.Synced);
+			Assert.Equal(10.5, reopened.SyncOffset);
 		}
 
 		[Fact]
