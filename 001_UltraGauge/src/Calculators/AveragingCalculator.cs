@@ -277,12 +277,12 @@ namespace Calculators
             propertyGroups.Add (GeneralPropGroup);
 
             GeneralPropGroup.Properties.Add (new StringsProperty (
-                "Averaging Mode",
+                "AveragingModeString",
                 "Averaging Mode",
                 averagingModes,
                 false));
             GeneralPropGroup.Properties.Add (new StringsProperty (
-                "Averaging Direction",
+                "AveragingDirectionString",
                 "Averaging Direction",
                 averagingDirections,
                 false));

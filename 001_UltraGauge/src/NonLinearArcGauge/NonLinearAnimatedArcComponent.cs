@@ -297,7 +297,7 @@ namespace NonLinearArcGauge
             }
             pgGeneral.Properties.Add(new FloatProperty(XML_ATTR_MIN_ANGLE, "The angle corresponding to the minimum value", MinAngleValue, MaxAngleValue, 1, this, "You must turn off the sync option above in order to set this property."));
             pgGeneral.Properties.Add(new FloatProperty(XML_ATTR_MAX_ANGLE, "The angle corresponding to the maximum value", MinAngleValue, MaxAngleValue, 1, this, "You must turn off the sync option above in order to set this property."));
-            pgGeneral.Properties.Add(new AnalogStepProperty("Analog Steps", "Configure the nonlinear steps in the analog scale.", this, "The value of each step must be larger than all the steps that came before.", "The angle of the step must be between the min and max angle of the scale."));
+            pgGeneral.Properties.Add(new AnalogStepProperty("AnalogStepSettings", "Configure the nonlinear steps in the analog scale.", this, "The value of each step must be larger than all the steps that came before.", "The angle of the step must be between the min and max angle of the scale."));
 
             pgGeneral = new PropertyGroup("Dimensions");
             propertyGroups.Add(pgGeneral);
@@ -305,11 +305,11 @@ namespace NonLinearArcGauge
                 "include the line width, so the width and height of " +
                 "this arc form is (radius * 2) + line width.", 1e-6f, 1000f, 1));
 
-            pgGeneral.Properties.Add(new PenProperty("Line", "Draw Settings for line."));
+            pgGeneral.Properties.Add(new PenProperty("PenSettings", "Draw Settings for line."));
 
             pgGeneral = new PropertyGroup(UltraGauge.Properties.Resources.Data_PropertyGroup);
             propertyGroups.Add(pgGeneral);
-            pgGeneral.Properties.Add(new DoubleProperty("Test Value", "The value used for rendering this component in the editor.", Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1));
+            pgGeneral.Properties.Add(new DoubleProperty("TestValue", "The value used for rendering this component in the editor.", Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1));
         }
 
         public override void ResizeToRect(RectangleF rect, double sourceDPI, double destDPI, double scaleRatio) {

@@ -43,10 +43,10 @@ namespace PressureCalculators
             // hand to match kPa.
             outputIndex = 1;
 
-            inputColumnNameProperties = new string[] { " " };
+            inputColumnNameProperties = new string[] { "InputPressureColumnName" };
             inputColumnDescriptions = new string[] { "The source data column which contains temperature values." };
 
-            outputColumnNameProperties = new string[] { " " };
+            outputColumnNameProperties = new string[] { "OutputPressureColumnName" };
             outputColumnDescriptions = new string[] { "The new data column which contains converted temperature values after the transform has been executed." };
 
             InitializeColumnArrays();

@@ -411,25 +411,25 @@ namespace UltraGauge
             base.GetPropertyGroups(propertyGroups);
             PropertyGroup g = new PropertyGroup("Face Settings");
             propertyGroups.Add(g);
-            g.Properties.Add(new DoubleProperty("Min value", "The minimum value of the face", MinDoubleDataValue, MaxDoubleDataValue, 1));
-            g.Properties.Add(new DoubleProperty("Max value", "The maximum value of the face", MinDoubleDataValue, MaxDoubleDataValue, 1));
-            g.Properties.Add(new FloatProperty("Min angle", "The angle (degrees) of the minimum value", MinAngleValue, MaxAngleValue, 1));
-            g.Properties.Add(new FloatProperty("Max angle", "The angle (degrees) of the maximum value", MinAngleValue, MaxAngleValue, 1));
+            g.Properties.Add(new DoubleProperty("MinValue", "The minimum value of the face", MinDoubleDataValue, MaxDoubleDataValue, 1));
+            g.Properties.Add(new DoubleProperty("MaxValue", "The maximum value of the face", MinDoubleDataValue, MaxDoubleDataValue, 1));
+            g.Properties.Add(new FloatProperty("MinAngle", "The angle (degrees) of the minimum value", MinAngleValue, MaxAngleValue, 1));
+            g.Properties.Add(new FloatProperty("MaxAngle", "The angle (degrees) of the maximum value", MinAngleValue, MaxAngleValue, 1));
 
             g = new PropertyGroup("Arc Settings");
             propertyGroups.Add(g);
-            g.Properties.Add(new FloatProperty("Radius", "The radius of the arc", 0.000001f, 1000, 1));
-            g.Properties.Add(new PenProperty("Pen", "Arc pen settings"));
+            g.Properties.Add(new FloatProperty("ArcRadius", "The radius of the arc", 0.000001f, 1000, 1));
+            g.Properties.Add(new PenProperty("ArcPenSettings", "Arc pen settings"));
 
             g = new PropertyGroup("Tick Marks Settings");
             propertyGroups.Add(g);
-            g.Properties.Add(new AnalogTickProperty("Minor ticks", "The pen settings used to draw the minor ticks"));
-            g.Properties.Add(new AnalogTickProperty("Major ticks", "The pen settings used to draw the major ticks"));
+            g.Properties.Add(new AnalogTickProperty("MinorTickSettings", "The pen settings used to draw the minor ticks"));
+            g.Properties.Add(new AnalogTickProperty("MajorTickSettings", "The pen settings used to draw the major ticks"));
 
             g = new PropertyGroup("Text Settings");
             propertyGroups.Add(g);
-            g.Properties.Add(new FloatProperty("Label offset", "The offset of the labels from the arc radius", -1000, 1000, 1));
-            g.Properties.Add(new TextProperty("Text settings", "Gauge text settings"));
+            g.Properties.Add(new FloatProperty("LabelOffset", "The offset of the labels from the arc radius", -1000, 1000, 1));
+            g.Properties.Add(new TextProperty("TextSettings", "Gauge text settings"));
         }
 
         /// <summary>Override of UltraGauge.Component method </summary>

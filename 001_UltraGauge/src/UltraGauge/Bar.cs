@@ -339,9 +339,9 @@ namespace UltraGauge
 
             group = new PropertyGroup(Properties.Resources.MainWindow_PropertyGroup_BarAppearance);
             propertyGroups.Add(group);
-            group.Properties.Add(new EnumProperty(DIRECTION_ATTRIBUTE, Properties.Resources.MainWindow_Description_BarDirection));
-            group.Properties.Add(new ColorProperty(START_ATTRIBUTE, Properties.Resources.ColorSettings_Start));
-            group.Properties.Add(new ColorProperty(END_ATTRIBUTE, Properties.Resources.ColorSettings_End));
+            group.Properties.Add(new EnumProperty("BarDirection", Properties.Resources.MainWindow_Description_BarDirection));
+            group.Properties.Add(new ColorProperty("StartColorSettings.PreColor", Properties.Resources.ColorSettings_Start));
+            group.Properties.Add(new ColorProperty("EndColorSettings.PreColor", Properties.Resources.ColorSettings_End));
 
             group = new PropertyGroup(Properties.Resources.MainWindow_PropertyGroup_BarTesting);
             propertyGroups.Add(group);

@@ -401,7 +401,7 @@ namespace UltraGauge
 			propertyGroup.Properties.Add(new FloatProperty(S_DIGIT_HEIGHT, UltraGauge.Properties.Resources.Digit_PropDesc_VisualisationProperties_Height, 1e-06f, 2000f, 1f, this, "Height"));
 			string initialDir = GetGaugeDir();
 			for (int i = 0; i < 10; ++i)
-				propertyGroup.Properties.Add(new ImageProperty(S_DIGIT_SRC + i, string.Format(UltraGauge.Properties.Resources.Digit_PropDesc_VisualisationProperties_Bitmap, i), initialDir));
+				propertyGroup.Properties.Add(new ImageProperty("ImageFile" + i, string.Format(UltraGauge.Properties.Resources.Digit_PropDesc_VisualisationProperties_Bitmap, i), initialDir));
 			propertyGroup = new PropertyGroup(UltraGauge.Properties.Resources.Digit_PropName_CalculationProperties);
 			propertyGroups.Add(propertyGroup);
 			propertyGroup.Properties.Add(new DoubleProperty(S_DIGIT_DIVISOR, UltraGauge.Properties.Resources.Digit_PropDesc_CalculationProperties_Divisor, MinDoubleDataValue, MaxDoubleDataValue, 1));

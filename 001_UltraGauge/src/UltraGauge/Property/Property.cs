@@ -32,7 +32,7 @@ namespace UltraGauge.Property
         /// <summary>
         /// Walks a dotted path such as "A.B" one property at a time, each step reading from the
         /// object the previous step returned. Every name must be a public property on the current
-        /// object's runtime type.
+        /// object's runtime type; its case does not matter.
         /// </summary>
         protected object GetNestedPropertyValue(object component, string propertyPath)
         {
@@ -43,7 +43,7 @@ namespace UltraGauge.Property
             foreach (string propertyName in propertyChain)
             {
                 Type objectType = targetObject.GetType();
-                PropertyInfo propertyInfo = objectType.GetProperty(propertyName);
+                PropertyInfo propertyInfo = objectType.GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 targetObject = propertyInfo.GetValue(targetObject, null);
             }
 
@@ -67,7 +67,7 @@ namespace UltraGauge.Property
                 propertyCount++;
 
                 Type objectType = targetObject.GetType();
-                PropertyInfo propertyInfo = objectType.GetProperty(propertyName);
+                PropertyInfo propertyInfo = objectType.GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
 
                 if (propertyCount == propertyChain.Length)
                 {
