@@ -187,6 +187,7 @@ namespace UltraGauge.Tests
 			needle.MaxAngle = 90;
 			gauge.Width = 150;
 			gauge.IsReadOnly = true;
+			gauge.ThumbnailBackgroundColorSettings.PreColor = Color.FromArgb(255, 10, 20, 30);
 
 			gauge.Save();
 			Gauge read = new Gauge(dir);

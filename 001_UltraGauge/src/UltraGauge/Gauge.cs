@@ -175,7 +175,7 @@ namespace UltraGauge
             {
                 // Reading the colour is wrapped so that a missing or unreadable value falls back
                 // to sky blue instead of failing the whole load.
-                string tmp = node.GetAttribute(TAG_THUMBNAIL_BACKGROUND, null);
+                string tmp = node.GetAttribute(TAG_THUMBNAIL_BACKGROUND, string.Empty);
                 if (!string.IsNullOrEmpty(tmp))
                 {
                     thumbnailBackgroundColorSettings.DeSerialize(node, TAG_THUMBNAIL_BACKGROUND);
