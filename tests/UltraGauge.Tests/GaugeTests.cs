@@ -162,6 +162,28 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void InputAddedInTheDesignerStaysUnbound()
+		{
+			string id = PlaceToolboxGauge(UniqueId());
+			using (Project project = new Project(work))
+			{
+				GaugeSettings settings = new GaugeSettings(id);
+				settings.InputMappings.Add("Lateral G", new InputMapping("Lateral G", 0, "Lateral G", false));
+				project.GaugeSettingsList.Add(settings);
+				project.Gauges.Add(settings.GetConfiguredGauge(project.DataLoggerList));
+				// The designer's copy with an input added, as its change notice hands it on.
+				Gauge copy = (Gauge)project.Gauges[0].Clone();
+				copy.Inputs.Add(new Input("New", copy.Inputs[0].Type, false));
+
+				Assert.Equal(0, project.GaugeChanged(copy));
+
+				Assert.Equal(0, project.Gauges[0].Inputs[0].DataFileIndex);
+				Assert.Equal(-1, project.Gauges[0].Inputs[1].DataFileIndex);
+				Assert.Null(project.Gauges[0].Inputs[1].DataColumnName);
+			}
+		}
+
+		[Fact]
 		public void ThumbnailDrawsTheTestValueOfAnUnplacedCopy()
 		{
 			// GenerateThumbnail's steps short of the WPF bitmap: a clone, configured without settings or data.

@@ -50,10 +50,13 @@ namespace UltraGauge
         public string DataColumnName { get { return dataColumnName; } }
 
         /// <summary>
-        /// Takes the gauge-level mapping of this input (file, column, fastest-lap flag).
+        /// Takes the gauge-level mapping of this input (file, column, fastest-lap flag). A new input
+        /// has no mapping in the project yet (null) and stays unbound.
         /// </summary>
         public void Configure(InputMapping inputMapping)
         {
+            if (inputMapping == null)
+                return;
             dataFileIndex = inputMapping.DataFileIndex;
             dataColumnName = inputMapping.DataColumn;
             fromFastestLapSamePos = inputMapping.FromFastestLapSamePos;
