@@ -162,6 +162,26 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void NewGaugeIsAnEmptyGaugeInTheSandbox()
+		{
+			string id = UniqueId();
+			sandboxIds.Add(id);
+
+			// AddGaugeAction.Do: the gauge written, then its settings placing it, from which the project loads it.
+			GaugeManager.Singleton.CreateProjectGauge(id);
+			GaugeSettings settings = new GaugeSettings(id);
+			settings.X = 540;
+			settings.Y = 260;
+			Gauge gauge = settings.GetConfiguredGauge(new List<DataProfile>());
+
+			Assert.Equal(id, gauge.Name);
+			Assert.Empty(gauge.Children);
+			Assert.Empty(gauge.Inputs);
+			Assert.Equal(Gauge.DEFAULT_GAUGE_WIDTH, gauge.Width);
+			Assert.Equal(540f, gauge.X);
+		}
+
+		[Fact]
 		public void InputAddedInTheDesignerStaysUnbound()
 		{
 			string id = PlaceToolboxGauge(UniqueId());

@@ -165,6 +165,22 @@ namespace UltraGauge
         }
 
         /// <summary>
+        /// Writes a new, empty gauge (default size, no components or inputs) into the project
+        /// sandbox under gaugeName.
+        /// </summary>
+        public void CreateProjectGauge(string gaugeName)
+        {
+            using (Gauge gauge = new Gauge())
+            {
+                gauge.SetDefaults();
+                gauge.Name = gaugeName;
+                gauge.GaugeDir = SandboxGaugeDir(gaugeName);
+                Directory.CreateDirectory(gauge.GaugeDir);
+                gauge.Save();
+            }
+        }
+
+        /// <summary>
         /// Deletes the gauge's folder from the project sandbox, after disposing any loaded copy of
         /// it in the project so its files are free. Returns false when the delete fails.
         /// </summary>

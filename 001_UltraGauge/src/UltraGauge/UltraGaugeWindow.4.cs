@@ -145,7 +145,7 @@ namespace UltraGauge
                y = (float)(videoCanvas.Height / 2.0 - 100.0);
 
                // Create and queue the new gauge action.
-               GaugeActions3.AddGaugeAction act = new GaugeActions3.AddGaugeAction(this, dialog.GaugeName, x, y, new List<Input>());
+               AddGaugeAction act = new AddGaugeAction(this, dialog.GaugeName, x, y);
                act.Do();
 
                AddAction(act);
