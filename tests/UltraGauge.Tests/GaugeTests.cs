@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Xml;
 using FileVersioning;
@@ -179,6 +180,48 @@ namespace UltraGauge.Tests
 			Assert.Empty(gauge.Inputs);
 			Assert.Equal(Gauge.DEFAULT_GAUGE_WIDTH, gauge.Width);
 			Assert.Equal(540f, gauge.X);
+		}
+
+		/// <summary>The designer's side of its steps: the edited gauge, and the components it last selected.</summary>
+		private class Designer : Actions.GaugeDesignerActions.IActionHandler
+		{
+			public Gauge Gauge;
+			public IList<Component> Selected;
+
+			public Project GetProject() { return null; }
+			public int GetProjectGaugeIndex() { return 0; }
+			public Component GetComponent(IList<int> treeIndex) { return Gauge.GetComponent(treeIndex); }
+			public void OnComponentsChanged(IList<Component> components) { Selected = components; }
+			public void OnComponentTreeChanged(IList<Component> componentsToSelect) { Selected = componentsToSelect; }
+			public void OnGaugeInputsChanged() { }
+			public void OnGaugeThumbnailBackgroundColorChanged() { }
+			public void OnGaugeChanged() { }
+		}
+
+		[Fact]
+		public void ComponentAddedInTheDesignerUndoesAndRedoes()
+		{
+			Gauge gauge = new Gauge(ToolboxGaugeDir);
+			Designer designer = new Designer { Gauge = gauge };
+			Actions.ActionStack stack = new Actions.ActionStack();
+			Component needle = gauge.Children[0];
+			// The add-component window's list, its bar chosen with the needle selected.
+			Component prototype = GaugeManager.Singleton.Components.OfType<Bar>().Single();
+
+			Actions.Action add = new Actions.GaugeDesignerActions.AddComponentAction(designer, needle.TreeIndex, prototype);
+			add.Do();
+			stack.AddAction(add);
+
+			Bar bar = Assert.IsType<Bar>(Assert.Single(needle.Children));
+			Assert.NotSame(prototype, bar);
+			Assert.Same(needle, bar.Parent);
+			Assert.Equal(75f, bar.Width);
+			Assert.Same(bar, Assert.Single(designer.Selected));
+			stack.Undo();
+			Assert.Empty(needle.Children);
+			Assert.Same(needle, Assert.Single(designer.Selected));
+			stack.Redo();
+			Assert.IsType<Bar>(Assert.Single(needle.Children));
 		}
 
 		[Fact]

@@ -218,6 +218,21 @@ namespace UltraGauge
             redoButton.IsEnabled = actionStack.CanRedo;
         }
 
+        /// <summary>
+        /// The chosen type is added under the selected component, or under the gauge when none is
+        /// selected.
+        /// </summary>
+        private void OnAddComponentClick(object sender, RoutedEventArgs e)
+        {
+            AddComponentWindow dialog = new AddComponentWindow();
+            dialog.Owner = this;
+            if (dialog.ShowDialog() == true)
+            {
+                Component parent = selectedComponent != null ? selectedComponent : gauge;
+                DoAction(new AddComponentAction(this, parent.TreeIndex, dialog.SelectedComponent));
+            }
+        }
+
         private void OnCloneComponentClick(object sender, RoutedEventArgs e)
         {
             if (selectedComponent == null || selectedComponent == gauge)

@@ -67,6 +67,14 @@ namespace UltraGauge
             return components[xmlNodeName];
         }
 
+        /// <summary>
+        /// The prototypes of all registered component types, in the order they were registered.
+        /// </summary>
+        public ICollection<Component> Components
+        {
+            get { return components.Values; }
+        }
+
         #region Folders
         private string ToolboxDir
         {
