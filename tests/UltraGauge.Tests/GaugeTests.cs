@@ -50,7 +50,7 @@ namespace UltraGauge.Tests
 			get { return Path.Combine(Path.Combine(fixture.Root, Gauge.GaugesRootDir), ToolboxGaugeId); }
 		}
 
-		/// <summary>The window's AddGaugeAction steps: toolbox to a temp copy, then into the sandbox.</summary>
+		/// <summary>The toolbox drop's AddGaugeAction (GaugeActions3) steps: toolbox to a temp copy, then into the sandbox.</summary>
 		private string PlaceToolboxGauge(string id)
 		{
 			string tempDir = GaugeManager.Singleton.CopyToolboxGaugeToTempDir(ToolboxGaugeId);
