@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Xml;
 using FileVersioning;
@@ -49,7 +50,7 @@ namespace UltraGauge.Tests
 			get { return Path.Combine(Path.Combine(fixture.Root, Gauge.GaugesRootDir), ToolboxGaugeId); }
 		}
 
-		/// <summary>The window's AddGaugeAction steps: toolbox to a temp copy, then into the sandbox.</summary>
+		/// <summary>The toolbox drop's AddGaugeAction (GaugeActions3) steps: toolbox to a temp copy, then into the sandbox.</summary>
 		private string PlaceToolboxGauge(string id)
 		{
 			string tempDir = GaugeManager.Singleton.CopyToolboxGaugeToTempDir(ToolboxGaugeId);
@@ -162,6 +163,90 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void NewGaugeIsAnEmptyGaugeInTheSandbox()
+		{
+			string id = UniqueId();
+			sandboxIds.Add(id);
+
+			// AddGaugeAction.Do: the gauge written, then its settings placing it, from which the project loads it.
+			GaugeManager.Singleton.CreateProjectGauge(id);
+			GaugeSettings settings = new GaugeSettings(id);
+			settings.X = 540;
+			settings.Y = 260;
+			Gauge gauge = settings.GetConfiguredGauge(new List<DataProfile>());
+
+			Assert.Equal(id, gauge.Name);
+			Assert.Empty(gauge.Children);
+			Assert.Empty(gauge.Inputs);
+			Assert.Equal(Gauge.DEFAULT_GAUGE_WIDTH, gauge.Width);
+			Assert.Equal(540f, gauge.X);
+		}
+
+		/// <summary>The designer's side of its steps: the edited gauge, and the components it last selected.</summary>
+		private class Designer : Actions.GaugeDesignerActions.IActionHandler
+		{
+			public Gauge Gauge;
+			public IList<Component> Selected;
+
+			public Project GetProject() { return null; }
+			public int GetProjectGaugeIndex() { return 0; }
+			public Component GetComponent(IList<int> treeIndex) { return Gauge.GetComponent(treeIndex); }
+			public void OnComponentsChanged(IList<Component> components) { Selected = components; }
+			public void OnComponentTreeChanged(IList<Component> componentsToSelect) { Selected = componentsToSelect; }
+			public void OnGaugeInputsChanged() { }
+			public void OnGaugeThumbnailBackgroundColorChanged() { }
+			public void OnGaugeChanged() { }
+		}
+
+		[Fact]
+		public void ComponentAddedInTheDesignerUndoesAndRedoes()
+		{
+			Gauge gauge = new Gauge(ToolboxGaugeDir);
+			Designer designer = new Designer { Gauge = gauge };
+			Actions.ActionStack stack = new Actions.ActionStack();
+			Component needle = gauge.Children[0];
+			// The add-component window's list, its bar chosen with the needle selected.
+			Component prototype = GaugeManager.Singleton.Components.OfType<Bar>().Single();
+
+			Actions.Action add = new Actions.GaugeDesignerActions.AddComponentAction(designer, needle.TreeIndex, prototype);
+			add.Do();
+			stack.AddAction(add);
+
+			Bar bar = Assert.IsType<Bar>(Assert.Single(needle.Children));
+			Assert.NotSame(prototype, bar);
+			Assert.Same(needle, bar.Parent);
+			Assert.Equal(75f, bar.Width);
+			Assert.Same(bar, Assert.Single(designer.Selected));
+			stack.Undo();
+			Assert.Empty(needle.Children);
+			Assert.Same(needle, Assert.Single(designer.Selected));
+			stack.Redo();
+			Assert.IsType<Bar>(Assert.Single(needle.Children));
+		}
+
+		[Fact]
+		public void InputAddedInTheDesignerStaysUnbound()
+		{
+			string id = PlaceToolboxGauge(UniqueId());
+			using (Project project = new Project(work))
+			{
+				GaugeSettings settings = new GaugeSettings(id);
+				settings.InputMappings.Add("Lateral G", new InputMapping("Lateral G", 0, "Lateral G", false));
+				project.GaugeSettingsList.Add(settings);
+				project.Gauges.Add(settings.GetConfiguredGauge(project.DataLoggerList));
+				// The designer's copy with an input added, as its change notice hands it on.
+				Gauge copy = (Gauge)project.Gauges[0].Clone();
+				copy.Inputs.Add(new Input("New", copy.Inputs[0].Type, false));
+
+				Assert.Equal(0, project.GaugeChanged(copy));
+
+				Assert.Equal(0, project.Gauges[0].Inputs[0].DataFileIndex);
+				Assert.Equal(-1, project.Gauges[0].Inputs[1].DataFileIndex);
+				Assert.Null(project.Gauges[0].Inputs[1].DataColumnName);
+			}
+		}
+
+		[Fact]
 		public void ThumbnailDrawsTheTestValueOfAnUnplacedCopy()
 		{
 			// GenerateThumbnail's steps short of the WPF bitmap: a clone, configured without settings or data.
@@ -187,6 +272,7 @@ namespace UltraGauge.Tests
 			needle.MaxAngle = 90;
 			gauge.Width = 150;
 			gauge.IsReadOnly = true;
+			gauge.ThumbnailBackgroundColorSettings.PreColor = Color.FromArgb(255, 10, 20, 30);
 
 			gauge.Save();
 			Gauge read = new Gauge(dir);

@@ -67,6 +67,14 @@ namespace UltraGauge
             return components[xmlNodeName];
         }
 
+        /// <summary>
+        /// The prototypes of all registered component types, in the order they were registered.
+        /// </summary>
+        public ICollection<Component> Components
+        {
+            get { return components.Values; }
+        }
+
         #region Folders
         private string ToolboxDir
         {
@@ -162,6 +170,22 @@ namespace UltraGauge
                 return null;
             }
             return sandboxId;
+        }
+
+        /// <summary>
+        /// Writes a new, empty gauge (default size, no components or inputs) into the project
+        /// sandbox under gaugeName.
+        /// </summary>
+        public void CreateProjectGauge(string gaugeName)
+        {
+            using (Gauge gauge = new Gauge())
+            {
+                gauge.SetDefaults();
+                gauge.Name = gaugeName;
+                gauge.GaugeDir = SandboxGaugeDir(gaugeName);
+                Directory.CreateDirectory(gauge.GaugeDir);
+                gauge.Save();
+            }
         }
 
         /// <summary>
