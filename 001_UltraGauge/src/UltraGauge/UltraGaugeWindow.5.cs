@@ -502,7 +502,7 @@ namespace UltraGauge
                 {
                     return;
                 }
-                this.CreateProject(dialog.ProjectName, Configuration.LayoutSettings.Instance().ProjectsRootDirectory());
+                this.CreateProject(dialog.ProjectName, ProjectManager.Singleton.ProjectsRootDir);
                 FileInfo info = new FileInfo(dialog.VideoFilename);
                 if (dialog.CopyFileToProject)
                 {
