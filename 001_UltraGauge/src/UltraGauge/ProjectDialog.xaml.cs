@@ -171,6 +171,18 @@ namespace UltraGauge
         }
 
         /// <summary>
+        /// The name of the template chosen, if in "New Project" mode ("None" or null for none).
+        /// </summary>
+        public string ChosenTemplate
+        {
+            get
+            {
+                ProjectManager.ProjectInfo templateInfo = templateComboBox.SelectedItem as ProjectManager.ProjectInfo;
+                return templateInfo == null ? null : templateInfo.Name;
+            }
+        }
+
+        /// <summary>
         /// Restoring layout here rather than in the constructor lets the template and list items be
         /// present before a selection is made.
         /// </summary>

@@ -421,7 +421,20 @@ namespace UltraGauge
             dialog.ShowDialog();
             if (!dialog.Cancelled)
             {
-                CreateProject(dialog.ProjectName, ProjectManager.Singleton.ProjectsRootDir);
+                if (dialog.ChosenTemplate == null || dialog.ChosenTemplate == ProjectManager.PROJECT_NONE_STRING)
+                {
+                    CreateProject(dialog.ProjectName, ProjectManager.Singleton.ProjectsRootDir);
+                    return;
+                }
+                // The template's copy, saved as a project, is opened as CreateProject opens a new one.
+                CloseProject();
+                Project newProject = ProjectManager.Singleton.CreateNewProjectFromTemplate(dialog.ProjectName, dialog.ChosenTemplate);
+                if (newProject != null)
+                {
+                    newProject.Dispose();
+                    OpenProject(newProject.DirName);
+                    ProjectManager.Singleton.EnumerateProjects();
+                }
             }
         }
 
