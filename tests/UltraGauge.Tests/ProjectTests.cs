@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
+using BackupVersionModels;
 using Xunit;
 
 namespace UltraGauge.Tests
@@ -43,10 +45,10 @@ namespace UltraGauge.Tests
 		/// step, ChartManager.AddInput, reaches LineChart.AddGraph, which names the WPF
 		/// WindowsFormsHost and cannot run under Mono.
 		/// </summary>
-		private DataProfile AddDataFile(Project project)
+		private static DataProfile AddDataFile(Project project, string dataFile)
 		{
-			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(fixture.SampleFile);
-			Assert.Null(profile.OpenDataFile(fixture.SampleFile));
+			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(dataFile);
+			Assert.Null(profile.OpenDataFile(dataFile));
 			profile.Save(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName));
 			project.AddDataProfile(profile, true);
 			return profile;
@@ -98,7 +100,7 @@ namespace UltraGauge.Tests
 		{
 			using (Project project = CreateProject("Race1"))
 			{
-				DataProfile logger = AddDataFile(project);
+				DataProfile logger = AddDataFile(project, fixture.SampleFile);
 				logger.CurrentTime = 1.0;
 				logger.SetOpenCourseStart();
 				logger.CurrentTime = 3.0;
@@ -177,7 +179,7 @@ namespace UltraGauge.Tests
 				string projectDir;
 				using (Project project = CreateProject("Race2"))
 				{
-					AddDataFile(project);
+					AddDataFile(project, fixture.SampleFile);
 					PlaceGauge(project, 5, 6);
 					SaveProject(project, false);
 					projectDir = project.DirName;
@@ -275,7 +277,7 @@ namespace UltraGauge.Tests
 			using (Pen trackPen = new Pen(Color.Red, 3))
 			using (Pen lapPen = new Pen(Color.Blue, 3))
 			{
-				DataProfile profile = AddDataFile(project);
+				DataProfile profile = AddDataFile(project, fixture.SampleFile);
 				Assert.True(profile.HasGpsXYData);
 				// MainWindow3's track map for the chosen logger.
 				using (MapImage map = new MapImage(200, 200, trackPen, lapPen, profile, profile.GpsXColumnIndex, profile.GpsYColumnIndex))
@@ -330,6 +332,75 @@ namespace UltraGauge.Tests
 						Assert.Equal(lapToDraw == 2, drawn.B > drawn.R);
 					}
 				}
+			}
+		}
+
+		[Fact]
+		public void VersionOneProjectUpgradesAndOpensWithItsDataFileLapsAndGauge()
+		{
+			// Three laps of a 100 m circle at 1 Hz, 40 rows each, ending back at the start.
+			List<string> lines = new List<string> { "Time,Latitude,Longitude,Lateral G" };
+			for (int t = 0; t <= 120; t++)
+			{
+				double a = 2 * Math.PI * t / 40;
+				lines.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1:0.0000000},{2:0.0000000},0.5", t, 52.0 + 100.0 * Math.Sin(a) / 111320.0, 4.0 + 100.0 * (1 - Math.Cos(a)) / 68535.0));
+			}
+			string circuit = Path.Combine(fixture.TempRoot, "circuit.csv");
+			File.WriteAllLines(circuit, lines.ToArray());
+
+			string projectDir;
+			using (Project project = CreateProject("Old"))
+			{
+				AddDataFile(project, circuit).Splits.Add(new DataProfile.SplitElement { Name = "Split 1", Number = 1, X = 4.0, Y = 52.0 });
+				PlaceGauge(project, 5, 6);
+				SaveProject(project, false);
+				projectDir = project.DirName;
+			}
+			// Back to a version-1 file: its data file names no profile and the project keeps none.
+			string projectFile = Path.Combine(projectDir, Project.PROJECT_FILENAME);
+			XmlDocument doc = new XmlDocument();
+			doc.Load(projectFile);
+			doc.DocumentElement.SetAttribute("version", "1");
+			XmlElement dataFile = (XmlElement)doc.SelectSingleNode("Project/InputSettings/DataFiles/DataFile");
+			for (int i = dataFile.Attributes.Count - 1; i >= 0; i--)
+			{
+				string name = dataFile.Attributes[i].Name;
+				if (name != "file" && name != "currentTime" && name != "syncOffset")
+				{
+					dataFile.Attributes.RemoveAt(i);
+				}
+			}
+			dataFile.SetAttribute("type", "Other");
+			doc.Save(projectFile);
+			Directory.Delete(Path.Combine(projectDir, DataProfileManager.TrackLayoutsDirName), true);
+
+			// DefaultVersionedFileSet.RotateVersionsWithTemplate's steps (its error path names a WPF
+			// message box).
+			File.Copy(projectFile, projectFile + ".bak.v1", true);
+			new ProjectXmlUpgrader().Upgrade(projectFile + ".bak.v1", projectFile + ".bak.v2", false);
+			File.Copy(projectFile + ".bak.v2", projectFile, true);
+
+			// Project.Load's steps for the data file and the gauge.
+			XPathNavigator root = ReadProjectFile(projectDir);
+			Assert.Equal("2", root.GetAttribute("version", ""));
+			XPathNavigator dataFileNode = root.SelectSingleNode("InputSettings/DataFiles/DataFile");
+			DataProfile logger = DataProfileManager.Singleton.LoadProjectDataProfile(projectDir, dataFileNode.GetAttribute("name", ""));
+			Assert.Equal(DataProfileManager.GENERIC, logger.Name);
+			// The project's own copy, not the library's.
+			Assert.True(File.Exists(Path.Combine(Path.Combine(projectDir, DataProfileManager.TrackLayoutsDirName), logger.Name + DataProfileManager.ProfileFileExtension)));
+			logger.DeSerializeProjectData(dataFileNode);
+			Assert.Null(logger.OpenDataFile(dataFileNode.GetAttribute("file", "")));
+			// The start/finish lies at the start of the track, which the circuit passes three times.
+			Assert.True(logger.ClosedCourse);
+			Assert.Equal(4, logger.LapCount);
+			Assert.Equal(40, logger.GetLapOffset(1));
+			Assert.Equal("Split 1", Assert.Single(logger.Splits).Name);
+
+			GaugeSettings settings = new GaugeSettings(root.SelectSingleNode("GaugeSettings/Gauge"), false);
+			Assert.Equal("Lateral G", Assert.Single(settings.InputMappings).Value.DataColumn);
+			using (Gauge gauge = settings.GetConfiguredGauge(new List<DataProfile> { logger }))
+			{
+				Assert.NotNull(gauge);
 			}
 		}
 	}

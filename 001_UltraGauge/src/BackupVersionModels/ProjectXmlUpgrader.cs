@@ -165,10 +165,10 @@ namespace BackupVersionModels
 
                         XMLTools.AddAttribute(doc, child, Names.PROJ_CLOSED_COURSE_ATTR, true);
 
-                        XMLTools.AddAttribute(doc, child, Names.PROJ_LAP_START_X_ATTR, 0);
-                        // The lap end is taken from the chosen profile's start/finish distance
-                        // threshold, and the lap start is fixed at 0.
-                        XMLTools.AddAttribute(doc, child, Names.PROJ_LAP_END_X_ATTR, profile.StartFinishDistanceThreshold);
+                        // A version-1 file places no start/finish, so none is written: it is
+                        // put at the start of the track as for a newly added file. The distance
+                        // threshold is the chosen profile's.
+                        XMLTools.AddAttribute(doc, child, RELATIVEDISTANCETHRESHOLD_ATTR, profile.StartFinishDistanceThreshold);
 
                         XMLTools.AddAttribute(doc, child, Names.PROJ_RELATIVE_DISTANCE_THRESHOLD_ENABLED, true);
 
@@ -351,18 +351,18 @@ namespace BackupVersionModels
         }
 
         /// <summary>
-        /// Copies the named profile from the resources folder into SavedProfiles next to the
-        /// project, creating that folder if needed, and returns the base name used for the copy.
+        /// Copies the named profile from the program's profile folder into the project's profile
+        /// folder, creating that folder if needed, and returns the base name used for the copy.
         /// </summary>
         string CopyProfileFile(string projectDir, string profileName)
         {
-            string transformDir = Path.Combine(projectDir, "SavedProfiles");
+            string transformDir = Path.Combine(projectDir, DataProfileManager.TrackLayoutsDirName);
             if (!Directory.Exists(transformDir))
             {
                 Directory.CreateDirectory(transformDir);
             }
 
-            string toFile = Path.Combine(transformDir, profileName + PROFILE_SUFFIX + CONFIG_SUFFIX);
+            string toFile = Path.Combine(transformDir, profileName + CONFIG_SUFFIX);
             String firstOutFileName = profileName;
             int numFiles = 0;
             // The first free name wins. If the first candidate exists, "(1)", "(2)" and so on are
@@ -375,7 +375,7 @@ namespace BackupVersionModels
             }
             // File.Copy throws if the source profile does not exist. Any existing target was
             // avoided by the loop above.
-            File.Copy(Path.Combine(Path.Combine(Configuration.LayoutSettings.Instance().ProjectsRootDirectory(), RESOURCES_ROOT_DIR), profileName + CONFIG_SUFFIX), toFile);
+            File.Copy(Path.Combine(Path.Combine(Configuration.LayoutSettings.Instance().RootDirectory(), RESOURCES_ROOT_DIR), profileName + CONFIG_SUFFIX), toFile);
 
             return firstOutFileName;
         }
@@ -428,7 +428,7 @@ namespace BackupVersionModels
         private const string PROJECT_GAUGESETTINGS_GAUGE_TAG = "Gauge";
         private const string GAUGESETTINGS_INPUTMAPPING_TAG = "InputMapping";
         private const string INPUTMAPPING_COLUMN_TAG = "dataColumn";
-        private const string PROFILE_FILE_DATAFILE_ATTR = "profile";
+        private const string PROFILE_FILE_DATAFILE_ATTR = "name";
         private const string DATAFILE_DATA_CURRENTTIME_ATTR = "currentTime";
         private const string DATAFILE_DATA_SYNCOFFSET_ATTR = "syncOffset";
         private const string DATAFILE_CLOSEDCOURSE_ATTR = "closedCourse";

@@ -8,11 +8,9 @@ namespace FileVersions
     /// </summary>
     public abstract class FileVersion
     {
-        /// <summary>Inserted before CONFIG_SUFFIX in the name of a profile copied for a project.</summary>
-        protected const string PROFILE_SUFFIX = "Profile";
         /// <summary>Extension of profile and settings files.</summary>
         protected const string CONFIG_SUFFIX = ".xml";
-        /// <summary>Folder under the projects root that holds the program's data profiles.</summary>
+        /// <summary>Folder under the program's root that holds the shipped data profiles.</summary>
         protected const string RESOURCES_ROOT_DIR = "DataProfiles";
 
         /// <summary>
