@@ -6,6 +6,8 @@ using System.IO;
 using System.Xml;
 using System.Xml.XPath;
 using BackupVersionModels;
+using UltraGauge.Resources;
+using ZedGraph;
 using Xunit;
 
 namespace UltraGauge.Tests
@@ -401,6 +403,45 @@ namespace UltraGauge.Tests
 			using (Gauge gauge = settings.GetConfiguredGauge(new List<DataProfile> { logger }))
 			{
 				Assert.NotNull(gauge);
+			}
+		}
+
+		[Fact]
+		public void ReopenedMapAndPlotGraphsKeepTheChartNamesAndTheFirstView()
+		{
+			using (Project project = CreateProject("Charts"))
+			{
+				DataProfile logger = AddDataFile(project, fixture.SampleFile);
+				// ChartManager.AddInput's map and plot graphs (its line chart step names the WPF
+				// WindowsFormsHost).
+				ChartManager.ChartInfo charts = project.ChartManager.Charts[0];
+				List<int> laps = new List<int> { logger.FastestLap };
+				charts.InputsLapMap.Add(logger.DataFilename, laps);
+				charts.MapChart.AddGraph(logger, null, Strings.Get("ui.chart.gps"), null, 0, logger.GpsXColumnIndex, logger.GpsYColumnIndex, laps);
+				charts.PlotChart.AddGraph(logger, null, Strings.Get("ui.chart.gmeter"), null, 0, logger.LatGColumnIndex, logger.AccelGColumnIndex, laps);
+				Scale x = charts.MapChart.ChartControl.GraphPane.XAxis.Scale;
+				Scale y = charts.MapChart.ChartControl.GraphPane.YAxis.Scale;
+				double[] firstView = { x.Min, x.Max, y.Min, y.Max };
+				Assert.True(x.Max > x.Min && y.Max > y.Min);
+				XPathNavigator root = SaveProject(project, false);
+
+				// Project.Load's chart step, once its data file is loaded.
+				using (Project reopened = new Project(project.DirName))
+				{
+					reopened.AddDataProfile(logger, false);
+					ChartManager manager = reopened.ChartManager;
+					manager.DeSerialize(reopened, root.SelectSingleNode("ChartSettings"), new Dictionary<string, string>(), false);
+					Assert.True(manager.IsMapGraphed(logger.DataFilename, 0));
+					Assert.True(manager.IsPlotGraphed(logger.DataFilename, 0));
+					GraphPane map = manager.Charts[0].MapChart.ChartControl.GraphPane;
+					Assert.Equal(firstView, new[] { map.XAxis.Scale.Min, map.XAxis.Scale.Max, map.YAxis.Scale.Min, map.YAxis.Scale.Max });
+
+					// Removing the data file takes its graphs off the map and plot charts.
+					manager.RemoveInput(logger);
+					Assert.False(manager.IsMapGraphed(logger.DataFilename, 0));
+					Assert.False(manager.IsPlotGraphed(logger.DataFilename, 0));
+					Assert.Empty(map.CurveList);
+				}
 			}
 		}
 	}

@@ -4,6 +4,7 @@ using System.Windows;
 using ZedGraph;
 using System.Xml;
 using System.Xml.XPath;
+using UltraGauge.Resources;
 
 namespace UltraGauge
 {
@@ -42,7 +43,7 @@ namespace UltraGauge
                 return;
             }
 
-            AddGraph(logger, refLogger, MAP_NAME, null, project.DataLoggerList.IndexOf(logger), logger.GetMappedColumnIndex(DataProfileManager.Singleton.GpsXDataType), 
+            AddGraph(logger, refLogger, Strings.Get("ui.chart.gps"), null, project.DataLoggerList.IndexOf(logger), logger.GetMappedColumnIndex(DataProfileManager.Singleton.GpsXDataType), 
                 logger.GetMappedColumnIndex(DataProfileManager.Singleton.GpsYDataType), lapList);
         }
 

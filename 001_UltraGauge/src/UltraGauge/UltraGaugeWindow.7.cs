@@ -20,6 +20,8 @@ namespace UltraGauge {
     using HookUpActions;
     using UltraGauge.Hosting;
     using StringTable = global::StringTable.StringTable;
+    using Constants = UltraGauge.Resources.Constants;
+    using Strings = UltraGauge.Resources.Strings;
 
     public partial class UltraGaugeWindow : System.Windows.Window, IActionHandler, INotifyPropertyChanged, IGaugeResizeHandler {
 
@@ -779,8 +781,9 @@ namespace UltraGauge {
         }
 
         /// <summary>
-        /// Two captions act as select-all and clear-all. Any other caption is the column name,
-        /// which is added as a graph against the input's time column for the selected laps.
+        /// Two captions act as select-all and clear-all, and the track and G-meter boxes take their
+        /// graph off the map and plot charts. Any other caption is the column name, which is added
+        /// as a graph against the input's time column for the selected laps.
         /// </summary>
         void OnGraphColumnToggled(object sender, RoutedEventArgs e) {
             try {
@@ -802,6 +805,12 @@ namespace UltraGauge {
                     // Blank graph
                     else if (check.Content.ToString() == StringTable.Get(128244)) {
                         ClearAllGraphs(TabInfo);
+                    }
+                    else if (check.Content.ToString() == Constants.TRACK_DATA_TYPE_NAME) {
+                        OnRemoveChartGraph(project.ChartManager.Charts[selectedAnalysisIndex].MapChart, Strings.Get("ui.chart.gps"), project.DataLoggerList[TabInfo.inputComboBox.SelectedIndex].DataFilename);
+                    }
+                    else if (check.Content.ToString() == Constants.G_METER_DATA_TYPE_NAME) {
+                        OnRemoveChartGraph(project.ChartManager.Charts[selectedAnalysisIndex].PlotChart, Strings.Get("ui.chart.gmeter"), project.DataLoggerList[TabInfo.inputComboBox.SelectedIndex].DataFilename);
                     }
                     else {
                         List<int> lapNumber = GetSelectedLapIndices(selectedAnalysisIndex);

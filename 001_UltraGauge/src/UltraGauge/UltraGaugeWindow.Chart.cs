@@ -7,6 +7,7 @@ using System.Drawing.Drawing2D;
 using System.Collections.Generic;
 using System.Windows;
 using ZedGraph;
+using UltraGauge.Resources;
 
 namespace UltraGauge
 {
@@ -74,7 +75,7 @@ namespace UltraGauge
                 return;
             // X is lateral G and Y is longitudinal G; the logger's place in the project list
             // chooses its colour.
-            AddGraph(logger, refLogger, "G-Plot", null, project.DataLoggerList.IndexOf(logger), logger.GetMappedColumnIndex(DataProfileManager.Singleton.LatGDataType), logger.GetMappedColumnIndex(DataProfileManager.Singleton.AccelGDataType), lapList);
+            AddGraph(logger, refLogger, Strings.Get("ui.chart.gmeter"), null, project.DataLoggerList.IndexOf(logger), logger.GetMappedColumnIndex(DataProfileManager.Singleton.LatGDataType), logger.GetMappedColumnIndex(DataProfileManager.Singleton.AccelGDataType), lapList);
             Refresh();
         }       
 

@@ -197,9 +197,9 @@ namespace UltraGauge
         /// <param name="lapsList">List of Laps Checked</param>
         private void InsertLapIntoCharts(AnalysisTabInfo ti, DataProfile dataLogger, DataProfile refDataLogger, List<int> lapsList)
         {
-            project.ChartManager.Charts[selectedAnalysisIndex].MapChart.InsertLapIntoGraph(dataLogger, null, null, "GPS", ti.inputComboBox.SelectedIndex, dataLogger.GpsXColumnIndex, dataLogger.GpsYColumnIndex, lapsList);
+            project.ChartManager.Charts[selectedAnalysisIndex].MapChart.InsertLapIntoGraph(dataLogger, null, null, Strings.Get("ui.chart.gps"), ti.inputComboBox.SelectedIndex, dataLogger.GpsXColumnIndex, dataLogger.GpsYColumnIndex, lapsList);
 
-            project.ChartManager.Charts[selectedAnalysisIndex].PlotChart.InsertLapIntoGraph(dataLogger, null, null, "G-Meter", ti.inputComboBox.SelectedIndex,
+            project.ChartManager.Charts[selectedAnalysisIndex].PlotChart.InsertLapIntoGraph(dataLogger, null, null, Strings.Get("ui.chart.gmeter"), ti.inputComboBox.SelectedIndex,
                                                                 dataLogger.LatGColumnIndex,
                                                                 dataLogger.AccelGColumnIndex, lapsList);
             // The first section plots against the brake column and falls back to the time column
@@ -317,7 +317,7 @@ namespace UltraGauge
 
             DataProfile refDataLogger = null;
 
-            project.ChartManager.Charts[selectedAnalysisIndex].PlotChart.AddGraph(dataLogger, refDataLogger, "G-Meter", null, ti.inputComboBox.SelectedIndex, dataLogger.LatGColumnIndex, dataLogger.AccelGColumnIndex, lapList);
+            project.ChartManager.Charts[selectedAnalysisIndex].PlotChart.AddGraph(dataLogger, refDataLogger, Strings.Get("ui.chart.gmeter"), null, ti.inputComboBox.SelectedIndex, dataLogger.LatGColumnIndex, dataLogger.AccelGColumnIndex, lapList);
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace UltraGauge
             DataProfile dataLogger = project.DataLoggerList[ti.inputComboBox.SelectedIndex];
             DataProfile refDataLogger =  null;
             
-            project.ChartManager.Charts[selectedAnalysisIndex].MapChart.AddGraph(dataLogger, refDataLogger, "Track Data", null, ti.inputComboBox.SelectedIndex, dataLogger.GpsXColumnIndex, dataLogger.GpsYColumnIndex, lapList);
+            project.ChartManager.Charts[selectedAnalysisIndex].MapChart.AddGraph(dataLogger, refDataLogger, Strings.Get("ui.chart.gps"), null, ti.inputComboBox.SelectedIndex, dataLogger.GpsXColumnIndex, dataLogger.GpsYColumnIndex, lapList);
         }
 
         /// <summary>
