@@ -403,6 +403,8 @@ namespace UltraGauge.Tests
 			// The project's own copy, not the library's.
 			Assert.True(File.Exists(Path.Combine(Path.Combine(projectDir, DataProfileManager.TrackLayoutsDirName), logger.Name + DataProfileManager.ProfileFileExtension)));
 			logger.DeSerializeProjectData(dataFileNode);
+			// The upgrader's sync pair.
+			Assert.True(logger.Synced);
 			Assert.Null(logger.OpenDataFile(dataFileNode.GetAttribute("file", "")));
 			// The start/finish lies at the start of the track, which the circuit passes three times.
 			Assert.True(logger.ClosedCourse);
