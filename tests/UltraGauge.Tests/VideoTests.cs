@@ -2,6 +2,7 @@
 // the symbol is defined, as the program defines it.
 #define LICENSING_ENABLED
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -11,6 +12,7 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using AlmeVo.ModuleConfigInterface;
+using Configuration;
 using DirectShowLib;
 using FilterHolder;
 using LicenseService;
@@ -22,7 +24,7 @@ namespace UltraGauge.Tests
 	[Collection("Program")]
 	public class VideoTests : IDisposable
 	{
-		private const int Width = 4, Height = 2, Stride = 12, FrameCount = 20;
+		private const int Width = 40, Height = 40, Stride = 120, FrameCount = 20;
 		private const long FrameDuration = 1000000; // 10 frames a second, in 100 ns units
 		private static readonly Guid Bitrate = new Guid("9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2");
 		private static readonly Guid AspectRatio = new Guid("EF80C30C-1055-4DAB-A650-1E3F03AB5AA8");
@@ -39,28 +41,27 @@ namespace UltraGauge.Tests
 			Directory.Delete(dir, true);
 		}
 
-		// A profile file as VideoProfile.Load reads it, with codec parameters as the Parameter children
-		// ApplyParameterSettings reads (the profile dialog nests them under Parameters: a listed slip).
-		// The video encoder's name is no AlmeVo name, so the render passes by EnableFilterParameter,
-		// which a listed slip breaks (new Guid("parameter")): the shipped Default profile stops there.
+		// A profile file as the profile dialog saves it and VideoProfile.Load reads it.
 		private const string ProfileXml = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <Profile version=""1"" ProfileName=""Render"" OutputType=""MP4"" isEditable=""True"" resize=""False"">
   <Filters>
-    <VideoEncoderFilter name=""Stand-in AVC Encoder"" IsAlmeVoFilter=""True"" guid=""669EB16A-BBC0-4416-9909-33C8E1DEC617"" filename=""filters\669EB16A-BBC0-4416-9909-33C8E1DEC617.ax"" />
+    <VideoEncoderFilter name=""AlmeVo AVC / H.264 Encoder"" IsAlmeVoFilter=""True"" guid=""669EB16A-BBC0-4416-9909-33C8E1DEC617"" filename=""filters\669EB16A-BBC0-4416-9909-33C8E1DEC617.ax"" />
     <AudioEncoderFilter name=""AlmeVo AAC Encoder"" IsAlmeVoFilter=""True"" guid=""3584BA08-5B83-4E6A-BC91-4586972AE239"" filename=""filters\3584BA08-5B83-4E6A-BC91-4586972AE239.ax"">
-      <Parameter name=""Bitrate"" guid=""9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2"" value=""192"" />
-      <Parameter name=""AspectRatio"" guid=""EF80C30C-1055-4DAB-A650-1E3F03AB5AA8"" value=""4:3"" />
-      <Parameter name=""Gone"" guid=""00000000-0000-0000-0000-0000000000AB"" value=""1"" />
+      <Parameters>
+        <Parameter name=""Bitrate"" guid=""9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2"" value=""192"" />
+        <Parameter name=""AspectRatio"" guid=""EF80C30C-1055-4DAB-A650-1E3F03AB5AA8"" value=""4:3"" />
+        <Parameter name=""Gone"" guid=""00000000-0000-0000-0000-0000000000AB"" value=""1"" />
+      </Parameters>
     </AudioEncoderFilter>
     <MuxerFilter name=""AlmeVo MP4 Muxer"" IsAlmeVoFilter=""True"" guid=""B4633EA7-2795-4120-8DB1-55A3B1510B61"" filename=""filters\B4633EA7-2795-4120-8DB1-55A3B1510B61.ax"" />
     <FileWriterFilter name=""File writer"" IsAlmeVoFilter=""False"" />
   </Filters>
 </Profile>";
 
-		private VideoProfile LoadProfile(string videoEncoderName = "Stand-in AVC Encoder")
+		private VideoProfile LoadProfile()
 		{
 			string file = Path.Combine(dir, "Render.xml");
-			File.WriteAllText(file, ProfileXml.Replace("Stand-in AVC Encoder", videoEncoderName));
+			File.WriteAllText(file, ProfileXml);
 			return new VideoProfile(file);
 		}
 
@@ -83,14 +84,78 @@ namespace UltraGauge.Tests
 			return file;
 		}
 
-		private static int Committed(IBaseFilter filter, Guid param)
+		/// <summary>A project over the test video, with its selection (0.5 s to 1.5 s) as the start trim.</summary>
+		private Project NewProject()
+		{
+			Project project = new Project(dir);
+			project.VideoInputFile = WriteVideo();
+			project.VideoStartTrim = 500;
+			return project;
+		}
+
+		/// <summary>
+		/// What UltraGaugeWindow.CreateVideo does once the licence check passed, with the handlers its
+		/// constructor attaches (OnRenderFinished stops the render): the result, and the duration
+		/// reported at the start.
+		/// </summary>
+		private static EventCode Render(Project project, VideoProfile profile, string output, out double duration)
+		{
+			double started = -1;
+			ManualResetEvent finished = new ManualResetEvent(false);
+			EventCode result = 0;
+			RenderVideo render = new RenderVideo(d => started = d, p => { }, () => { });
+			render.videoCompleteEvent += (s, e) =>
+			{
+				result = ((RenderVideo.CompletedArgs)e).Result;
+				render.Stop();
+				finished.Set();
+			};
+			try
+			{
+				render.BuildAlmeVoGraph(project, profile, output, 500, 1500);
+				render.StartFilterGraph(500, 1500);
+				Assert.True(finished.WaitOne(10000), "the render never completed");
+			}
+			finally
+			{
+				render.ReleaseInterfaces();
+			}
+			duration = started;
+			return result;
+		}
+
+		/// <summary>The frames of a frame file the stand-in wrote, its header checked.</summary>
+		private static List<byte[]> ReadFrames(string file)
+		{
+			using (BinaryReader r = new BinaryReader(File.OpenRead(file)))
+			{
+				Assert.Equal("FRAMES24", Encoding.ASCII.GetString(r.ReadBytes(8)));
+				Assert.Equal(new[] { Width, Height }, new[] { r.ReadInt32(), r.ReadInt32() });
+				int count = r.ReadInt32();
+				Assert.Equal(FrameDuration, r.ReadInt64());
+				List<byte[]> frames = Enumerable.Range(0, count).Select(i => r.ReadBytes(Stride * Height)).ToList();
+				Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
+				return frames;
+			}
+		}
+
+		/// <summary>The white needle covers the pixel (x, row) of a bottom-up frame.</summary>
+		private static bool Needle(byte[] frame, int x, int row)
+		{
+			return frame.Skip(row * Stride + x * 3).Take(3).All(b => b > 200);
+		}
+
+		/// <summary>The committed value of a codec parameter, after committing value when one is given.</summary>
+		private static int Committed(IBaseFilter filter, Guid param, object value = null)
 		{
 			IntPtr unk = Marshal.GetIUnknownForObject(filter);
 			try
 			{
 				using (ModuleConfig config = ModuleConfigAdapter.GetConfigInterface(unk))
 				{
-					return (int)config.GetParamConfig(param).GetValue(true);
+					ParamConfig p = config.GetParamConfig(param);
+					Assert.True(value == null || p.SetValue(value, true));
+					return (int)p.GetValue(true);
 				}
 			}
 			finally
@@ -100,58 +165,43 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
-		public void CreateVideoRendersTheSelectionToFileAndPositionsSyncedLoggers()
+		public void CreateVideoRendersTheSelectionWithItsGaugesToFileAndPositionsSyncedLoggers()
 		{
-			// What UltraGaugeWindow.CreateVideo does once the licence check passed, with the handlers
-			// its constructor attaches (OnRenderFinished stops the render).
-			Project project = new Project(dir);
-			project.VideoInputFile = WriteVideo();
-			project.VideoStartTrim = 500;
-			string loggerFile = Path.Combine(dir, "logger.xml");
-			File.WriteAllText(loggerFile, "<DataProfile name=\"Logger\" />");
-			DataProfile logger = new DataProfile(loggerFile);
+			Project project = NewProject();
+			// A logger whose lateral G steps from 0 to 1.5 between 0.6 s and 0.7 s, synced 0.25 s late.
+			string csv = Path.Combine(dir, "logger.csv");
+			File.WriteAllLines(csv, new[] { "Time,Lateral G", "0,0", "0.6,0", "0.7,1.5", "2,1.5" });
+			DataProfile logger = DataProfileManager.Singleton.FindBestProfile(csv);
+			Assert.Null(logger.OpenDataFile(csv));
 			logger.Sync(0.25);
 			project.DataLoggerList.Add(logger);
+			// The toolbox needle gauge bound to it, its pivot at (20, 20) of a preview the video's size.
+			GaugeSettings settings = new GaugeSettings("LateralG") { X = -80, Y = -80 };
+			settings.InputMappings.Add("Lateral G", new InputMapping("Lateral G", 0, "Lateral G", false));
+			Gauge gauge = new Gauge(Path.Combine(LayoutSettings.Instance().RootDirectory(), Gauge.GaugesRootDir, "LateralG"));
+			gauge.Configure(settings, project.DataLoggerList);
+			project.Gauges.Add(gauge);
+			RenderVideo.SourceWidth = Width;
+			RenderVideo.SourceHeight = Height;
 
+			// The shipped profile, as the window's profile list holds it.
+			VideoProfile shipped = Assert.Single(PathsProvider.GetInstance().ProfileList);
 			string output = Path.Combine(dir, "out.mp4");
-			double duration = -1;
-			ManualResetEvent finished = new ManualResetEvent(false);
-			EventCode result = 0;
-			RenderVideo render = new RenderVideo(d => duration = d, p => { }, () => { });
-			render.videoCompleteEvent += (s, e) =>
-			{
-				result = ((RenderVideo.CompletedArgs)e).Result;
-				render.Stop();
-				finished.Set();
-			};
-			try
-			{
-				render.BuildAlmeVoGraph(project, LoadProfile(), output, 500, 1500);
-				render.StartFilterGraph(500, 1500);
-				Assert.True(finished.WaitOne(10000), "the render never completed");
-			}
-			finally
-			{
-				render.ReleaseInterfaces();
-			}
+			double duration;
+			Assert.Equal(EventCode.Complete, Render(project, shipped, output, out duration));
 
-			Assert.Equal(EventCode.Complete, result);
 			Assert.Equal(1.0, duration);
 			// Ten frames, 0.5 s to before 1.5 s, stamped from the selection's start; the loggers follow
-			// the source time less their offset. (libgdiplus cannot draw into the frame's own 24-bit
-			// buffer, so the frames flow on unchanged.)
+			// the source time less their offset.
 			Assert.Equal(1.4 - 0.25, logger.CurrentTime, 6);
-			using (BinaryReader r = new BinaryReader(File.OpenRead(output)))
-			{
-				Assert.Equal("FRAMES24", Encoding.ASCII.GetString(r.ReadBytes(8)));
-				Assert.Equal(new[] { Width, Height, 10 }, new[] { r.ReadInt32(), r.ReadInt32(), r.ReadInt32() });
-				Assert.Equal(FrameDuration, r.ReadInt64());
-				for (int i = 5; i < 15; i++)
-				{
-					Assert.Equal(Enumerable.Repeat((byte)(i + 1), Stride * Height), r.ReadBytes(Stride * Height));
-				}
-				Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
-			}
+			List<byte[]> frames = ReadFrames(output);
+			Assert.Equal(Enumerable.Range(6, 10), frames.Select(f => (int)f[0]));
+			// The needle over the frames (drawn flipped: the rows are bottom-up): up for 0 at first, down
+			// to the right for 1.5 at last.
+			Assert.True(Needle(frames[0], 20, 30));
+			Assert.False(Needle(frames[0], 27, 13));
+			Assert.False(Needle(frames[9], 20, 30));
+			Assert.True(Needle(frames[9], 27, 13));
 		}
 
 		[Fact]
@@ -227,7 +277,7 @@ namespace UltraGauge.Tests
 			// VideoProfileDialog's OK: the edited profile is cached, its name checked, it is saved and the
 			// profile list is loaded again from the folder.
 			PathsProvider paths = PathsProvider.GetInstance();
-			VideoProfile profile = LoadProfile("AlmeVo AVC / H.264 Encoder");
+			VideoProfile profile = LoadProfile();
 			profile.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter);
 			profile.ProfileName = "VideoTests " + Guid.NewGuid().ToString("N");
 			profile.CacheProfile();
@@ -254,6 +304,8 @@ namespace UltraGauge.Tests
 				Assert.Equal(new[] { "AlmeVo AVC / H.264 Encoder", "AlmeVo AAC Encoder", "AlmeVo MP4 Muxer", "File writer" },
 					new[] { loaded.VideoEncoderName, loaded.AudioEncoderName, loaded.VideoMuxerName, loaded.FileWriterName });
 				Assert.True(loaded.GetFilterDescription(VideoProfile.FilterTypes.AudioEncoderFilter).IsAlmeVoFilter);
+				// Its codec parameters are committed to its own encoder when it is configured.
+				Assert.Equal(192, Committed(loaded.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter), Bitrate));
 			}
 			finally
 			{

@@ -1010,8 +1010,10 @@ namespace UltraGauge
                 previousSecond = currentSecond;
             }
 
-            // Obtain the downloaded bitmap
-            Bitmap bmp = new Bitmap(VideoWidth, VideoHeight, VideoStride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, pBuffer);
+            // The frame is drawn on in a bitmap that owns its memory (GDI+ under Mono cannot draw on
+            // one over the caller's buffer): copied in, then back.
+            Bitmap bmp = new Bitmap(VideoWidth, VideoHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            CopyFrame(bmp, pBuffer, true);
 
             using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bmp))
             {
@@ -1032,12 +1034,28 @@ namespace UltraGauge
                 // the whole render.
                 project.DrawGauges(graphics, VideoWidth, VideoHeight, sampleTime+syncTime, true);
             }
+            CopyFrame(bmp, pBuffer, false);
+            bmp.Dispose();
 
             // Called on the streaming thread, not the UI thread.
             streamUpdateDelegate(durationAsDouble);
             return 0;
         }
         
+        /// <summary>Copies the frame's rows into the bitmap, or (toBitmap false) the bitmap's back.</summary>
+        private void CopyFrame(Bitmap bmp, IntPtr pBuffer, bool toBitmap)
+        {
+            System.Drawing.Imaging.BitmapData data = bmp.LockBits(new Rectangle(0, 0, VideoWidth, VideoHeight),
+                toBitmap ? System.Drawing.Imaging.ImageLockMode.WriteOnly : System.Drawing.Imaging.ImageLockMode.ReadOnly, bmp.PixelFormat);
+            byte[] row = new byte[VideoStride];
+            for (int y = 0; y < VideoHeight; y++)
+            {
+                Marshal.Copy(toBitmap ? pBuffer + y * VideoStride : data.Scan0 + y * data.Stride, row, 0, row.Length);
+                Marshal.Copy(row, 0, toBitmap ? data.Scan0 + y * data.Stride : pBuffer + y * VideoStride, row.Length);
+            }
+            bmp.UnlockBits(data);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         int ISampleGrabberCB.SampleCB(double SampleTime, IMediaSample pSample)
         {
@@ -1090,7 +1108,7 @@ namespace UltraGauge
             mediaType.majorType = MediaType.Video;
             mediaType.subType = MediaSubType.RGB24;
             mediaType.formatType = FormatType.VideoInfo;
-            // Forces RGB24 so that BufferCB can wrap each buffer as Format24bppRgb. The grabber
+            // Forces RGB24 so that BufferCB can copy each buffer as Format24bppRgb. The grabber
             // only accepts connections that can deliver that type.
             hr = sampGrabber.SetMediaType(mediaType);
             DsError.ThrowExceptionForHR(hr);

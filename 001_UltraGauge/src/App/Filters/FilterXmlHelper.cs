@@ -87,12 +87,18 @@ namespace App.Filters
         {
             IntPtr comPtr = Marshal.GetComInterfaceForObject(filt, typeof(IBaseFilter));
             ModuleConfig mConfig = ModuleConfigAdapter.GetConfigInterface(comPtr);
-            // The parameter ID is built from a constant string, and the first setting is written
-            // as true. Both changes are disposed without calling CommitChanges.
-            Guid paramGuid = new Guid(ParameterKeyword);
-            ParamConfig pconf = mConfig.GetParamConfig(paramGuid);
-            pconf.SetValue(0, true);
-            pconf.Dispose();
+            // The keyword names the parameter; the module knows its parameters by id, so it is
+            // found by name, as WriteFilterElement finds "_CLSID" (a module without it is left as
+            // it is). Its first setting is written with commit, so no CommitChanges follows.
+            foreach (Guid paramGuid in mConfig.EnumParams())
+            {
+                ParamConfig pconf = mConfig.GetParamConfig(paramGuid);
+                if (pconf.GetName() == ParameterKeyword)
+                {
+                    pconf.SetValue(0, true);
+                }
+                pconf.Dispose();
+            }
             mConfig.Dispose();
         }
 
@@ -101,7 +107,7 @@ namespace App.Filters
             IntPtr comPtr = Marshal.GetComInterfaceForObject(filt, typeof(IBaseFilter));
             ModuleConfig config = ModuleConfigAdapter.GetConfigInterface(comPtr);
             Trace.WriteLine("Setting params on: " + nav.Name);
-            XPathNodeIterator iter = nav.Select("Parameter");
+            XPathNodeIterator iter = nav.Select("Parameters/Parameter");
             while (iter.MoveNext())
             {
                 // The name attribute is required, as are guid and value, even though only guid and
