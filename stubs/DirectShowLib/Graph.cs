@@ -318,35 +318,101 @@ namespace DirectShowLib
 		}
 	}
 
-	/// <summary>The System Device Enumerator: the stand-in has no installed codecs, so every category is empty.</summary>
+	/// <summary>
+	/// The System Device Enumerator: a moniker for each filter of the category that
+	/// FilterGraphTools.GetFilter makes (the stand-in has no installed codecs), its friendly name in
+	/// the moniker's property bag.
+	/// </summary>
 	public class CreateDevEnum : ICreateDevEnum
 	{
 		public int CreateClassEnumerator(Guid pType, out IEnumMoniker ppEnumMoniker, CDef dwFlags)
 		{
-			ppEnumMoniker = new EmptyMonikers();
+			List<string> names = new List<string>();
+			if (pType == FilterCategory.LegacyAmFilterCategory)
+			{
+				names.Add(StandInFileWriter.FriendlyName);
+			}
+			ppEnumMoniker = new Monikers(names);
 			return HResults.S_OK;
 		}
 
-		private class EmptyMonikers : IEnumMoniker
+		private class Monikers : IEnumMoniker
 		{
+			private readonly List<string> m_names;
+			private int m_next;
+
+			public Monikers(List<string> names)
+			{
+				m_names = names;
+			}
+
 			public int Next(int celt, IMoniker[] rgelt, IntPtr pceltFetched)
 			{
-				return celt == 0 ? HResults.S_OK : HResults.S_FALSE;
+				int fetched = 0;
+				while (fetched < celt && m_next < m_names.Count)
+				{
+					rgelt[fetched++] = new FilterMoniker(m_names[m_next++]);
+				}
+				return fetched == celt ? HResults.S_OK : HResults.S_FALSE;
 			}
 
 			public int Skip(int celt)
 			{
-				return celt == 0 ? HResults.S_OK : HResults.S_FALSE;
+				m_next = Math.Min(m_next + celt, m_names.Count);
+				return m_next < m_names.Count || celt == 0 ? HResults.S_OK : HResults.S_FALSE;
 			}
 
 			public void Reset()
 			{
+				m_next = 0;
 			}
 
 			public void Clone(out IEnumMoniker ppenum)
 			{
-				ppenum = new EmptyMonikers();
+				ppenum = new Monikers(m_names) { m_next = m_next };
 			}
+		}
+
+		/// <summary>A filter's moniker, bound to its own property bag; the program binds it to storage only.</summary>
+		private class FilterMoniker : IMoniker, IPropertyBag
+		{
+			private readonly string m_name;
+
+			public FilterMoniker(string name)
+			{
+				m_name = name;
+			}
+
+			public void BindToStorage(IBindCtx pbc, IMoniker pmkToLeft, ref Guid riid, out object ppvObj)
+			{
+				ppvObj = this;
+			}
+
+			public int Read(string pszPropName, out object pVar, object pErrorLog)
+			{
+				pVar = pszPropName == "FriendlyName" ? m_name : null;
+				return pVar == null ? HResults.E_INVALIDARG : HResults.S_OK;
+			}
+
+			public void BindToObject(IBindCtx pbc, IMoniker pmkToLeft, ref Guid riidResult, out object ppvResult) { throw new NotImplementedException(); }
+			public void Reduce(IBindCtx pbc, int dwReduceHowFar, ref IMoniker ppmkToLeft, out IMoniker ppmkReduced) { throw new NotImplementedException(); }
+			public void ComposeWith(IMoniker pmkRight, bool fOnlyIfNotGeneric, out IMoniker ppmkComposite) { throw new NotImplementedException(); }
+			public void Enum(bool fForward, out IEnumMoniker ppenumMoniker) { throw new NotImplementedException(); }
+			public int IsEqual(IMoniker pmkOtherMoniker) { throw new NotImplementedException(); }
+			public void Hash(out int pdwHash) { throw new NotImplementedException(); }
+			public int IsRunning(IBindCtx pbc, IMoniker pmkToLeft, IMoniker pmkNewlyRunning) { throw new NotImplementedException(); }
+			public void GetTimeOfLastChange(IBindCtx pbc, IMoniker pmkToLeft, out System.Runtime.InteropServices.ComTypes.FILETIME pFileTime) { throw new NotImplementedException(); }
+			public void Inverse(out IMoniker ppmk) { throw new NotImplementedException(); }
+			public void CommonPrefixWith(IMoniker pmkOther, out IMoniker ppmkPrefix) { throw new NotImplementedException(); }
+			public void RelativePathTo(IMoniker pmkOther, out IMoniker ppmkRelPath) { throw new NotImplementedException(); }
+			public void GetDisplayName(IBindCtx pbc, IMoniker pmkToLeft, out string ppszDisplayName) { throw new NotImplementedException(); }
+			public void ParseDisplayName(IBindCtx pbc, IMoniker pmkToLeft, string pszDisplayName, out int pchEaten, out IMoniker ppmkOut) { throw new NotImplementedException(); }
+			public int IsSystemMoniker(out int pdwMksys) { throw new NotImplementedException(); }
+			public void GetClassID(out Guid pClassID) { throw new NotImplementedException(); }
+			public int IsDirty() { throw new NotImplementedException(); }
+			public void Load(IStream pStm) { throw new NotImplementedException(); }
+			public void Save(IStream pStm, bool fClearDirty) { throw new NotImplementedException(); }
+			public void GetSizeMax(out long pcbSize) { throw new NotImplementedException(); }
 		}
 	}
 

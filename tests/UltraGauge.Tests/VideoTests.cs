@@ -315,6 +315,78 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void ProfileMadeClonedAndEditedInTheDialogIsSavedReloadsAndRenders()
+		{
+			// VideoProfileDialog, followed through its code (WPF cannot run here). EditVideoProfiles hands
+			// it the filters listed in three categories and the AlmeVo names of the profiles.
+			PathsProvider paths = PathsProvider.GetInstance();
+			List<string> names = new List<string>();
+			RenderVideo lister = new RenderVideo(d => { }, p => { }, () => { });
+			foreach (Guid category in new[] { FilterCategory.VideoCompressorCategory, FilterCategory.AudioCompressorCategory, FilterCategory.LegacyAmFilterCategory })
+			{
+				lister.GetFilterList(category, names);
+			}
+			Assert.Equal(new[] { "File writer" }, names);
+			// Its first activation selects the shipped profile: the entries it names take its filters.
+			VideoProfile shipped = Assert.Single(paths.ProfileList);
+			VideoProfile.FilterTypes[] types = (VideoProfile.FilterTypes[])Enum.GetValues(typeof(VideoProfile.FilterTypes));
+			IBaseFilter[] filters = types.Select(ft => shipped.GetFilterDescription(ft).GetAndConfigureFilter()).ToArray();
+
+			// New, an output type and an entry chosen in each filter list, Apply's SaveCurrentProfile.
+			VideoProfile made = new VideoProfile();
+			made.ProfileName = "VideoTests " + Guid.NewGuid().ToString("N");
+			made.IsEditable = true;
+			paths.ProfileList.Add(made);
+			try
+			{
+				made.OutputFileType = "MP4";
+				foreach (VideoProfile.FilterTypes ft in types)
+				{
+					made.SetFilter(ft, filters[(int)ft]);
+					made.SetFilterName(ft, shipped.GetFilterDescription(ft).name);
+				}
+				made.CacheProfile();
+				// Clone; the clone's audio encoder settings page commits another bitrate, then it is cached.
+				VideoProfile clone = (VideoProfile)made.Clone();
+				clone.ProfileName = made.ProfileName + " Clone";
+				clone.CacheProfile();
+				paths.ProfileList.Add(clone);
+				IBaseFilter audio = clone.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter);
+				int before = Committed(audio, Bitrate);
+				Committed(audio, Bitrate, 320);
+				clone.CacheProfile();
+				// Selecting the made profile configures the (shared) encoder with its own settings again.
+				made.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter);
+				Assert.Equal(before, Committed(audio, Bitrate));
+
+				// The clone selected again, then OK: cached, its name checked, SaveAllProfiles (flags
+				// set, each saved), the list loaded again.
+				clone.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter);
+				clone.CacheProfile();
+				string reason;
+				Assert.True(paths.VerifyProfileName(clone.ProfileName, out reason));
+				foreach (VideoProfile profile in new[] { made, clone })
+				{
+					profile.SetAlmeVoFilterFlags();
+					paths.SaveProfile(profile);
+				}
+				paths.HandleProfilesChanged();
+				VideoProfile loaded = Assert.Single(paths.ProfileList, p => p.ProfileName == clone.ProfileName);
+				Assert.Equal(320, Committed(loaded.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter), Bitrate));
+				string output = Path.Combine(dir, "out.mp4");
+				double duration;
+				Assert.Equal(EventCode.Complete, Render(NewProject(), loaded, output, out duration));
+				Assert.Equal(10, ReadFrames(output).Count);
+			}
+			finally
+			{
+				File.Delete(Path.Combine(paths.XmlProfilesPath(), made.ProfileName + ".xml"));
+				File.Delete(Path.Combine(paths.XmlProfilesPath(), made.ProfileName + " Clone.xml"));
+				paths.HandleProfilesChanged();
+			}
+		}
+
+		[Fact]
 		public void RefusedActivationLeavesTheCopyUnactivatedAndVideoCreationBlocked()
 		{
 			// The licence server stand-in, on a free port the server address setting is pointed at.

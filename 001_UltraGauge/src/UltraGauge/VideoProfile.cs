@@ -36,10 +36,13 @@ namespace UltraGauge
 
       public object Clone()
       {
-         // MemberwiseClone is shallow. The clone shares the m_Filters array, the FilterDescription
-         // objects, the resizer and the cached XML document with the original. Editing a filter
-         // through one profile is therefore seen by the other.
-         return this.MemberwiseClone();
+         // The clone gets its own filter descriptions (over the same filters), so editing a filter
+         // through one profile is not seen by the other. CacheProfile builds its own XML document.
+         VideoProfile clone = (VideoProfile)this.MemberwiseClone();
+         Func<FilterDescription, FilterDescription> copy = fd => fd == null ? null : new FilterDescription(fd.name, fd.guid, fd.filename, fd.Filter, fd.IsAlmeVoFilter, fd.XMLNode);
+         clone.m_Filters = this.m_Filters.Select(copy).ToArray();
+         clone.m_ReSizingFilter = copy(this.m_ReSizingFilter);
+         return clone;
       }
             #endregion
 
@@ -200,11 +203,24 @@ namespace UltraGauge
       public void SetFilter(FilterTypes ft, IBaseFilter filter)
       {
          this.m_Filters[(int)ft].Filter = filter;
+         // The filter's class id and filter file, as the shipped profile names them, so that a
+         // saved AlmeVo filter is loaded again from its file.
+         if (filter != null)
+         {
+            Guid classId;
+            filter.GetClassID(out classId);
+            this.m_Filters[(int)ft].guid = classId.ToString().ToUpper();
+            this.m_Filters[(int)ft].filename = @"filters\" + this.m_Filters[(int)ft].guid + ".ax";
+         }
       }
 
+      /// <summary>
+      /// Sets the name and, from it, the AlmeVo flag that CacheProfile writes
+      /// </summary>
       public void SetFilterName(FilterTypes ft, string name)
       {
          this.m_Filters[(int)ft].FilterName = name;
+         this.SetIsAlmeVoFilterFlag(this.m_Filters[(int)ft]);
       }
 
 
