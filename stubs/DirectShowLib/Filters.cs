@@ -1,6 +1,6 @@
 // Stand-in for the media framework's filters (DirectShow's File Source (Async.), SampleGrabber, File
-// writer, and the codec filters the program loads from its own filter files). Filters and pins are
-// plain managed objects; frames are pushed through the connections in memory.
+// writer, WM ASF Writer, and the codec filters the program loads from its own filter files). Filters
+// and pins are plain managed objects; frames are pushed through the connections in memory.
 //
 // The stand-in's frame file (read by AsyncReader, written by the file writer), little-endian:
 //   8 bytes  ASCII "FRAMES24"
@@ -10,12 +10,16 @@
 //   int64    frame duration in 100 ns units
 //   then the frames, one after the other: each is a bottom-up RGB24 bitmap as the framework delivers
 //   it, rows of width * 3 bytes (blue, green, red) each padded to a multiple of 4 bytes.
+// Its sound track is silent: the source offers it on a second output, which sends no samples, only the
+// end of the stream.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using WindowsMediaLib;
 
 namespace DirectShowLib
 {
@@ -59,6 +63,8 @@ namespace DirectShowLib
 		public readonly PinDirection Direction;
 		public readonly string Name;
 		public StandInPin Peer;
+		/// <summary>A sound output: it offers audio and carries no frames.</summary>
+		public bool Sound;
 
 		public StandInPin(StandInFilter filter, PinDirection direction, string name)
 		{
@@ -74,7 +80,7 @@ namespace DirectShowLib
 			{
 				if (Direction == PinDirection.Output)
 				{
-					return Filter.OutputFormat;
+					return Sound ? null : Filter.OutputFormat;
 				}
 				return Peer == null ? null : Peer.Format;
 			}
@@ -113,7 +119,11 @@ namespace DirectShowLib
 		public int EnumMediaTypes(out IEnumMediaTypes ppEnum)
 		{
 			List<AMMediaType> types = new List<AMMediaType>();
-			if (Format != null)
+			if (Sound)
+			{
+				types.Add(new AMMediaType { majorType = MediaType.Audio });
+			}
+			else if (Format != null)
 			{
 				AMMediaType mt = new AMMediaType();
 				Format.ToMediaType(mt);
@@ -194,12 +204,12 @@ namespace DirectShowLib
 			Send(time, buffer, length);
 		}
 
-		/// <summary>Sends a frame to every filter connected downstream.</summary>
+		/// <summary>Sends a frame to every filter connected downstream of a frame output.</summary>
 		protected void Send(long time, IntPtr buffer, int length)
 		{
 			foreach (StandInPin pin in m_pins)
 			{
-				if (pin.Direction == PinDirection.Output && pin.Peer != null)
+				if (pin.Direction == PinDirection.Output && pin.Peer != null && !pin.Sound)
 				{
 					pin.Peer.Filter.Receive(time, buffer, length);
 				}
@@ -267,6 +277,7 @@ namespace DirectShowLib
 
 		public AsyncReader() : base(new Guid("E436EBB5-524F-11CE-9F53-0020AF0BA770"), 0, 1)
 		{
+			m_pins.Add(new StandInPin(this, PinDirection.Output, "Audio") { Sound = true });
 		}
 
 		internal override FrameFormat OutputFormat { get { return m_format; } }
@@ -409,7 +420,11 @@ namespace DirectShowLib
 		// Frames and the end of the stream arrive on the streaming thread, Stop on the caller's.
 		private readonly object m_lock = new object();
 
-		public StandInFileWriter() : base(new Guid("8596E5F0-0DA5-11D0-BD21-00A0C911CE86"), 1, 0)
+		public StandInFileWriter() : this(new Guid("8596E5F0-0DA5-11D0-BD21-00A0C911CE86"), 1)
+		{
+		}
+
+		protected StandInFileWriter(Guid classId, int inputs) : base(classId, inputs, 0)
 		{
 		}
 
@@ -419,10 +434,10 @@ namespace DirectShowLib
 			return HResults.S_OK;
 		}
 
-		/// <summary>Creates the file and writes the header; the frame count is filled in at the end.</summary>
+		/// <summary>Creates the file and writes the header (of the input that carries frames); the frame count is filled in at the end.</summary>
 		internal override void Running()
 		{
-			FrameFormat format = m_pins[0].Format;
+			FrameFormat format = m_pins.Select(p => p.Format).FirstOrDefault(f => f != null);
 			if (m_fileName == null || format == null)
 			{
 				return;
@@ -477,6 +492,36 @@ namespace DirectShowLib
 				m_writer.Close();
 				m_writer = null;
 			}
+		}
+	}
+
+	/// <summary>
+	/// WM ASF Writer: ConfigureFilterUsingProfile gives it an input for each (audio or video) stream of
+	/// the profile, named as the framework names them ("Audio Input 01", "Video Input 01"). It writes the
+	/// frames it receives as the File writer does.
+	/// </summary>
+	public class StandInAsfWriter : StandInFileWriter, IConfigAsfWriter
+	{
+		public StandInAsfWriter() : base(new Guid("7C23220E-55BB-11D3-8B16-00C04FB6BD3D"), 0)
+		{
+		}
+
+		public int ConfigureFilterUsingProfile(IWMProfile pProfile)
+		{
+			int count;
+			pProfile.GetStreamCount(out count);
+			m_pins.Clear();
+			for (int i = 0; i < count; i++)
+			{
+				IWMStreamConfig stream;
+				pProfile.GetStream(i, out stream);
+				Guid type;
+				stream.GetStreamType(out type);
+				string kind = type == MediaType.Video ? "Video" : "Audio";
+				int number = m_pins.Count(p => p.Name.StartsWith(kind)) + 1;
+				m_pins.Add(new StandInPin(this, PinDirection.Input, kind + " Input " + number.ToString("00")));
+			}
+			return HResults.S_OK;
 		}
 	}
 }

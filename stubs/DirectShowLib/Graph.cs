@@ -260,14 +260,14 @@ namespace DirectShowLib
 			return HResults.S_OK;
 		}
 
-		/// <summary>Adds a file writer for the file to the graph; it serves as both the multiplexer and the sink.</summary>
+		/// <summary>Adds an ASF writer (the type the program asks for) for the file to the graph; it serves as both the multiplexer and the sink.</summary>
 		public int SetOutputFileName(Guid pType, string lpstrFile, out IBaseFilter ppbf, out IFileSinkFilter ppSink)
 		{
-			StandInFileWriter writer = new StandInFileWriter();
+			StandInAsfWriter writer = new StandInAsfWriter();
 			writer.SetFileName(lpstrFile, null);
 			ppbf = writer;
 			ppSink = writer;
-			return m_graph.AddFilter(writer, "File writer");
+			return m_graph.AddFilter(writer, "WM ASF Writer");
 		}
 
 		/// <summary>

@@ -387,6 +387,22 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void WmvProfileRendersToFile()
+		{
+			// A profile as the dialog makes one: its WMV output type, and a Windows Media profile of the
+			// Quality folder.
+			PathsProvider paths = PathsProvider.GetInstance();
+			paths.LoadWMVProfileList();
+			VideoProfile profile = new VideoProfile();
+			profile.OutputFileType = "WMV (Windows Media Video File Format)";
+			profile.WMVProfileName = Assert.Single(paths.WMVProfileList);
+			string output = Path.Combine(dir, "out.wmv");
+			double duration;
+			Assert.Equal(EventCode.Complete, Render(NewProject(), profile, output, out duration));
+			Assert.Equal(10, ReadFrames(output).Count);
+		}
+
+		[Fact]
 		public void RefusedActivationLeavesTheCopyUnactivatedAndVideoCreationBlocked()
 		{
 			// The licence server stand-in, on a free port the server address setting is pointed at.

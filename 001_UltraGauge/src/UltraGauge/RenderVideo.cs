@@ -317,10 +317,10 @@ namespace UltraGauge
 
                 if (LayoutSettings.Instance().DalteNoDataEnabled()) FilterGraphTools.SaveGraphFile(filterGraphManager, destVideoFileName + "_AfterAddLocal.GRF");
 
-                // Any output type other than "Video File" goes through an encoder, muxer and file
-                // writer taken from the profile. "Video File" goes to the ASF writer configured
+                // Any output type other than WMV goes through an encoder, muxer and file
+                // writer taken from the profile. WMV goes to the ASF writer configured
                 // from a profile file.
-                if (videoProfile.OutputFileType != "Video File") // for WMV and Mpeg 2
+                if (videoProfile.OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) // for all but WMV
                 {
                     IBaseFilter audioEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
                     hr = filterGraphManager.AddFilter(audioEncoderFilter, videoProfile.VideoEncoder.ToString());
@@ -574,7 +574,7 @@ namespace UltraGauge
 
                 if (LayoutSettings.Instance().DalteNoDataEnabled()) FilterGraphTools.SaveGraphFile(filterGraphManager, destVideoFileName + "_AfterMain.GRF");
 
-                if (videoProfile.OutputFileType != "Video File") // for WMV and Mpeg 2
+                if (videoProfile.OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) // for all but WMV
                 {
                     IBaseFilter audioEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
                     hr = filterGraphManager.AddFilter(audioEncoderFilter, videoProfile.VideoEncoder.ToString());
@@ -749,7 +749,7 @@ namespace UltraGauge
                     // For encoder outputs the gauge filters go in front of input 0 of the video
                     // encoder and the audio encoder. For the ASF writer they go in front of inputs
                     // 0 and 1 of the writer itself.
-                    if (videoProfile.OutputFileType != "Video File") // for WMV and Mpeg 2
+                    if (videoProfile.OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) // for all but WMV
                     {
                         UpdateInterface(videoProfile.VideoEncoder, 0, videoAudioSource, startTime, endTime);
                         UpdateInterface(videoProfile.AudioEncoder, 0, imageSource, startTime, endTime);
