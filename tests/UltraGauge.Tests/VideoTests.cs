@@ -347,7 +347,14 @@ namespace UltraGauge.Tests
 					made.SetFilter(ft, filters[(int)ft]);
 					made.SetFilterName(ft, shipped.GetFilterDescription(ft).name);
 				}
+				SetLocalVideoCodec(made);
 				made.CacheProfile();
+				// Default cloned and switched to the local encoder entry too.
+				VideoProfile switched = (VideoProfile)shipped.Clone();
+				switched.ProfileName = made.ProfileName + " Default";
+				SetLocalVideoCodec(switched);
+				switched.CacheProfile();
+				paths.ProfileList.Add(switched);
 				// Clone; the clone's audio encoder settings page commits another bitrate, then it is cached.
 				VideoProfile clone = (VideoProfile)made.Clone();
 				clone.ProfileName = made.ProfileName + " Clone";
@@ -367,25 +374,37 @@ namespace UltraGauge.Tests
 				clone.CacheProfile();
 				string reason;
 				Assert.True(paths.VerifyProfileName(clone.ProfileName, out reason));
-				foreach (VideoProfile profile in new[] { made, clone })
+				foreach (VideoProfile profile in new[] { made, clone, switched })
 				{
 					profile.SetAlmeVoFilterFlags();
 					paths.SaveProfile(profile);
 				}
 				paths.HandleProfilesChanged();
+				Assert.Single(paths.ProfileList, p => p.ProfileName == made.ProfileName);
 				VideoProfile loaded = Assert.Single(paths.ProfileList, p => p.ProfileName == clone.ProfileName);
 				Assert.Equal(320, Committed(loaded.GetAndConfigureFilter(VideoProfile.FilterTypes.AudioEncoderFilter), Bitrate));
-				string output = Path.Combine(dir, "out.mp4");
-				double duration;
-				Assert.Equal(EventCode.Complete, Render(NewProject(), loaded, output, out duration));
-				Assert.Equal(10, ReadFrames(output).Count);
+				foreach (VideoProfile profile in new[] { loaded, Assert.Single(paths.ProfileList, p => p.ProfileName == switched.ProfileName) })
+				{
+					string output = Path.Combine(dir, profile.ProfileName + ".mp4");
+					double duration;
+					Assert.Equal(EventCode.Complete, Render(NewProject(), profile, output, out duration));
+					Assert.Equal(10, ReadFrames(output).Count);
+				}
 			}
 			finally
 			{
 				File.Delete(Path.Combine(paths.XmlProfilesPath(), made.ProfileName + ".xml"));
 				File.Delete(Path.Combine(paths.XmlProfilesPath(), made.ProfileName + " Clone.xml"));
+				File.Delete(Path.Combine(paths.XmlProfilesPath(), made.ProfileName + " Default.xml"));
 				paths.HandleProfilesChanged();
 			}
+		}
+
+		// The dialog's "Local Video Codec" entry chosen as the video encoder (VideoProfileComboBoxChanged).
+		private static void SetLocalVideoCodec(VideoProfile profile)
+		{
+			profile.SetFilter(VideoProfile.FilterTypes.VideoEncoderFilter, PathsProvider.GetInstance().CreateLocalVideoCodecFilter());
+			profile.SetFilterName(VideoProfile.FilterTypes.VideoEncoderFilter, PathsProvider.LocalVideoCodecName);
 		}
 
 		[Fact]

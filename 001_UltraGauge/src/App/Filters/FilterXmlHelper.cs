@@ -65,6 +65,10 @@ namespace App.Filters
                     }
                     filt = FilterHolder.PathsProvider.GetInstance().GetH264Filter();
                 }
+                else if (clsid == FilterHolder.PathsProvider.LocalVideoCodecName)
+                {
+                    filt = FilterHolder.PathsProvider.GetInstance().CreateLocalVideoCodecFilter();
+                }
                 else
                 {
                     // The legacy category is searched first, then the category passed in. The
