@@ -3,7 +3,10 @@
 #define LICENSING_ENABLED
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using LicenseService;
 using Licensing;
 using Microsoft.Win32;
@@ -90,6 +93,64 @@ namespace UltraGauge.Tests
 					}
 				}
 				Start(manager);
+			}
+		}
+
+		[Fact]
+		public void RefusedActivationLeavesTheCopyUnactivatedAndVideoCreationBlocked()
+		{
+			// The licence server stand-in, on a free port the server address setting is pointed at.
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Thread server = new Thread(() => LicenseServer.Program.Main(new[] { port.ToString() })) { IsBackground = true };
+			server.Start();
+			WaitForListener(port);
+			Properties.Settings settings = Properties.Settings.Default;
+			object address = settings["LicenseServerAddress"];
+			settings["LicenseServerAddress"] = "http://127.0.0.1:" + port + "/Licensing/";
+			try
+			{
+				// ActivationDialog's Activate button.
+				LicenseManager manager = LicenseManager.GetInstance();
+				string message = manager.SendActivationRequest("Test User", "Test Org", "ABCDE-12345-ABCDE-12345-ABCDE", 0);
+				Assert.Equal("This licence server grants no licences: request refused.", message);
+
+				bool activated = true;
+				manager.GetIsActivated(ref activated);
+				Assert.False(activated);
+				// CreateVideo's check.
+				bool canCreate = true;
+				Validator.Instance().CheckVideoCreation(ref canCreate);
+				Assert.False(canCreate);
+			}
+			finally
+			{
+				settings["LicenseServerAddress"] = address;
+			}
+		}
+
+		private static void WaitForListener(int port)
+		{
+			for (int i = 0; ; i++)
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient())
+					{
+						client.Connect(IPAddress.Loopback, port);
+						return;
+					}
+				}
+				catch (SocketException)
+				{
+					if (i == 100)
+					{
+						throw;
+					}
+					Thread.Sleep(50);
+				}
 			}
 		}
 	}

@@ -1,12 +1,7 @@
-// LicenseManager's getters are [Conditional("LICENSING_ENABLED")]: calls to them are kept only where
-// the symbol is defined, as the program defines it.
-#define LICENSING_ENABLED
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -15,8 +10,6 @@ using AlmeVo.ModuleConfigInterface;
 using Configuration;
 using DirectShowLib;
 using FilterHolder;
-using LicenseService;
-using Licensing;
 using Xunit;
 
 namespace UltraGauge.Tests
@@ -421,64 +414,6 @@ namespace UltraGauge.Tests
 			double duration;
 			Assert.Equal(EventCode.Complete, Render(NewProject(), profile, output, out duration));
 			Assert.Equal(10, ReadFrames(output).Count);
-		}
-
-		[Fact]
-		public void RefusedActivationLeavesTheCopyUnactivatedAndVideoCreationBlocked()
-		{
-			// The licence server stand-in, on a free port the server address setting is pointed at.
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Thread server = new Thread(() => LicenseServer.Program.Main(new[] { port.ToString() })) { IsBackground = true };
-			server.Start();
-			WaitForListener(port);
-			Properties.Settings settings = Properties.Settings.Default;
-			object address = settings["LicenseServerAddress"];
-			settings["LicenseServerAddress"] = "http://127.0.0.1:" + port + "/Licensing/";
-			try
-			{
-				// ActivationDialog's Activate button.
-				LicenseManager manager = LicenseManager.GetInstance();
-				string message = manager.SendActivationRequest("Test User", "Test Org", "ABCDE-12345-ABCDE-12345-ABCDE", 0);
-				Assert.Equal("This licence server grants no licences: request refused.", message);
-
-				bool activated = true;
-				manager.GetIsActivated(ref activated);
-				Assert.False(activated);
-				// CreateVideo's check.
-				bool canCreate = true;
-				Validator.Instance().CheckVideoCreation(ref canCreate);
-				Assert.False(canCreate);
-			}
-			finally
-			{
-				settings["LicenseServerAddress"] = address;
-			}
-		}
-
-		private static void WaitForListener(int port)
-		{
-			for (int i = 0; ; i++)
-			{
-				try
-				{
-					using (TcpClient client = new TcpClient())
-					{
-						client.Connect(IPAddress.Loopback, port);
-						return;
-					}
-				}
-				catch (SocketException)
-				{
-					if (i == 100)
-					{
-						throw;
-					}
-					Thread.Sleep(50);
-				}
-			}
 		}
 	}
 }
