@@ -1,27 +1,12 @@
 using System;
-using System.Runtime.InteropServices;
 using AlmeVo.ModuleConfigInterface;
 using Xunit;
+using static UltraGauge.Tests.TestSteps;
 
 namespace UltraGauge.Tests
 {
 	public class ModuleConfigTests
 	{
-		private static readonly Guid Bitrate = new Guid("9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2");
-
-		private static ModuleConfig ConfigOf(object filter)
-		{
-			IntPtr unk = Marshal.GetIUnknownForObject(filter);
-			try
-			{
-				return ModuleConfigAdapter.GetConfigInterface(unk);
-			}
-			finally
-			{
-				Marshal.Release(unk);
-			}
-		}
-
 		[Fact]
 		public void ValueSetWithoutCommitIsPendingUntilCommitChanges()
 		{

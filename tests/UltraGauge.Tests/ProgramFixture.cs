@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using AlmeVo.ModuleConfigInterface;
 using Configuration;
 using FilterHolder;
 using Xunit;
@@ -56,5 +58,25 @@ namespace UltraGauge.Tests
 	[CollectionDefinition("Program", DisableParallelization = true)]
 	public class ProgramCollection : ICollectionFixture<ProgramFixture>
 	{
+	}
+
+	/// <summary>Steps and values that more than one test class shares.</summary>
+	internal static class TestSteps
+	{
+		public static readonly Guid Bitrate = new Guid("9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2");
+
+		/// <summary>The codec module's parameter set of a filter, found through its IUnknown.</summary>
+		public static ModuleConfig ConfigOf(object filter)
+		{
+			IntPtr unk = Marshal.GetIUnknownForObject(filter);
+			try
+			{
+				return ModuleConfigAdapter.GetConfigInterface(unk);
+			}
+			finally
+			{
+				Marshal.Release(unk);
+			}
+		}
 	}
 }

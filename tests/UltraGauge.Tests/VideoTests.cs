@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -11,6 +10,7 @@ using Configuration;
 using DirectShowLib;
 using FilterHolder;
 using Xunit;
+using static UltraGauge.Tests.TestSteps;
 
 namespace UltraGauge.Tests
 {
@@ -19,7 +19,6 @@ namespace UltraGauge.Tests
 	{
 		private const int Width = 40, Height = 40, Stride = 120, FrameCount = 20;
 		private const long FrameDuration = 1000000; // 10 frames a second, in 100 ns units
-		private static readonly Guid Bitrate = new Guid("9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2");
 		private static readonly Guid AspectRatio = new Guid("EF80C30C-1055-4DAB-A650-1E3F03AB5AA8");
 
 		private readonly string dir = Path.Combine(Path.GetTempPath(), "VideoTests-" + Guid.NewGuid().ToString("N"));
@@ -141,19 +140,11 @@ namespace UltraGauge.Tests
 		/// <summary>The committed value of a codec parameter, after committing value when one is given.</summary>
 		private static int Committed(IBaseFilter filter, Guid param, object value = null)
 		{
-			IntPtr unk = Marshal.GetIUnknownForObject(filter);
-			try
+			using (ModuleConfig config = ConfigOf(filter))
 			{
-				using (ModuleConfig config = ModuleConfigAdapter.GetConfigInterface(unk))
-				{
-					ParamConfig p = config.GetParamConfig(param);
-					Assert.True(value == null || p.SetValue(value, true));
-					return (int)p.GetValue(true);
-				}
-			}
-			finally
-			{
-				Marshal.Release(unk);
+				ParamConfig p = config.GetParamConfig(param);
+				Assert.True(value == null || p.SetValue(value, true));
+				return (int)p.GetValue(true);
 			}
 		}
 
