@@ -8,6 +8,7 @@ using System.Xml;
 using FileVersions;
 using DistanceCalculators;
 using Xunit;
+using static UltraGauge.Tests.TestSteps;
 
 namespace UltraGauge.Tests
 {
@@ -161,10 +162,7 @@ namespace UltraGauge.Tests
 				string sandbox = Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName);
 				foreach (string file in new[] { fixture.SampleFile, WriteFile("second.csv", File.ReadAllLines(fixture.SampleFile)) })
 				{
-					DataProfile profile = DataProfileManager.Singleton.FindBestProfile(file);
-					Assert.Null(profile.OpenDataFile(file));
-					profile.Save(sandbox);
-					project.AddDataProfile(profile, true);
+					AddDataFile(project, file);
 				}
 				string name = project.DataLoggerList[0].Name;
 				string saved = Path.Combine(sandbox, name + DataProfileManager.ProfileFileExtension);

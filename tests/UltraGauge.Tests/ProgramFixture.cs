@@ -78,5 +78,19 @@ namespace UltraGauge.Tests
 				Marshal.Release(unk);
 			}
 		}
+
+		/// <summary>
+		/// AddDataInputFileAction.Do with the profile the library finds for the file; its last
+		/// step, ChartManager.AddInput, reaches LineChart.AddGraph, which names the WPF
+		/// WindowsFormsHost and cannot run under Mono.
+		/// </summary>
+		public static DataProfile AddDataFile(Project project, string dataFile)
+		{
+			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(dataFile);
+			Assert.Null(profile.OpenDataFile(dataFile));
+			profile.Save(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName));
+			project.AddDataProfile(profile, true);
+			return profile;
+		}
 	}
 }

@@ -10,6 +10,7 @@ using BackupVersionModels;
 using UltraGauge.Resources;
 using ZedGraph;
 using Xunit;
+using static UltraGauge.Tests.TestSteps;
 
 namespace UltraGauge.Tests
 {
@@ -41,20 +42,6 @@ namespace UltraGauge.Tests
 			project.Save(false);
 			ProjectManager.Singleton.DeleteProjectSandboxDir();
 			return project;
-		}
-
-		/// <summary>
-		/// AddDataInputFileAction.Do with the profile the library finds for the file; its last
-		/// step, ChartManager.AddInput, reaches LineChart.AddGraph, which names the WPF
-		/// WindowsFormsHost and cannot run under Mono.
-		/// </summary>
-		private static DataProfile AddDataFile(Project project, string dataFile)
-		{
-			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(dataFile);
-			Assert.Null(profile.OpenDataFile(dataFile));
-			profile.Save(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName));
-			project.AddDataProfile(profile, true);
-			return profile;
 		}
 
 		/// <summary>AddGaugeAction.Do, then the binding the window's AutoHookUpGauge makes.</summary>
