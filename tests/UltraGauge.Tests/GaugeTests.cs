@@ -9,13 +9,13 @@ using System.Xml;
 using FileVersioning;
 using PluginHost;
 using Xunit;
+using static UltraGauge.Tests.TestSteps;
 
 namespace UltraGauge.Tests
 {
 	[Collection("Program")]
 	public class GaugeTests : IDisposable
 	{
-		private const string ToolboxGaugeId = "LateralG";
 		private readonly ProgramFixture fixture;
 		private readonly string work;
 		private readonly List<string> sandboxIds = new List<string>();
@@ -50,21 +50,12 @@ namespace UltraGauge.Tests
 			get { return Path.Combine(Path.Combine(fixture.Root, Gauge.GaugesRootDir), ToolboxGaugeId); }
 		}
 
-		/// <summary>The toolbox drop's AddGaugeAction (GaugeActions3) steps: toolbox to a temp copy, then into the sandbox.</summary>
+		/// <summary>The toolbox gauge placed in the sandbox, deleted from there after the test.</summary>
 		private string PlaceToolboxGauge(string id)
 		{
-			string tempDir = GaugeManager.Singleton.CopyToolboxGaugeToTempDir(ToolboxGaugeId);
-			Assert.NotNull(tempDir);
-			try
-			{
-				string sandboxId = GaugeManager.Singleton.CopyTempDirGaugeToProjectSandbox(tempDir, id);
-				sandboxIds.Add(sandboxId);
-				return sandboxId;
-			}
-			finally
-			{
-				Directory.Delete(tempDir, true);
-			}
+			string sandboxId = CopyToolboxGaugeToSandbox(id);
+			sandboxIds.Add(sandboxId);
+			return sandboxId;
 		}
 
 		private static string UniqueId()

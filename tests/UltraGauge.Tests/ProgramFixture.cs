@@ -63,6 +63,7 @@ namespace UltraGauge.Tests
 	/// <summary>Steps and values that more than one test class shares.</summary>
 	internal static class TestSteps
 	{
+		public const string ToolboxGaugeId = "LateralG";
 		public static readonly Guid Bitrate = new Guid("9E3F8C41-3B7A-4F59-A2D8-5C01E6B4A7F2");
 
 		/// <summary>The codec module's parameter set of a filter, found through its IUnknown.</summary>
@@ -91,6 +92,24 @@ namespace UltraGauge.Tests
 			profile.Save(Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, DataProfileManager.TrackLayoutsDirName));
 			project.AddDataProfile(profile, true);
 			return profile;
+		}
+
+		/// <summary>
+		/// The toolbox drop's AddGaugeAction (GaugeActions3) steps: toolbox to a temp copy, then into the
+		/// sandbox; the id the copy got there. The action keeps the temp copy for a redo; the tests have none.
+		/// </summary>
+		public static string CopyToolboxGaugeToSandbox(string id)
+		{
+			string tempDir = GaugeManager.Singleton.CopyToolboxGaugeToTempDir(ToolboxGaugeId);
+			Assert.NotNull(tempDir);
+			try
+			{
+				return GaugeManager.Singleton.CopyTempDirGaugeToProjectSandbox(tempDir, id);
+			}
+			finally
+			{
+				Directory.Delete(tempDir, true);
+			}
 		}
 	}
 }

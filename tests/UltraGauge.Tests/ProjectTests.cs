@@ -17,7 +17,6 @@ namespace UltraGauge.Tests
 	[Collection("Program")]
 	public class ProjectTests
 	{
-		private const string ToolboxGauge = "LateralG";
 		private readonly ProgramFixture fixture;
 
 		public ProjectTests(ProgramFixture fixture)
@@ -47,10 +46,7 @@ namespace UltraGauge.Tests
 		/// <summary>AddGaugeAction.Do, then the binding the window's AutoHookUpGauge makes.</summary>
 		private static GaugeSettings PlaceGauge(Project project, float x, float y)
 		{
-			string tempDir = GaugeManager.Singleton.CopyToolboxGaugeToTempDir(ToolboxGauge);
-			string sandboxGaugeId = GaugeManager.Singleton.CopyTempDirGaugeToProjectSandbox(tempDir, ToolboxGauge);
-			// The action keeps the copy for a redo; the test has none.
-			Directory.Delete(tempDir, true);
+			string sandboxGaugeId = CopyToolboxGaugeToSandbox(ToolboxGaugeId);
 			GaugeSettings settings = new GaugeSettings(sandboxGaugeId);
 			settings.X = x;
 			settings.Y = y;
