@@ -131,6 +131,8 @@ namespace UltraGauge
         private int VideoWidth = 0;
         private int VideoHeight = 0;
         private int VideoStride = 0;
+        // The bitmap each frame is drawn on, made by ConfigurePreview once the frame size is known.
+        private Bitmap frameBitmap = null;
         private uint previousSecond = 0;
         private Project project;
 
@@ -1011,8 +1013,9 @@ namespace UltraGauge
             }
 
             // The frame is drawn on in a bitmap that owns its memory (GDI+ under Mono cannot draw on
-            // one over the caller's buffer): copied in, then back.
-            Bitmap bmp = new Bitmap(VideoWidth, VideoHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            // one over the caller's buffer): copied in, then back. Every pixel is copied in, so the
+            // one bitmap serves every frame.
+            Bitmap bmp = frameBitmap;
             CopyFrame(bmp, pBuffer, true);
 
             using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bmp))
@@ -1035,7 +1038,6 @@ namespace UltraGauge
                 project.DrawGauges(graphics, VideoWidth, VideoHeight, sampleTime+syncTime, true);
             }
             CopyFrame(bmp, pBuffer, false);
-            bmp.Dispose();
 
             // Called on the streaming thread, not the UI thread.
             streamUpdateDelegate(durationAsDouble);
@@ -1093,6 +1095,8 @@ namespace UltraGauge
             // the source against the actual frame size.
             DestWidth = VideoWidth;
             DestHeight = VideoHeight;
+            if (frameBitmap != null) frameBitmap.Dispose();
+            frameBitmap = new Bitmap(VideoWidth, VideoHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
             DsUtils.FreeAMMediaType(mediaType);
             mediaType = null;
