@@ -358,18 +358,15 @@ namespace DirectShowLib
 	/// <summary>SampleGrabber: hands every frame to the callback before passing it on.</summary>
 	public class SampleGrabber : StandInFilter, ISampleGrabber
 	{
-		private AMMediaType m_mediaType = new AMMediaType();
 		private ISampleGrabberCB m_callback;
 
 		public SampleGrabber() : base(new Guid("C1F400A0-3F08-11D3-9F0B-006008039E37"))
 		{
 		}
 
+		/// <summary>Frames are RGB24 all the way through the stand-in, so there is no other type to hold to.</summary>
 		public int SetMediaType(AMMediaType pmt)
 		{
-			m_mediaType.majorType = pmt.majorType;
-			m_mediaType.subType = pmt.subType;
-			m_mediaType.formatType = pmt.formatType;
 			return HResults.S_OK;
 		}
 
