@@ -1,9 +1,8 @@
 // Stand-in for the program's native bridge DLL (UltraGaugeBridge.dll). Natively, the bridge's source
 // filter serves the preview player a media graph and calls back, under the name the program
-// registered, with that graph so the program can build its filters into it. The stand-in keeps the
-// registered callbacks; it has no player or source filter, so it never makes a graph to call back with.
+// registered, with that graph so the program can build its filters into it. The stand-in has no
+// player or source filter, so it never makes a graph to call back with, and keeps no callbacks.
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace UltraGaugeBridge
@@ -23,15 +22,9 @@ namespace UltraGaugeBridge
 	{
 		public delegate void NewMediaGraphInfo(BridgeGraphInfo info);
 
-		private static readonly Dictionary<string, NewMediaGraphInfo> callbacks = new Dictionary<string, NewMediaGraphInfo>();
-
-		/// <summary>Registers the callback for the media named name; a later registration replaces it.</summary>
+		/// <summary>Registers the callback for the media named name; the stand-in never calls back, so it keeps nothing.</summary>
 		public static void RegisterCallback(string name, NewMediaGraphInfo callback)
 		{
-			lock (callbacks)
-			{
-				callbacks[name] = callback;
-			}
 		}
 	}
 }
