@@ -18,6 +18,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using WindowsMediaLib;
 
@@ -134,8 +135,8 @@ namespace DirectShowLib
 		}
 	}
 
-	/// <summary>Hands out a snapshot of items one by one (IEnumFilters, IEnumPins, IEnumMediaTypes).</summary>
-	internal class Enumerator<T> : IEnumFilters, IEnumPins, IEnumMediaTypes
+	/// <summary>Hands out a snapshot of items one by one (IEnumFilters, IEnumPins, IEnumMediaTypes, IEnumMoniker).</summary>
+	internal class Enumerator<T> : IEnumFilters, IEnumPins, IEnumMediaTypes, IEnumMoniker
 	{
 		private readonly List<T> m_items;
 		private int m_next;
@@ -158,6 +159,23 @@ namespace DirectShowLib
 		public int Next(int cFilters, IBaseFilter[] ppFilter, IntPtr pcFetched) { return Next(cFilters, (object[])ppFilter); }
 		public int Next(int cPins, IPin[] ppPins, IntPtr pcFetched) { return Next(cPins, (object[])ppPins); }
 		public int Next(int cMediaTypes, AMMediaType[] ppMediaTypes, IntPtr pcFetched) { return Next(cMediaTypes, (object[])ppMediaTypes); }
+		public int Next(int celt, IMoniker[] rgelt, IntPtr pceltFetched) { return Next(celt, (object[])rgelt); }
+
+		int IEnumMoniker.Skip(int celt)
+		{
+			m_next = Math.Min(m_next + celt, m_items.Count);
+			return m_next < m_items.Count || celt == 0 ? HResults.S_OK : HResults.S_FALSE;
+		}
+
+		void IEnumMoniker.Reset()
+		{
+			m_next = 0;
+		}
+
+		void IEnumMoniker.Clone(out IEnumMoniker ppenum)
+		{
+			ppenum = new Enumerator<T>(m_items) { m_next = m_next };
+		}
 	}
 
 	/// <summary>

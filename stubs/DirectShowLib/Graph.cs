@@ -327,50 +327,13 @@ namespace DirectShowLib
 	{
 		public int CreateClassEnumerator(Guid pType, out IEnumMoniker ppEnumMoniker, CDef dwFlags)
 		{
-			List<string> names = new List<string>();
+			List<IMoniker> monikers = new List<IMoniker>();
 			if (pType == FilterCategory.LegacyAmFilterCategory)
 			{
-				names.Add(StandInFileWriter.FriendlyName);
+				monikers.Add(new FilterMoniker(StandInFileWriter.FriendlyName));
 			}
-			ppEnumMoniker = new Monikers(names);
+			ppEnumMoniker = new Enumerator<IMoniker>(monikers);
 			return HResults.S_OK;
-		}
-
-		private class Monikers : IEnumMoniker
-		{
-			private readonly List<string> m_names;
-			private int m_next;
-
-			public Monikers(List<string> names)
-			{
-				m_names = names;
-			}
-
-			public int Next(int celt, IMoniker[] rgelt, IntPtr pceltFetched)
-			{
-				int fetched = 0;
-				while (fetched < celt && m_next < m_names.Count)
-				{
-					rgelt[fetched++] = new FilterMoniker(m_names[m_next++]);
-				}
-				return fetched == celt ? HResults.S_OK : HResults.S_FALSE;
-			}
-
-			public int Skip(int celt)
-			{
-				m_next = Math.Min(m_next + celt, m_names.Count);
-				return m_next < m_names.Count || celt == 0 ? HResults.S_OK : HResults.S_FALSE;
-			}
-
-			public void Reset()
-			{
-				m_next = 0;
-			}
-
-			public void Clone(out IEnumMoniker ppenum)
-			{
-				ppenum = new Monikers(m_names) { m_next = m_next };
-			}
 		}
 
 		/// <summary>A filter's moniker, bound to its own property bag; the program binds it to storage only.</summary>
