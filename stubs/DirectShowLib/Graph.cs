@@ -126,6 +126,7 @@ namespace DirectShowLib
 			{
 				return HResults.S_FALSE;
 			}
+			List<AsyncReader> sources = new List<AsyncReader>();
 			foreach (IBaseFilter filter in m_filters)
 			{
 				StandInFilter standIn = filter as StandInFilter;
@@ -133,10 +134,6 @@ namespace DirectShowLib
 				{
 					standIn.Running();
 				}
-			}
-			List<AsyncReader> sources = new List<AsyncReader>();
-			foreach (IBaseFilter filter in m_filters)
-			{
 				AsyncReader reader = filter as AsyncReader;
 				if (reader != null && reader.CanStream)
 				{
