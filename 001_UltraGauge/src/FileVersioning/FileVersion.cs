@@ -9,9 +9,9 @@ namespace FileVersions
     public abstract class FileVersion
     {
         /// <summary>Extension of profile and settings files.</summary>
-        protected const string CONFIG_SUFFIX = ".xml";
+        protected const string CONFIG_SUFFIX = UltraGauge.DataProfileManager.ProfileFileExtension;
         /// <summary>Folder under the program's root that holds the shipped data profiles.</summary>
-        protected const string RESOURCES_ROOT_DIR = "DataProfiles";
+        protected const string RESOURCES_ROOT_DIR = UltraGauge.DataProfileManager.ProfilesDirName;
 
         /// <summary>
         /// Upgrades the whole file.
