@@ -18,8 +18,6 @@ namespace FileVersions
         public const string PROJ_SYNC_DATA_TRIGGER_TIME_OFFSET = "dataSyncTimeOffset";
         public const string PROJ_SYNC_MEDIA_TRIGGER_TIME_OFFSET = "mediaSyncTimeOffset";
         public const string PROJ_CLOSED_COURSE_ATTR = "closedCourse";
-        public const string PROJ_LAP_START_X_ATTR = "lapStartX";
-        public const string PROJ_LAP_END_X_ATTR = "lapEndX";
         public const string PROJ_RELATIVE_DISTANCE_THRESHOLD_ENABLED = "showDistanceThreshold";
         public const string PROJ_RELATIVE_DISTANCE_THRESHOLD_IGNORE_FIRST_LAP = "ignoreFirstLap";
         public const string PROJ_RELATIVE_DISTANCE_THRESHOLD_IGNORE_LAST_LAP = "ignoreLastLap";
