@@ -13,7 +13,7 @@ namespace UltraGauge.Resources
 
         public static string Get(string key)
         {
-            return global::UltraGauge.Properties.Resources.ResourceManager.GetString(key, global::UltraGauge.Properties.Resources.Culture);
+            return ResourceTranslator.Translate(key);
         }
     }
 }
