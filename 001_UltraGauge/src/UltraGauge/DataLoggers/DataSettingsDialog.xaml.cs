@@ -38,7 +38,6 @@ namespace UltraGauge
             ignoreLastLapCheckBox.IsChecked = profile.IgnoreLastLap;
             lapTimeHoldTextBox.Text = profile.LapTimeHoldSecs.ToString();
             settingsPanel.IsEnabled = !readOnly;
-            okButton.IsEnabled = !readOnly;
             initialized = true;
         }
 
