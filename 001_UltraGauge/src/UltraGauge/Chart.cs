@@ -485,9 +485,7 @@ namespace UltraGauge
                 pane.YAxis.Scale.MinAuto = true;
                 pane.YAxis.Scale.MaxAuto = true;
             }
-            z1.AxisChange();
-            ResizeMarker();
-            z1.Invalidate();
+            UpdateAxis();
         }
 
         /// <summary>
