@@ -556,7 +556,7 @@ namespace UltraGauge
             {
                 double fastestLapTime = refLogger.GetLapTime(refLogger.FastestLap);
                 slot = Math.Min((int)Math.Floor(t / fastestLapTime), laps.Count - 1);
-                double refStart = refLogger.GetDataValueAtRowIndex(refLogger.GetLapOffset(refLogger.FastestLap), refLogger.TimeColumnIndex);
+                double refStart = LapStartX(refLogger, refLogger.TimeColumnIndex, refLogger.FastestLap);
                 referenceRow = refLogger.GetRowIndexFromTime(refStart + t - fastestLapTime * slot);
                 closestRow = GetReferenceRow(logger, laps[slot], refLogger, referenceRow);
             }
@@ -568,7 +568,7 @@ namespace UltraGauge
                     offset -= logger.GetLapTime(laps[slot]);
                     slot++;
                 }
-                double lapStart = logger.GetDataValueAtRowIndex(logger.GetLapOffset(laps[slot]), logger.TimeColumnIndex);
+                double lapStart = LapStartX(logger, logger.TimeColumnIndex, laps[slot]);
                 closestRow = logger.GetRowIndexFromTime(lapStart + offset);
                 referenceRow = closestRow;
             }
