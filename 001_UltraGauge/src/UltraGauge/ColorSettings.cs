@@ -22,9 +22,6 @@ namespace UltraGauge
         #region Local Variables
         private Color preColor;
         private int alpha;
-        private int red;
-        private int green;
-        private int blue;
         #endregion Local Variables
 
         #region Constructors
@@ -73,9 +70,6 @@ namespace UltraGauge
         public void Configure(float transparency)
         {
             alpha = (int)(preColor.A * transparency);
-            red = preColor.R;
-            green = preColor.G;
-            blue = preColor.B;
         }
         #endregion Configure
 
@@ -98,15 +92,12 @@ namespace UltraGauge
             {
                 preColor = value;
                 alpha = value.A;
-                red = value.R;
-                green = value.G;
-                blue = value.B;
             }
         }
 
         public Color Color
         {
-            get { return Color.FromArgb(alpha, red, green, blue); }
+            get { return Color.FromArgb(alpha, preColor.R, preColor.G, preColor.B); }
         }
 
         public int Alpha
@@ -116,17 +107,17 @@ namespace UltraGauge
 
         public int Red
         {
-            get { return red; }
+            get { return preColor.R; }
         }
 
         public int Green
         {
-            get { return green; }
+            get { return preColor.G; }
         }
 
         public int Blue
         {
-            get { return blue; }
+            get { return preColor.B; }
         }
         #endregion Properties
     }
