@@ -9,7 +9,17 @@ namespace ComponentModels
     /// </summary>
     internal class ComponentModel2
     {
-        private const string NodeName = "ComponentSettings";
+        private readonly string nodeName;
+
+        public ComponentModel2() : this("ComponentSettings")
+        {
+        }
+
+        /// <summary>A section of the same kind under another element name.</summary>
+        protected ComponentModel2(string nodeName)
+        {
+            this.nodeName = nodeName;
+        }
 
         public void LoadFromXml(XPathNavigator parent)
         {
@@ -18,7 +28,7 @@ namespace ComponentModels
 
         public void SaveToXml(XmlDocument document, XmlNode parent)
         {
-            UltraGauge.XMLTools.AddSubNode(document, parent, NodeName);
+            UltraGauge.XMLTools.AddSubNode(document, parent, nodeName);
         }
 
         public void Reset()

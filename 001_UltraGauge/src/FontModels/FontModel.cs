@@ -1,29 +1,13 @@
-using System.Xml;
-using System.Xml.XPath;
-
 namespace FontModels
 {
     /// <summary>
     /// The font section of the settings file. It holds no values yet, so it writes an empty
     /// element and loads whether or not that element is there.
     /// </summary>
-    internal class FontModel
+    internal class FontModel : ComponentModels.ComponentModel2
     {
-        private const string NodeName = "FontSettings";
-
-        public void LoadFromXml(XPathNavigator parent)
+        public FontModel() : base("FontSettings")
         {
-            // Nothing is stored in the section, so there is nothing to read from it.
-        }
-
-        public void SaveToXml(XmlDocument document, XmlNode parent)
-        {
-            UltraGauge.XMLTools.AddSubNode(document, parent, NodeName);
-        }
-
-        public void Reset()
-        {
-            // No values to restore.
         }
     }
 }
