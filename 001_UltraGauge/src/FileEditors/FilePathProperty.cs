@@ -56,22 +56,13 @@ namespace FileEditors
         {
             this.propertyChangedDelegate = propertyChangedDelegate;
 
-            Grid grid = new Grid();
-            stackPanel.Children.Add(grid);
-
+            Grid grid = AddLabelledGrid(stackPanel);
             ColumnDefinition column = new ColumnDefinition();
             column.Width = GridLength.Auto;
-            column.SharedSizeGroup = GroupColumnName;
-            grid.ColumnDefinitions.Add(column);
-            grid.ColumnDefinitions.Add(new ColumnDefinition());
-            column = new ColumnDefinition();
-            column.Width = GridLength.Auto;
             grid.ColumnDefinitions.Add(column);
             column = new ColumnDefinition();
             column.Width = GridLength.Auto;
             grid.ColumnDefinitions.Add(column);
-
-            AddLabel(grid, FriendlyName);
 
             fileNameTextBox = new TextBox();
             grid.Children.Add(fileNameTextBox);

@@ -96,6 +96,25 @@ namespace UltraGauge.Property
             element.SetBinding(FrameworkElement.IsEnabledProperty, binding);
         }
 
+        /// <summary>
+        /// Adds a row to the stack panel: a grid whose label column shares its width with the other
+        /// rows (GroupColumnName) and a star column for the editor, with FriendlyName labelled.
+        /// </summary>
+        protected Grid AddLabelledGrid(StackPanel stackPanel)
+        {
+            Grid grid = new Grid();
+            stackPanel.Children.Add(grid);
+
+            ColumnDefinition column = new ColumnDefinition();
+            column.Width = GridLength.Auto;
+            column.SharedSizeGroup = GroupColumnName;
+            grid.ColumnDefinitions.Add(column);
+            grid.ColumnDefinitions.Add(new ColumnDefinition());
+
+            AddLabel(grid, FriendlyName);
+            return grid;
+        }
+
         protected TextBlock AddLabel(Grid grid, string label)
         {
             TextBlock textBlock = new TextBlock();

@@ -32,16 +32,7 @@ namespace UltraGauge.Property
         {
             this.propertyChangedDelegate = propertyChangedDelegate;
 
-            Grid grid = new Grid();
-            stackPanel.Children.Add(grid);
-
-            ColumnDefinition column = new ColumnDefinition();
-            column.Width = GridLength.Auto;
-            column.SharedSizeGroup = GroupColumnName;
-            grid.ColumnDefinitions.Add(column);
-            grid.ColumnDefinitions.Add(new ColumnDefinition());
-
-            AddLabel(grid, FriendlyName);
+            Grid grid = AddLabelledGrid(stackPanel);
             AddTextBox(grid, "Value", acceptsReturn);
         }
 
