@@ -35,15 +35,7 @@ namespace UltraGauge.Actions.MainWindowActions
 
         public override void Undo()
         {
-            Project project = actionHandler.GetProject();
-
-            // The gauges hold their files open, so they are released before the gauge is deleted.
-            actionHandler.ReleaseProjectGauges();
-            if (!GaugeManager.Singleton.DeleteProjectGauge(project, gaugeName))
-                throw new Exception("Unable to delete the new gauge from the project's Gauges directory.");
-
-            project.GaugeSettingsList.RemoveAt(project.GaugeSettingsList.Count - 1);
-            actionHandler.OnGaugeListChanged(null);
+            RemoveAddedGauge(gaugeName, "Unable to delete the new gauge from the project's Gauges directory.");
         }
 
         public override String Tag

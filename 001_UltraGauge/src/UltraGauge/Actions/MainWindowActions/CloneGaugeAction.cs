@@ -53,15 +53,7 @@ namespace UltraGauge.Actions.MainWindowActions
 
         public override void Undo()
         {
-            Project project = actionHandler.GetProject();
-
-            // The gauges hold their files open, so they are released before the copy is deleted.
-            actionHandler.ReleaseProjectGauges();
-            if (!GaugeManager.Singleton.DeleteProjectGauge(project, newGaugeName))
-                throw new Exception("Unable to delete the cloned gauge from the project's Gauges directory.");
-
-            project.GaugeSettingsList.RemoveAt(project.GaugeSettingsList.Count - 1);
-            actionHandler.OnGaugeListChanged(null);
+            RemoveAddedGauge(newGaugeName, "Unable to delete the cloned gauge from the project's Gauges directory.");
         }
 
         public override String Tag

@@ -61,6 +61,22 @@ namespace UltraGauge.Actions.MainWindowActions {
             }
         }
 
+        /// <summary>
+        /// Undoes adding a gauge at the end of the list: the gauges are released so the gauge's
+        /// files are free, its sandbox folder is deleted (failureMessage is thrown if that fails),
+        /// and its settings are removed.
+        /// </summary>
+        protected void RemoveAddedGauge(string gaugeName, string failureMessage) {
+            Project project = actionHandler.GetProject();
+
+            actionHandler.ReleaseProjectGauges();
+            if (!GaugeManager.Singleton.DeleteProjectGauge(project, gaugeName))
+                throw new Exception(failureMessage);
+
+            project.GaugeSettingsList.RemoveAt(project.GaugeSettingsList.Count - 1);
+            actionHandler.OnGaugeListChanged(null);
+        }
+
         public IActionHandler ActionHandler {
             get { return actionHandler; }
             set { actionHandler = value; }
