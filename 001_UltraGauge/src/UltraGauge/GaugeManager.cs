@@ -297,6 +297,14 @@ namespace UltraGauge
         }
 
         /// <summary>
+        /// Copies a project gauge within the project sandbox under a new name.
+        /// </summary>
+        public void CopyProjectGauge(string gaugeName, string newName)
+        {
+            CopyGaugeFiles(SandboxGaugeDir(gaugeName), SandboxGaugeDir(newName));
+        }
+
+        /// <summary>
         /// Copies a project gauge into the toolbox under a new name.
         /// </summary>
         public void CopyGaugeFromProject(string gaugeName, string newName)

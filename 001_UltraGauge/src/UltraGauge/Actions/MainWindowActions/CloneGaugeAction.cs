@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace UltraGauge.Actions.MainWindowActions
 {
@@ -35,9 +34,7 @@ namespace UltraGauge.Actions.MainWindowActions
         {
             Project project = actionHandler.GetProject();
 
-            string gaugesDir = Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, Gauge.GaugesRootDir);
-            string newGaugeDir = Path.Combine(gaugesDir, newGaugeName);
-            GaugeManager.CopyGaugeFiles(Path.Combine(gaugesDir, gaugeName), newGaugeDir);
+            GaugeManager.Singleton.CopyProjectGauge(gaugeName, newGaugeName);
 
             GaugeSettings newGaugeSettings = new GaugeSettings(newGaugeName);
             newGaugeSettings.X = x;
