@@ -310,7 +310,7 @@ namespace UltraGauge {
         /// Depth-first walk that appends every descendant, parent before its children. Repeated
         /// entries are not filtered, so a component reached twice is listed twice.
         /// </summary>
-        void AddChildComponents(List<Component> components, Component component) {
+        internal static void AddChildComponents(List<Component> components, Component component) {
             foreach (Component selectedComponent in component.Children) {
                 components.Add(selectedComponent);
                 AddChildComponents(components, selectedComponent);

@@ -61,7 +61,7 @@ namespace UltraGauge.Actions.MainWindowActions
 
                 List<Component> components = new List<Component>();
                 components.Add(gauge);
-                AddChildComponents(components, gauge);
+                UltraGaugeWindow.AddChildComponents(components, gauge);
                 foreach (Component component in components)
                 {
                     foreach (PropertyGroup group in props[propsIndex++])
@@ -80,15 +80,6 @@ namespace UltraGauge.Actions.MainWindowActions
             }
 
             actionHandler.OnGaugesChanged(gauges);
-        }
-
-        private static void AddChildComponents(List<Component> components, Component component)
-        {
-            foreach (Component child in component.Children)
-            {
-                components.Add(child);
-                AddChildComponents(components, child);
-            }
         }
 
         public override String Tag
