@@ -76,7 +76,7 @@ namespace UltraGauge
         }
 
         #region Folders
-        private string ToolboxDir
+        public string ToolboxDir
         {
             get { return Path.Combine(LayoutSettings.Instance().RootDirectory(), Gauge.GaugesRootDir); }
         }

@@ -516,11 +516,6 @@ namespace UltraGauge
             RenderOverlay();
         }
 
-        private static string ToolboxDirectory
-        {
-            get { return Path.Combine(LayoutSettings.Instance().RootDirectory(), Gauge.GaugesRootDir); }
-        }
-
         /// <summary>
         /// Lists the toolbox gauges (one folder each) in the toolbox tab.
         /// </summary>
@@ -534,7 +529,7 @@ namespace UltraGauge
                 }
             }
             List<Gauge> gauges = new List<Gauge>();
-            DirectoryInfo toolbox = new DirectoryInfo(ToolboxDirectory);
+            DirectoryInfo toolbox = new DirectoryInfo(GaugeManager.Singleton.ToolboxDir);
             if (toolbox.Exists)
             {
                 foreach (DirectoryInfo gaugeDir in toolbox.GetDirectories())
