@@ -123,7 +123,7 @@ namespace UltraGauge
             if (component != null)
             {
                 component.Selected = true;
-                shownGroups = Snapshot(component);
+                shownGroups = PropertyGroup.Snapshot(component);
                 foreach (PropertyGroup group in shownGroups)
                 {
                     TextBlock header = new TextBlock();
@@ -143,16 +143,6 @@ namespace UltraGauge
             buildingProperties = false;
         }
 
-        private static IList<PropertyGroup> Snapshot(Component component)
-        {
-            IList<PropertyGroup> groups = component.GetPropertyGroups();
-            foreach (PropertyGroup group in groups)
-            {
-                group.InitializeFrom(component);
-            }
-            return groups;
-        }
-
         /// <summary>
         /// An editor changed a value: it is applied to the selected component and recorded. A
         /// change of the gauge's own size is recorded as a resize, so that successive size steps
@@ -166,7 +156,7 @@ namespace UltraGauge
             }
 
             Component component = selectedComponent;
-            IList<PropertyGroup> before = Snapshot(component);
+            IList<PropertyGroup> before = PropertyGroup.Snapshot(component);
             float oldWidth = component.Width;
             float oldHeight = component.Height;
 
@@ -182,7 +172,7 @@ namespace UltraGauge
             else
             {
                 PropertyChangeAction action = new PropertyChangeAction(this);
-                action.AddChange(component.TreeIndex, before, Snapshot(component));
+                action.AddChange(component.TreeIndex, before, PropertyGroup.Snapshot(component));
                 actionStack.AddAction(action);
             }
 

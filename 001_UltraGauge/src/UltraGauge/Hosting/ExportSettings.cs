@@ -140,12 +140,7 @@ internal class ExportSettings : Adorner
 		List<IList<PropertyGroup>> snapshot = new List<IList<PropertyGroup>>();
 		foreach (Component component in components)
 		{
-			IList<PropertyGroup> groups = component.GetPropertyGroups();
-			foreach (PropertyGroup group in groups)
-			{
-				group.InitializeFrom(component);
-			}
-			snapshot.Add(groups);
+			snapshot.Add(PropertyGroup.Snapshot(component));
 		}
 		return snapshot;
 	}

@@ -19,6 +19,19 @@ namespace UltraGauge.Property
             this.name = name;
         }
 
+        /// <summary>
+        /// The object's property groups, each holding the object's current values.
+        /// </summary>
+        public static IList<PropertyGroup> Snapshot(IPropertyObject component)
+        {
+            IList<PropertyGroup> groups = component.GetPropertyGroups();
+            foreach (PropertyGroup group in groups)
+            {
+                group.InitializeFrom(component);
+            }
+            return groups;
+        }
+
         public void InitializeFrom(object component)
         {
             foreach (Property property in properties)
