@@ -78,8 +78,7 @@ namespace UltraGauge
             previewBorder.Background = gauge.ThumbnailBackgroundBrush;
             previewImage.Source = gauge.GenerateThumbnail();
 
-            undoButton.IsEnabled = actionStack.CanUndo;
-            redoButton.IsEnabled = actionStack.CanRedo;
+            UpdateUndoRedoButtons();
 
             gaugeChanged(gauge);
         }
@@ -177,8 +176,7 @@ namespace UltraGauge
             }
 
             previewImage.Source = gauge.GenerateThumbnail();
-            undoButton.IsEnabled = actionStack.CanUndo;
-            redoButton.IsEnabled = actionStack.CanRedo;
+            UpdateUndoRedoButtons();
             gaugeChanged(gauge);
         }
 
@@ -190,20 +188,23 @@ namespace UltraGauge
         {
             action.Do();
             actionStack.AddAction(action);
-            undoButton.IsEnabled = actionStack.CanUndo;
-            redoButton.IsEnabled = actionStack.CanRedo;
+            UpdateUndoRedoButtons();
         }
 
         private void OnUndoClick(object sender, RoutedEventArgs e)
         {
             actionStack.Undo();
-            undoButton.IsEnabled = actionStack.CanUndo;
-            redoButton.IsEnabled = actionStack.CanRedo;
+            UpdateUndoRedoButtons();
         }
 
         private void OnRedoClick(object sender, RoutedEventArgs e)
         {
             actionStack.Redo();
+            UpdateUndoRedoButtons();
+        }
+
+        private void UpdateUndoRedoButtons()
+        {
             undoButton.IsEnabled = actionStack.CanUndo;
             redoButton.IsEnabled = actionStack.CanRedo;
         }
