@@ -78,8 +78,7 @@ namespace UltraGauge
             previewBorder.Background = gauge.ThumbnailBackgroundBrush;
             previewImage.Source = gauge.GenerateThumbnail();
 
-            undoButton.IsEnabled = actionStack.CanUndo;
-            redoButton.IsEnabled = actionStack.CanRedo;
+            UpdateUndoRedoButtons();
 
             gaugeChanged(gauge);
         }
@@ -123,7 +122,7 @@ namespace UltraGauge
             if (component != null)
             {
                 component.Selected = true;
-                shownGroups = Snapshot(component);
+                shownGroups = PropertyGroup.Snapshot(component);
                 foreach (PropertyGroup group in shownGroups)
                 {
                     TextBlock header = new TextBlock();
@@ -143,16 +142,6 @@ namespace UltraGauge
             buildingProperties = false;
         }
 
-        private static IList<PropertyGroup> Snapshot(Component component)
-        {
-            IList<PropertyGroup> groups = component.GetPropertyGroups();
-            foreach (PropertyGroup group in groups)
-            {
-                group.InitializeFrom(component);
-            }
-            return groups;
-        }
-
         /// <summary>
         /// An editor changed a value: it is applied to the selected component and recorded. A
         /// change of the gauge's own size is recorded as a resize, so that successive size steps
@@ -166,7 +155,7 @@ namespace UltraGauge
             }
 
             Component component = selectedComponent;
-            IList<PropertyGroup> before = Snapshot(component);
+            IList<PropertyGroup> before = PropertyGroup.Snapshot(component);
             float oldWidth = component.Width;
             float oldHeight = component.Height;
 
@@ -182,13 +171,12 @@ namespace UltraGauge
             else
             {
                 PropertyChangeAction action = new PropertyChangeAction(this);
-                action.AddChange(component.TreeIndex, before, Snapshot(component));
+                action.AddChange(component.TreeIndex, before, PropertyGroup.Snapshot(component));
                 actionStack.AddAction(action);
             }
 
             previewImage.Source = gauge.GenerateThumbnail();
-            undoButton.IsEnabled = actionStack.CanUndo;
-            redoButton.IsEnabled = actionStack.CanRedo;
+            UpdateUndoRedoButtons();
             gaugeChanged(gauge);
         }
 
@@ -200,20 +188,23 @@ namespace UltraGauge
         {
             action.Do();
             actionStack.AddAction(action);
-            undoButton.IsEnabled = actionStack.CanUndo;
-            redoButton.IsEnabled = actionStack.CanRedo;
+            UpdateUndoRedoButtons();
         }
 
         private void OnUndoClick(object sender, RoutedEventArgs e)
         {
             actionStack.Undo();
-            undoButton.IsEnabled = actionStack.CanUndo;
-            redoButton.IsEnabled = actionStack.CanRedo;
+            UpdateUndoRedoButtons();
         }
 
         private void OnRedoClick(object sender, RoutedEventArgs e)
         {
             actionStack.Redo();
+            UpdateUndoRedoButtons();
+        }
+
+        private void UpdateUndoRedoButtons()
+        {
             undoButton.IsEnabled = actionStack.CanUndo;
             redoButton.IsEnabled = actionStack.CanRedo;
         }

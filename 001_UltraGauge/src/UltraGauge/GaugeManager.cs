@@ -76,7 +76,7 @@ namespace UltraGauge
         }
 
         #region Folders
-        private string ToolboxDir
+        public string ToolboxDir
         {
             get { return Path.Combine(LayoutSettings.Instance().RootDirectory(), Gauge.GaugesRootDir); }
         }
@@ -294,6 +294,14 @@ namespace UltraGauge
         public void RenameProjectGauge(string oldName, string newName)
         {
             Directory.Move(SandboxGaugeDir(oldName), SandboxGaugeDir(newName));
+        }
+
+        /// <summary>
+        /// Copies a project gauge within the project sandbox under a new name.
+        /// </summary>
+        public void CopyProjectGauge(string gaugeName, string newName)
+        {
+            CopyGaugeFiles(SandboxGaugeDir(gaugeName), SandboxGaugeDir(newName));
         }
 
         /// <summary>

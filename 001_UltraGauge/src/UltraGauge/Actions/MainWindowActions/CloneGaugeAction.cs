@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace UltraGauge.Actions.MainWindowActions
 {
@@ -35,9 +34,7 @@ namespace UltraGauge.Actions.MainWindowActions
         {
             Project project = actionHandler.GetProject();
 
-            string gaugesDir = Path.Combine(ProjectManager.Singleton.ProjectSandboxDir, Gauge.GaugesRootDir);
-            string newGaugeDir = Path.Combine(gaugesDir, newGaugeName);
-            GaugeManager.CopyGaugeFiles(Path.Combine(gaugesDir, gaugeName), newGaugeDir);
+            GaugeManager.Singleton.CopyProjectGauge(gaugeName, newGaugeName);
 
             GaugeSettings newGaugeSettings = new GaugeSettings(newGaugeName);
             newGaugeSettings.X = x;
@@ -53,15 +50,7 @@ namespace UltraGauge.Actions.MainWindowActions
 
         public override void Undo()
         {
-            Project project = actionHandler.GetProject();
-
-            // The gauges hold their files open, so they are released before the copy is deleted.
-            actionHandler.ReleaseProjectGauges();
-            if (!GaugeManager.Singleton.DeleteProjectGauge(project, newGaugeName))
-                throw new Exception("Unable to delete the cloned gauge from the project's Gauges directory.");
-
-            project.GaugeSettingsList.RemoveAt(project.GaugeSettingsList.Count - 1);
-            actionHandler.OnGaugeListChanged(null);
+            RemoveAddedGauge(newGaugeName, "Unable to delete the cloned gauge from the project's Gauges directory.");
         }
 
         public override String Tag
