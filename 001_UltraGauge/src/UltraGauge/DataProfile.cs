@@ -194,7 +194,6 @@ namespace UltraGauge
         private double currentTime;
         private bool currentTimeSet;
         private int currentRow;
-        private int currentLap;
         private bool synced;
         private double syncOffset;
         private bool autoSync;
@@ -671,13 +670,12 @@ namespace UltraGauge
                 currentTime = value;
                 currentTimeSet = true;
                 currentRow = GetRowIndexFromTime(value);
-                currentLap = rowLaps.Length > currentRow ? rowLaps[currentRow] : 0;
                 OnPropertyChanged("CurrentTime");
             }
         }
 
         public int CurrentRow { get { return currentRow; } }
-        public int CurrentLap { get { return currentLap; } }
+        public int CurrentLap { get { return rowLaps.Length > currentRow ? rowLaps[currentRow] : 0; } }
 
         /// <summary>
         /// The last row whose time is at or before the time (0 before the first row).
@@ -843,7 +841,6 @@ namespace UltraGauge
             }
             if (lapToDraw > LapCount)
                 lapToDraw = 0;
-            currentLap = rowLaps.Length > currentRow ? rowLaps[currentRow] : 0;
 
             foreach (Calculator calculator in calculators)
                 calculator.Initialize(this);
