@@ -263,7 +263,8 @@ namespace UltraGauge
         }
 
         /// <summary>
-        /// A deep copy: definition, project settings and laps are copied, the loaded rows are shared.
+        /// A deep copy: definition and project settings are copied; the loaded rows and the laps found
+        /// in them are shared (InitializeLapOffsets makes new laps rather than change them).
         /// </summary>
         public DataProfile(DataProfile source)
         {
@@ -284,6 +285,10 @@ namespace UltraGauge
             columnNames = new List<string>(source.columnNames);
             rawHeaderCount = source.rawHeaderCount;
             rows = source.rows;
+            lapOffsets = source.lapOffsets;
+            timedLaps = source.timedLaps;
+            rowLaps = source.rowLaps;
+            distancesFromStart = source.distancesFromStart;
             currentTime = source.currentTime;
             currentTimeSet = source.currentTimeSet;
             synced = source.synced;
@@ -314,7 +319,7 @@ namespace UltraGauge
             if (dataFilename != null)
             {
                 BuildDataColumns();
-                InitializeLapOffsets();
+                InitializeFromLaps();
                 CurrentTime = currentTime;
             }
         }
@@ -839,6 +844,15 @@ namespace UltraGauge
                         distancesFromStart[row] = distancesFromStart[row - 1] + DistanceBetweenRows(row - 1, row);
                 }
             }
+            InitializeFromLaps();
+        }
+
+        /// <summary>
+        /// Keeps the lap to draw among the laps and initializes the calculators (which may read the
+        /// lap columns).
+        /// </summary>
+        private void InitializeFromLaps()
+        {
             if (lapToDraw > LapCount)
                 lapToDraw = 0;
 
