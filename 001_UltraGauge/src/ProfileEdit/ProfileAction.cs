@@ -66,13 +66,15 @@ namespace ProfileEdit
                 DataProfile target = project.DataLoggerList[loggerIndices[i]];
                 DataProfile source = sources[i];
 
+                // The setters of the threshold and of the course work the laps out again.
                 if (kind == ProfileActionKind.DataSettings)
                 {
-                    target.StartFinishDistanceThreshold = source.StartFinishDistanceThreshold;
                     target.ShowDistanceThreshold = source.ShowDistanceThreshold;
                     target.IgnoreFirstLap = source.IgnoreFirstLap;
                     target.IgnoreLastLap = source.IgnoreLastLap;
                     target.LapTimeHoldSecs = source.LapTimeHoldSecs;
+                    // Last, so the laps and the calculators see the settings above.
+                    target.StartFinishDistanceThreshold = source.StartFinishDistanceThreshold;
                 }
                 else
                 {
@@ -81,9 +83,6 @@ namespace ProfileEdit
                     target.LapEnd = source.LapEnd;
                     target.StartFinishSetInUI = source.StartFinishSetInUI;
                 }
-
-                // Laps are found from these settings, so they are worked out again.
-                target.InitializeLapOffsets();
             }
 
             actionHandler.OnDataSettingsChanged(loggerIndices, selectedLoggerIndex, currentTime);
