@@ -163,6 +163,14 @@ namespace UltraGauge
         /// </summary>
         public DataType GetDataType(string category, string name)
         {
+            return FindDataType(category, name) ?? new DataType(category, name, false);
+        }
+
+        /// <summary>
+        /// The catalogue's type of that category and name, or null.
+        /// </summary>
+        private DataType FindDataType(string category, string name)
+        {
             DataCategory dataCategory;
             if (dataTypes.TryGetValue(category, out dataCategory))
             {
@@ -172,7 +180,7 @@ namespace UltraGauge
                         return type;
                 }
             }
-            return new DataType(category, name, false);
+            return null;
         }
 
         public bool IsDataCategoryNameValid(string name, out string error)
@@ -198,17 +206,10 @@ namespace UltraGauge
                 error = "The data type name cannot be empty.";
                 return false;
             }
-            DataCategory dataCategory;
-            if (dataTypes.TryGetValue(category, out dataCategory))
+            if (FindDataType(category, name) != null)
             {
-                foreach (DataType type in dataCategory.DataTypes)
-                {
-                    if (type.Name == name)
-                    {
-                        error = "The category '" + category + "' already has a data type named '" + name + "'.";
-                        return false;
-                    }
-                }
+                error = "The category '" + category + "' already has a data type named '" + name + "'.";
+                return false;
             }
             error = null;
             return true;
