@@ -687,13 +687,22 @@ namespace UltraGauge
         /// </summary>
         public int GetRowIndexFromTime(double time)
         {
-            int low = 0;
-            int high = rows.Count - 1;
-            int result = 0;
+            return GetLastRowAtOrBelow(GetTime, 0, rows.Count - 1, time);
+        }
+
+        /// <summary>
+        /// The last row from first to last whose value is at or below the limit (first when none);
+        /// the value must not decrease over those rows.
+        /// </summary>
+        private static int GetLastRowAtOrBelow(Func<int, double> value, int first, int last, double limit)
+        {
+            int low = first;
+            int high = last;
+            int result = first;
             while (low <= high)
             {
                 int mid = (low + high) / 2;
-                if (GetTime(mid) <= time)
+                if (value(mid) <= limit)
                 {
                     result = mid;
                     low = mid + 1;
@@ -975,19 +984,14 @@ namespace UltraGauge
 
         /// <summary>
         /// The row of the fastest lap as far into that lap as the current row is into its own; -1
-        /// without a fastest lap.
+        /// without a fastest lap. Within a lap the distance from its start does not decrease.
         /// </summary>
         public int GetFastestLapRowAtCurrentPosition()
         {
             int fastest = FastestLap;
             if (fastest < 0 || rows.Count == 0)
                 return -1;
-            double distance = distancesFromStart[currentRow];
-            int end = GetLapOffset(fastest + 1);
-            int row = GetLapOffset(fastest);
-            while (row < end - 1 && distancesFromStart[row + 1] <= distance)
-                row++;
-            return row;
+            return GetLastRowAtOrBelow(row => distancesFromStart[row], GetLapOffset(fastest), GetLapOffset(fastest + 1) - 1, distancesFromStart[currentRow]);
         }
 
         /// <summary>
