@@ -270,12 +270,11 @@ namespace UltraGauge
         {
             name = source.name;
             delimiter = source.delimiter;
-            foreach (StringMatcher matcher in source.lineMatchers)
-                lineMatchers.Add(new StringMatcher(matcher.Mode, matcher.IgnoreCase, matcher.MatchString));
+            // Matchers never change, so they are shared.
+            lineMatchers = new List<StringMatcher>(source.lineMatchers);
             foreach (ColumnMapping mapping in source.columnMappings)
             {
-                columnMappings.Add(new ColumnMapping(
-                    new StringMatcher(mapping.InputColumnMatcher.Mode, mapping.InputColumnMatcher.IgnoreCase, mapping.InputColumnMatcher.MatchString),
+                columnMappings.Add(new ColumnMapping(mapping.InputColumnMatcher,
                     new DataProfileManager.DataType(mapping.DataType.Category, mapping.DataType.Name, mapping.DataType.IsReadOnly)));
             }
             foreach (Calculator calculator in source.calculators)
