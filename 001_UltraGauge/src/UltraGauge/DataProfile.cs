@@ -194,7 +194,6 @@ namespace UltraGauge
         private double currentTime;
         private bool currentTimeSet;
         private int currentRow;
-        private int currentLap;
         private bool synced;
         private double syncOffset;
         private bool autoSync;
@@ -264,18 +263,18 @@ namespace UltraGauge
         }
 
         /// <summary>
-        /// A deep copy: definition, project settings and laps are copied, the loaded rows are shared.
+        /// A deep copy: definition and project settings are copied; the loaded rows and the laps found
+        /// in them are shared (InitializeLapOffsets makes new laps rather than change them).
         /// </summary>
         public DataProfile(DataProfile source)
         {
             name = source.name;
             delimiter = source.delimiter;
-            foreach (StringMatcher matcher in source.lineMatchers)
-                lineMatchers.Add(new StringMatcher(matcher.Mode, matcher.IgnoreCase, matcher.MatchString));
+            // Matchers never change, so they are shared.
+            lineMatchers = new List<StringMatcher>(source.lineMatchers);
             foreach (ColumnMapping mapping in source.columnMappings)
             {
-                columnMappings.Add(new ColumnMapping(
-                    new StringMatcher(mapping.InputColumnMatcher.Mode, mapping.InputColumnMatcher.IgnoreCase, mapping.InputColumnMatcher.MatchString),
+                columnMappings.Add(new ColumnMapping(mapping.InputColumnMatcher,
                     new DataProfileManager.DataType(mapping.DataType.Category, mapping.DataType.Name, mapping.DataType.IsReadOnly)));
             }
             foreach (Calculator calculator in source.calculators)
@@ -285,6 +284,10 @@ namespace UltraGauge
             columnNames = new List<string>(source.columnNames);
             rawHeaderCount = source.rawHeaderCount;
             rows = source.rows;
+            lapOffsets = source.lapOffsets;
+            timedLaps = source.timedLaps;
+            rowLaps = source.rowLaps;
+            distancesFromStart = source.distancesFromStart;
             currentTime = source.currentTime;
             currentTimeSet = source.currentTimeSet;
             synced = source.synced;
@@ -315,7 +318,7 @@ namespace UltraGauge
             if (dataFilename != null)
             {
                 BuildDataColumns();
-                InitializeLapOffsets();
+                InitializeFromLaps();
                 CurrentTime = currentTime;
             }
         }
@@ -671,26 +674,34 @@ namespace UltraGauge
                 currentTime = value;
                 currentTimeSet = true;
                 currentRow = GetRowIndexFromTime(value);
-                currentLap = rowLaps.Length > currentRow ? rowLaps[currentRow] : 0;
                 OnPropertyChanged("CurrentTime");
             }
         }
 
         public int CurrentRow { get { return currentRow; } }
-        public int CurrentLap { get { return currentLap; } }
+        public int CurrentLap { get { return rowLaps.Length > currentRow ? rowLaps[currentRow] : 0; } }
 
         /// <summary>
         /// The last row whose time is at or before the time (0 before the first row).
         /// </summary>
         public int GetRowIndexFromTime(double time)
         {
-            int low = 0;
-            int high = rows.Count - 1;
-            int result = 0;
+            return GetLastRowAtOrBelow(GetTime, 0, rows.Count - 1, time);
+        }
+
+        /// <summary>
+        /// The last row from first to last whose value is at or below the limit (first when none);
+        /// the value must not decrease over those rows.
+        /// </summary>
+        private static int GetLastRowAtOrBelow(Func<int, double> value, int first, int last, double limit)
+        {
+            int low = first;
+            int high = last;
+            int result = first;
             while (low <= high)
             {
                 int mid = (low + high) / 2;
-                if (GetTime(mid) <= time)
+                if (value(mid) <= limit)
                 {
                     result = mid;
                     low = mid + 1;
@@ -841,9 +852,17 @@ namespace UltraGauge
                         distancesFromStart[row] = distancesFromStart[row - 1] + DistanceBetweenRows(row - 1, row);
                 }
             }
+            InitializeFromLaps();
+        }
+
+        /// <summary>
+        /// Keeps the lap to draw among the laps and initializes the calculators (which may read the
+        /// lap columns).
+        /// </summary>
+        private void InitializeFromLaps()
+        {
             if (lapToDraw > LapCount)
                 lapToDraw = 0;
-            currentLap = rowLaps.Length > currentRow ? rowLaps[currentRow] : 0;
 
             foreach (Calculator calculator in calculators)
                 calculator.Initialize(this);
@@ -964,19 +983,14 @@ namespace UltraGauge
 
         /// <summary>
         /// The row of the fastest lap as far into that lap as the current row is into its own; -1
-        /// without a fastest lap.
+        /// without a fastest lap. Within a lap the distance from its start does not decrease.
         /// </summary>
         public int GetFastestLapRowAtCurrentPosition()
         {
             int fastest = FastestLap;
             if (fastest < 0 || rows.Count == 0)
                 return -1;
-            double distance = distancesFromStart[currentRow];
-            int end = GetLapOffset(fastest + 1);
-            int row = GetLapOffset(fastest);
-            while (row < end - 1 && distancesFromStart[row + 1] <= distance)
-                row++;
-            return row;
+            return GetLastRowAtOrBelow(row => distancesFromStart[row], GetLapOffset(fastest), GetLapOffset(fastest + 1) - 1, distancesFromStart[currentRow]);
         }
 
         /// <summary>
