@@ -171,7 +171,15 @@ namespace App.DataLoggerActions
                 if (indexesFailed.Contains(dataLoggerIndex))
                     continue;
 
-                project.ChartManager.AddInput(project.DataLoggerList[dataLoggerIndex]);
+                // Failed profiles removed below this index shift it down by one each.
+                int shift = 0;
+                foreach (int failedIndex in indexesFailed)
+                {
+                    if (failedIndex < dataLoggerIndex)
+                        ++shift;
+                }
+
+                project.ChartManager.AddInput(project.DataLoggerList[dataLoggerIndex - shift]);
             }
 
             project.SetupGauges(false);
