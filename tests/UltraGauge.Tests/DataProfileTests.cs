@@ -355,18 +355,18 @@ namespace UltraGauge.Tests
 		[Fact]
 		public void PressureAndAveragingColumnsGiveEachRowItsOwnValue()
 		{
-			string path = WriteFile("pressure.csv", Enumerable.Range(0, 10).Select(i => i + "," + (30 + i)).Prepend("Time,Pressure"));
+			string path = WriteFile("pressure.csv", Enumerable.Range(0, 10).Select(i => i + "," + (30 + i * i)).Prepend("Time,Pressure"));
 			DataProfile profile = DataProfileManager.Singleton.FindBestProfile(path);
-			// psi to kPa by default; the averaging window (half a second each way) holds only the row itself at 1 Hz.
+			// psi to kPa by default; an averaging window of 1.5 s each way holds the row and its two neighbours at 1 Hz.
 			Calculator kpa = new PressureCalculators.PressureConverter();
 			kpa.InputColumnNames[0] = "Pressure";
 			kpa.OutputColumnNames[0] = "Pressure kPa";
 			profile.Calculators.Add(kpa);
-			profile.Calculators.Add(new Calculators.AveragingCalculator { InputValueColumnName = "Pressure", OutputValueColumnName = "Mean" });
+			profile.Calculators.Add(new Calculators.AveragingCalculator { InputValueColumnName = "Pressure", OutputValueColumnName = "Mean", Parameter = 1.5 });
 			Assert.Null(profile.OpenDataFile(path));
 
-			Assert.Equal(35 * 6.89475, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Pressure kPa")), 9);
-			Assert.Equal(35.0, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Mean")));
+			Assert.Equal(55 * 6.89475, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Pressure kPa")), 9);
+			Assert.Equal((46 + 55 + 66) / 3.0, profile.GetDataValueAtRowIndex(5, profile.GetColumnIndex("Mean")), 9);
 		}
 
 		[Fact]

@@ -135,12 +135,13 @@ namespace Calculators
                 // examine the samples before us, stopping if we meet the diration
                 int ind = i;
                 double elapsedSeconds = 0;
+                bool currentAdded = false;
                 if (averagingDirectionIndex != (int)AveragingDirection.Forwards)
                 {
                     // never look back past the first sample
                     double backLimit = Math.Min (nprofile.GetDataValueAtRowIndex (i, nprofile.TimeColumnIndex) - firstTimestamp, parameter);
-                    // The current row is added before any time has elapsed, so when both
-                    // directions run it is counted twice.
+                    // The current row is added before any time has elapsed, so the forward
+                    // scan does not add it again.
                     while (elapsedSeconds < backLimit)
                     {
                         // average the sample into place
@@ -155,6 +156,8 @@ namespace Calculators
                             sumcos += Math.Cos (val * deg2rad);
                             sumsin += Math.Sin (val * deg2rad);
                         }
+
+                        currentAdded = true;
 
                         // validate
                         if (ind == 0)
@@ -181,7 +184,11 @@ namespace Calculators
                     while (elapsedSeconds < forwardLimit)
                     {
                         // average the sample into place
-                        if (averagingModeIndex == (int)AveragingMode.Simple)
+                        if (ind == i && currentAdded)
+                        {
+                            // the backward scan already added the current row
+                        }
+                        else if (averagingModeIndex == (int)AveragingMode.Simple)
                         {
                             sum += nprofile.GetDataValueAtRowIndex (ind, inputColumnIndices [0]);
                             numniths++;
