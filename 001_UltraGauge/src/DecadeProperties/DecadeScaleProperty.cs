@@ -59,14 +59,14 @@ namespace DecadeProperties
 			comboBox.Style = (Style)Application.Current.FindResource("CR36rA3W7SfJmCUSn5Cv");
 			comboBox.VerticalAlignment = VerticalAlignment.Center;
 			// Repeated multiplication by ten drifts in floating point, so after a few steps d is
-			// not exactly 1, 10 and so on, and the exact equality test below will only match some
-			// entries.
+			// not exactly 1, 10 and so on, and the equality test below compares against the exact
+			// power of ten that d stands for.
 			for (double d = 0.0000001; d <= 1000000; d *= 10)
 			{
 				// Items are strings, so a selection is read back by parsing the text in
 				// OnSelectionChanged.
 				comboBox.Items.Add(String.Format("{0:0.######}", d));
-				if (value == d)
+				if (value == d || value == Math.Pow(10, Math.Round(Math.Log10(d))))
 				{
 					comboBox.SelectedIndex = comboBox.Items.Count - 1;
 				}
