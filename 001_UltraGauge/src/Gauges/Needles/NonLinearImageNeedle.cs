@@ -136,6 +136,7 @@ namespace Gauges.Needles
             // file.
             if (needleImage != null)
                 needleImage.Dispose();
+            needleImage = null;
 
             transparency = XMLTools.GetRequiredFloatAttribute(node, TransparencyAttribute);
             // A width or height of -1, or a missing attribute, means the value is taken from the
