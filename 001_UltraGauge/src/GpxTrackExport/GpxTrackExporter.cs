@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Windows.Input;
 using System.Xml.XPath;
 using UltraGauge;
@@ -119,8 +120,8 @@ namespace GpxTrackExport
                     string wpt = gpxNamespacePrefix + WPT_ELEMENT;
                     string speed = gpxNamespacePrefix + SPEED_ELEMENT;
 
-                    // The rate dialog is shown at most once per file. After that, every later
-                    // point uses the accumulated interval, even if it has a timestamp.
+                    // The rate dialog is shown at most once per file. Its interval is then used for
+                    // every point without a time.
                     bool rateDialogShowed = false;
                     DateTime? start = null;
                     // The interval starts at 1.0 but is replaced by the dialog value before it is
@@ -219,11 +220,10 @@ namespace GpxTrackExport
                                         tpTime = null;
                                     }
 
-                                    // The first point without a time switches the whole file to
-                                    // fixed intervals. Earlier rows keep their elapsed seconds,
-                                    // while later rows count again from 0. For example, with an
-                                    // interval of 2 the later rows read 0, 2, 4.
-                                    if (string.IsNullOrEmpty(tpTime) || rateDialogShowed)
+                                    // A point without a time is placed one interval after the
+                                    // previous row. For example, with an interval of 2 after a
+                                    // row at 10, the following untimed rows read 12, 14.
+                                    if (string.IsNullOrEmpty(tpTime))
                                     {
                                         if (rateDialogShowed == false)
                                         {
@@ -240,8 +240,11 @@ namespace GpxTrackExport
                                         }
 
                                         // No time attribute
-                                        tpTime = accumulatedTime.ToString();
-                                        accumulatedTime += rate;
+                                        if (start != null)
+                                            accumulatedTime += rate;
+                                        tpTime = accumulatedTime.ToString(CultureInfo.InvariantCulture);
+                                        if (start == null)
+                                            accumulatedTime += rate;
                                     }
                                     else
                                     {
@@ -257,9 +260,10 @@ namespace GpxTrackExport
                                         // point, so the first row is always 0. For example,
                                         // 10:00:05 after a start of 10:00:00 gives 5.
                                         double seconds = (t - start.Value).TotalSeconds;
-                                        // The number is formatted with the current culture. There,
-                                        // a decimal comma would add an extra CSV field.
-                                        tpTime = seconds.ToString();
+                                        accumulatedTime = seconds;
+                                        // The number is formatted with the invariant culture, so
+                                        // it always uses a decimal point.
+                                        tpTime = seconds.ToString(CultureInfo.InvariantCulture);
                                     }
 
                                     tp = tpLat + "," + tpLon + "," + tpElevation + "," + tpTime + "," + tpTemperature + "," + tpHr;
@@ -330,7 +334,7 @@ namespace GpxTrackExport
                             // This uses the same timing rule as track points. The start time and
                             // the dialog state are shared with the track branch, but only one
                             // branch runs for each file.
-                            if (string.IsNullOrEmpty(tpTime) || rateDialogShowed)
+                            if (string.IsNullOrEmpty(tpTime))
                             {
                                 if (rateDialogShowed == false)
                                 {
@@ -345,8 +349,11 @@ namespace GpxTrackExport
                                 }
 
                                 // No time attribute
-                                tpTime = accumulatedTime.ToString();
-                                accumulatedTime += rate;
+                                if (start != null)
+                                    accumulatedTime += rate;
+                                tpTime = accumulatedTime.ToString(CultureInfo.InvariantCulture);
+                                if (start == null)
+                                    accumulatedTime += rate;
                             }
                             else
                             {
@@ -359,7 +366,8 @@ namespace GpxTrackExport
                                 }
 
                                 double seconds = (t - start.Value).TotalSeconds;
-                                tpTime = seconds.ToString();
+                                accumulatedTime = seconds;
+                                tpTime = seconds.ToString(CultureInfo.InvariantCulture);
                             }
 
                             tp = tpLat + "," + tpLon + "," + tpElevation + "," + tpTime + ",,," + tpSpeed;
