@@ -380,10 +380,9 @@ namespace UltraGauge
                 // In the flipped case the destination top is measured up from the bottom of the
                 // visible clip. The source rectangle starts at drawHeight - drawY with a negative
                 // height, so GDI+ reads the rows bottom-up. The destination top subtracts the
-                // unscaled drawHeight, so it only lines up with the scaled height when yAspect is
-                // 1.
+                // scaled height, so it lines up for any yAspect.
                 buffer.DrawImage(bitmap,
-                    new Rectangle((int)Math.Round(actualLeft), (int)Math.Round(buffer.VisibleClipBounds.Height - drawHeight - actualTop),
+                    new Rectangle((int)Math.Round(actualLeft), (int)Math.Round(buffer.VisibleClipBounds.Height - actualHeight - actualTop),
                         (int)Math.Round(actualWidth), (int)Math.Round(actualHeight)),
                     drawX, drawHeight - drawY, drawWidth, -drawHeight,
                     GraphicsUnit.Pixel, imageAttributes == null ? _defaultImageAttributes : imageAttributes);
