@@ -29,11 +29,12 @@ namespace UltraGauge.DataLoggers
         private Thread extractionThread;
         private Process ffMpegProcess;
         private bool successFFMpeg;
+        private bool closed;
 
         /// <summary>
         /// Probes the video by running the converter with its output sent to standard output and
         /// scanning only its standard error; the result is true only when a line containing
-        /// "Video:" appears before the stream ends.
+        /// "Subtitle:" appears before the stream ends.
         /// </summary>
         public static bool VideoHasContourGPSData (string videoFilename)
         {
@@ -65,7 +66,7 @@ namespace UltraGauge.DataLoggers
                                 break;
                             }
 
-                            if (line.Contains ("Video:"))
+                            if (line.Contains ("Subtitle:"))
                             {
                                 hasData = true;
                                 break;
@@ -142,12 +143,13 @@ namespace UltraGauge.DataLoggers
                                 break;
                             }
                             // Upper-casing makes the prefix test case-insensitive; the parse below
-                            // receives the text from the fourth character on.
+                            // combines the date and time fields of the sentence.
                             line = line.Trim ().ToUpper ();
                             if (line.StartsWith ("$GPRMC"))
                             {
                                 // $GPRMC,133324.000,A,4158.0418,N,08419.6824,W,000.0,000.0,110517,,,A*70
-                                ret = DateTime.ParseExact (line.Substring (3, line.Length - 3), "yyMMddHH:mm:ss.f", Thread.CurrentThread.CurrentCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
+                                string[] fields = line.Split (',');
+                                ret = DateTime.ParseExact (fields[9] + fields[1], "ddMMyyHHmmss.FFF", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
                                 break;
                             }
                         }
@@ -201,6 +203,11 @@ namespace UltraGauge.DataLoggers
         protected override void OnClosing (System.ComponentModel.CancelEventArgs e)
         {
             base.OnClosing (e);
+            if (!e.Cancel)
+            {
+                closed = true;
+                OnCancel (this, null);
+            }
         }
 
         /// <summary>
@@ -277,8 +284,8 @@ namespace UltraGauge.DataLoggers
                     int ind = line.IndexOf ('=');
                     line = line.Substring (ind + 1, line.Length - (ind + 1));
 
-                    // find the equal
-                    ind = line.IndexOf ('=');
+                    // find the equal of the time field
+                    ind = line.IndexOf ("TIME=") + 4;
                     line = line.Substring (ind + 1, line.Length - (ind + 1));
 
                     // find the space
@@ -286,7 +293,7 @@ namespace UltraGauge.DataLoggers
                     line = line.Substring (0, ind);
 
                     // conver to seconds
-                    double seconds = double.Parse (line);
+                    double seconds = TimeSpan.Parse (line, System.Globalization.CultureInfo.InvariantCulture).TotalSeconds;
 
                     // show it in the gui
                     int percent = (int)((seconds / videoDuration) * 100.0);
@@ -300,6 +307,11 @@ namespace UltraGauge.DataLoggers
         /// </summary>
         public void OnFFMpegDone ()
         {
+            if (closed)
+            {
+                return;
+            }
+
             // validate
             if (!closing && successFFMpeg == false)
             {
