@@ -138,7 +138,10 @@ namespace UltraGauge
             base.DeSerialize(gaugeDir, componentNode);
 
             if (image != null)
+            {
                 image.Dispose();
+                image = null;
+            }
 
             // Transparency is required. It is multiplied by the transparency passed to Configure,
             // so 0.5 here with 0.8 there draws at 0.4.
@@ -183,8 +186,7 @@ namespace UltraGauge
                 Bitmap bitmapImageTmp = null;
                 // OpenGaugeImageFile fills the temporary first, so a load that throws leaves
                 // imageFile and image unchanged and reaches the catch below. The old image was
-                // already disposed above, though, so in that case the field still refers to a
-                // disposed bitmap.
+                // already disposed and cleared above, so in that case the field is null.
                 OpenGaugeImageFile(ref bitmapImageTmp, gaugeDir, imageFile); 
                 this.imageFile = imageFile;
                 this.image = bitmapImageTmp;
