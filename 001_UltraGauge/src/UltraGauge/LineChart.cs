@@ -79,11 +79,11 @@ namespace UltraGauge
 
             // Walks the lap's points until the first X at or past markerX and returns that point's
             // Y, so the value shown is the next sample rather than an interpolated one. The lap's
-            // points must be sorted by X, and a marker beyond the last point runs the index past
-            // the end of the list.
+            // points must be sorted by X, and a marker beyond the last point gives the last
+            // point's Y.
             double tempTime = gi.curveItems[lap].Points[0].X;
             int i = 0;
-            while (tempTime < markerX)
+            while (tempTime < markerX && i < gi.curveItems[lap].Points.Count - 1)
             {
                 i++;
                 tempTime = gi.curveItems[lap].Points[i].X;
