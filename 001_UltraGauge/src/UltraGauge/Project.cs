@@ -206,7 +206,7 @@ namespace UltraGauge
                 XPathNodeIterator dataFilesIter = dataFilesNode.Select(DATA_FILE_NODENAME);
                 // Starts at -1 so the first DataFile node gets index 0; the counter advances even
                 // for files that fail, so it matches the position of the node in the saved file
-                // rather than the position in dataProfileList.
+                // and in dataProfileList, where failed profiles stay until they are removed below.
                 int dataFileCounter = -1;
                 while (dataFilesIter.MoveNext())
                 {
@@ -221,6 +221,7 @@ namespace UltraGauge
                     // queued for removal from gauge mappings after the gauges are read.
                     if ( !VerifyFilePath( ref dataFilePath, changedDataFilesMap ) )
                     {
+                        dataProfileList.Add( dataProfile );
                         dataProfilesToRemove.Add( dataFileCounter );
                         continue;
                     }
@@ -229,6 +230,7 @@ namespace UltraGauge
                     if (dataProfileError != null)
                     {
                         MessageBox.Show("Project tried to load a datafile for data profile '" + dataProfileName + "' from provided path '" + dataFilePath + "', but failed: " + dataProfileError, "Datafile could not be loaded" );
+                        dataProfileList.Add( dataProfile );
                         dataProfilesToRemove.Add( dataFileCounter );
                     }
                     else
@@ -270,13 +272,13 @@ namespace UltraGauge
             }
             if ( dataProfilesToRemove != null )
             {
-                foreach ( int dataProfilesToRemoveIndex in dataProfilesToRemove )
+                for ( int i = dataProfilesToRemove.Count - 1; i >= 0; i-- )
                 {
+                    int dataProfilesToRemoveIndex = dataProfilesToRemove[i];
                     // Runs after gauge settings are loaded so each removal can clear or shift
                     // their data-file indices. Indices were recorded in file order and are removed
-                    // in ascending order, so after the first removal the later recorded indices no
-                    // longer match the profiles they named; each removal shifts every later
-                    // profile down by one.
+                    // in descending order, so each removal leaves the earlier recorded indices
+                    // naming the profiles they named.
                     RemoveDataProfile(dataProfilesToRemoveIndex, false); // note this should be done after mapping config is in place above
                 }
             }
@@ -525,7 +527,7 @@ namespace UltraGauge
                         // plus its duration.
                         TitleRenderHelper( buffer, RenderVideo.SourceWidth, RenderVideo.SourceHeight, sampleTime, 0, videoStartTrim/1000.0 + startTitle.DurationSecs, startTitle );
                     }
-                    if ( endTitle.Enabled )
+                    if ( endTitle.Enabled && videoEndTrim >= 0 )
                     {
                         // The end title begins its duration before the end trim and stays one
                         // second past it.
@@ -552,7 +554,7 @@ namespace UltraGauge
             {
                 return true;
             }
-            if (endTitle.Enabled && currentTime >= videoEndTrim / 1000.0 - endTitle.DurationSecs)
+            if (endTitle.Enabled && videoEndTrim >= 0 && currentTime >= videoEndTrim / 1000.0 - endTitle.DurationSecs)
             {
                 return true;
             }
