@@ -205,7 +205,7 @@ namespace UltraGauge.Property
             // with "-1" and the caret moved to the end so typing can continue.
             if (minValue < 0 && valueTextBox.Text.Trim().Equals("-"))
             {
-                valueTextBox.Text = "-1";
+                valueTextBox.SetCurrentValue(TextBox.TextProperty, "-1");
                 valueTextBox.CaretIndex = valueTextBox.Text.Length;
                 e.Handled = true;
             }
@@ -219,13 +219,15 @@ namespace UltraGauge.Property
                     // Goes through the property setter so listeners are told, unless notification
                     // is blocked.
                     Value = newValue;
+                    if (newValue != double.Parse(valueTextBox.Text))
+                        valueTextBox.SetCurrentValue(TextBox.TextProperty, value.ToString());
                 }
                 else
                 {
                     // Setting Text raises TextChanged again. It re-enters here with the current
                     // value, which parses and passes the range check, so the handler ends after
                     // one extra pass.
-                    valueTextBox.Text = value.ToString();
+                    valueTextBox.SetCurrentValue(TextBox.TextProperty, value.ToString());
                     e.Handled = true;
                 }
             }
@@ -246,7 +248,7 @@ namespace UltraGauge.Property
             {
                 // Writing the text routes the change through OnValueChanged, which parses it and
                 // stores it in Value.
-                valueTextBox.Text = value.ToString();
+                valueTextBox.SetCurrentValue(TextBox.TextProperty, value.ToString());
                 ConditionallySpeedUpTimer(sender);
             }
         }
@@ -259,7 +261,7 @@ namespace UltraGauge.Property
             double value = oldValue + spinChange * SpinMultiplier;
             if (IsValid(oldValue, ref value))
             {
-                valueTextBox.Text = value.ToString();
+                valueTextBox.SetCurrentValue(TextBox.TextProperty, value.ToString());
                 ConditionallySpeedUpTimer(sender);
             }
         }
