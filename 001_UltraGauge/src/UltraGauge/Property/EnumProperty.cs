@@ -52,7 +52,7 @@ namespace UltraGauge.Property
 			foreach (string name in names)
 			{
 				comboBox.Items.Add(name);
-				if (value.Equals(name))
+				if (name.Equals(value))
 				{
 					// The index of the item just added, which is the current value's name.
 					comboBox.SelectedIndex = comboBox.Items.Count - 1;
