@@ -216,6 +216,7 @@ namespace UltraGauge.Property
                         // destination name is free, so an existing file is not replaced unless it
                         // appears in the meantime.
                         srcFileInfo.CopyTo(destFileInfo.FullName, true);
+                        destFileInfo.Refresh();
                         if (destFileInfo.IsReadOnly)
                         {
                             destFileInfo.IsReadOnly = false;
