@@ -127,7 +127,7 @@ namespace UltraGauge.Property
 
             if (minusNumber)
             {
-                intTextBox.Text = "-0";
+                intTextBox.SetCurrentValue(TextBox.TextProperty, "-0");
                 intTextBox.CaretIndex = intTextBox.Text.Length;
                 e.Handled = true;
             }
@@ -136,13 +136,21 @@ namespace UltraGauge.Property
                 int valueRef = -1;
                 if (Int32.TryParse(intTextBox.Text, out valueRef) && CheckNumericValue(value, ref valueRef))
                 {
-                    Value = valueRef;
+                    if (valueRef != Int32.Parse(intTextBox.Text))
+                    {
+                        // The clamped text re-enters this handler, which then updates Value.
+                        intTextBox.SetCurrentValue(TextBox.TextProperty, valueRef.ToString());
+                    }
+                    else
+                    {
+                        Value = valueRef;
+                    }
                 }
                 else
                 {
                     // Rejected text is reverted to the last accepted value. That assignment
                     // re-enters this handler with parseable text.
-                    intTextBox.Text = value.ToString();
+                    intTextBox.SetCurrentValue(TextBox.TextProperty, value.ToString());
                     e.Handled = true;
                 }
             }
@@ -157,7 +165,7 @@ namespace UltraGauge.Property
             if (CheckNumericValue(currValue, ref newValue))
             {
                 // Setting the text goes through OnValueChanged, which is what updates Value.
-                intTextBox.Text = newValue.ToString();
+                intTextBox.SetCurrentValue(TextBox.TextProperty, newValue.ToString());
 
                 ConditionallySpeedUpTimer(sender);
             }
@@ -169,7 +177,7 @@ namespace UltraGauge.Property
             int newValue = currValue + (spinChange * SpinMultiplier);
             if (CheckNumericValue(currValue, ref newValue))
             {
-                intTextBox.Text = newValue.ToString();
+                intTextBox.SetCurrentValue(TextBox.TextProperty, newValue.ToString());
 
                 ConditionallySpeedUpTimer(sender);
             }
