@@ -661,7 +661,7 @@ namespace UltraGauge {
                                 time = inputLogger.GetDataValueAtRowIndex(outputRow, inputLogger.TimeColumnIndex);
 
                                 // we want EVERYTHING in milliseconds
-                                time = outputLogger.GetVideoTimeFromData(time) * 1000;
+                                time = inputLogger.GetVideoTimeFromData(time) * 1000;
                             }
 
                             MediaPosition = time;
