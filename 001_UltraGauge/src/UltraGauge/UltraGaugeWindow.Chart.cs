@@ -187,7 +187,7 @@ namespace UltraGauge
 
         private void UpdateAxis()
         {
-            if (z1.GraphPane.CurveList.Count == 0)
+            if (z1.GraphPane.CurveList.Count(c => !innerellipses.Contains(c)) == 0)
             {
                 numInnerels = 0;
                 return;
@@ -199,6 +199,8 @@ namespace UltraGauge
             // rings stay round.
             foreach (CurveItem curve in z1.GraphPane.CurveList)
             {
+                if (innerellipses.Contains(curve))
+                    continue;
                 curve.GetRange(out iteratorX, out curveMaxX, out iteratorY, out curveMaxY, true, false, z1.GraphPane);
                 minX = Math.Min(minX, iteratorX);
                 minX = Math.Min(minX, iteratorY);
@@ -214,8 +216,8 @@ namespace UltraGauge
             // The larger magnitude sets the outer ring, giving two rings per G: a limit of 2 gives
             // 4 rings.
             bordUpperY = Math.Max(Math.Abs(minX), Math.Abs(maxX));
-            // The lower limit is the negated maximum, not the rounded minimum.
-            bordUpperX = -maxX;
+            // The lower limit is the negated outer radius, not the rounded minimum.
+            bordUpperX = -bordUpperY;
             numInnerels = Convert.ToInt32(bordUpperY) * 2;
 
      
@@ -252,7 +254,7 @@ namespace UltraGauge
             Refresh();
             
             // The index of the newest curve is returned, not the one the base class gave.
-            return z1.GraphPane.CurveList.Count - 1;
+            return z1.GraphPane.CurveList.Count - 1 - innerellipses.Length;
         }
          
         private void Plot_Resize(object sender, EventArgs e)
