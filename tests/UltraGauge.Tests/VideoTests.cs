@@ -258,6 +258,25 @@ namespace UltraGauge.Tests
 		}
 
 		[Fact]
+		public void ProfileFileWithoutAFilterElementAndNewProfileWithResizeAreCached()
+		{
+			// Each filter element is optional in a profile file; the start loads every file in the folder.
+			XmlDocument doc = new XmlDocument();
+			doc.Load(Path.Combine(PathsProvider.GetInstance().XmlProfilesPath(), "Default.xml"));
+			XmlNode writer = doc.SelectSingleNode("/Profile/Filters/FileWriterFilter");
+			writer.ParentNode.RemoveChild(writer);
+			string file = Path.Combine(dir, "No file writer.xml");
+			doc.Save(file);
+			VideoProfile profile = new VideoProfile(file);
+			profile.CacheProfile();
+			Assert.Equal("AlmeVo MP4 Muxer", profile.VideoMuxerName);
+			// VideoProfileDialog: New, the Resize box ticked, then OK caches the profile with its resizer.
+			VideoProfile made = new VideoProfile();
+			made.Resize = true;
+			made.CacheProfile();
+		}
+
+		[Fact]
 		public void SavedProfileHoldsItsCodecParametersAndLoadsBack()
 		{
 			// VideoProfileDialog's OK: the edited profile is cached, its name checked, it is saved and the

@@ -85,16 +85,9 @@ namespace UltraGauge
          // the slots whose element is present in the XML, and the other slots stay null.
          this.m_Filters = new FilterDescription[Enum.GetValues(typeof(FilterTypes)).Length];
 
-         string dllPath = LayoutSettings.Instance().RootDirectory() + @"\";
-
          // The resizer is created here before Load runs. It is therefore always present, even when
          // the profile has resize off or only names a WMV profile.
-         IBaseFilter f = RenderVideo.CreateLocalComObject(dllPath + "DxjMCFilterConfig.ax",
-                                              "F32CA2C8-F0A2-4A92-8451-5CF7781F4A4B");
-         m_ReSizingFilter = new FilterDescription("Dxj Video MC Lib",
-                                                      "F450AB40-DA05-4AA6-81B4-69E2E6920C65",
-                                                      dllPath + @"DxjMCFilterConfig.ax",
-                                                      f, true);
+         m_ReSizingFilter = CreateResizingFilter();
 
 
             // Load must run before the flags are set, because the flags are derived from the
@@ -110,13 +103,25 @@ namespace UltraGauge
         public VideoProfile()
         {
             // An empty profile has a placeholder description in every slot, so the per-type
-            // accessors can index the array without null checks. The resizer stays null here.
+            // accessors can index the array without null checks. It gets the resizer too, for its
+            // Resize box.
             this.m_SchemaVersion = VideoProfile.vbSchemaVersion;
             this.m_Filters = new FilterDescription[Enum.GetValues(typeof(FilterTypes)).Length];
             foreach (FilterTypes ft in Enum.GetValues(typeof(FilterTypes))) {
                 this.m_Filters[(int)ft] = new FilterDescription(null, null, null, null, false);
             }
-            m_ReSizingFilter = null;
+            m_ReSizingFilter = CreateResizingFilter();
+        }
+
+        private static FilterDescription CreateResizingFilter()
+        {
+         string dllPath = LayoutSettings.Instance().RootDirectory() + @"\";
+         IBaseFilter f = RenderVideo.CreateLocalComObject(dllPath + "DxjMCFilterConfig.ax",
+                                              "F32CA2C8-F0A2-4A92-8451-5CF7781F4A4B");
+         return new FilterDescription("Dxj Video MC Lib",
+                                                      "F450AB40-DA05-4AA6-81B4-69E2E6920C65",
+                                                      dllPath + @"DxjMCFilterConfig.ax",
+                                                      f, true);
         }
 
         #endregion
@@ -133,6 +138,7 @@ namespace UltraGauge
             // flags are computed for it.
             if (m_OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) {
                 foreach (FilterDescription fd in m_Filters) {
+                    if (fd == null || fd.name == null) continue;
                     string s = fd.name.ToUpper();
                     SetIsAlmeVoFilterFlag(fd);
                 }
@@ -335,9 +341,11 @@ namespace UltraGauge
                 return;
             }
 
-         // Every slot is written, including slots that hold placeholder descriptions.
+         // Every slot that holds a description is written, placeholders included; a slot left
+         // empty by Load stays out.
          foreach (VideoProfile.FilterTypes ft in Enum.GetValues(typeof(VideoProfile.FilterTypes))) {
             FilterDescription fd = this.m_Filters[(int)ft];            
+            if (fd == null) continue;
             XmlElement pfilter = FilterXmlHelper.WriteFilterElement(m_profile_dom, 
                                                          vec, 
                                                          fd.name,
