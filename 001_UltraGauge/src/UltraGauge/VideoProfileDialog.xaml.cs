@@ -273,7 +273,10 @@ namespace UltraGauge
                 {
                     return;
                 }
-                SaveAllProfiles();
+                if (!SaveAllProfiles())
+                {
+                    return;
+                }
                 FilterHolder.PathsProvider.GetInstance().HandleProfilesChanged();
                 this.Close();
             }
@@ -295,14 +298,13 @@ namespace UltraGauge
             {
                 currentProfile = (VideoProfile)videoProfileComboBox.SelectedItem;
                 SaveCurrentProfile(currentProfile);
-                // Apply follows the same steps as OK, but it clears the changed flag instead of
-                // closing the window.
+                // Apply follows the same steps as OK, but keeps the window open. The save clears
+                // the changed flag only when every profile was saved.
                 if (currentProfile != null && !ValidateProfile(currentProfile.ProfileName))
                 {
                     return;
                 }
                 SaveAllProfiles();
-                ProfileChanged = false;
             }
             catch (Exception x)
             {
@@ -628,7 +630,7 @@ namespace UltraGauge
                                 profile.SetFilter(filterType, selectedElement.filter);
                                 profile.SetFilterName(filterType, selectedElement.DisplayName);
                                 ProfileChanged = true;
-                                SaveCurrentProfile(profile);
+                                profile.CacheProfile();
                             }
                         }
                     }
@@ -657,11 +659,16 @@ namespace UltraGauge
             {
                 ComboBox profileFilterComboBox = m_FilterDefaultComboBox[(int)filterType];
                 FilterElement element = (FilterElement)profileFilterComboBox.SelectedItem;
-                // Every filter combo box must have a selection, whatever the output type. Any
-                // empty box throws here, and the caller's catch shows the message and aborts the
+                // Every filter combo box must have a selection unless the output type is WMV. Any
+                // other empty box throws here, and the caller's catch shows the message and aborts the
                 // save.
                 if (element == null)
                 {
+                    if (currentProfile.OutputFileType == "WMV (Windows Media Video File Format)")
+                    {
+                        currentProfile.CacheProfile();
+                        continue;
+                    }
                     throw new Exception(filterType.ToString() + " is not set. Please choose a valid one.");
                 }
                 currentProfile.SetFilter(filterType, element.filter);
@@ -750,7 +757,6 @@ namespace UltraGauge
                     // file is kept only if its name without extension equals one of these profile
                     // names.
                     addedProfileList.Add(profile.ProfileName);
-                    ProfileChanged = false;
 
                 }
                 catch (Exception x)
@@ -776,6 +782,7 @@ namespace UltraGauge
                     File.Delete(profileName);
                 }
             }
+            ProfileChanged = false;
             return true;
         }
 
