@@ -688,7 +688,7 @@ namespace UltraGauge
                     // since the second section depends on position data.
                     if (i == 1
                        && ((logger.GpsYColumnIndex == -1
-                       || logger.GpsXColumnIndex == 0)))
+                       || logger.GpsXColumnIndex == -1)))
                         break;
 
                     var ti = analysisTabs[i];
