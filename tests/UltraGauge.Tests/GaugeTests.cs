@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -91,6 +92,17 @@ namespace UltraGauge.Tests
 			Needle needle = Assert.IsType<Needle>(Assert.Single(gauge.Children));
 			Assert.Same(gauge, needle.Parent);
 			Assert.Equal("Lateral G", Assert.Single(needle.Inputs).Name);
+			// Its "1.5" reads the same on a machine whose culture writes a decimal comma.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(1.5, ((Needle)new Gauge(ToolboxGaugeDir).Children[0]).MaxValue);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 			Input input = Assert.Single(gauge.Inputs);
 			Assert.Equal("Lateral G", input.Name);
 			// The catalogue's own type (a type it lacks would come back editable).

@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.XPath;
 using System.Runtime.CompilerServices;
+using System.Globalization;
 
 namespace UltraGauge
 {
@@ -465,11 +466,12 @@ namespace UltraGauge
 			}
 
 			float returnValue;
-			// float.TryParse follows the current thread culture. "1.5" parses as one and a half
-			// only where '.' is the decimal separator; under a culture using ',' it may fail or
-			// read differently. Very large values such as "1e39" do not throw, because parsing
-			// does not reject them for being out of range.
-			if (!float.TryParse(noderesult.Value, out returnValue))
+			// The invariant culture is tried first, so "1.5" parses as one and a half on every
+			// machine. A value AddAttribute wrote under a decimal comma, such as "1,5", fails there
+			// and is read with the current culture. Very large values such as "1e39" do not throw,
+			// because parsing does not reject them for being out of range.
+			if (!float.TryParse(noderesult.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out returnValue)
+				&& !float.TryParse(noderesult.Value, out returnValue))
 			{
 				throw new System.Exception("invalid float value for, '" +
 					attributeName + "' with a parent node, '" +
@@ -532,9 +534,10 @@ namespace UltraGauge
 			}
 
 			double returnValue;
-			// Same culture dependence as GetFloatAttribute. A file written on one machine may
-			// parse differently on another with a different culture.
-			if (!double.TryParse(noderesult.Value, out returnValue))
+			// Same cultures as GetFloatAttribute, so a dot-decimal file parses the same on every
+			// machine.
+			if (!double.TryParse(noderesult.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out returnValue)
+				&& !double.TryParse(noderesult.Value, out returnValue))
 			{
 				throw new System.Exception("invalid double value for, '" +
 					attributeName + "' with a parent node, '" +
