@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Xml;
 using System.Xml.XPath;
 using UltraGauge;
@@ -254,10 +255,9 @@ namespace TcxExport
                                     watts = "";
                                 }
 
-                                // Once one point lacks a timestamp, promptForRate stays true. From
-                                // then on, every later point uses generated times, even if it has
-                                // its own timestamp.
-                                if (string.IsNullOrEmpty(timeStTime) || promptForRate)
+                                // A point without a timestamp gets a generated time, one interval
+                                // after the previous row; promptForRate keeps the dialog to once.
+                                if (string.IsNullOrEmpty(timeStTime))
                                 { 
                                     if (!promptForRate)
                                     {
@@ -274,11 +274,14 @@ namespace TcxExport
                                         rate = logRateDialog.LogInterval;
                                         promptForRate = true;
                                     }
-                                    // Generated times count up from 0 in steps of the entered
-                                    // interval. With a 0.5 s interval, the values are 0, 0.5, 1,
-                                    // 1.5 and so on.
-                                    timeStTime = currentTime.ToString();
-                                    currentTime += rate;
+                                    // Generated times count up in steps of the entered interval,
+                                    // from 0 or from the last timestamped point. With a 0.5 s
+                                    // interval from the start, the values are 0, 0.5, 1, 1.5 and so on.
+                                    if (startTime != null)
+                                        currentTime += rate;
+                                    timeStTime = currentTime.ToString(CultureInfo.InvariantCulture);
+                                    if (startTime == null)
+                                        currentTime += rate;
                                 }
                                 else
                                 {
@@ -292,7 +295,8 @@ namespace TcxExport
 
                                     TimeSpan ts = tempTime - (DateTime)startTime;
                                     double d = ts.TotalSeconds;
-                                    timeStTime = d.ToString();
+                                    currentTime = d;
+                                    timeStTime = d.ToString(CultureInfo.InvariantCulture);
                                 }
                                 output.WriteLine(timeStTime + "," + lap + "," + latitude + "," +
                                                     longitude + "," + altitude + "," + distance
