@@ -126,7 +126,7 @@ namespace UltraGauge.Property {
       // becomes "-0" with the caret at the end, letting typing continue.
       if(minValue < 0) {
         if(this.value.Text.Trim().Equals("-")) {
-          this.value.Text = "-0";
+          this.value.SetCurrentValue(TextBox.TextProperty, "-0");
           this.value.CaretIndex = this.value.Text.Length;
           e.Handled = true;
           return;
@@ -137,16 +137,17 @@ namespace UltraGauge.Property {
       // through and the text is put back to the last accepted value.
       if (float.TryParse(this.value.Text, out newValue)) {
         if (HandleValueChange(currentValue, ref newValue)) {
-          // A clamped value is stored, but the TextBox still shows what was typed until the next
-          // change.
+          // A clamped value is stored and shown in place of what was typed.
           Value = newValue;
+          if (newValue != float.Parse(this.value.Text))
+            this.value.SetCurrentValue(TextBox.TextProperty, currentValue.ToString());
           return;
         }
       }
 
       // Setting Text raises TextChanged again. That call parses currentValue, which is already in
       // range, so the recursion stops there.
-      this.value.Text = currentValue.ToString();
+      this.value.SetCurrentValue(TextBox.TextProperty, currentValue.ToString());
       e.Handled = true;
     }
 
@@ -162,7 +163,7 @@ namespace UltraGauge.Property {
       if (HandleValueChange(oldValue, ref newValue)) {
         // Writing Text goes through OnValueChanged, which does the range check and store, so the
         // spin buttons never set Value directly.
-        this.value.Text = newValue.ToString();
+        this.value.SetCurrentValue(TextBox.TextProperty, newValue.ToString());
         ConditionallySpeedUpTimer(sender);
       }
     }
@@ -174,7 +175,7 @@ namespace UltraGauge.Property {
       float oldValue = float.Parse(this.value.Text);
       float newValue = oldValue + (spinChange * SpinMultiplier);
       if (HandleValueChange(oldValue, ref newValue)) {
-        this.value.Text = newValue.ToString();
+        this.value.SetCurrentValue(TextBox.TextProperty, newValue.ToString());
         ConditionallySpeedUpTimer(sender);
       }
     }
