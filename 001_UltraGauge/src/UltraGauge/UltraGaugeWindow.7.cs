@@ -536,7 +536,7 @@ namespace UltraGauge {
                         // leaves the whole method; since this is the last tab, the two end the
                         // same way.
                         if (logger.GpsYColumnIndex == -1) break;
-                        if (logger.GpsXColumnIndex == 0) return;
+                        if (logger.GpsXColumnIndex == -1) return;
                     }
 
                     PopulateColumnCheckBoxes(tabInfo);
