@@ -2,7 +2,7 @@ using System.Xml;
 using UltraGauge;
 using FileVersions;
 
-namespace fvVdUqqelEAFkRbnFs
+namespace PluginHost
 {
 	/// <summary>
 	/// Upgrades a gauge file from version 1 to version 2. Version 2 requires the gauge's size, which a

@@ -20,8 +20,8 @@ namespace PluginHost
 		/// </summary>
 		private PluginRegistry()
 		{
-			versions.Add(new fvVdUqqelEAFkRbnFs.CorePlugin());
-			versions.Add(new iW7G6J4n36dv7HjpoZh.ToolsPlugin());
+			versions.Add(new CorePlugin());
+			versions.Add(new ToolsPlugin());
 		}
 	}
 }

@@ -2,7 +2,7 @@ using System.Xml;
 using UltraGauge;
 using FileVersions;
 
-namespace iW7G6J4n36dv7HjpoZh
+namespace PluginHost
 {
 	/// <summary>
 	/// Upgrades a gauge file from version 2 to version 3. A needle's single syncWithParent flag
