@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Xml.XPath;
-using Automation;
 using UltraGauge;
 
-namespace d;
+namespace Automation;
 
 /// <summary>
 /// Runs the script file named on the command line. The file is XML: under its root element,

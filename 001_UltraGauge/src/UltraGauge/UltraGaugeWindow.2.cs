@@ -2,8 +2,7 @@ namespace UltraGauge
 {
     using Actions;
     using Configuration;
-    using d;
-    using eTYv5DKm6TvYoxjoD5v;
+    using Automation;
     using GaugeLayoutSettings;
     using UltraGauge.Hosting;
     using System;

@@ -137,7 +137,7 @@ namespace UltraGauge
 
         private bool isDragging2;
 
-        private d.PlaybackState playbackState;
+        private Automation.PlaybackState playbackState;
 
         /// <summary>
         /// Each DispatcherTimer raises its Tick on the dispatcher thread of this window, so its
@@ -264,7 +264,7 @@ namespace UltraGauge
         /// </summary>
         public static bool inActionStack;
 
-        private eTYv5DKm6TvYoxjoD5v.ExportSettings exportSettings;
+        private Hosting.ExportSettings exportSettings;
 
         /// <summary>
         /// Work on a BackgroundWorker runs off the UI thread. Controls may only be updated from its

@@ -8,10 +8,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using UltraGauge;
-using UltraGauge.Hosting;
 using UltraGauge.Property;
 
-namespace eTYv5DKm6TvYoxjoD5v;
+namespace UltraGauge.Hosting;
 
 /// <summary>
 /// The resize handle on the selection box of the selected gauges. Dragging it scales the
