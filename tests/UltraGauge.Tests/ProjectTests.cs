@@ -276,7 +276,7 @@ namespace UltraGauge.Tests
 			{
 				DataProfile profile = AddDataFile(project, fixture.SampleFile);
 				Assert.True(profile.HasGpsXYData);
-				// MainWindow3's track map for the chosen logger.
+				// The preview's track map (UltraGaugeWindow.Preview) for the chosen logger.
 				using (MapImage map = new MapImage(200, 200, trackPen, lapPen, profile, profile.GpsXColumnIndex, profile.GpsYColumnIndex))
 				{
 					Bitmap bitmap = map.MapBitmap;

@@ -13,7 +13,7 @@ using Constants = UltraGauge.Resources.Constants;
 namespace UltraGauge
 {
     /// <summary>
-    /// Target of the horizontal align commands (UltraGaugeWindow.5.cs).
+    /// Target of the horizontal align commands (UltraGaugeWindow.Commands.cs).
     /// </summary>
     public enum HorizontalAlignment2
     {
@@ -23,7 +23,7 @@ namespace UltraGauge
     }
 
     /// <summary>
-    /// Target of the vertical align commands (UltraGaugeWindow.5.cs).
+    /// Target of the vertical align commands (UltraGaugeWindow.Commands.cs).
     /// </summary>
     public enum VerticalAlignment2
     {

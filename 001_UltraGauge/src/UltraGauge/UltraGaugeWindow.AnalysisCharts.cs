@@ -15,7 +15,7 @@ using UltraGauge.Resources;
 namespace UltraGauge
 {
     /// <summary>
-    /// Interaction logic for WelriRaWindow.xaml
+    /// Interaction logic for the analysis charts of UltraGaugeWindow.xaml
     /// </summary>
     public partial class UltraGaugeWindow : Window, IActionHandler, INotifyPropertyChanged, IGaugeResizeHandler
     {
