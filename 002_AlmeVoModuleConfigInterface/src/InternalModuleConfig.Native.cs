@@ -34,7 +34,7 @@ namespace AlmeVo.ModuleConfigInterface
 		}
 
 		/// <summary>Releases the native interface once.</summary>
-		private unsafe void dv()
+		private unsafe void Release()
 		{
 			if (!bDisposed)
 			{

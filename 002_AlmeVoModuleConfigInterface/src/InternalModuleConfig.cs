@@ -18,12 +18,12 @@ namespace AlmeVo.ModuleConfigInterface
 
 		private bool bDisposed;
 
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (t)
+			if (disposing)
 			{
-				// Only an explicit dispose reaches dv().
-				dv();
+				// Only an explicit dispose reaches Release().
+				Release();
 			}
 			else
 			{
@@ -33,8 +33,8 @@ namespace AlmeVo.ModuleConfigInterface
 
 		public new void Dispose()
 		{
-			Dispose(t: true);
-			// If dv() throws, this is skipped and finalization stays registered.
+			Dispose(disposing: true);
+			// If Release() throws, this is skipped and finalization stays registered.
 			GC.SuppressFinalize(this);
 		}
 	}

@@ -51,7 +51,7 @@ namespace AlmeVo.ModuleConfigInterface
 		}
 
 		/// <summary>Releases the native interface once.</summary>
-		private unsafe void du()
+		private unsafe void Release()
 		{
 			if (!bDisposed)
 			{

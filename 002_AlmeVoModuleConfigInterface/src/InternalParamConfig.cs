@@ -27,12 +27,12 @@ namespace AlmeVo.ModuleConfigInterface
 			return false;
 		}
 
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// When t is false, du() is skipped and only the base class Finalize runs.
-			if (t)
+			// When disposing is false, Release() is skipped and only the base class Finalize runs.
+			if (disposing)
 			{
-				du();
+				Release();
 			}
 			else
 			{
@@ -42,7 +42,7 @@ namespace AlmeVo.ModuleConfigInterface
 
 		public new void Dispose()
 		{
-			Dispose(t: true);
+			Dispose(disposing: true);
 			// This runs only after Dispose(true) returns, so a throw there leaves the object
 			// registered for finalization.
 			GC.SuppressFinalize(this);
