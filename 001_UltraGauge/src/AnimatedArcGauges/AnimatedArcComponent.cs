@@ -327,9 +327,9 @@ namespace AnimatedArcGauges
             base.CloneFrom(source);
         }
 
-        public override void Configure(float scale, IList<Input> inputs, IList<DataProfile> dataLogger)
+        public override void Configure(float transparency, IList<Input> inputs, IList<DataProfile> dataLogger)
         {
-            this.penSettings.Configure(scale);
+            this.penSettings.Configure(transparency);
             // Syncing copies the parent's ranges through the public setters, which overwrites the
             // component's own values on every Configure. Any edits to these values are lost while
             // sync is on.
@@ -364,7 +364,7 @@ namespace AnimatedArcGauges
             this.halfWidth = this.width / 2f;
             this.halfHeight = this.height / 2f;
             // The base Configure runs last, after width and height are known.
-            base.Configure(scale, inputs, dataLogger);
+            base.Configure(transparency, inputs, dataLogger);
         }
 
         public override Component CreateInstance()

@@ -209,14 +209,14 @@ namespace EllipseGauge
 		/// <summary>
 		/// Allows the component to perform any work needed once instead of every frame.
 		/// </summary>
-		/// <param name="backSurfaceSize">Minimum size of a control show this component.</param>
+		/// <param name="transparency">Transparency of the gauge this component is drawn in.</param>
 		/// <param name="inputs">List of inputs attached to this gauge.</param>
 		/// <param name="dataLogger">List of DataLogger objects used to populate this gauge.</param>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public override void Configure(float backSurfaceSize, IList<Input> inputs, IList<DataProfile> dataLogger)
+		public override void Configure(float transparency, IList<Input> inputs, IList<DataProfile> dataLogger)
 		{
 			// The pen is configured first because its width feeds the size below.
-			_penSettings.Configure(backSurfaceSize);
+			_penSettings.Configure(transparency);
 
 			// The size covers the full diameter plus one pen width on each side. For example, a
 			// radius of 10 with a pen width of 1 gives a width of 22 and a half width of 11.
@@ -227,7 +227,7 @@ namespace EllipseGauge
             scratch_midHeight = height / 2;
 
 			// The base runs after width and height are set, so it sees the final size.
-			base.Configure(backSurfaceSize, inputs, dataLogger);
+			base.Configure(transparency, inputs, dataLogger);
 		}
 
 		#endregion

@@ -144,9 +144,9 @@ namespace NonLinearArcGauge
             base.CloneFrom(source);
         }
 
-        public override void Configure(float dpi, IList<Input> inputs, IList<DataProfile> dataLogger) {
+        public override void Configure(float transparency, IList<Input> inputs, IList<DataProfile> dataLogger) {
 
-            m_borderPenSettings.Configure(dpi);
+            m_borderPenSettings.Configure(transparency);
 
             // syncronize with the parent
             AnalogFace parentFace = this.parent as AnalogFace;
@@ -177,7 +177,7 @@ namespace NonLinearArcGauge
             this.m_top = this.height / 2;
 
             // The base Configure runs last, after the width, height and synced ranges are final.
-            base.Configure(dpi, inputs, dataLogger);
+            base.Configure(transparency, inputs, dataLogger);
         }
 
         public override Component CreateInstance() {

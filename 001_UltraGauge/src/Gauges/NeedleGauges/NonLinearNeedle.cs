@@ -144,9 +144,9 @@ namespace Gauges.NeedleGauges
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public override void Configure(float scale, IList<Input> inputs, IList<DataProfile> dataLogger)
+		public override void Configure(float transparency, IList<Input> inputs, IList<DataProfile> dataLogger)
 		{
-			this.penSettings.Configure(scale);
+			this.penSettings.Configure(transparency);
 			// Syncing only works when the needle sits on an AnalogFace. On any other parent both
 			// sync flags are cleared, so the needle's own ranges apply and a later save records
 			// false.
@@ -175,7 +175,7 @@ namespace Gauges.NeedleGauges
 			this.width = this.length * 2f;
 			this.height = this.width;
 			// The base Configure runs last, after width and height are set from the final length.
-			base.Configure(scale, inputs, dataLogger);
+			base.Configure(transparency, inputs, dataLogger);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

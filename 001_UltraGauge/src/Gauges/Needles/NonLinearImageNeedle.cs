@@ -257,10 +257,10 @@ namespace Gauges.Needles
         /// <summary>
         /// Configures the needle for rendering
         /// </summary>
-        /// <param name="aspectRatio">Aspect ratio for the parent gauge's face</param>
+        /// <param name="gaugeTransparency">Transparency of the parent gauge, applied on top of the needle's own</param>
         /// <param name="inputs">Collection of external inputs</param>
         /// <param name="dataLogger">Collection of data points for which the needle should be generated</param>
-        public override void Configure(float aspectRatio, IList<Input> inputs, IList<DataProfile> dataLogger)
+        public override void Configure(float gaugeTransparency, IList<Input> inputs, IList<DataProfile> dataLogger)
         {
             // The image attributes are rebuilt on every Configure, so the previous instance is
             // released first to avoid leaking GDI resources.
@@ -298,8 +298,8 @@ namespace Gauges.Needles
 
             if (needleImage != null)
             {
-                // Opacity is scaled by the face aspect ratio before the attributes are built.
-                imageAttributes = MakeImageAttributes(transparency * aspectRatio);
+                // The needle's own transparency is multiplied by the gauge's before the attributes are built.
+                imageAttributes = MakeImageAttributes(transparency * gaugeTransparency);
 
                 // The bounding box is a square whose half side is the farthest distance from the
                 // rotation axis to any image edge, so the image fits at every angle. For example,
@@ -321,7 +321,7 @@ namespace Gauges.Needles
             }
 
             // The base Configure runs after width and height are set.
-            base.Configure(aspectRatio, inputs, dataLogger);
+            base.Configure(gaugeTransparency, inputs, dataLogger);
         }
 
         /// <summary>
