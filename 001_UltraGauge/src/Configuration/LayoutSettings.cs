@@ -180,7 +180,7 @@ namespace Configuration
         private int filterSettingsVersion;
         private string rootDirectory;
         private string settingsDirectory;
-        private string dataDirectory;
+        private string ffMpegPath;
         private string projectsRootDirectory;
         private string tempDirectory;
         private string documentsFolder;
@@ -651,7 +651,7 @@ namespace Configuration
         {
             rootDirectory = value;
             settingsDirectory = System.IO.Path.Combine(rootDirectory, StringTable.StringTable.Get(153212));
-            dataDirectory = System.IO.Path.Combine(rootDirectory, StringTable.StringTable.Get(153246));
+            ffMpegPath = System.IO.Path.Combine(rootDirectory, StringTable.StringTable.Get(153246));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -663,9 +663,9 @@ namespace Configuration
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [SpecialName]
-        public string DataDirectory()
+        public string FFMpegPath()
         {
-            return dataDirectory;
+            return ffMpegPath;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -44,7 +44,7 @@ namespace UltraGauge.DataLoggers
             {
                 using (Process p = new Process ())
                 {
-                    p.StartInfo.FileName = LayoutSettings.Instance ().DataDirectory ();
+                    p.StartInfo.FileName = LayoutSettings.Instance ().FFMpegPath ();
                     p.StartInfo.Arguments = "-hide_banner -i \"" + videoFilename + "\" -f nmea -map s:0 pipe:1";
                     p.StartInfo.RedirectStandardOutput = true;
                     p.StartInfo.RedirectStandardInput = true;
@@ -109,7 +109,7 @@ namespace UltraGauge.DataLoggers
                 // extract the data into the file
                 using (Process p = new Process ())
                 {
-                    p.StartInfo.FileName = LayoutSettings.Instance ().DataDirectory ();
+                    p.StartInfo.FileName = LayoutSettings.Instance ().FFMpegPath ();
                     p.StartInfo.Arguments = "-hide_banner -i \"" + videoFilename + "\" -f nmea -map s:0 \"" + fi.FullName + "\"";
                     p.StartInfo.RedirectStandardOutput = true;
                     p.StartInfo.RedirectStandardInput = true;
@@ -336,7 +336,7 @@ namespace UltraGauge.DataLoggers
                 ffMpegProcess = new Process ();
 
                 // construct the launch parms
-                ffMpegProcess.StartInfo.FileName = LayoutSettings.Instance ().DataDirectory ();
+                ffMpegProcess.StartInfo.FileName = LayoutSettings.Instance ().FFMpegPath ();
                 ffMpegProcess.StartInfo.RedirectStandardOutput = true;
                 ffMpegProcess.StartInfo.RedirectStandardInput = true;
                 ffMpegProcess.StartInfo.RedirectStandardError = true;
