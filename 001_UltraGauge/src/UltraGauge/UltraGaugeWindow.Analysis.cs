@@ -274,7 +274,7 @@ namespace UltraGauge {
             RestoreGaugeSelection();
 
             RefreshGaugeView();
-            RefreshAnalysisTabs2();
+            ReloadAnalysisTabs();
             RefreshMap();
         }
 
@@ -494,7 +494,7 @@ namespace UltraGauge {
         /// </summary>
         void OnAnalysisTabSelectionChanged(object sender, SelectionChangedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     // Selection changed for the input logger
                     AnalysisTabInfo TabInfo = analysisTabs[selectedAnalysisIndex];
 
@@ -577,7 +577,7 @@ namespace UltraGauge {
                 // Moves the markers on all three charts of the current tab to the slider value.
                 // When the first logger is synced and the auto-save box is checked, the video also
                 // seeks to the matching moment, converted to milliseconds for MediaPosition.
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
 
                     AnalysisTabInfo InputTabInfo = analysisTabs[selectedAnalysisIndex];
                     DataProfile inputLogger = (DataProfile)InputTabInfo.inputComboBox.SelectedItem;
@@ -684,7 +684,7 @@ namespace UltraGauge {
         /// </summary>
         void OnSliderDragStarted2(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     project.ChartManager.Charts[selectedAnalysisIndex].MapChart.DisableMouseMove();
                     project.ChartManager.Charts[selectedAnalysisIndex].LineChart.DisableMouseMove();
                     project.ChartManager.Charts[selectedAnalysisIndex].PlotChart.DisableMouseMove();
@@ -697,7 +697,7 @@ namespace UltraGauge {
 
         void OnSliderDragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     project.ChartManager.Charts[selectedAnalysisIndex].MapChart.EnableMouseMove();
                     project.ChartManager.Charts[selectedAnalysisIndex].LineChart.EnableMouseMove();
                     project.ChartManager.Charts[selectedAnalysisIndex].PlotChart.EnableMouseMove();
@@ -714,7 +714,7 @@ namespace UltraGauge {
         /// </summary>
         void OnChartGraphToggled(object sender, RoutedEventArgs e) {
             try {
-                if (isInitialized2 && !inActionStack) {
+                if (isAnalysisInitialized && !inActionStack) {
                     CheckBox check = (CheckBox)sender;
                     ChartManager.ChartInfo chart = project.ChartManager.Charts[selectedAnalysisIndex];
 
@@ -733,7 +733,7 @@ namespace UltraGauge {
 
         void OnLapToggled(object sender, RoutedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     AnalysisTabInfo InputTabInfo = analysisTabs[selectedAnalysisIndex];
                     DataProfile inputLogger = project.DataLoggerList[InputTabInfo.inputComboBox.SelectedIndex];
 
@@ -787,7 +787,7 @@ namespace UltraGauge {
         /// </summary>
         void OnGraphColumnToggled(object sender, RoutedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
 
                     // any check in tab is comparison
                     CheckBox check = (CheckBox)sender;
@@ -847,7 +847,7 @@ namespace UltraGauge {
 
         void OnGraphCheckBoxClick(object sender, RoutedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     CheckBox _check = (CheckBox)sender;
                     HandleGraphCheckBox(_check);
                 }

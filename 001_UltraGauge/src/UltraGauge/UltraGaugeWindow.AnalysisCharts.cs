@@ -492,7 +492,7 @@ namespace UltraGauge
         /// <summary>
         /// Resets the analysis tabs to their default values.
         /// </summary>
-        private void RefreshAnalysisTabs2()
+        private void ReloadAnalysisTabs()
         {
 
             // With no project or no loggers, both sections are cleared.

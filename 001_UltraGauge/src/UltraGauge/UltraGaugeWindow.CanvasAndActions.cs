@@ -52,7 +52,7 @@ namespace UltraGauge
                             }
                             else
                             {
-                                isMinimizedOnDeactivate = true;
+                                isRubberBandSelecting = true;
                                 dragOrigin = e.GetPosition(videoCanvas);
                                 videoCanvas.CaptureMouse();
                             }
@@ -75,7 +75,7 @@ namespace UltraGauge
             {
                 if (isDraggingGauges)
                 {
-                    if (!isDeactivateEnabled)
+                    if (!isDragStarted)
                     {
                         // Make sure the user has really dragged the mouse (not just teeny, tiny mouse move).
                         if (Math.Abs(e.GetPosition(videoCanvas).X - dragOrigin.X) > SystemParameters.MinimumHorizontalDragDistance ||
@@ -85,14 +85,14 @@ namespace UltraGauge
                         }
                     }
 
-                    if (isDeactivateEnabled)
+                    if (isDragStarted)
                     {
                         MoveSelectedGauges();
                     }
                 }
-                else if (isMinimizedOnDeactivate)
+                else if (isRubberBandSelecting)
                 {
-                    if (!isDeactivateEnabled)
+                    if (!isDragStarted)
                     {
                         // Make sure the user has really dragged the mouse (not just teeny, tiny mouse move).
                         if (Math.Abs(e.GetPosition(videoCanvas).X - dragOrigin.X) > SystemParameters.MinimumHorizontalDragDistance ||
@@ -102,7 +102,7 @@ namespace UltraGauge
                         }
                     }
 
-                    if (isDeactivateEnabled)
+                    if (isDragStarted)
                     {
                         ResizeRubberBand();
                     }
@@ -116,7 +116,7 @@ namespace UltraGauge
 
         private void BeginGaugeDrag()
         {
-            isDeactivateEnabled = true;
+            isDragStarted = true;
             gaugeOriginalPositions = new Point[gaugeListBox.SelectedItems.Count];
             int i = 0;
             foreach (Gauge g in gaugeListBox.SelectedItems)
@@ -127,7 +127,7 @@ namespace UltraGauge
 
         private void BeginRubberBand()
         {
-            isDeactivateEnabled = true;
+            isDragStarted = true;
             Canvas.SetLeft(selectionRectangle, dragOrigin.X);
             Canvas.SetTop(selectionRectangle, dragOrigin.Y);
             selectionRectangle.Width = 1;
@@ -203,7 +203,7 @@ namespace UltraGauge
                     e.Handled = true;
                     EndGaugeDrag(false);
                 }
-                else if (isMinimizedOnDeactivate)
+                else if (isRubberBandSelecting)
                 {
                     e.Handled = true;
                     EndRubberBand(false);
@@ -217,7 +217,7 @@ namespace UltraGauge
 
         private void EndGaugeDrag(bool cancel)
         {
-            if (isDeactivateEnabled)
+            if (isDragStarted)
             {
                 if (cancel)
                 {
@@ -266,7 +266,7 @@ namespace UltraGauge
                     }
                 }
                 gaugeOriginalPositions = null;
-                isDeactivateEnabled = false;
+                isDragStarted = false;
             }
 
             isDraggingGauges = false;
@@ -275,7 +275,7 @@ namespace UltraGauge
 
         private void EndRubberBand(bool cancel)
         {
-            if (isDeactivateEnabled)
+            if (isDragStarted)
             {
                 if (!cancel)
                 {
@@ -296,10 +296,10 @@ namespace UltraGauge
                 }
 
                 selectionRectangle.Visibility = Visibility.Hidden;
-                isDeactivateEnabled = false;
+                isDragStarted = false;
             }
 
-            isMinimizedOnDeactivate = false;
+            isRubberBandSelecting = false;
             videoCanvas.ReleaseMouseCapture();
         }
         #endregion
@@ -310,12 +310,12 @@ namespace UltraGauge
         {
             try
             {
-                if (isDeactivateEnabled)
+                if (isDragStarted)
                 {
-                    if (e.Key == Key.Escape && isDeactivateEnabled)
+                    if (e.Key == Key.Escape && isDragStarted)
                     {
                         e.Handled = true;
-                        if (isMinimizedOnDeactivate)
+                        if (isRubberBandSelecting)
                         {
                             EndRubberBand(true);
                         }
@@ -587,7 +587,7 @@ namespace UltraGauge
             OnPropertyChanged(nameof(PrimaryDataInputFile));
             OnPropertyChanged(nameof(WindowTitle));
             UpdateDataFileTags();
-            RefreshAnalysisTabs2();
+            ReloadAnalysisTabs();
             RestoreGaugeSelection();
         }
 

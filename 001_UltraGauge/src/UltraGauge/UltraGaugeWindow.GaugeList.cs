@@ -763,7 +763,7 @@ namespace UltraGauge
          try {
             // The flag is held for the duration of the text update and cleared in finally even if
             // the update throws; code that checks it can tell these changes apart from user edits.
-            isHelpOpen = true;
+            isRefreshingProjectUi = true;
 
             if (project == null) {
                gaugeFilterTextBox.Text = string.Empty; // No project is loaded.
@@ -779,7 +779,7 @@ namespace UltraGauge
             }
          }
          finally {
-            isHelpOpen = false;
+            isRefreshingProjectUi = false;
          }
       }
 
@@ -897,7 +897,7 @@ namespace UltraGauge
             RefreshGaugeView();
             RenderOverlay();
             HookChartEvents();
-            RefreshAnalysisTabs2();
+            ReloadAnalysisTabs();
          }
          finally {
             // Show UI since this can take a while, and is time critical on shutdown.
@@ -941,7 +941,7 @@ namespace UltraGauge
             SecondGrid.IsEnabled = true;
 
             // Select the first file by default.
-            if (!isExporting && loggerComboBox.SelectedIndex == -1) {
+            if (!isLoadingLoggerUi && loggerComboBox.SelectedIndex == -1) {
                loggerComboBox.SelectedIndex = 0;
             }
 

@@ -171,10 +171,10 @@ namespace UltraGauge
             try
             {
                 // Only an in-progress rubber band or gauge drag is ended, chosen by
-                // isMinimizedOnDeactivate.
-                if (this.isDeactivateEnabled)
+                // isRubberBandSelecting.
+                if (this.isDragStarted)
                 {
-                    if (this.isMinimizedOnDeactivate)
+                    if (this.isRubberBandSelecting)
                     {
                         this.EndRubberBand(true);
                     }
@@ -411,14 +411,14 @@ namespace UltraGauge
                     {
                         this.timeSlider.Value = profile2.GetVideoTimeValue(this.videoSlider.Value / 1000.0);
                         // The selected profile updates timeSlider directly. Here refreshData is
-                        // cleared, so only a title-time change or isLoaded forces the overlay
+                        // cleared, so only a title-time change or wasTitleTime forces the overlay
                         // render below. The live bar is still refreshed.
                         refreshData = false;
                         refreshLiveBar = true;
                     }
                 }
                 bool titleTimeChanged = (this.project != null) && this.project.IsTitleTime((this.videoSlider.Value / 1000.0));
-                if ((refreshData || titleTimeChanged) || this.isLoaded)
+                if ((refreshData || titleTimeChanged) || this.wasTitleTime)
                 {
                     this.RenderOverlay();
                 }
@@ -426,9 +426,9 @@ namespace UltraGauge
                 {
                     this.RefreshLiveBar();
                 }
-                // isLoaded keeps whether the last position was in title time. The next change
+                // wasTitleTime keeps whether the last position was in title time. The next change
                 // after leaving title time therefore still renders once.
-                this.isLoaded = titleTimeChanged;
+                this.wasTitleTime = titleTimeChanged;
             }
             catch (Exception ec)
             {
@@ -441,9 +441,9 @@ namespace UltraGauge
         {
             try
             {
-                // isGaugeDragging is true after PauseMedia and false after PlayMedia, so this
+                // isMediaPaused is true after PauseMedia and false after PlayMedia, so this
                 // button toggles play and pause.
-                if (this.isGaugeDragging)
+                if (this.isMediaPaused)
                 {
                     this.PlayMedia();
                 }
@@ -464,8 +464,8 @@ namespace UltraGauge
             try
             {
                 this.playPauseImage.Source = new BitmapImage(new Uri(StringTable.StringTable.Get(114676), UriKind.Relative));
-                this.autoSaveTimer.Start();
-                this.isGaugeDragging = false;
+                this.sliderSyncTimer.Start();
+                this.isMediaPaused = false;
                 this.PreviewPlayer.Play();
             }
             catch (Exception exc)
@@ -484,8 +484,8 @@ namespace UltraGauge
             {
                 this.PreviewPlayer.Pause();
                 this.playPauseImage.Source = new BitmapImage(new Uri(StringTable.StringTable.Get(114802), UriKind.Relative));
-                this.isGaugeDragging = true;
-                this.autoSaveTimer.Stop();
+                this.isMediaPaused = true;
+                this.sliderSyncTimer.Stop();
             }
             catch (Exception exc)
             {

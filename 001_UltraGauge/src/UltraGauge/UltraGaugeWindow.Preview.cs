@@ -880,8 +880,9 @@ namespace UltraGauge
                 }
 
                 DataProfile data = (DataProfile)loggerComboBox.SelectedItem;
-                // During export the lap is set directly and no undo entry is recorded.
-                if (isExporting)
+                // While the logger is loaded into the UI, the lap is set directly and no undo entry
+                // is recorded.
+                if (isLoadingLoggerUi)
                 {
                     data.LapToDraw = lapComboBox2.SelectedIndex;
                 }

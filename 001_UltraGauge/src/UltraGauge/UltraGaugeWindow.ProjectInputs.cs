@@ -622,9 +622,9 @@ namespace UltraGauge
 					ed.Selected = true;
 				}
 
-				// While the window is minimized on deactivate, the selection box is not
+				// While a rubber-band selection is in progress, the selection box is not
 				// recomputed.
-				if(! isMinimizedOnDeactivate)
+				if(! isRubberBandSelecting)
 					UpdateSelectionBox();
 
 				OnPropertyChanged(StringTable.StringTable.Get(122664));
@@ -788,7 +788,7 @@ namespace UltraGauge
 
 
 				// Initialiae the datetime.
-				lastAutoSaveTime = DateTime.Now;
+				lastRepeatAccelerationTime = DateTime.Now;
 			}
 			catch(Exception exp)
 			{
@@ -805,7 +805,7 @@ namespace UltraGauge
 
 			DateTime now = DateTime.Now;
 			// Accelerate every second...
-			if((now - lastAutoSaveTime).Seconds >= 1)
+			if((now - lastRepeatAccelerationTime).Seconds >= 1)
 			{
 				repeatCount++;
 				RepeatButton scrollButton = (RepeatButton)sender;
@@ -819,7 +819,7 @@ namespace UltraGauge
 				{
 					repeatStep *= 2;
 				}
-				lastAutoSaveTime = now;
+				lastRepeatAccelerationTime = now;
 			}
 		}
 		#endregion// Title Bar

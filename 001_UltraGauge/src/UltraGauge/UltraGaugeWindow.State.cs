@@ -41,7 +41,7 @@ namespace UltraGauge
         /// <summary>
         /// Set once the map has been fitted to its viewer, on the viewer's first size change.
         /// </summary>
-        private bool QBGeBcelsS;
+        private bool isMapZoomFitted;
 
         private bool mediaIsLoaded;
 
@@ -309,7 +309,7 @@ namespace UltraGauge
         private void InitializeWorkspace()
         {
             InitializeProjectAnalysisComponents();
-            isInitialized2 = true;
+            isAnalysisInitialized = true;
             RefreshGaugeToolbox();
             RefreshProjectUi();
             RefreshGaugeView();

@@ -60,11 +60,11 @@ namespace UltraGauge
             e.Handled = true;
             try
             {
-                // isExporting stays true while the UI is loaded from the profile, so the
+                // isLoadingLoggerUi stays true while the UI is loaded from the profile, so the
                 // OnClosedCourseCheckedChanged call below only refreshes the controls and records
                 // no undo action. The finally block clears it on every path, including the early
                 // return and exceptions.
-                isExporting = true;
+                isLoadingLoggerUi = true;
 
                 // With no logger selected, unbind the slider and reset it to its full range before
                 // leaving.
@@ -106,7 +106,7 @@ namespace UltraGauge
 
                 closedCourseCheckBox.IsChecked = DP.ClosedCourse;
                 // Called with null arguments only to refresh the course buttons and end marker.
-                // Because isExporting is true, the profile is not changed.
+                // Because isLoadingLoggerUi is true, the profile is not changed.
                 OnClosedCourseCheckedChanged(null, null);
 
                 // driver icons
@@ -132,7 +132,7 @@ namespace UltraGauge
             }
             finally
             {
-                isExporting = false;
+                isLoadingLoggerUi = false;
             }
         }
 
@@ -222,10 +222,10 @@ namespace UltraGauge
 
                 // just need to do this initially as the bitmap scaling stuff is done later than the xaml for layout reasons,
                 // but we don't want to call this for every scale change
-                if (QBGeBcelsS == false)
+                if (isMapZoomFitted == false)
                 {
                     ResetZoomScroll();
-                    QBGeBcelsS = true;
+                    isMapZoomFitted = true;
                 }
             }
             catch (Exception ex)
@@ -237,13 +237,13 @@ namespace UltraGauge
         // set user dragging
         void OnM_videoSeekBar_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
         {
-            isDragging2 = true;
+            isDraggingTimeSlider = true;
         }
 
         // unset user dragging
         void OnM_videoSeekBar_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
         {
-            isDragging2 = false;
+            isDraggingTimeSlider = false;
         }
 
         void OnTimerSliderChanged(object sender, RoutedPropertyChangedEventArgs<double> args)
@@ -263,7 +263,7 @@ namespace UltraGauge
 
                 // allow shift to move faster than control which moves faster than normal motion
                 // alt seeks 60 seconds
-                if (isDragging2)
+                if (isDraggingTimeSlider)
                 {
                     // are we moving back or forward?
                     int direction = (timeSlider.Value >= DP.CurrentTime) ? 1 : -1;
@@ -761,7 +761,7 @@ namespace UltraGauge
                 DataProfile profile = project.DataLoggerList[index];
 
                 // note that this both updates the checkbox and the bound checkbox (slightly bad design, but save code duplication)
-                if (isExporting == false)
+                if (isLoadingLoggerUi == false)
                 {
                     DataProfile previousProfile = new DataProfile(profile);
 

@@ -118,14 +118,14 @@ namespace UltraGauge
 
         private bool isDragging;
 
-        private bool isLoaded;
+        private bool wasTitleTime;
 
         /// <summary>
         /// Static, so the brushes are shared by every window instance.
         /// </summary>
         private static Brush[] Palette;
 
-        private bool isExporting;
+        private bool isLoadingLoggerUi;
 
         private PropertyChangedEventHandler propertyChangedHandler;
 
@@ -135,7 +135,7 @@ namespace UltraGauge
 
         private bool isSafeToClose;
 
-        private bool isDragging2;
+        private bool isDraggingTimeSlider;
 
         private Automation.PlaybackState playbackState;
 
@@ -145,7 +145,7 @@ namespace UltraGauge
         /// </summary>
         private System.Windows.Threading.DispatcherTimer frameTimer;
 
-        private System.Windows.Threading.DispatcherTimer autoSaveTimer;
+        private System.Windows.Threading.DispatcherTimer sliderSyncTimer;
 
         private System.Windows.Threading.DispatcherTimer previewTimer;
 
@@ -183,7 +183,7 @@ namespace UltraGauge
         /// </summary>
         public SliderRangeAdorner videoSliderAdorner;
 
-        private bool isGaugeDragging;
+        private bool isMediaPaused;
 
         /// <summary>
         /// An ObservableCollection raises change notifications, so list controls bound to it update
@@ -201,9 +201,9 @@ namespace UltraGauge
 
         private bool isDraggingGauges;
 
-        private bool isMinimizedOnDeactivate;
+        private bool isRubberBandSelecting;
 
-        private bool isDeactivateEnabled;
+        private bool isDragStarted;
 
         /// <summary>
         /// Manages the redos and undos associated with the currently opened project.
@@ -243,9 +243,9 @@ namespace UltraGauge
 
         private int repeatStep;
 
-        private DateTime lastAutoSaveTime;
+        private DateTime lastRepeatAccelerationTime;
 
-        private bool isHelpOpen;
+        private bool isRefreshingProjectUi;
 
         private bool isSyncingSlider;
 
@@ -255,7 +255,7 @@ namespace UltraGauge
 
         private System.Windows.Threading.DispatcherTimer animationTimer;
         private int selectedAnalysisIndex;
-        private bool isInitialized2;
+        private bool isAnalysisInitialized;
 
         private List<UltraGaugeWindow.AnalysisTabInfo> analysisTabs;
 

@@ -139,9 +139,9 @@ namespace UltraGauge
 			// Timers, collections and the worker are created before InitializeComponent. XAML
 			// event handlers or bindings that fire during loading therefore find non-null fields.
 			frameTimer = new System.Windows.Threading.DispatcherTimer();
-			autoSaveTimer = new System.Windows.Threading.DispatcherTimer();
+			sliderSyncTimer = new System.Windows.Threading.DispatcherTimer();
 			previewTimer = new System.Windows.Threading.DispatcherTimer();
-			isGaugeDragging = true;
+			isMediaPaused = true;
 			lapItems = new System.Collections.ObjectModel.ObservableCollection<string>();
 			actionStack = new UltraGauge.Actions.ActionStack();
 			// The window starts in the paused state.
@@ -170,10 +170,10 @@ namespace UltraGauge
 				// missed.
 				renderVideo = new RenderVideo(SetProgressDuration, ReportProgress, DoNothing);
 				renderVideo.videoCompleteEvent += OnRenderFinished;
-				// Despite its name, autoSaveTimer drives SyncSliderToPosition every 100 ms. The
-				// timers are configured here but not started.
-				autoSaveTimer.Tick += SyncSliderToPosition;
-				autoSaveTimer.Interval = System.TimeSpan.FromMilliseconds(100);
+				// sliderSyncTimer drives SyncSliderToPosition every 100 ms. The timers are
+				// configured here but not started.
+				sliderSyncTimer.Tick += SyncSliderToPosition;
+				sliderSyncTimer.Interval = System.TimeSpan.FromMilliseconds(100);
 				frameTimer.Tick += AdvanceScrubOnTick;
 				frameTimer.Interval = System.TimeSpan.FromMilliseconds(100);
 				animationTimer.Tick += OnWizardAnimationTick;
