@@ -158,12 +158,12 @@ namespace UltraGauge {
             // initial state
             bool foundOne = false;
 
-            // new settings list
-            List<InputMapping> selectedInputMapping = new List<InputMapping>();
+            // current settings list
+            List<InputMapping> oldMappings = new List<InputMapping>();
 
             // Each input gets an entry here: the matched mapping, or a cleared mapping (logger -1,
             // no column) when no logger provides it.
-            List<InputMapping> firstInputMapping = new List<InputMapping>();
+            List<InputMapping> newMappings = new List<InputMapping>();
 
             int i = -1;
             // Inputs are matched by position, so the i-th entry of InputMappings is assumed to
@@ -172,24 +172,24 @@ namespace UltraGauge {
                 i++;
 
                 InputMapping mapping = pair.Value;
-                selectedInputMapping.Add(new InputMapping(mapping.GaugeInput, mapping.DataFileIndex, mapping.DataColumn, mapping.FromFastestLapSamePos));
+                oldMappings.Add(new InputMapping(mapping.GaugeInput, mapping.DataFileIndex, mapping.DataColumn, mapping.FromFastestLapSamePos));
 
                 #region Auto-hookup
 
                 InputMapping InputMap = null;
 
                 // Loop each logger
-                int l = -1;
-                // l tracks the logger's position because InputMapping stores the logger by index,
-                // not by reference.
+                int loggerIndex = -1;
+                // loggerIndex tracks the logger's position because InputMapping stores the logger
+                // by index, not by reference.
                 foreach (DataProfile dataFile in project.DataLoggerList) {
-                    l++;
+                    loggerIndex++;
 
                     // This input should be connected to this logger
                     int columnIndex = dataFile.GetMappedColumnIndex(gauge.Inputs[i].Type);
                     if (columnIndex >= 0) {
 
-                        InputMap = new InputMapping(mapping.GaugeInput, l, dataFile.DataColumns[columnIndex].Name, mapping.FromFastestLapSamePos);
+                        InputMap = new InputMapping(mapping.GaugeInput, loggerIndex, dataFile.DataColumns[columnIndex].Name, mapping.FromFastestLapSamePos);
 
                         // found one
                         foundOne = true;
@@ -202,15 +202,15 @@ namespace UltraGauge {
                     InputMap = new InputMapping(mapping.GaugeInput, -1, null, mapping.FromFastestLapSamePos);
                 }
 
-                firstInputMapping.Add(InputMap);
+                newMappings.Add(InputMap);
                 #endregion
             }
 
 
             // New setting in place, change the selection
             if (foundOne) {
-                InputMappingAction setting = new InputMappingAction(this, gaugeIndex, selectedInputMapping, firstInputMapping);
-                setting.Do();
+                InputMappingAction action = new InputMappingAction(this, gaugeIndex, oldMappings, newMappings);
+                action.Do();
             }
         }
 
@@ -350,11 +350,11 @@ namespace UltraGauge {
         /// </summary>
         public void OnGaugeComponentsResizingComplete(IList<Component> resizedComponents, IList<IList<UltraGauge.Property.PropertyGroup>> preResizeProps, IList<IList<UltraGauge.Property.PropertyGroup>> postResizeProps) {
 
-            GaugeResizeAction2 size = new GaugeResizeAction2(this, preResizeProps, postResizeProps);
+            GaugeResizeAction2 resizeAction = new GaugeResizeAction2(this, preResizeProps, postResizeProps);
 
             foreach (Gauge gauge in gaugeListBox.SelectedItems) {
                 int gaugeIndex = project.Gauges.IndexOf(gauge);
-                size.SetOldComponentProperties(gaugeIndex);
+                resizeAction.SetOldComponentProperties(gaugeIndex);
 
                 // change settings
                 GaugeSettings gs = project.GaugeSettingsList[gaugeIndex];
@@ -365,7 +365,7 @@ namespace UltraGauge {
                 gauge.Save();
             }
 
-            AddAction(size);
+            AddAction(resizeAction);
         }
         #endregion
 
@@ -653,8 +653,8 @@ namespace UltraGauge {
                                     List<int> arr = lapIndexes;
                                     inputStartRow = arr[sameResultLap];
                                     double lapOffset = dataTime - fastestLapTime * sameResultLap;
-                                    double time2 = outputLogger.GetDataValueAtRowIndex(outputLogger.GetLapOffset(outputLogger.FastestLap), outputLogger.TimeColumnIndex) + lapOffset;
-                                    outputStartRow = outputLogger.GetRowIndexFromTime(time2);
+                                    double referenceTime = outputLogger.GetDataValueAtRowIndex(outputLogger.GetLapOffset(outputLogger.FastestLap), outputLogger.TimeColumnIndex) + lapOffset;
+                                    outputStartRow = outputLogger.GetRowIndexFromTime(referenceTime);
                                     outputRow = Chart.GetReferenceRow(inputLogger, inputStartRow, outputLogger, outputStartRow);
                                 }
 
@@ -721,9 +721,9 @@ namespace UltraGauge {
                     int lap = (int)check.Tag;
 
                     // do the action and add to action stack
-                    ChartGraphToggleAction a = new ChartGraphToggleAction(this, (Chart.ChartType)selectedAnalysisIndex, analysisTabs[selectedAnalysisIndex], lap);
-                    a.Do();
-                    AddAction(a);
+                    ChartGraphToggleAction action = new ChartGraphToggleAction(this, (Chart.ChartType)selectedAnalysisIndex, analysisTabs[selectedAnalysisIndex], lap);
+                    action.Do();
+                    AddAction(action);
                 }
             } catch (Exception ex) {
                 Trace.WriteLine(StringTable.Get(128042) + ex);
@@ -740,9 +740,9 @@ namespace UltraGauge {
                     if (!inActionStack) {
                         CheckBox check = (CheckBox)sender;
                         int lap = (int)check.Tag;
-                        RemoveLapAction a = new RemoveLapAction(this, (Chart.ChartType)selectedAnalysisIndex, InputTabInfo, lap);
-                        a.Do();
-                        AddAction(a);
+                        RemoveLapAction action = new RemoveLapAction(this, (Chart.ChartType)selectedAnalysisIndex, InputTabInfo, lap);
+                        action.Do();
+                        AddAction(action);
                     }
                 }
             } catch (Exception ex) {
@@ -813,7 +813,7 @@ namespace UltraGauge {
                         OnRemoveChartGraph(project.ChartManager.Charts[selectedAnalysisIndex].PlotChart, Strings.Get("ui.chart.gmeter"), project.DataLoggerList[TabInfo.inputComboBox.SelectedIndex].DataFilename);
                     }
                     else {
-                        List<int> lapNumber = GetSelectedLapIndices(selectedAnalysisIndex);
+                        List<int> lapIndices = GetSelectedLapIndices(selectedAnalysisIndex);
 
                         // Fetch input data log
                         DataProfile inputLogger = project.DataLoggerList[TabInfo.inputComboBox.SelectedIndex];
@@ -823,7 +823,7 @@ namespace UltraGauge {
                         string graph = check.Content.ToString();
 
                         // Add the action. The action in turn will toggle the graph
-                        AddGraphAction a = new AddGraphAction(this, project.ChartManager.Charts[selectedAnalysisIndex].LineChart, project.ChartManager.Charts[selectedAnalysisIndex].LineChart.WindowsFormsHost
+                        AddGraphAction action = new AddGraphAction(this, project.ChartManager.Charts[selectedAnalysisIndex].LineChart, project.ChartManager.Charts[selectedAnalysisIndex].LineChart.WindowsFormsHost
                             , inputLogger
                             , refLogger
 
@@ -832,11 +832,11 @@ namespace UltraGauge {
 
                             , graph
                             , null
-                            , lapNumber
+                            , lapIndices
 
                         );
-                        a.Do();
-                        AddAction(a);
+                        action.Do();
+                        AddAction(action);
                     }
                 }
             } catch (Exception ex) {
