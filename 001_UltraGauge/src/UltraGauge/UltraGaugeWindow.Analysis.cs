@@ -328,7 +328,7 @@ namespace UltraGauge {
                 foreach (Gauge gauge in gaugeListBox.SelectedItems) {
 
                     // add selected component
-                    components.Add(gauge as Component);
+                    components.Add(gauge);
                     // add all children
                     AddChildComponents(components, gauge);
                 }
@@ -403,7 +403,7 @@ namespace UltraGauge {
                     return;
                 }
 
-                wizardBorder.Height = Math.Min(UltraGauge.Help.HowToWizard.WizardHeight, (double)(wizardBorder.Height + 20));
+                wizardBorder.Height = Math.Min(UltraGauge.Help.HowToWizard.WizardHeight, wizardBorder.Height + 20);
             }
         }
 
@@ -496,11 +496,6 @@ namespace UltraGauge {
             try {
                 if (isAnalysisInitialized) {
                     // Selection changed for the input logger
-                    AnalysisTabInfo TabInfo = analysisTabs[selectedAnalysisIndex];
-
-                    if (TabInfo.inputComboBox.Tag != null) {
-                        int oldTag = (int)TabInfo.inputComboBox.Tag;
-                    }
                     {
                         RefreshAnalysisTabs();
                     }
@@ -642,16 +637,15 @@ namespace UltraGauge {
                                 int inputStartRow = 0;
                                 int outputStartRow = 0;
                                 // A value exactly at the end of the last selected lap uses the
-                                // last row of the fastest reference lap, so arr[sameResultLap] is
-                                // not read out of range.
+                                // last row of the fastest reference lap, so
+                                // lapIndexes[sameResultLap] is not read out of range.
                                 if (sameResultLap == lapIndexes.Count) {
                                     outputStartRow = outputLogger.GetLapOffset(outputLogger.FastestLap) + outputLogger.GetLapRowCount(outputLogger.FastestLap) - 1;
                                     inputStartRow = lapIndexes[lapIndexes.Count - 1];
                                     outputRow = Chart.GetReferenceRow(inputLogger, inputStartRow, outputLogger, outputStartRow);
                                 }
                                 else {
-                                    List<int> arr = lapIndexes;
-                                    inputStartRow = arr[sameResultLap];
+                                    inputStartRow = lapIndexes[sameResultLap];
                                     double lapOffset = dataTime - fastestLapTime * sameResultLap;
                                     double referenceTime = outputLogger.GetDataValueAtRowIndex(outputLogger.GetLapOffset(outputLogger.FastestLap), outputLogger.TimeColumnIndex) + lapOffset;
                                     outputStartRow = outputLogger.GetRowIndexFromTime(referenceTime);
@@ -716,7 +710,6 @@ namespace UltraGauge {
             try {
                 if (isAnalysisInitialized && !inActionStack) {
                     CheckBox check = (CheckBox)sender;
-                    ChartManager.ChartInfo chart = project.ChartManager.Charts[selectedAnalysisIndex];
 
                     int lap = (int)check.Tag;
 
@@ -735,7 +728,6 @@ namespace UltraGauge {
             try {
                 if (isAnalysisInitialized) {
                     AnalysisTabInfo InputTabInfo = analysisTabs[selectedAnalysisIndex];
-                    DataProfile inputLogger = project.DataLoggerList[InputTabInfo.inputComboBox.SelectedIndex];
 
                     if (!inActionStack) {
                         CheckBox check = (CheckBox)sender;
