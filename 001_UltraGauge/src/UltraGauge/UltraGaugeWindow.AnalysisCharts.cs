@@ -105,37 +105,37 @@ namespace UltraGauge
             {
                 AnalysisTabInfo ti = analysisTabs[selectedAnalysisIndex];
                 var graphControl = sender;
-                var costumPlotChart = project.ChartManager.Charts[selectedAnalysisIndex].PlotChart;
+                var customPlotChart = project.ChartManager.Charts[selectedAnalysisIndex].PlotChart;
                 // The previous zoom is copied before the axis limits overwrite Zoom below, because
                 // this copy is what the undo action restores.
-                var oldZoomInfo = new Chart.ZoomInfo(costumPlotChart.Zoom);
+                var oldZoomInfo = new Chart.ZoomInfo(customPlotChart.Zoom);
 
-                if (costumPlotChart.Zoom != null)
+                if (customPlotChart.Zoom != null)
                 {
-                    costumPlotChart.Zoom.minX = graphControl.GraphPane.XAxis.Scale.Min;
-                    costumPlotChart.Zoom.maxX = graphControl.GraphPane.XAxis.Scale.Max;
-                    costumPlotChart.Zoom.minY = graphControl.GraphPane.YAxis.Scale.Min;
-                    costumPlotChart.Zoom.maxY = graphControl.GraphPane.YAxis.Scale.Max;
+                    customPlotChart.Zoom.minX = graphControl.GraphPane.XAxis.Scale.Min;
+                    customPlotChart.Zoom.maxX = graphControl.GraphPane.XAxis.Scale.Max;
+                    customPlotChart.Zoom.minY = graphControl.GraphPane.YAxis.Scale.Min;
+                    customPlotChart.Zoom.maxY = graphControl.GraphPane.YAxis.Scale.Max;
 
                     // The aspect ratio is corrected for a zoom only, so a pan keeps the limits the
                     // user dragged to.
                     if (newState.Type == ZoomState.StateType.Zoom)
                     {
-                        costumPlotChart.CorrectAspectRatio();
+                        customPlotChart.CorrectAspectRatio();
                     }
 
-                    costumPlotChart.SetGraphBounds(-1e20, 1e20, 1000);
+                    customPlotChart.SetGraphBounds(-1e20, 1e20, 1000);
                     // The action receives the updated Zoom as the new state and the copy taken
                     // above as the old state.
-                    var action = new ChartZoomAction(this, graphControl, costumPlotChart,
-                        costumPlotChart.Zoom, oldZoomInfo);
+                    var action = new ChartZoomAction(this, graphControl, customPlotChart,
+                        customPlotChart.Zoom, oldZoomInfo);
                     AddAction(action);
 
                     // The marker, axes and aspect ratio are refreshed after the action is
                     // recorded, so the recorded state is the raw axis range read from the control.
-                    costumPlotChart.ResizeMarker();
-                    costumPlotChart.ConfigureAxes();
-                    costumPlotChart.CorrectAspectRatio();
+                    customPlotChart.ResizeMarker();
+                    customPlotChart.ConfigureAxes();
+                    customPlotChart.CorrectAspectRatio();
                 }
 
             }
@@ -245,7 +245,7 @@ namespace UltraGauge
         /// <summary>
         /// Shortcut to add a new chart
         /// </summary>
-        private void HandleGraphCheckBox(CheckBox graphMode)
+        private void HandleGraphCheckBox(CheckBox graphCheckBox)
         {
             AnalysisTabInfo ti = analysisTabs[selectedAnalysisIndex];
             // With no input selected there is no logger to read, so the check box does nothing.
@@ -255,14 +255,14 @@ namespace UltraGauge
             }
             // The track and G-meter boxes are matched by their label and draw the map and plot
             // charts. Every other label is taken as a data column name.
-            if (graphMode.Content.ToString() == Constants.TRACK_DATA_TYPE_NAME)
+            if (graphCheckBox.Content.ToString() == Constants.TRACK_DATA_TYPE_NAME)
             {
                 // Map Chart
                 AddMapGraph(ti);
                 return;
             }
 
-            if (graphMode.Content.ToString() == Constants.G_METER_DATA_TYPE_NAME)
+            if (graphCheckBox.Content.ToString() == Constants.G_METER_DATA_TYPE_NAME)
             {
                 // GMeter Chart
                 AddPlotGraph(ti);
@@ -274,7 +274,7 @@ namespace UltraGauge
             var dataLogger = project.DataLoggerList[ti.inputComboBox.SelectedIndex];
             var refDataLogger = project.ChartManager.RefLogger;
 
-            String columnName = (String)graphMode.Content;
+            String columnName = (String)graphCheckBox.Content;
 
             int xAxisIndex;
 
