@@ -103,7 +103,6 @@ namespace UltraGauge
             // or the replay would push a new entry onto the action stack.
             if (!inActionStack)
             {
-                AnalysisTabInfo ti = analysisTabs[selectedAnalysisIndex];
                 var graphControl = sender;
                 var customPlotChart = project.ChartManager.Charts[selectedAnalysisIndex].PlotChart;
                 // The previous zoom is copied before the axis limits overwrite Zoom below, because
@@ -159,7 +158,6 @@ namespace UltraGauge
             // As in the plot handler, zooms replayed from the action stack are not recorded again.
             if (!inActionStack)
             {
-                AnalysisTabInfo ti = analysisTabs[selectedAnalysisIndex];
                 var graphControl = sender;
                 var customMapChart = project.ChartManager.Charts[selectedAnalysisIndex].MapChart;
 
@@ -216,7 +214,6 @@ namespace UltraGauge
             }
             else
             {
-                int yAxisIndex = dataLogger.GetColumnIndex(Constants.DISTANCE_DATA_TYPE_NAME);
                 project.ChartManager.Charts[selectedAnalysisIndex].LineChart.InsertLapIntoGraph(dataLogger, refDataLogger, ti.inputComboBox.SelectedIndex, dataLogger.GetColumnIndex(Constants.DISTANCE_DATA_TYPE_NAME), lapsList);
 
             }
@@ -657,7 +654,7 @@ namespace UltraGauge
         /// <returns>Time of the lap as minutes and seconds</returns>
         private static String FormatLapTime(double _lapTime)
         {
-            double time = (double)_lapTime;
+            double time = _lapTime;
             string sum = "";
             // The sign is written first and the rest uses the absolute value. For example, -75.5
             // gives the sign, 1, the separator, then 15.5 formatted by TIME_FORMAT.
