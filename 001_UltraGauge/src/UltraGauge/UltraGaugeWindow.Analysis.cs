@@ -597,7 +597,7 @@ namespace UltraGauge {
                             if (lapIndexes.Count == 0) time = 0;
 
                             // first tab accumulates the input file's lap times
-                            else if (selectedAnalysisIndex == 0) {
+                            else if ((Chart.ChartType)selectedAnalysisIndex == Chart.ChartType.TimeChart) {
 
                                 // Slider value is time across the selected laps laid end to end.
                                 // For example, with lap times 60 and 62 and a slider value of 70,

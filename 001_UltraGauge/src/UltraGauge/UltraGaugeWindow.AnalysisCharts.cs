@@ -203,7 +203,7 @@ namespace UltraGauge
             // The first section plots against the brake column and falls back to the time column
             // when the logger has none (index -1). The second section always plots against
             // distance, with no fallback.
-            if (selectedAnalysisIndex == 0)
+            if ((Chart.ChartType)selectedAnalysisIndex == Chart.ChartType.TimeChart)
             {
                 int yAxisIndex = dataLogger.GetColumnIndex(Constants.BRAKE_DATA_TYPE_NAME);
                 if (yAxisIndex == -1)
@@ -277,7 +277,7 @@ namespace UltraGauge
 
             // This axis choice must match the one in InsertLapIntoCharts, or the lines added here
             // would use a different x axis from the lines inserted with the laps.
-            if (selectedAnalysisIndex == 0)
+            if ((Chart.ChartType)selectedAnalysisIndex == Chart.ChartType.TimeChart)
             {
                 xAxisIndex = dataLogger.GetColumnIndex(Constants.BRAKE_DATA_TYPE_NAME);
                 if (xAxisIndex == -1)
@@ -397,7 +397,7 @@ namespace UltraGauge
         private void UpdateSliderRange(AnalysisTabInfo ti, DataProfile dataLogger)
         {
             double totalTime = 0;
-            if (selectedAnalysisIndex == 0)
+            if ((Chart.ChartType)selectedAnalysisIndex == Chart.ChartType.TimeChart)
             {
                 foreach (CheckBox item in ti.lapComboBox.Items)
                 {
