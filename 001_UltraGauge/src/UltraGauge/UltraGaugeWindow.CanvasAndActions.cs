@@ -22,9 +22,9 @@ namespace UltraGauge
                 {
                     if (drawOverlay)
                     {
-                        GetModifierKeys(out bool alignmentShow, out bool rectifyOffsetShow);
-                        Point p2 = e.GetPosition(videoCanvas);
-                        if (!alignmentShow && !rectifyOffsetShow && HitTestSelection((float)p2.X, (float)p2.Y))
+                        GetModifierKeys(out bool ctrl, out bool shift);
+                        Point clickPosition = e.GetPosition(videoCanvas);
+                        if (!ctrl && !shift && HitTestSelection((float)clickPosition.X, (float)clickPosition.Y))
                         {
                             if (e.ClickCount == 2)
                             {
@@ -42,8 +42,8 @@ namespace UltraGauge
                         }
                         else if (project != null)
                         {
-                            Gauge g = project.FindGauge((float)p2.X, (float)p2.Y);
-                            UpdateGaugeSelection(g, false, alignmentShow, rectifyOffsetShow);
+                            Gauge g = project.FindGauge((float)clickPosition.X, (float)clickPosition.Y);
+                            UpdateGaugeSelection(g, false, ctrl, shift);
                             if (g != null)
                             {
                                 isDraggingGauges = true;
@@ -283,12 +283,12 @@ namespace UltraGauge
                     List<Gauge> gauges = new List<Gauge>();
                     project.FindGauges(ref gauges, rect);
 
-                    GetModifierKeys(out bool alignmentShow, out bool rectifyOffsetShow);
+                    GetModifierKeys(out bool ctrl, out bool shift);
 
-                    UpdateGaugeSelection(null, false, alignmentShow, rectifyOffsetShow);
+                    UpdateGaugeSelection(null, false, ctrl, shift);
                     foreach (Gauge g in gauges)
                     {
-                        UpdateGaugeSelection(g, true, alignmentShow, rectifyOffsetShow);
+                        UpdateGaugeSelection(g, true, ctrl, shift);
                     }
 
                     UpdateSelectionBox();
@@ -333,22 +333,22 @@ namespace UltraGauge
                         step = 5;
                     }
 
-                    Point d = new Point(0, 0);
+                    Point delta = new Point(0, 0);
                     if (e.Key == Key.Left)
                     {
-                        d.X = -step;
+                        delta.X = -step;
                     }
                     else if (e.Key == Key.Right)
                     {
-                        d.X = step;
+                        delta.X = step;
                     }
                     else if (e.Key == Key.Up)
                     {
-                        d.Y = -step;
+                        delta.Y = -step;
                     }
                     else if (e.Key == Key.Down)
                     {
-                        d.Y = step;
+                        delta.Y = step;
                     }
                     else
                     {
@@ -358,18 +358,18 @@ namespace UltraGauge
                     e.Handled = true;
                     bool snap = true;
 
-                    List<Component> addgauges = new List<Component>();
+                    List<Component> movedGauges = new List<Component>();
                     foreach (Gauge g in gaugeListBox.SelectedItems)
                     {
-                        addgauges.Add(g);
+                        movedGauges.Add(g);
                         {
                             float oldX = g.X;
                             float oldY = g.Y;
-                            g.X += (float)d.X;
-                            g.Y += (float)d.Y;
+                            g.X += (float)delta.X;
+                            g.Y += (float)delta.Y;
                             if (snap && step == 5)
                             {
-                                if (d.X > 0)
+                                if (delta.X > 0)
                                 {
                                     if (g.X >= 0)
                                     {
@@ -386,7 +386,7 @@ namespace UltraGauge
                                         g.X = (float)Math.Round(g.X);
                                     }
                                 }
-                                else if (d.X < 0)
+                                else if (delta.X < 0)
                                 {
                                     if (g.X >= 0)
                                     {
@@ -407,7 +407,7 @@ namespace UltraGauge
                                         g.X = (float)Math.Round(g.X);
                                     }
                                 }
-                                if (d.Y > 0)
+                                if (delta.Y > 0)
                                 {
                                     if (g.Y >= 0)
                                     {
@@ -424,7 +424,7 @@ namespace UltraGauge
                                         g.Y = (float)Math.Round(g.Y);
                                     }
                                 }
-                                else if (d.Y < 0)
+                                else if (delta.Y < 0)
                                 {
                                     if (g.Y >= 0)
                                     {
@@ -445,8 +445,8 @@ namespace UltraGauge
                                         g.Y = (float)Math.Round(g.Y);
                                     }
                                 }
-                                d.X = g.X - oldX;
-                                d.Y = g.Y - oldY;
+                                delta.X = g.X - oldX;
+                                delta.Y = g.Y - oldY;
                             }
 
                             GaugeSettings gs = project.GaugeSettingsList[project.Gauges.IndexOf(g)];
@@ -458,8 +458,8 @@ namespace UltraGauge
                         }
                     }
 
-                    var action = new ActionFactory.GaugeMoveAction(this, (float)d.X, (float)d.Y);
-                    foreach (Gauge g in addgauges)
+                    var action = new ActionFactory.GaugeMoveAction(this, (float)delta.X, (float)delta.Y);
+                    foreach (Gauge g in movedGauges)
                     {
                         action.AddGaugeIndex(project.Gauges.IndexOf(g));
                     }
