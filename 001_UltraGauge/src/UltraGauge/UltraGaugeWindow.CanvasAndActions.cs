@@ -728,7 +728,6 @@ namespace UltraGauge
         public void ChartOnRemoveLap(Chart.ChartType chartType, AnalysisTabInfo ati, int lap)
         {
             DataProfile primary = project.DataLoggerList[ati.inputComboBox.SelectedIndex];
-            DataProfile comparative = project.DataLoggerList[0];
             inActionStack = true;
             switch (lap)
             {
