@@ -278,8 +278,8 @@ namespace UltraGauge
                 }
                 // The offset from the current left edge is truncated to an int. For example, a
                 // target of 260 with the selection at 100 gives a move of 160 px.
-                int d = (int)(position - Canvas.GetLeft(this.SelectionRectangle));
-                ActionFactory.GaugeMoveAction action = new ActionFactory.GaugeMoveAction(this, d, 0f);
+                int offset = (int)(position - Canvas.GetLeft(this.SelectionRectangle));
+                ActionFactory.GaugeMoveAction action = new ActionFactory.GaugeMoveAction(this, offset, 0f);
                 // Aggregation is blocked so that each alignment is its own undo step and is not
                 // merged into a nearby drag move.
                 action.BlockAggregation();
@@ -373,8 +373,8 @@ namespace UltraGauge
                     // 190.
                     position = (int)((this.videoCanvas.Height / 2.0) - (this.SelectionRectangle.Height / 2.0));
                 }
-                int d = (int)(position - Canvas.GetTop(this.SelectionRectangle));
-                ActionFactory.GaugeMoveAction action = new ActionFactory.GaugeMoveAction(this, 0f, d);
+                int offset = (int)(position - Canvas.GetTop(this.SelectionRectangle));
+                ActionFactory.GaugeMoveAction action = new ActionFactory.GaugeMoveAction(this, 0f, offset);
                 action.BlockAggregation();
                 foreach (Gauge gauge in this.gaugeListBox.SelectedItems)
                 {
@@ -555,10 +555,10 @@ namespace UltraGauge
                             {
                                 return;
                             }
-                            catch (Exception exception2)
+                            catch (Exception exception)
                             {
-                                Trace.WriteLine(Strings.GetString(126390) + exception2);
-                                MessageBox.Show(Strings.GetString(126434) + exception2, Strings.GetString(126478));
+                                Trace.WriteLine(Strings.GetString(126390) + exception);
+                                MessageBox.Show(Strings.GetString(126434) + exception, Strings.GetString(126478));
                                 return;
                             }
                         }
@@ -621,10 +621,10 @@ namespace UltraGauge
                 this.SaveProject();
                 this.actionStack.Clear();
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                MessageBox.Show(Strings.GetString(126512) + exception3.Message);
-                Trace.WriteLine(Strings.GetString(126584) + exception3);
+                MessageBox.Show(Strings.GetString(126512) + exception.Message);
+                Trace.WriteLine(Strings.GetString(126584) + exception);
             }
         }
 
