@@ -507,7 +507,6 @@ namespace UltraGauge
                 if (dialog.CopyFileToProject)
                 {
                     string destFileName = Path.Combine(this.project.DirName, info.Name);
-                    FileInfo destFileInfo = new FileInfo(destFileName);
                     // Any existing file of the same name in the project folder is deleted first,
                     // so the copy never meets a name collision.
                     if (File.Exists(destFileName))
