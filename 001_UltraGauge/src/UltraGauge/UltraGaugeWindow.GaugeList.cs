@@ -241,20 +241,20 @@ namespace UltraGauge
             GaugeSettings newGaugeSettings = null;
 
             // Make a separate copy of the project's gauge to be used as an editing template.
-            using (Gauge g1 = (Gauge)g.Clone()) {
-               g1.Selected = false;
+            using (Gauge gaugeCopy = (Gauge)g.Clone()) {
+               gaugeCopy.Selected = false;
                // Position is zeroed only on the clone, so the designer draws at its own origin
                // while the project gauge keeps its place on the video.
-               g1.X = 0; // To keep designer at 0, 0
-               g1.Y = 0;
+               gaugeCopy.X = 0; // To keep designer at 0, 0
+               gaugeCopy.Y = 0;
 
                // Start the designer.
-               using (GaugeDesigner d = new GaugeDesigner()) {
-                  d.Initialize(g1, new GaugeDesigner.GaugeChangedDelegate(GaugePreVisual_GaugeChanged), false, project, gaugeListBoxIndex);
-                  d.ShowDialog();
+               using (GaugeDesigner designer = new GaugeDesigner()) {
+                  designer.Initialize(gaugeCopy, new GaugeDesigner.GaugeChangedDelegate(GaugePreVisual_GaugeChanged), false, project, gaugeListBoxIndex);
+                  designer.ShowDialog();
                   // A null value here means the user cancelled; any non-null value is treated as a
                   // save.
-                  newGaugeSettings = d.LastSaveGaugeSettings;
+                  newGaugeSettings = designer.LastSaveGaugeSettings;
                }
             }
 
