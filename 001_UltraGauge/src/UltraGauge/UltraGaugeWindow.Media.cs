@@ -279,7 +279,7 @@ namespace UltraGauge
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnRenderFinished(object sndr, EventArgs e)
+        private void OnRenderFinished(object sender, EventArgs e)
         {
             this.renderVideo.Stop();
             // The 0 only fits the delegate signature. CompleteProgress ignores it.
@@ -406,10 +406,10 @@ namespace UltraGauge
                 }
                 if (this.loggerComboBox.SelectedIndex != -1)
                 {
-                    DataProfile profile2 = (DataProfile)this.loggerComboBox.SelectedItem;
-                    if (profile2.Synced)
+                    DataProfile selectedProfile = (DataProfile)this.loggerComboBox.SelectedItem;
+                    if (selectedProfile.Synced)
                     {
-                        this.timeSlider.Value = profile2.GetVideoTimeValue(this.videoSlider.Value / 1000.0);
+                        this.timeSlider.Value = selectedProfile.GetVideoTimeValue(this.videoSlider.Value / 1000.0);
                         // The selected profile updates timeSlider directly. Here refreshData is
                         // cleared, so only a title-time change or wasTitleTime forces the overlay
                         // render below. The live bar is still refreshed.
@@ -609,7 +609,7 @@ namespace UltraGauge
 
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnPauseRequested(object a, RoutedEventArgs e)
+        private void OnPauseRequested(object sender, RoutedEventArgs e)
         {
             try
             {
