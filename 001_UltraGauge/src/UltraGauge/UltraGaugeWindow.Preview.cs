@@ -36,11 +36,11 @@ namespace UltraGauge
             System.Threading.Thread.CurrentThread.CurrentUICulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 
             DirectShowLib.IFilterGraph pc_filter_graph = null;
-            DirectShowLib.IGraphBuilder pFireGraph = null;
+            DirectShowLib.IGraphBuilder graphBuilder = null;
             DirectShowLib.ICaptureGraphBuilder2 pBuilder = null;
-            DirectShowLib.IBaseFilter videoScreenFilter = null;
+            DirectShowLib.IBaseFilter readerFilter = null;
             DirectShowLib.IBaseFilter mux = null;
-            DirectShowLib.IBaseFilter videoEncoderFilter = null;
+            DirectShowLib.IBaseFilter nullRenderer = null;
             DirectShowLib.IFileSourceFilter inFilter = null;
 
             int hr = 0;
@@ -53,12 +53,12 @@ namespace UltraGauge
 
                 // This is the same COM object as the graph above, reached through the builder
                 // interface that AddFilter and the fallback RenderStream need.
-                pFireGraph = (DirectShowLib.IGraphBuilder)pc_filter_graph;
+                graphBuilder = (DirectShowLib.IGraphBuilder)pc_filter_graph;
 
                 pBuilder = (DirectShowLib.ICaptureGraphBuilder2)new DirectShowLib.CaptureGraphBuilder2();
                 // The capture graph builder must be bound to the graph first. Otherwise the
                 // fallback RenderStream calls below would have no graph to work in.
-                hr = pBuilder.SetFiltergraph(pFireGraph);
+                hr = pBuilder.SetFiltergraph(graphBuilder);
                 DirectShowLib.DsError.ThrowExceptionForHR(hr);
 
                 try
@@ -66,19 +66,19 @@ namespace UltraGauge
                     //Must call this before adding filters to ensure correct order
                     renderVideo.AddLocalAlmeVoFilters((DirectShowLib.IFilterGraph2)pc_filter_graph);
                 }
-                catch (Exception eee)
+                catch (Exception ex)
                 {
-                    Trace.WriteLine("Creating local audio encoder filters ERROR: " + eee.Message);
+                    Trace.WriteLine("Creating local audio encoder filters ERROR: " + ex.Message);
                 }
 
                 // One reader object is held through two interfaces: the file-source view for Load
                 // and the base-filter view for graph and pin calls.
                 inFilter = new DirectShowLib.AsyncReader() as DirectShowLib.IFileSourceFilter;
-                videoScreenFilter = inFilter as DirectShowLib.IBaseFilter;
+                readerFilter = inFilter as DirectShowLib.IBaseFilter;
 
                 //Must add this after adding graph filters and before connecting graph filters
                 //to ensure correct pin connections
-                hr = pFireGraph.AddFilter(videoScreenFilter, "ENCODER INPUT FILTER");
+                hr = graphBuilder.AddFilter(readerFilter, "ENCODER INPUT FILTER");
                 DirectShowLib.DsError.ThrowExceptionForHR(hr);
 
                 // Load runs after AddFilter, so the reader is already in the graph when its output
@@ -99,77 +99,77 @@ namespace UltraGauge
                 {
                     // A failure here is only traced and the variable stays null. Any later step
                     // that uses it then fails into one of the catch blocks.
-                    videoEncoderFilter = DirectShowLib.Utils.FilterGraphTools.AddFilterByName(
-                        pFireGraph, DirectShowLib.FilterCategory.AudioRendererCategory,
+                    nullRenderer = DirectShowLib.Utils.FilterGraphTools.AddFilterByName(
+                        graphBuilder, DirectShowLib.FilterCategory.AudioRendererCategory,
                         "NULL Audio Renderer");
                 }
-                catch (Exception eQ)
+                catch (Exception ex)
                 {
-                    Trace.WriteLine("Creating NULL Audio Renderer filter ERROR: " + eQ);
+                    Trace.WriteLine("Creating NULL Audio Renderer filter ERROR: " + ex);
                 }
 
                 #region Manual connect filters
 
                 try
                 {
-                    DirectShowLib.Utils.FilterGraphTools.TraceFilterGraph(pFireGraph);
+                    DirectShowLib.Utils.FilterGraphTools.TraceFilterGraph(graphBuilder);
 
                     // These filters are looked up by class id, so they must already be in the
                     // graph. They are expected to come from AddLocalAlmeVoFilters above. A
                     // missing one comes back as null, and the pin lookups and connections that use
                     // it then fail into the catch below.
                     DirectShowLib.IBaseFilter pOverlayMixer9 =
-                        DirectShowLib.Utils.FilterGraphTools.FindFilterByClsid(pFireGraph,
+                        DirectShowLib.Utils.FilterGraphTools.FindFilterByClsid(graphBuilder,
                             new Guid("B87BEB7B-8D29-423F-AE4D-6582C10175AC"));
 
                     DirectShowLib.IBaseFilter pOverlayMixer =
-                        DirectShowLib.Utils.FilterGraphTools.FindFilterByClsid(pFireGraph,
+                        DirectShowLib.Utils.FilterGraphTools.FindFilterByClsid(graphBuilder,
                             new Guid("96BD2FAE-7E80-45B2-94C7-39EFD04ABC02"));
 
                     DirectShowLib.IBaseFilter mux_output =
-                        DirectShowLib.Utils.FilterGraphTools.FindFilterByClsid(pFireGraph,
+                        DirectShowLib.Utils.FilterGraphTools.FindFilterByClsid(graphBuilder,
                         new Guid("552C3378-A2DD-44C3-940F-1CACEC00BB85"));
 
                     // The connection order follows the chain: reader, first mixer, second mixer,
                     // then the sink. The first mixer's output 0 also feeds the demultiplexer path.
                     // Pin indices count only pins of the given direction, so output 1 is the
                     // second output pin.
-                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(pFireGraph,
-                        DirectShowLib.DsFindPin.ByDirection(videoScreenFilter, DirectShowLib.PinDirection.Output, 0),
+                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(graphBuilder,
+                        DirectShowLib.DsFindPin.ByDirection(readerFilter, DirectShowLib.PinDirection.Output, 0),
                             DirectShowLib.DsFindPin.ByDirection(pOverlayMixer, DirectShowLib.PinDirection.Input, 0),
                                 false);
 
                     Trace.WriteLine("Connected MPEG2 Video Stream 01 directly to the Madshi OverlayMixer2 filter (no DMO)");
 
-                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(pFireGraph,
+                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(graphBuilder,
                         DirectShowLib.DsFindPin.ByDirection(pOverlayMixer, DirectShowLib.PinDirection.Output, 1),
                             DirectShowLib.DsFindPin.ByDirection(pOverlayMixer9, DirectShowLib.PinDirection.Input, 0),
                                 false);
 
                     Trace.WriteLine("Connected OverlayMixer Output Pin 1 to OverlayMixer Input Pin 0");
 
-                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(pFireGraph,
+                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(graphBuilder,
                         DirectShowLib.DsFindPin.ByDirection(pOverlayMixer9, DirectShowLib.PinDirection.Output, 0),
-                            DirectShowLib.DsFindPin.ByDirection(videoEncoderFilter, DirectShowLib.PinDirection.Input, 0),
+                            DirectShowLib.DsFindPin.ByDirection(nullRenderer, DirectShowLib.PinDirection.Input, 0),
                                 false);
 
                     Trace.WriteLine("Connected OverlayMixer Output Pin 0 to ffdshow Input Pin 0");
 
-                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(pFireGraph,
+                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(graphBuilder,
                         DirectShowLib.DsFindPin.ByDirection(pOverlayMixer, DirectShowLib.PinDirection.Output, 0),
                             DirectShowLib.DsFindPin.ByDirection(mux_output, DirectShowLib.PinDirection.Input, 0),
                                 false);
 
                     Trace.WriteLine("Connected OverlayMixer Output Pin 0 to ffdshow Input Pin 0");
 
-                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(pFireGraph,
+                    DirectShowLib.Utils.FilterGraphTools.ConnectFilters(graphBuilder,
                         DirectShowLib.DsFindPin.ByDirection(mux_output, DirectShowLib.PinDirection.Output, 0),
                             DirectShowLib.DsFindPin.ByDirection(mux, DirectShowLib.PinDirection.Input, 0),
                                 false);
 
                     Trace.WriteLine("Connected ffdshow MPEG-4 Video Decoder to AlmeVo MPEG-2 DeMultiplexer");
 
-                    DirectShowLib.Utils.FilterGraphTools.TraceFilterGraph(pFireGraph);
+                    DirectShowLib.Utils.FilterGraphTools.TraceFilterGraph(graphBuilder);
                     #endregion
                 }
                 catch (Exception comE)
@@ -177,10 +177,10 @@ namespace UltraGauge
                     Trace.WriteLine("COM EXCEPTION IN CONFIGURE" + comE);
                     // Fallback path: the builder is left to insert whatever intermediate filters
                     // it needs between the reader and each sink.
-                    hr = pBuilder.RenderStream(null, null, videoScreenFilter, null, videoEncoderFilter);
+                    hr = pBuilder.RenderStream(null, null, readerFilter, null, nullRenderer);
                     DirectShowLib.DsError.ThrowExceptionForHR(hr);
         
-                    hr = pBuilder.RenderStream(null, null, videoScreenFilter, null, mux);
+                    hr = pBuilder.RenderStream(null, null, readerFilter, null, mux);
                     DirectShowLib.DsError.ThrowExceptionForHR(hr);
                 }
 
@@ -188,10 +188,10 @@ namespace UltraGauge
                 renderVideo.RemoveUnusedFilters(pc_filter_graph);
 
                 //Must be done last
-                renderVideo.ConfigureFilter(pFireGraph, Configuration.LayoutSettings.Instance().VideoDecoderFilterNodes());
+                renderVideo.ConfigureFilter(graphBuilder, Configuration.LayoutSettings.Instance().VideoDecoderFilterNodes());
                 if (Configuration.LayoutSettings.Instance().DalteNoDataEnabled())
                 {
-                    DirectShowLib.Utils.FilterGraphTools.TraceFilterGraph(pFireGraph);
+                    DirectShowLib.Utils.FilterGraphTools.TraceFilterGraph(graphBuilder);
                 }
             }
             catch (Exception eError)
@@ -203,14 +203,14 @@ namespace UltraGauge
                 #region Free filter connections
                 // On failure only the reader filter is taken back out of the graph. The
                 // bridge-built filters stay in place.
-                if (videoScreenFilter != null)
+                if (readerFilter != null)
                 {
-                    Guid filterGUID1;
-                    hr = videoScreenFilter.GetClassID(out filterGUID1);
+                    Guid filterGuid;
+                    hr = readerFilter.GetClassID(out filterGuid);
                     DirectShowLib.DsError.ThrowExceptionForHR(hr);
 
-                    renderVideo.RemoveFilter(pFireGraph, filterGUID1);
-                    GC.SuppressFinalize(filterGUID1);
+                    renderVideo.RemoveFilter(graphBuilder, filterGuid);
+                    GC.SuppressFinalize(filterGuid);
                 }
                 #endregion
             }
@@ -222,11 +222,11 @@ namespace UltraGauge
 
                 // Each reference is released and nulled only if it was obtained. This keeps the
                 // block correct when the build stopped partway through.
-                if (videoScreenFilter != null)
+                if (readerFilter != null)
                 {
-                    if (Marshal.IsComObject(videoScreenFilter)) Marshal.ReleaseComObject(videoScreenFilter);
-                    GC.SuppressFinalize(videoScreenFilter);
-                    videoScreenFilter = null;
+                    if (Marshal.IsComObject(readerFilter)) Marshal.ReleaseComObject(readerFilter);
+                    GC.SuppressFinalize(readerFilter);
+                    readerFilter = null;
                 }
                 if (inFilter != null)
                 {
@@ -241,18 +241,18 @@ namespace UltraGauge
                     mux = null;
                 }
 
-                if (videoEncoderFilter != null)
+                if (nullRenderer != null)
                 {
-                    if (Marshal.IsComObject(videoEncoderFilter)) Marshal.ReleaseComObject(videoEncoderFilter);
-                    GC.SuppressFinalize(videoEncoderFilter);
-                    videoEncoderFilter = null;
+                    if (Marshal.IsComObject(nullRenderer)) Marshal.ReleaseComObject(nullRenderer);
+                    GC.SuppressFinalize(nullRenderer);
+                    nullRenderer = null;
                 }
 
-                if (pFireGraph != null)
+                if (graphBuilder != null)
                 {
-                    if (Marshal.IsComObject(pFireGraph)) Marshal.ReleaseComObject(pFireGraph);
-                    GC.SuppressFinalize(pFireGraph);
-                    pFireGraph = null;
+                    if (Marshal.IsComObject(graphBuilder)) Marshal.ReleaseComObject(graphBuilder);
+                    GC.SuppressFinalize(graphBuilder);
+                    graphBuilder = null;
                 }
 
                 if (pBuilder != null)
@@ -723,25 +723,25 @@ namespace UltraGauge
                 courseMarkers = new Ellipse[3];
                 for (int i = 0; i < 3; i++)
                 {
-                    Ellipse image = new Ellipse();
-                    courseMarkers[i] = image;
-                    image.Width = 16;
-                    image.Height = 16;
+                    Ellipse marker = new Ellipse();
+                    courseMarkers[i] = marker;
+                    marker.Width = 16;
+                    marker.Height = 16;
                     if (i < 2)
                     {
-                        image.Fill = System.Windows.Media.Brushes.NavajoWhite;
+                        marker.Fill = System.Windows.Media.Brushes.NavajoWhite;
                     }
                     else
                     {
                         System.Windows.Media.Color c = System.Windows.Media.Colors.ForestGreen;
                         // An alpha of 127 out of 255 makes the green marker about half
                         // transparent.
-                        image.Fill = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(127, c.R, c.G, c.B));
+                        marker.Fill = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(127, c.R, c.G, c.B));
                     }
-                    MarkerCanvas.Children.Add(image);
+                    MarkerCanvas.Children.Add(marker);
 
-                    Canvas.SetLeft(image, 0);
-                    Canvas.SetTop(image, 0);
+                    Canvas.SetLeft(marker, 0);
+                    Canvas.SetTop(marker, 0);
                 }
             }
             catch (Exception eSystem)
@@ -763,23 +763,23 @@ namespace UltraGauge
 
                 for (int i = 0; i < project.DataLoggerList.Count; i++)
                 {
-                    Ellipse image = new Ellipse();
-                    loggerMarkers[i] = image;
-                    image.Width = 16;
-                    image.Height = 16;
+                    Ellipse marker = new Ellipse();
+                    loggerMarkers[i] = marker;
+                    marker.Width = 16;
+                    marker.Height = 16;
                     // The palette is reused cyclically when there are more loggers than colours.
-                    image.Fill = Palette[i % Palette.Length];
+                    marker.Fill = Palette[i % Palette.Length];
 
-                    MarkerCanvas.Children.Add(image);
+                    MarkerCanvas.Children.Add(marker);
 
-                    Canvas.SetLeft(image, 0);
-                    Canvas.SetTop(image, 0);
+                    Canvas.SetLeft(marker, 0);
+                    Canvas.SetTop(marker, 0);
 
                     // Loggers without GPS data keep a marker, collapsed, so indices stay aligned
                     // with the logger list.
                     if (!project.DataLoggerList[i].HasGpsXYData)
                     {
-                        image.Visibility = System.Windows.Visibility.Collapsed;
+                        marker.Visibility = System.Windows.Visibility.Collapsed;
                     }
                 }
             }
@@ -789,15 +789,15 @@ namespace UltraGauge
             }
         }
 
-        private void RemoveMarkers(Ellipse[] elipse)
+        private void RemoveMarkers(Ellipse[] markers)
         {
-            if (elipse != null)
+            if (markers != null)
             {
-                foreach (Ellipse e in elipse)
+                foreach (Ellipse e in markers)
                 {
                     MarkerCanvas.Children.Remove(e);
                 }
-                elipse = null;
+                markers = null;
             }
         }
 
