@@ -797,7 +797,6 @@ namespace UltraGauge
                 {
                     MarkerCanvas.Children.Remove(e);
                 }
-                markers = null;
             }
         }
 
