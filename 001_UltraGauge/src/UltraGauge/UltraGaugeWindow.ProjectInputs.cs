@@ -201,46 +201,46 @@ namespace UltraGauge
                 {
                     return;
                 }
-                FileInfo fInfo1 = new FileInfo(dlg.FileName);
+                FileInfo videoFileInfo = new FileInfo(dlg.FileName);
                 // Check to see if it's a file on a removeable drive.
-                DriveInfo dInfo = null;
+                DriveInfo driveInfo = null;
                 try
                 {
                     // DriveInfo throws ArgumentException for roots it cannot map, such as UNC
                     // paths. Those are treated as not removable.
-                    dInfo = new DriveInfo(fInfo1.Directory.Root.ToString());
+                    driveInfo = new DriveInfo(videoFileInfo.Directory.Root.ToString());
                 }
                 catch (ArgumentException)
                 {
                 }
 
-                if (dInfo != null && dInfo.DriveType == DriveType.Removable)
+                if (driveInfo != null && driveInfo.DriveType == DriveType.Removable)
                 {
                     // The stored answer is used only once the prompt was turned off. Otherwise the
                     // user is asked, and both the answer and the "don't ask" choice are kept.
                     bool copyFile = LayoutSettings.Instance().DataLoggerWriteGraphFiles();
                     if (!LayoutSettings.Instance().DataLoggerEnabled())
                     {
-                        bool permission;
-                        copyFile = LanvaVanMessageBox.Show(MainResources.Msg_VideoOnRemovableDrive1, MainResources.Msg_VideoOnRemovableDrive2, LanvaVanMessageBox.MessageBoxButton.YesNo, true, out permission) == LanvaVanMessageBox.MessageBoxResult.Yes;
+                        bool dontAskAgain;
+                        copyFile = LanvaVanMessageBox.Show(MainResources.Msg_VideoOnRemovableDrive1, MainResources.Msg_VideoOnRemovableDrive2, LanvaVanMessageBox.MessageBoxButton.YesNo, true, out dontAskAgain) == LanvaVanMessageBox.MessageBoxResult.Yes;
                         LayoutSettings.Instance().SetDataLoggerWriteGraphFiles(copyFile);
-                        LayoutSettings.Instance().SetDataLoggerEnabled(permission);
+                        LayoutSettings.Instance().SetDataLoggerEnabled(dontAskAgain);
                     }
                     if (copyFile)
                     {
-                        string newName = Path.Combine(project.DirName, fInfo1.Name);
+                        string newName = Path.Combine(project.DirName, videoFileInfo.Name);
                         // If there's already a file with the same name, ask to show the 
                         // save file dialog to overwrite it.
                         if (File.Exists(newName))
                         {
                             // "No" means the user does not want to overwrite. The save dialog then
                             // lets them pick another name, or the same one to replace it.
-                            if (MessageBox.Show(MainResources.Window_Main_FileExistsInProject1 + fInfo1.Name + MainResources.Window_Main_FileExistsInProject2, MainResources.Window_Main_FileExistsInProjectTitle,MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+                            if (MessageBox.Show(MainResources.Window_Main_FileExistsInProject1 + videoFileInfo.Name + MainResources.Window_Main_FileExistsInProject2, MainResources.Window_Main_FileExistsInProjectTitle,MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                             {
                                 FileInfo existingFile = new FileInfo(newName);
                                 System.Windows.Forms.SaveFileDialog saveFileDlg = new System.Windows.Forms.SaveFileDialog();
                                 saveFileDlg.Title = MainResources.Window_Main_ReplaceFileExistsInProjectTitle;
-                                saveFileDlg.Filter = fInfo1.Extension + " files (*" + fInfo1.Extension + ")|*" + fInfo1.Extension + "|All Files (*.*)|*.*";
+                                saveFileDlg.Filter = videoFileInfo.Extension + " files (*" + videoFileInfo.Extension + ")|*" + videoFileInfo.Extension + "|All Files (*.*)|*.*";
                                 saveFileDlg.InitialDirectory = existingFile.Directory.FullName;
                                 saveFileDlg.FileName = existingFile.Name;
                                 saveFileDlg.RestoreDirectory = true;
@@ -265,7 +265,7 @@ namespace UltraGauge
                             // UIOption.AllDialogs shows the shell progress dialog. If the user
                             // cancels, OperationCanceledException is thrown and the add is
                             // abandoned.
-                            computer.FileSystem.CopyFile(fInfo1.FullName, newName, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);
+                            computer.FileSystem.CopyFile(videoFileInfo.FullName, newName, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);
                         }
                         catch (OperationCanceledException)
                         {
@@ -279,9 +279,9 @@ namespace UltraGauge
                         }
                         // From here on, the project's copy of the file is used instead of the one
                         // on the removable drive.
-                        fInfo1 = new FileInfo(newName);
+                        videoFileInfo = new FileInfo(newName);
                         // If there's a gps file for this video file, copy it over too.
-                        if (fInfo1.Extension.Equals(".mpg", StringComparison.CurrentCultureIgnoreCase))
+                        if (videoFileInfo.Extension.Equals(".mpg", StringComparison.CurrentCultureIgnoreCase))
                         {
                             // The companion .gps file is looked up next to the source file and
                             // copied next to the new copy under the same base name. For example,
@@ -289,15 +289,15 @@ namespace UltraGauge
                             FileInfo gpsFileInfo = new FileInfo(dlg.FileName.Substring(0, dlg.FileName.LastIndexOf('.')) + ".gps");
                             if (gpsFileInfo.Exists)
                             {
-                                string newGspFileName = fInfo1.FullName.Substring(0, fInfo1.FullName.LastIndexOf('.')) + ".gps";
-                                if (File.Exists(newGspFileName))
+                                string newGpsFileName = videoFileInfo.FullName.Substring(0, videoFileInfo.FullName.LastIndexOf('.')) + ".gps";
+                                if (File.Exists(newGpsFileName))
                                 {
-                                    File.Delete(newGspFileName);
+                                    File.Delete(newGpsFileName);
                                 }
                                 try
                                 {
                                     Microsoft.VisualBasic.Devices.Computer computer = new Microsoft.VisualBasic.Devices.Computer();
-                                    computer.FileSystem.CopyFile(gpsFileInfo.FullName, newGspFileName, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);
+                                    computer.FileSystem.CopyFile(gpsFileInfo.FullName, newGpsFileName, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);
                                 }
                                 catch (OperationCanceledException)
                                 {
@@ -317,20 +317,20 @@ namespace UltraGauge
                 bool hasGPSData = false;
                 bool doContourExtraction = false;
                 bool doContourImport = false;
-                if (fInfo1.Extension.Equals(".mp4", StringComparison.CurrentCultureIgnoreCase) || fInfo1.Extension.Equals(".mov", StringComparison.CurrentCultureIgnoreCase))
+                if (videoFileInfo.Extension.Equals(".mp4", StringComparison.CurrentCultureIgnoreCase) || videoFileInfo.Extension.Equals(".mov", StringComparison.CurrentCultureIgnoreCase))
                 {
                     // Only .mp4 and .mov files are checked for embedded data. The ID and GPS flag
                     // found here also feed the video action and the extraction dialog.
-                    if (CSVExtractionDialog.GetDalteNoeVideoDataFileID(fInfo1.FullName, out videoFileID, out hasGPSData))
+                    if (CSVExtractionDialog.GetDalteNoeVideoDataFileID(videoFileInfo.FullName, out videoFileID, out hasGPSData))
                     {
                         // Data exists to extract.
                         doContourExtraction = true;
                     }
 
                 }
-                else if (fInfo1.Extension.Equals(".ctr", StringComparison.CurrentCultureIgnoreCase))
+                else if (videoFileInfo.Extension.Equals(".ctr", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    if (ContourGPSExtractionDialog.VideoHasContourGPSData(fInfo1.FullName))
+                    if (ContourGPSExtractionDialog.VideoHasContourGPSData(videoFileInfo.FullName))
                     {
                         doContourImport = true;
                     }
@@ -338,13 +338,13 @@ namespace UltraGauge
 
                 // The action keeps the old file, its ID and the trim points so that undo can bring
                 // them back.
-                VideoInputAction action1 = new VideoInputAction(this, project.VideoInputFile,
+                VideoInputAction action = new VideoInputAction(this, project.VideoInputFile,
                     project.VideoUniqueID, videoSlider.SelectionStart,
                     videoSlider.SelectionEnd,
-                    fInfo1.FullName, videoFileID);
+                    videoFileInfo.FullName, videoFileID);
 
-                action1.Do();
-                AddAction(action1);
+                action.Do();
+                AddAction(action);
 
                 // Now try to extract the can/chase data to a CSV file.
                 if (doContourExtraction)
@@ -366,7 +366,7 @@ namespace UltraGauge
                     }
                     if (extract)
                     {
-                        CSVExtractionDialog ecDlg = new CSVExtractionDialog(fInfo1.FullName, videoFileID, project.DirName, hasGPSData);
+                        CSVExtractionDialog ecDlg = new CSVExtractionDialog(videoFileInfo.FullName, videoFileID, project.DirName, hasGPSData);
                         bool? extractionSucceeded = ecDlg.ShowDialog();
                         if (extractionSucceeded.HasValue && extractionSucceeded.Value == true)
                         {
@@ -403,20 +403,20 @@ namespace UltraGauge
                     bool import = LayoutSettings.Instance().PromptAnswer() ;
                     if (!LayoutSettings.Instance().PromptDisabled())
                     {
-                        bool permission;
-                        import  = LanvaVanMessageBox.Show(MainResources.Msg_ContourGPSExtract1, MainResources.Msg_ContourGPSExtract2, LanvaVanMessageBox.MessageBoxButton.YesNo, true, out permission) == LanvaVanMessageBox.MessageBoxResult.Yes;
+                        bool dontAskAgain;
+                        import  = LanvaVanMessageBox.Show(MainResources.Msg_ContourGPSExtract1, MainResources.Msg_ContourGPSExtract2, LanvaVanMessageBox.MessageBoxButton.YesNo, true, out dontAskAgain) == LanvaVanMessageBox.MessageBoxResult.Yes;
 
                         // The answer is stored even when the prompt stays on. It is used as the
                         // default only once the prompt is disabled.
                         LayoutSettings.Instance().SetPromptAnswer( import);
 
-                        LayoutSettings.Instance().SetPromptDisabled(permission);
+                        LayoutSettings.Instance().SetPromptDisabled(dontAskAgain);
                     }
 
 
                     if (import)
                     { 
-                        ContourGPSExtractionDialog ecDlg = new ContourGPSExtractionDialog(fInfo1.FullName, project.DirName);
+                        ContourGPSExtractionDialog ecDlg = new ContourGPSExtractionDialog(videoFileInfo.FullName, project.DirName);
 
                         bool? importSucceeded = ecDlg.ShowDialog();
                         if (importSucceeded.HasValue && importSucceeded.Value == true)
@@ -464,9 +464,9 @@ namespace UltraGauge
 				PausePlayback();
 
 				// Reset the video file.
-				VideoInputAction action1 = new VideoInputAction(this,project.VideoInputFile,project.VideoUniqueID,videoSlider.SelectionStart, videoSlider.SelectionEnd,"", null);
-				action1.Do();
-				AddAction(action1);
+				VideoInputAction action = new VideoInputAction(this,project.VideoInputFile,project.VideoUniqueID,videoSlider.SelectionStart, videoSlider.SelectionEnd,"", null);
+				action.Do();
+				AddAction(action);
 			}
 			catch(Exception ex)
 			{
@@ -507,14 +507,14 @@ namespace UltraGauge
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddDataInputFile(string fileName, DataProfile dataProfile)
 		{
-			AddDataInputFileAction action1 = new AddDataInputFileAction(this, this, fileName,dataProfile);
+			AddDataInputFileAction action = new AddDataInputFileAction(this, this, fileName,dataProfile);
 			// Do() runs first. The action goes on the stack only if it changed something, so a
 			// no-op add does not dirty the undo history.
-			action1.Do();
+			action.Do();
 			// Only actions that changed something go on the action stack.
-			if(action1.HasChanges())
+			if(action.HasChanges())
 			{
-				AddAction(action1);
+				AddAction(action);
 			}
 		}
 
@@ -534,7 +534,7 @@ namespace UltraGauge
 				}
 
 				// Walk datalogger list and find selected items
-				DataLoggerInputAction action1 = new DataLoggerInputAction(this);
+				DataLoggerInputAction action = new DataLoggerInputAction(this);
 				// Indices are collected in list order from Items, not SelectedItems. This keeps
 				// them ascending whatever order the items were clicked in.
 				foreach(var o in LayerListBox.Items)
@@ -542,12 +542,12 @@ namespace UltraGauge
 					DataProfile dataProfile = (DataProfile)o;
 					if(LayerListBox.SelectedItems.Contains(dataProfile))
 					{
-						action1.AddDataLoggerIndex(LayerListBox.Items.IndexOf(dataProfile));
+						action.AddDataLoggerIndex(LayerListBox.Items.IndexOf(dataProfile));
 					}
 				}
 
-				action1.Do();
-				AddAction(action1);
+				action.Do();
+				AddAction(action);
 			}
 			catch(Exception excp)
 			{
@@ -612,14 +612,14 @@ namespace UltraGauge
 			try
 			{
 				// Walk deselections to see if any gauges were deselected.
-				foreach(Gauge ed in e.RemovedItems)
+				foreach(Gauge gauge in e.RemovedItems)
 				{
-					ed.Selected = false;
+					gauge.Selected = false;
 				}
 				// Walk selections to see if any gauges were selected.
-				foreach(Gauge ed in e.AddedItems)
+				foreach(Gauge gauge in e.AddedItems)
 				{
-					ed.Selected = true;
+					gauge.Selected = true;
 				}
 
 				// While a rubber-band selection is in progress, the selection box is not
@@ -728,9 +728,9 @@ namespace UltraGauge
 
 					// The action gets both old and new data so it can be undone. Do() applies the
 					// new title before the action is pushed.
-					ChangeTitleAction action1 = new ChangeTitleAction(this,isStartTitle, dlg.OldTitleData, dlg.TitleData);
-					action1.Do();
-					AddAction(action1);
+					ChangeTitleAction action = new ChangeTitleAction(this,isStartTitle, dlg.OldTitleData, dlg.TitleData);
+					action.Do();
+					AddAction(action);
 				}
 			}
 			catch(Exception exp)
