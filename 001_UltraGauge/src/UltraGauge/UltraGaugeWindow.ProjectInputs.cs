@@ -52,7 +52,6 @@ namespace UltraGauge
 				}
 			}
 
-            DirectoryInfo templatesDir = new DirectoryInfo(ProjectManager.Singleton.TemplatesRootDir);
             ProjectDialog dlg = new ProjectDialog(ProjectDialog.DialogMode.SaveProjectAsTemplate, ProjectName);
             // The binding is one-way with PropertyChanged, so the list follows EnumerateTemplates
             // without the dialog writing back to the manager.
@@ -60,7 +59,7 @@ namespace UltraGauge
             binding.Source = ProjectManager.Singleton;
             binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             binding.Mode = BindingMode.OneWay;
-            dlg.projectListBox.SetBinding(ListBox.ItemsSourceProperty, (BindingBase)binding);
+            dlg.projectListBox.SetBinding(ListBox.ItemsSourceProperty, binding);
             
 			dlg.ShowDialog();
 			if(dlg.Cancelled)
