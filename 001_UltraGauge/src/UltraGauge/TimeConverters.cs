@@ -5,7 +5,7 @@ namespace UltraGauge
     /// </summary>
     public class MillisecondsToStringConverter : System.Windows.Data.IValueConverter
     {
-        public object Convert(object value, System.Type targetType, object paramater, System.Globalization.CultureInfo culture)
+        public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Expects a boxed double; any other boxed type throws on the cast. Example: 83500 ms
             // gives "1:23.500".
@@ -38,8 +38,8 @@ namespace UltraGauge
                 throw new System.InvalidOperationException("Unsupported");
             }
 
-            double ms = ((double)value);
-            return ms * 1000.0;
+            double seconds = ((double)value);
+            return seconds * 1000.0;
         }
     }
 
@@ -51,7 +51,7 @@ namespace UltraGauge
         /// <summary>
         /// Converts seconds to M:SS.fff
         /// </summary>
-        public object Convert(object value, System.Type targetType, object paramater, System.Globalization.CultureInfo culture)
+        public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The value is already in seconds, so 61.5 gives "1:01.500".
             double seconds = ((double)value);
@@ -80,8 +80,8 @@ namespace UltraGauge
                 throw new System.InvalidOperationException("Unsupported");
             }
 
-            double ms = ((double)value);
-            return ms * 1000.0;
+            double seconds = ((double)value);
+            return seconds * 1000.0;
         }
 
     }
@@ -104,8 +104,8 @@ namespace UltraGauge
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Truncates to whole ticks; 1.5 seconds gives 15,000,000 ticks.
-            long x = (long)((double)value * System.TimeSpan.TicksPerSecond);
-            return new System.TimeSpan(x);
+            long ticks = (long)((double)value * System.TimeSpan.TicksPerSecond);
+            return new System.TimeSpan(ticks);
         }
     }
 }
