@@ -195,7 +195,7 @@ namespace UltraGauge
         {
             try
             {
-                DirectoryInfo l_SouceFolder = new DirectoryInfo(sourceDir);
+                DirectoryInfo l_SourceFolder = new DirectoryInfo(sourceDir);
                 DirectoryInfo l_DestFolder = new DirectoryInfo(destDir);
 
                 // No check is made that the source exists, so the caller must pass only enumerated
@@ -204,7 +204,7 @@ namespace UltraGauge
                     return;
 
                 Trace.WriteLine("CopyProjectScripts: Copying " + sourceDir + " to " + destDir);
-                ProjectManager.CopyAll(l_SouceFolder, l_DestFolder);
+                ProjectManager.CopyAll(l_SourceFolder, l_DestFolder);
             }
             catch (Exception ex)
             {
