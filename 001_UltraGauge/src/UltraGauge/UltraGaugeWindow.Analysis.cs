@@ -158,12 +158,12 @@ namespace UltraGauge {
             // initial state
             bool foundOne = false;
 
-            // new settings list
-            List<InputMapping> selectedInputMapping = new List<InputMapping>();
+            // current settings list
+            List<InputMapping> oldMappings = new List<InputMapping>();
 
             // Each input gets an entry here: the matched mapping, or a cleared mapping (logger -1,
             // no column) when no logger provides it.
-            List<InputMapping> firstInputMapping = new List<InputMapping>();
+            List<InputMapping> newMappings = new List<InputMapping>();
 
             int i = -1;
             // Inputs are matched by position, so the i-th entry of InputMappings is assumed to
@@ -172,24 +172,24 @@ namespace UltraGauge {
                 i++;
 
                 InputMapping mapping = pair.Value;
-                selectedInputMapping.Add(new InputMapping(mapping.GaugeInput, mapping.DataFileIndex, mapping.DataColumn, mapping.FromFastestLapSamePos));
+                oldMappings.Add(new InputMapping(mapping.GaugeInput, mapping.DataFileIndex, mapping.DataColumn, mapping.FromFastestLapSamePos));
 
                 #region Auto-hookup
 
                 InputMapping InputMap = null;
 
                 // Loop each logger
-                int l = -1;
-                // l tracks the logger's position because InputMapping stores the logger by index,
-                // not by reference.
+                int loggerIndex = -1;
+                // loggerIndex tracks the logger's position because InputMapping stores the logger
+                // by index, not by reference.
                 foreach (DataProfile dataFile in project.DataLoggerList) {
-                    l++;
+                    loggerIndex++;
 
                     // This input should be connected to this logger
                     int columnIndex = dataFile.GetMappedColumnIndex(gauge.Inputs[i].Type);
                     if (columnIndex >= 0) {
 
-                        InputMap = new InputMapping(mapping.GaugeInput, l, dataFile.DataColumns[columnIndex].Name, mapping.FromFastestLapSamePos);
+                        InputMap = new InputMapping(mapping.GaugeInput, loggerIndex, dataFile.DataColumns[columnIndex].Name, mapping.FromFastestLapSamePos);
 
                         // found one
                         foundOne = true;
@@ -202,15 +202,15 @@ namespace UltraGauge {
                     InputMap = new InputMapping(mapping.GaugeInput, -1, null, mapping.FromFastestLapSamePos);
                 }
 
-                firstInputMapping.Add(InputMap);
+                newMappings.Add(InputMap);
                 #endregion
             }
 
 
             // New setting in place, change the selection
             if (foundOne) {
-                InputMappingAction setting = new InputMappingAction(this, gaugeIndex, selectedInputMapping, firstInputMapping);
-                setting.Do();
+                InputMappingAction action = new InputMappingAction(this, gaugeIndex, oldMappings, newMappings);
+                action.Do();
             }
         }
 
@@ -274,7 +274,7 @@ namespace UltraGauge {
             RestoreGaugeSelection();
 
             RefreshGaugeView();
-            RefreshAnalysisTabs2();
+            ReloadAnalysisTabs();
             RefreshMap();
         }
 
@@ -328,7 +328,7 @@ namespace UltraGauge {
                 foreach (Gauge gauge in gaugeListBox.SelectedItems) {
 
                     // add selected component
-                    components.Add(gauge as Component);
+                    components.Add(gauge);
                     // add all children
                     AddChildComponents(components, gauge);
                 }
@@ -350,11 +350,11 @@ namespace UltraGauge {
         /// </summary>
         public void OnGaugeComponentsResizingComplete(IList<Component> resizedComponents, IList<IList<UltraGauge.Property.PropertyGroup>> preResizeProps, IList<IList<UltraGauge.Property.PropertyGroup>> postResizeProps) {
 
-            GaugeResizeAction2 size = new GaugeResizeAction2(this, preResizeProps, postResizeProps);
+            GaugeResizeAction2 resizeAction = new GaugeResizeAction2(this, preResizeProps, postResizeProps);
 
             foreach (Gauge gauge in gaugeListBox.SelectedItems) {
                 int gaugeIndex = project.Gauges.IndexOf(gauge);
-                size.SetOldComponentProperties(gaugeIndex);
+                resizeAction.SetOldComponentProperties(gaugeIndex);
 
                 // change settings
                 GaugeSettings gs = project.GaugeSettingsList[gaugeIndex];
@@ -365,7 +365,7 @@ namespace UltraGauge {
                 gauge.Save();
             }
 
-            AddAction(size);
+            AddAction(resizeAction);
         }
         #endregion
 
@@ -403,7 +403,7 @@ namespace UltraGauge {
                     return;
                 }
 
-                wizardBorder.Height = Math.Min(UltraGauge.Help.HowToWizard.WizardHeight, (double)(wizardBorder.Height + 20));
+                wizardBorder.Height = Math.Min(UltraGauge.Help.HowToWizard.WizardHeight, wizardBorder.Height + 20);
             }
         }
 
@@ -494,13 +494,8 @@ namespace UltraGauge {
         /// </summary>
         void OnAnalysisTabSelectionChanged(object sender, SelectionChangedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     // Selection changed for the input logger
-                    AnalysisTabInfo TabInfo = analysisTabs[selectedAnalysisIndex];
-
-                    if (TabInfo.inputComboBox.Tag != null) {
-                        int oldTag = (int)TabInfo.inputComboBox.Tag;
-                    }
                     {
                         RefreshAnalysisTabs();
                     }
@@ -577,7 +572,7 @@ namespace UltraGauge {
                 // Moves the markers on all three charts of the current tab to the slider value.
                 // When the first logger is synced and the auto-save box is checked, the video also
                 // seeks to the matching moment, converted to milliseconds for MediaPosition.
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
 
                     AnalysisTabInfo InputTabInfo = analysisTabs[selectedAnalysisIndex];
                     DataProfile inputLogger = (DataProfile)InputTabInfo.inputComboBox.SelectedItem;
@@ -602,7 +597,7 @@ namespace UltraGauge {
                             if (lapIndexes.Count == 0) time = 0;
 
                             // first tab accumulates the input file's lap times
-                            else if (selectedAnalysisIndex == 0) {
+                            else if ((Chart.ChartType)selectedAnalysisIndex == Chart.ChartType.TimeChart) {
 
                                 // Slider value is time across the selected laps laid end to end.
                                 // For example, with lap times 60 and 62 and a slider value of 70,
@@ -642,19 +637,18 @@ namespace UltraGauge {
                                 int inputStartRow = 0;
                                 int outputStartRow = 0;
                                 // A value exactly at the end of the last selected lap uses the
-                                // last row of the fastest reference lap, so arr[sameResultLap] is
-                                // not read out of range.
+                                // last row of the fastest reference lap, so
+                                // lapIndexes[sameResultLap] is not read out of range.
                                 if (sameResultLap == lapIndexes.Count) {
                                     outputStartRow = outputLogger.GetLapOffset(outputLogger.FastestLap) + outputLogger.GetLapRowCount(outputLogger.FastestLap) - 1;
                                     inputStartRow = lapIndexes[lapIndexes.Count - 1];
                                     outputRow = Chart.GetReferenceRow(inputLogger, inputStartRow, outputLogger, outputStartRow);
                                 }
                                 else {
-                                    List<int> arr = lapIndexes;
-                                    inputStartRow = arr[sameResultLap];
+                                    inputStartRow = lapIndexes[sameResultLap];
                                     double lapOffset = dataTime - fastestLapTime * sameResultLap;
-                                    double time2 = outputLogger.GetDataValueAtRowIndex(outputLogger.GetLapOffset(outputLogger.FastestLap), outputLogger.TimeColumnIndex) + lapOffset;
-                                    outputStartRow = outputLogger.GetRowIndexFromTime(time2);
+                                    double referenceTime = outputLogger.GetDataValueAtRowIndex(outputLogger.GetLapOffset(outputLogger.FastestLap), outputLogger.TimeColumnIndex) + lapOffset;
+                                    outputStartRow = outputLogger.GetRowIndexFromTime(referenceTime);
                                     outputRow = Chart.GetReferenceRow(inputLogger, inputStartRow, outputLogger, outputStartRow);
                                 }
 
@@ -684,7 +678,7 @@ namespace UltraGauge {
         /// </summary>
         void OnSliderDragStarted2(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     project.ChartManager.Charts[selectedAnalysisIndex].MapChart.DisableMouseMove();
                     project.ChartManager.Charts[selectedAnalysisIndex].LineChart.DisableMouseMove();
                     project.ChartManager.Charts[selectedAnalysisIndex].PlotChart.DisableMouseMove();
@@ -697,7 +691,7 @@ namespace UltraGauge {
 
         void OnSliderDragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     project.ChartManager.Charts[selectedAnalysisIndex].MapChart.EnableMouseMove();
                     project.ChartManager.Charts[selectedAnalysisIndex].LineChart.EnableMouseMove();
                     project.ChartManager.Charts[selectedAnalysisIndex].PlotChart.EnableMouseMove();
@@ -714,16 +708,15 @@ namespace UltraGauge {
         /// </summary>
         void OnChartGraphToggled(object sender, RoutedEventArgs e) {
             try {
-                if (isInitialized2 && !inActionStack) {
+                if (isAnalysisInitialized && !inActionStack) {
                     CheckBox check = (CheckBox)sender;
-                    ChartManager.ChartInfo chart = project.ChartManager.Charts[selectedAnalysisIndex];
 
                     int lap = (int)check.Tag;
 
                     // do the action and add to action stack
-                    ChartGraphToggleAction a = new ChartGraphToggleAction(this, (Chart.ChartType)selectedAnalysisIndex, analysisTabs[selectedAnalysisIndex], lap);
-                    a.Do();
-                    AddAction(a);
+                    ChartGraphToggleAction action = new ChartGraphToggleAction(this, (Chart.ChartType)selectedAnalysisIndex, analysisTabs[selectedAnalysisIndex], lap);
+                    action.Do();
+                    AddAction(action);
                 }
             } catch (Exception ex) {
                 Trace.WriteLine(StringTable.Get(128042) + ex);
@@ -733,16 +726,15 @@ namespace UltraGauge {
 
         void OnLapToggled(object sender, RoutedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     AnalysisTabInfo InputTabInfo = analysisTabs[selectedAnalysisIndex];
-                    DataProfile inputLogger = project.DataLoggerList[InputTabInfo.inputComboBox.SelectedIndex];
 
                     if (!inActionStack) {
                         CheckBox check = (CheckBox)sender;
                         int lap = (int)check.Tag;
-                        RemoveLapAction a = new RemoveLapAction(this, (Chart.ChartType)selectedAnalysisIndex, InputTabInfo, lap);
-                        a.Do();
-                        AddAction(a);
+                        RemoveLapAction action = new RemoveLapAction(this, (Chart.ChartType)selectedAnalysisIndex, InputTabInfo, lap);
+                        action.Do();
+                        AddAction(action);
                     }
                 }
             } catch (Exception ex) {
@@ -787,7 +779,7 @@ namespace UltraGauge {
         /// </summary>
         void OnGraphColumnToggled(object sender, RoutedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
 
                     // any check in tab is comparison
                     CheckBox check = (CheckBox)sender;
@@ -813,7 +805,7 @@ namespace UltraGauge {
                         OnRemoveChartGraph(project.ChartManager.Charts[selectedAnalysisIndex].PlotChart, Strings.Get("ui.chart.gmeter"), project.DataLoggerList[TabInfo.inputComboBox.SelectedIndex].DataFilename);
                     }
                     else {
-                        List<int> lapNumber = GetSelectedLapIndices(selectedAnalysisIndex);
+                        List<int> lapIndices = GetSelectedLapIndices(selectedAnalysisIndex);
 
                         // Fetch input data log
                         DataProfile inputLogger = project.DataLoggerList[TabInfo.inputComboBox.SelectedIndex];
@@ -823,7 +815,7 @@ namespace UltraGauge {
                         string graph = check.Content.ToString();
 
                         // Add the action. The action in turn will toggle the graph
-                        AddGraphAction a = new AddGraphAction(this, project.ChartManager.Charts[selectedAnalysisIndex].LineChart, project.ChartManager.Charts[selectedAnalysisIndex].LineChart.WindowsFormsHost
+                        AddGraphAction action = new AddGraphAction(this, project.ChartManager.Charts[selectedAnalysisIndex].LineChart, project.ChartManager.Charts[selectedAnalysisIndex].LineChart.WindowsFormsHost
                             , inputLogger
                             , refLogger
 
@@ -832,11 +824,11 @@ namespace UltraGauge {
 
                             , graph
                             , null
-                            , lapNumber
+                            , lapIndices
 
                         );
-                        a.Do();
-                        AddAction(a);
+                        action.Do();
+                        AddAction(action);
                     }
                 }
             } catch (Exception ex) {
@@ -847,7 +839,7 @@ namespace UltraGauge {
 
         void OnGraphCheckBoxClick(object sender, RoutedEventArgs e) {
             try {
-                if (isInitialized2) {
+                if (isAnalysisInitialized) {
                     CheckBox _check = (CheckBox)sender;
                     HandleGraphCheckBox(_check);
                 }

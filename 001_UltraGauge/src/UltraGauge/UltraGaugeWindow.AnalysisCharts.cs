@@ -103,39 +103,38 @@ namespace UltraGauge
             // or the replay would push a new entry onto the action stack.
             if (!inActionStack)
             {
-                AnalysisTabInfo ti = analysisTabs[selectedAnalysisIndex];
                 var graphControl = sender;
-                var costumPlotChart = project.ChartManager.Charts[selectedAnalysisIndex].PlotChart;
+                var customPlotChart = project.ChartManager.Charts[selectedAnalysisIndex].PlotChart;
                 // The previous zoom is copied before the axis limits overwrite Zoom below, because
                 // this copy is what the undo action restores.
-                var oldZoomInfo = new Chart.ZoomInfo(costumPlotChart.Zoom);
+                var oldZoomInfo = new Chart.ZoomInfo(customPlotChart.Zoom);
 
-                if (costumPlotChart.Zoom != null)
+                if (customPlotChart.Zoom != null)
                 {
-                    costumPlotChart.Zoom.minX = graphControl.GraphPane.XAxis.Scale.Min;
-                    costumPlotChart.Zoom.maxX = graphControl.GraphPane.XAxis.Scale.Max;
-                    costumPlotChart.Zoom.minY = graphControl.GraphPane.YAxis.Scale.Min;
-                    costumPlotChart.Zoom.maxY = graphControl.GraphPane.YAxis.Scale.Max;
+                    customPlotChart.Zoom.minX = graphControl.GraphPane.XAxis.Scale.Min;
+                    customPlotChart.Zoom.maxX = graphControl.GraphPane.XAxis.Scale.Max;
+                    customPlotChart.Zoom.minY = graphControl.GraphPane.YAxis.Scale.Min;
+                    customPlotChart.Zoom.maxY = graphControl.GraphPane.YAxis.Scale.Max;
 
                     // The aspect ratio is corrected for a zoom only, so a pan keeps the limits the
                     // user dragged to.
                     if (newState.Type == ZoomState.StateType.Zoom)
                     {
-                        costumPlotChart.CorrectAspectRatio();
+                        customPlotChart.CorrectAspectRatio();
                     }
 
-                    costumPlotChart.SetGraphBounds(-1e20, 1e20, 1000);
+                    customPlotChart.SetGraphBounds(-1e20, 1e20, 1000);
                     // The action receives the updated Zoom as the new state and the copy taken
                     // above as the old state.
-                    var action = new ChartZoomAction(this, graphControl, costumPlotChart,
-                        costumPlotChart.Zoom, oldZoomInfo);
+                    var action = new ChartZoomAction(this, graphControl, customPlotChart,
+                        customPlotChart.Zoom, oldZoomInfo);
                     AddAction(action);
 
                     // The marker, axes and aspect ratio are refreshed after the action is
                     // recorded, so the recorded state is the raw axis range read from the control.
-                    costumPlotChart.ResizeMarker();
-                    costumPlotChart.ConfigureAxes();
-                    costumPlotChart.CorrectAspectRatio();
+                    customPlotChart.ResizeMarker();
+                    customPlotChart.ConfigureAxes();
+                    customPlotChart.CorrectAspectRatio();
                 }
 
             }
@@ -159,7 +158,6 @@ namespace UltraGauge
             // As in the plot handler, zooms replayed from the action stack are not recorded again.
             if (!inActionStack)
             {
-                AnalysisTabInfo ti = analysisTabs[selectedAnalysisIndex];
                 var graphControl = sender;
                 var customMapChart = project.ChartManager.Charts[selectedAnalysisIndex].MapChart;
 
@@ -205,7 +203,7 @@ namespace UltraGauge
             // The first section plots against the brake column and falls back to the time column
             // when the logger has none (index -1). The second section always plots against
             // distance, with no fallback.
-            if (selectedAnalysisIndex == 0)
+            if ((Chart.ChartType)selectedAnalysisIndex == Chart.ChartType.TimeChart)
             {
                 int yAxisIndex = dataLogger.GetColumnIndex(Constants.BRAKE_DATA_TYPE_NAME);
                 if (yAxisIndex == -1)
@@ -216,7 +214,6 @@ namespace UltraGauge
             }
             else
             {
-                int yAxisIndex = dataLogger.GetColumnIndex(Constants.DISTANCE_DATA_TYPE_NAME);
                 project.ChartManager.Charts[selectedAnalysisIndex].LineChart.InsertLapIntoGraph(dataLogger, refDataLogger, ti.inputComboBox.SelectedIndex, dataLogger.GetColumnIndex(Constants.DISTANCE_DATA_TYPE_NAME), lapsList);
 
             }
@@ -245,7 +242,7 @@ namespace UltraGauge
         /// <summary>
         /// Shortcut to add a new chart
         /// </summary>
-        private void HandleGraphCheckBox(CheckBox graphMode)
+        private void HandleGraphCheckBox(CheckBox graphCheckBox)
         {
             AnalysisTabInfo ti = analysisTabs[selectedAnalysisIndex];
             // With no input selected there is no logger to read, so the check box does nothing.
@@ -255,14 +252,14 @@ namespace UltraGauge
             }
             // The track and G-meter boxes are matched by their label and draw the map and plot
             // charts. Every other label is taken as a data column name.
-            if (graphMode.Content.ToString() == Constants.TRACK_DATA_TYPE_NAME)
+            if (graphCheckBox.Content.ToString() == Constants.TRACK_DATA_TYPE_NAME)
             {
                 // Map Chart
                 AddMapGraph(ti);
                 return;
             }
 
-            if (graphMode.Content.ToString() == Constants.G_METER_DATA_TYPE_NAME)
+            if (graphCheckBox.Content.ToString() == Constants.G_METER_DATA_TYPE_NAME)
             {
                 // GMeter Chart
                 AddPlotGraph(ti);
@@ -274,13 +271,13 @@ namespace UltraGauge
             var dataLogger = project.DataLoggerList[ti.inputComboBox.SelectedIndex];
             var refDataLogger = project.ChartManager.RefLogger;
 
-            String columnName = (String)graphMode.Content;
+            String columnName = (String)graphCheckBox.Content;
 
             int xAxisIndex;
 
             // This axis choice must match the one in InsertLapIntoCharts, or the lines added here
             // would use a different x axis from the lines inserted with the laps.
-            if (selectedAnalysisIndex == 0)
+            if ((Chart.ChartType)selectedAnalysisIndex == Chart.ChartType.TimeChart)
             {
                 xAxisIndex = dataLogger.GetColumnIndex(Constants.BRAKE_DATA_TYPE_NAME);
                 if (xAxisIndex == -1)
@@ -400,7 +397,7 @@ namespace UltraGauge
         private void UpdateSliderRange(AnalysisTabInfo ti, DataProfile dataLogger)
         {
             double totalTime = 0;
-            if (selectedAnalysisIndex == 0)
+            if ((Chart.ChartType)selectedAnalysisIndex == Chart.ChartType.TimeChart)
             {
                 foreach (CheckBox item in ti.lapComboBox.Items)
                 {
@@ -492,7 +489,7 @@ namespace UltraGauge
         /// <summary>
         /// Resets the analysis tabs to their default values.
         /// </summary>
-        private void RefreshAnalysisTabs2()
+        private void ReloadAnalysisTabs()
         {
 
             // With no project or no loggers, both sections are cleared.
@@ -657,7 +654,7 @@ namespace UltraGauge
         /// <returns>Time of the lap as minutes and seconds</returns>
         private static String FormatLapTime(double _lapTime)
         {
-            double time = (double)_lapTime;
+            double time = _lapTime;
             string sum = "";
             // The sign is written first and the rest uses the absolute value. For example, -75.5
             // gives the sign, 1, the separator, then 15.5 formatted by TIME_FORMAT.
