@@ -343,7 +343,7 @@ namespace UltraGauge
         /// <summary>Override of UltraGauge.Component method </summary>
         public override Component CreateInstance()
         {
-            return (Component)new AnalogFace();
+            return new AnalogFace();
         }
 
         /// <summary>Override of UltraGauge.Component method </summary>

@@ -153,8 +153,8 @@ namespace UltraGauge
             base.DeSerialize(gaugeDir, node);
 
             isReadOnly = (bool)XMLTools.GetBoolAttribute(node, ATTR_IS_READ_ONLY, false);
-            width = (float)XMLTools.GetRequiredFloatAttribute(node, ATTR_WIDTH);
-            height = (float)XMLTools.GetRequiredFloatAttribute(node, ATTR_HEIGHT);
+            width = XMLTools.GetRequiredFloatAttribute(node, ATTR_WIDTH);
+            height = XMLTools.GetRequiredFloatAttribute(node, ATTR_HEIGHT);
 
             XPathNodeIterator inputNodes = node.Select(TAG_INPUTS + "/" + TAG_INPUT);
             while (inputNodes.MoveNext())
