@@ -47,13 +47,13 @@ namespace UltraGauge
 		public override void DeSerialize(string gaugeDir, XPathNavigator componentNode)
 		{
 			base.DeSerialize(gaugeDir, componentNode);
-			XPathNavigator requiredSingleNode = XMLTools.GetRequiredSingleNode(componentNode, "Inputs");
+			XPathNavigator inputsNode = XMLTools.GetRequiredSingleNode(componentNode, "Inputs");
 			this.inputs = new Input[this.InputNames.Count];
-			int num = 0;
+			int slot = 0;
 			foreach (string inputName in this.InputNames)
 			{
-				string requiredStringValue = XMLTools.GetRequiredStringValue(requiredSingleNode, "Input[@name=\"" + inputName + "\"]");
-				this.inputs[num++] = new Input(requiredStringValue);
+				string gaugeInputName = XMLTools.GetRequiredStringValue(inputsNode, "Input[@name=\"" + inputName + "\"]");
+				this.inputs[slot++] = new Input(gaugeInputName);
 			}
 		}
 
@@ -64,13 +64,13 @@ namespace UltraGauge
 		public override void Serialize(string gaugeDir, XmlDocument xmlDoc, XmlNode componentNode)
 		{
 			base.Serialize(gaugeDir, xmlDoc, componentNode);
-			XmlElement xmlElement = XMLTools.AddSubNode(xmlDoc, componentNode, "Inputs");
-			int num = 0;
+			XmlElement inputsNode = XMLTools.AddSubNode(xmlDoc, componentNode, "Inputs");
+			int slot = 0;
 			foreach (Input input in this.inputs)
 			{
-				XmlElement xmlElement2 = XMLTools.AddSubNode(xmlDoc, xmlElement, "Input");
-				XMLTools.AddAttribute(xmlDoc, xmlElement2, "name", this.InputNames[num++]);
-				XMLTools.AddNodeText(xmlDoc, xmlElement2, input.Name);
+				XmlElement inputNode = XMLTools.AddSubNode(xmlDoc, inputsNode, "Input");
+				XMLTools.AddAttribute(xmlDoc, inputNode, "name", this.InputNames[slot++]);
+				XMLTools.AddNodeText(xmlDoc, inputNode, input.Name);
 			}
 		}
 
@@ -80,12 +80,12 @@ namespace UltraGauge
 		/// </summary>
 		public override void CloneFrom(Component orig)
 		{
-			ComponentWithInputs componentWithInputs = (ComponentWithInputs)orig;
+			ComponentWithInputs origComponent = (ComponentWithInputs)orig;
 			this.inputs = new Input[this.InputNames.Count];
-			int num = 0;
-			foreach (Input input in componentWithInputs.inputs)
+			int slot = 0;
+			foreach (Input input in origComponent.inputs)
 			{
-				this.inputs[num++] = (Input)input.Clone();
+				this.inputs[slot++] = (Input)input.Clone();
 			}
 			base.CloneFrom(orig);
 		}
@@ -125,19 +125,19 @@ namespace UltraGauge
 		/// </summary>
 		public override void RemoveGaugeInputReferences(string gaugeInputName, IList<IList<int>> affectedComponentTreeIndicies, IList<int> oldInputIndicies)
 		{
-			IList<int> list = null;
+			IList<int> treeIndex = null;
 			for (int i = 0; i < this.inputs.Count; i++)
 			{
 				Input input = this.inputs[i];
 				if (input.Name != null && input.Name.Equals(gaugeInputName))
 				{
-					if (list == null)
+					if (treeIndex == null)
 					{
 						// The tree index is fetched only once, on the first match, and shared by
 						// every entry this component adds.
-						list = this.TreeIndex;
+						treeIndex = this.TreeIndex;
 					}
-					affectedComponentTreeIndicies.Add(list);
+					affectedComponentTreeIndicies.Add(treeIndex);
 					oldInputIndicies.Add(i);
 					this.inputs[i].Name = null;
 				}
@@ -174,9 +174,9 @@ namespace UltraGauge
 			}
 			else
 			{
-				foreach (Input input2 in this.inputs)
+				foreach (Input input in this.inputs)
 				{
-					input2.Configure(inputs, dataLogger);
+					input.Configure(inputs, dataLogger);
 				}
 			}
 		}
