@@ -39,10 +39,10 @@ namespace UltraGauge
         private bool disposed = false;
         private double minValue;
         private double maxValue;
-        private ColorSettings color1;
-        private ColorSettings color2;
+        private ColorSettings startColor;
+        private ColorSettings endColor;
         private Direction direction;
-        private LinearGradientBrush brush1;
+        private LinearGradientBrush gradientBrush;
         private double testValue;
 
         public Bar()
@@ -75,7 +75,7 @@ namespace UltraGauge
                 // left to its own finalizer.
                 if (disposing)
                 {
-                    if (brush1 != null) brush1.Dispose();
+                    if (gradientBrush != null) gradientBrush.Dispose();
                 }
                 disposed = true;
             }
@@ -117,8 +117,8 @@ namespace UltraGauge
             minValue = XMLTools.GetRequiredDoubleAttribute(componentNode, MIN_VALUE_ATTRIBUTE);
             maxValue = XMLTools.GetRequiredDoubleAttribute(componentNode, MAX_VALUE_ATTRIBUTE);
             string direction = XMLTools.GetRequiredStringAttribute(componentNode, DIRECTION_ATTRIBUTE);
-            color1 = new ColorSettings(componentNode, START_ATTRIBUTE);
-            color2 = new ColorSettings(componentNode, END_ATTRIBUTE);
+            startColor = new ColorSettings(componentNode, START_ATTRIBUTE);
+            endColor = new ColorSettings(componentNode, END_ATTRIBUTE);
 
             // The direction is matched case-insensitively. Any parse failure is reported with the
             // offending text and the attribute name.
@@ -145,44 +145,44 @@ namespace UltraGauge
             // The direction is written as the enum member name, which the case-insensitive parse
             // in DeSerialize reads back.
             XMLTools.AddAttribute(xmlDoc, componentNode, DIRECTION_ATTRIBUTE, Enum.GetName(BarDirection.GetType(), BarDirection));
-            color1.Serialize(xmlDoc, componentNode, START_ATTRIBUTE);
-            color2.Serialize(xmlDoc, componentNode, END_ATTRIBUTE);
+            startColor.Serialize(xmlDoc, componentNode, START_ATTRIBUTE);
+            endColor.Serialize(xmlDoc, componentNode, END_ATTRIBUTE);
         }
 
         public override void CloneFrom(Component orig)
         {
-            Bar o = (Bar)orig;
+            Bar origBar = (Bar)orig;
 
-            this.width = o.width;
-            this.height = o.height;
-            this.minValue = o.minValue;
-            this.maxValue = o.maxValue;
-            this.BarDirection = o.BarDirection;
-            this.testValue = o.testValue;
+            this.width = origBar.width;
+            this.height = origBar.height;
+            this.minValue = origBar.minValue;
+            this.maxValue = origBar.maxValue;
+            this.BarDirection = origBar.BarDirection;
+            this.testValue = origBar.testValue;
             // The colour settings are cloned so the copy and the original can be edited
             // separately.
-            this.color1 = (ColorSettings)o.color1.Clone();
-            this.color2 = (ColorSettings)o.color2.Clone();
+            this.startColor = (ColorSettings)origBar.startColor.Clone();
+            this.endColor = (ColorSettings)origBar.endColor.Clone();
 
             // The base copy runs last, after this Bar's own fields are set.
             base.CloneFrom(orig);
         }
 
         /// <summary>
-        /// Must run before Draw, because Draw fills with brush1 and never creates it. Call this
+        /// Must run before Draw, because Draw fills with gradientBrush and never creates it. Call this
         /// again after changing size, direction or colours so the gradient is rebuilt.
         /// </summary>
         public override void Configure(float transparency, IList<Input> inputs, IList<DataProfile> dataLogger)
         {
-            color1.Configure(transparency);
-            color2.Configure(transparency);
+            startColor.Configure(transparency);
+            endColor.Configure(transparency);
 
             // The brush is rebuilt on every call, so the old one is disposed first to avoid
             // leaking a GDI+ object.
-            if (brush1 != null)
+            if (gradientBrush != null)
             {
-                brush1.Dispose();
-                brush1 = null;
+                gradientBrush.Dispose();
+                gradientBrush = null;
             }
 
             PointF p1 = new PointF(0, 0);
@@ -212,10 +212,10 @@ namespace UltraGauge
                     break;
             }
             // The colours are read after ColorSettings.Configure has applied the transparency.
-            brush1 = new LinearGradientBrush(p1, 
+            gradientBrush = new LinearGradientBrush(p1, 
                                              p2, 
-                                             Color.FromArgb(color1.Alpha, color1.Red, color1.Green, color1.Blue), 
-                                             Color.FromArgb(color2.Alpha, color2.Red, color2.Green, color2.Blue));
+                                             Color.FromArgb(startColor.Alpha, startColor.Red, startColor.Green, startColor.Blue), 
+                                             Color.FromArgb(endColor.Alpha, endColor.Red, endColor.Green, endColor.Blue));
 
             base.Configure(transparency, inputs, dataLogger);
         }
@@ -293,7 +293,7 @@ namespace UltraGauge
             buffer.TranslateTransform(xTrans, yTrans);
             try
             {
-                buffer.FillRectangle(brush1, new RectangleF(fillX, fillY, fillWidth, fillHeight));
+                buffer.FillRectangle(gradientBrush, new RectangleF(fillX, fillY, fillWidth, fillHeight));
             }
             finally
             {
@@ -312,10 +312,10 @@ namespace UltraGauge
             height = 25;
             minValue = 0;
             maxValue = 100;
-            color1 = new ColorSettings();
-            color1.SetToDefaults(Color.Red);
-            color2 = new ColorSettings();
-            color2.SetToDefaults(Color.Blue);
+            startColor = new ColorSettings();
+            startColor.SetToDefaults(Color.Red);
+            endColor = new ColorSettings();
+            endColor.SetToDefaults(Color.Blue);
             BarDirection = Direction.LeftToRight;
             testValue = maxValue;
         }
@@ -387,12 +387,12 @@ namespace UltraGauge
 
         public ColorSettings StartColorSettings
         {
-            get { return color1; }
+            get { return startColor; }
         }
 
         public ColorSettings EndColorSettings
         {
-            get { return color2; }
+            get { return endColor; }
         }
 
         public Direction BarDirection
