@@ -222,22 +222,22 @@ namespace UltraGauge
 		/// <param name="orig">An object from which to clone properties</param>
 		public override void CloneFrom(Component orig)
 		{
-			Digit rdOrig = (Digit)orig;
-			_opacity = rdOrig._opacity;
-			_valueType = rdOrig._valueType;
-			_divisor = rdOrig._divisor;
-			width = rdOrig.width;
-			height = rdOrig.height;
-			_testValue = rdOrig._testValue;
+			Digit origDigit = (Digit)orig;
+			_opacity = origDigit._opacity;
+			_valueType = origDigit._valueType;
+			_divisor = origDigit._divisor;
+			width = origDigit.width;
+			height = origDigit.height;
+			_testValue = origDigit._testValue;
 			// Each bitmap is cloned so this instance owns, and later disposes, its own copies
 			// independently of the original.
 			_imageFiles = new string[10];
 			_images = new Bitmap[10];
 			for (int i = 0; i < 10; ++i)
 			{
-				_imageFiles[i] = rdOrig._imageFiles[i];
-				if (rdOrig._images[i] != null)
-					_images[i] = (Bitmap)rdOrig._images[i].Clone();
+				_imageFiles[i] = origDigit._imageFiles[i];
+				if (origDigit._images[i] != null)
+					_images[i] = (Bitmap)origDigit._images[i].Clone();
 			}
 			base.CloneFrom(orig);
 		}
