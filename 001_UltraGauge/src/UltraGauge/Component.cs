@@ -71,8 +71,8 @@ namespace UltraGauge
         private static ImageAttributes _defaultImageAttributes;
 
         private static Pen s_meterGuidesHighlightPen;
-        private static Pen s_meterGuidesBlackPen;
-        private static Pen s_selectedGuideBackgroundPen;
+        private static Pen s_meterGuidesDarkPen;
+        private static Pen s_warningPen;
         private static Brush s_warningBrush;
 
         protected static DataProfile sampleDataLogger = null;
@@ -108,11 +108,11 @@ namespace UltraGauge
 
             s_meterGuidesHighlightPen = (Pen)Pens.Yellow.Clone();
 
-            s_meterGuidesBlackPen = (Pen)Pens.DarkBlue.Clone();
+            s_meterGuidesDarkPen = (Pen)Pens.DarkBlue.Clone();
             // The dark pen is wider so it outlines the one-pixel yellow highlight.
-            s_meterGuidesBlackPen.Width = 3;
+            s_meterGuidesDarkPen.Width = 3;
 
-            s_selectedGuideBackgroundPen = (Pen)Pens.DarkRed.Clone();
+            s_warningPen = (Pen)Pens.DarkRed.Clone();
 
             // Alpha 127 is about half opaque, so the component under the warning stays visible.
             s_warningBrush = new SolidBrush(Color.FromArgb(127, Color.Orange));
@@ -757,38 +757,38 @@ namespace UltraGauge
                 ImageManager.TurnOffAntiAliasing(buffer);
 
                 // Top Left Corner
-                buffer.DrawLine(s_meterGuidesBlackPen, xLeft - 1, yTop, xLeft + 7, yTop);
+                buffer.DrawLine(s_meterGuidesDarkPen, xLeft - 1, yTop, xLeft + 7, yTop);
                 // The thicker dark stroke is drawn first and a little longer, so the yellow
                 // highlight drawn on top keeps a dark outline.
-                buffer.DrawLine(s_meterGuidesBlackPen, xLeft, yTop - 1, xLeft, yTop + 7);
+                buffer.DrawLine(s_meterGuidesDarkPen, xLeft, yTop - 1, xLeft, yTop + 7);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xLeft, yTop, xLeft + 5, yTop);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xLeft, yTop, xLeft, yTop + 5);
 
                 // Top Right Corner
 
-                buffer.DrawLine(s_meterGuidesBlackPen, xRight + 1, yTop, xRight - 6, yTop);
-                buffer.DrawLine(s_meterGuidesBlackPen, xRight, yTop - 1, xRight, yTop + 7);
+                buffer.DrawLine(s_meterGuidesDarkPen, xRight + 1, yTop, xRight - 6, yTop);
+                buffer.DrawLine(s_meterGuidesDarkPen, xRight, yTop - 1, xRight, yTop + 7);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xRight, yTop, xRight - 5, yTop);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xRight, yTop, xRight, yTop + 5);
 
                 // Bottom Left Corner
 
-                buffer.DrawLine(s_meterGuidesBlackPen, xLeft - 1, yBottom, xLeft + 7, yBottom);
-                buffer.DrawLine(s_meterGuidesBlackPen, xLeft, yBottom + 1, xLeft, yBottom - 6);
+                buffer.DrawLine(s_meterGuidesDarkPen, xLeft - 1, yBottom, xLeft + 7, yBottom);
+                buffer.DrawLine(s_meterGuidesDarkPen, xLeft, yBottom + 1, xLeft, yBottom - 6);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xLeft, yBottom, xLeft + 5, yBottom);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xLeft, yBottom, xLeft, yBottom - 5);
 
                 // Bottom Right Corner
 
-                buffer.DrawLine(s_meterGuidesBlackPen, xRight + 2, yBottom, xRight - 6, yBottom);
-                buffer.DrawLine(s_meterGuidesBlackPen, xRight, yBottom + 2, xRight, yBottom - 6);
+                buffer.DrawLine(s_meterGuidesDarkPen, xRight + 2, yBottom, xRight - 6, yBottom);
+                buffer.DrawLine(s_meterGuidesDarkPen, xRight, yBottom + 2, xRight, yBottom - 6);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xRight, yBottom, xRight - 5, yBottom);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xRight, yBottom, xRight, yBottom - 5);
 
                 // Center
 
-                buffer.DrawLine(s_meterGuidesBlackPen, xCenter - 6, yCenter, xCenter + 7, yCenter);
-                buffer.DrawLine(s_meterGuidesBlackPen, xCenter, yCenter - 6, xCenter, yCenter + 7);
+                buffer.DrawLine(s_meterGuidesDarkPen, xCenter - 6, yCenter, xCenter + 7, yCenter);
+                buffer.DrawLine(s_meterGuidesDarkPen, xCenter, yCenter - 6, xCenter, yCenter + 7);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xCenter - 5, yCenter, xCenter + 5, yCenter);
                 buffer.DrawLine(s_meterGuidesHighlightPen, xCenter, yCenter - 5, xCenter, yCenter + 5);
 
@@ -806,7 +806,7 @@ namespace UltraGauge
         /// </summary>
         public Component FindChildComponent(float parentX, float parentY, float clickX, float clickY)
         {
-            Component parentComponent = null;
+            Component hitComponent = null;
 
             parentX += x;
             parentY += y;
@@ -820,7 +820,7 @@ namespace UltraGauge
 
                 if (bounds.Contains(clickX, clickY))
                 {
-                    parentComponent = c;
+                    hitComponent = c;
                 }
 
                 // Descendants are searched even when the child itself was not hit, because nested
@@ -829,11 +829,11 @@ namespace UltraGauge
 
                 if (grandChild != null)
                 {
-                    parentComponent = grandChild;
+                    hitComponent = grandChild;
                 }
             }
 
-            return parentComponent;
+            return hitComponent;
         }
 
         /// <summary>
@@ -1141,16 +1141,16 @@ namespace UltraGauge
         {
             // Left and Top are virtual, so the warning box follows the same bounding box used for
             // hit testing.
-            float l = parentX + Left;
-            float t = parentY + Top;
+            float left = parentX + Left;
+            float top = parentY + Top;
 
-            float r = l + width;
-            float b = t + height;
+            float right = left + width;
+            float bottom = top + height;
 
-            buffer.DrawRectangle(s_selectedGuideBackgroundPen, l, t, width, height);
-            buffer.FillRectangle(s_warningBrush, l, t, width, height);
-            buffer.DrawLine(s_selectedGuideBackgroundPen, l, t, r, b);
-            buffer.DrawLine(s_selectedGuideBackgroundPen, r, t, l, b);
+            buffer.DrawRectangle(s_warningPen, left, top, width, height);
+            buffer.FillRectangle(s_warningBrush, left, top, width, height);
+            buffer.DrawLine(s_warningPen, left, top, right, bottom);
+            buffer.DrawLine(s_warningPen, right, top, left, bottom);
         }
 
         /// <summary>
