@@ -175,8 +175,8 @@ namespace UltraGauge
             {
                 // Reading the colour is wrapped so that a missing or unreadable value falls back
                 // to sky blue instead of failing the whole load.
-                string tmp = node.GetAttribute(TAG_THUMBNAIL_BACKGROUND, string.Empty);
-                if (!string.IsNullOrEmpty(tmp))
+                string thumbnailBackground = node.GetAttribute(TAG_THUMBNAIL_BACKGROUND, string.Empty);
+                if (!string.IsNullOrEmpty(thumbnailBackground))
                 {
                     thumbnailBackgroundColorSettings.DeSerialize(node, TAG_THUMBNAIL_BACKGROUND);
                 }
