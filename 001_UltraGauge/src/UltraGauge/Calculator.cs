@@ -190,17 +190,17 @@ namespace UltraGauge
             PropertyGroup group = new PropertyGroup("Column Mappings");
             propertyGroups.Add(group);
             i = 0;
-            foreach (string prop in inputColumnDescriptions)
+            foreach (string description in inputColumnDescriptions)
             {
-                group.Properties.Add(new StringsProperty(inputColumnNameProperties[i++], prop, loggerInputColumnNames, true));
+                group.Properties.Add(new StringsProperty(inputColumnNameProperties[i++], description, loggerInputColumnNames, true));
             }
 
             group = new PropertyGroup("Output Column Names");
             propertyGroups.Add(group);
             i = 0;
-            foreach (string prop in outputColumnDescriptions)
+            foreach (string description in outputColumnDescriptions)
             {
-                group.Properties.Add(new StringProperty(outputColumnNameProperties[i++], prop, false));
+                group.Properties.Add(new StringProperty(outputColumnNameProperties[i++], description, false));
             }
         }
 
