@@ -539,12 +539,12 @@ namespace UltraGauge
         #region Marker
 
         /// <summary>
-        /// Moves the logger's markers to slider value t. On the distance chart t counts the
+        /// Moves the logger's markers to slider value sliderTime. On the distance chart it counts the
         /// reference logger's fastest lap time once for each selected lap, and the logger's row is
-        /// the one nearest the reference position; otherwise t is the time through the selected
+        /// the one nearest the reference position; otherwise it is the time through the selected
         /// laps laid end to end.
         /// </summary>
-        public void MoveMarker(double t, DataProfile refLogger, DataProfile logger, List<int> laps)
+        public void MoveMarker(double sliderTime, DataProfile refLogger, DataProfile logger, List<int> laps)
         {
             if (laps.Count == 0)
                 return;
@@ -555,14 +555,14 @@ namespace UltraGauge
             if (Type == ChartType.DistanceChart && refLogger != null)
             {
                 double fastestLapTime = refLogger.GetLapTime(refLogger.FastestLap);
-                slot = Math.Min((int)Math.Floor(t / fastestLapTime), laps.Count - 1);
+                slot = Math.Min((int)Math.Floor(sliderTime / fastestLapTime), laps.Count - 1);
                 double refStart = LapStartX(refLogger, refLogger.TimeColumnIndex, refLogger.FastestLap);
-                referenceRow = refLogger.GetRowIndexFromTime(refStart + t - fastestLapTime * slot);
+                referenceRow = refLogger.GetRowIndexFromTime(refStart + sliderTime - fastestLapTime * slot);
                 closestRow = GetReferenceRow(logger, laps[slot], refLogger, referenceRow);
             }
             else
             {
-                double offset = t;
+                double offset = sliderTime;
                 while (slot < laps.Count - 1 && offset > logger.GetLapTime(laps[slot]))
                 {
                     offset -= logger.GetLapTime(laps[slot]);
