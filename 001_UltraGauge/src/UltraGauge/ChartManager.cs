@@ -133,7 +133,7 @@ namespace UltraGauge
                 Charts[chartIndex].InputsLapMap.Add(logger.DataFilename, laps);
 
                 // The distance chart needs GPS XY data.
-                if (chartIndex == 1 && !logger.HasGpsXYData)
+                if (chartIndex == (int)Chart.ChartType.DistanceChart && !logger.HasGpsXYData)
                 {
                     // This leaves the loop, so a logger without GPS XY data gets a lap map entry
                     // in the distance chart but no graphs there. Since the distance chart is the
@@ -154,7 +154,7 @@ namespace UltraGauge
                 // types, because it is graphed only when this is the first logger.
                 int senseIndex = logger.GetMappedColumnIndex(distTraveledDataType);
                 int refIndex;
-                if (chartIndex == 0)
+                if (chartIndex == (int)Chart.ChartType.TimeChart)
                 {
                     refIndex = logger.GetColumnIndex(Strings.Get("column.elapsedtime"));
                     if (refIndex == -1)
@@ -294,9 +294,9 @@ namespace UltraGauge
 
                 // Only the distance chart is re-aligned here, since AddInput uses the reference
                 // logger's distance column only in that chart.
-                Charts[1].MapChart.ChangeReferenceLogger(RefLogger, project);
-                Charts[1].PlotChart.ChangeReferenceLogger(RefLogger, project);
-                Charts[1].LineChart.ChangeReferenceLogger(RefLogger, project);
+                Charts[(int)Chart.ChartType.DistanceChart].MapChart.ChangeReferenceLogger(RefLogger, project);
+                Charts[(int)Chart.ChartType.DistanceChart].PlotChart.ChangeReferenceLogger(RefLogger, project);
+                Charts[(int)Chart.ChartType.DistanceChart].LineChart.ChangeReferenceLogger(RefLogger, project);
             }
         }
 
@@ -345,11 +345,11 @@ namespace UltraGauge
                 int chartIndex;
                 if (chartType == strTime)
                 {
-                    chartIndex = 0;
+                    chartIndex = (int)Chart.ChartType.TimeChart;
                 }
                 else
                 {
-                    chartIndex = 1;
+                    chartIndex = (int)Chart.ChartType.DistanceChart;
                 }
 
                 // Load the Input <=> Lap map for this chart.
@@ -444,7 +444,7 @@ namespace UltraGauge
                 ChartInfo chartInfo = Charts[chartIndex];
                 XmlElement chartNode = XMLTools.AddSubNode(xmlDoc, chartSettingsNode, strChart);
 
-                if (chartIndex == 0)
+                if (chartIndex == (int)Chart.ChartType.TimeChart)
                 {
                     XMLTools.AddAttribute(xmlDoc, chartNode, XMLTags.strType, strTime);
                 }
