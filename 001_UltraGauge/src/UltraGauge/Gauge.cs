@@ -153,8 +153,8 @@ namespace UltraGauge
             base.DeSerialize(gaugeDir, node);
 
             isReadOnly = (bool)XMLTools.GetBoolAttribute(node, ATTR_IS_READ_ONLY, false);
-            width = (float)XMLTools.GetRequiredFloatAttribute(node, ATTR_WIDTH);
-            height = (float)XMLTools.GetRequiredFloatAttribute(node, ATTR_HEIGHT);
+            width = XMLTools.GetRequiredFloatAttribute(node, ATTR_WIDTH);
+            height = XMLTools.GetRequiredFloatAttribute(node, ATTR_HEIGHT);
 
             XPathNodeIterator inputNodes = node.Select(TAG_INPUTS + "/" + TAG_INPUT);
             while (inputNodes.MoveNext())
@@ -175,8 +175,8 @@ namespace UltraGauge
             {
                 // Reading the colour is wrapped so that a missing or unreadable value falls back
                 // to sky blue instead of failing the whole load.
-                string tmp = node.GetAttribute(TAG_THUMBNAIL_BACKGROUND, string.Empty);
-                if (!string.IsNullOrEmpty(tmp))
+                string thumbnailBackground = node.GetAttribute(TAG_THUMBNAIL_BACKGROUND, string.Empty);
+                if (!string.IsNullOrEmpty(thumbnailBackground))
                 {
                     thumbnailBackgroundColorSettings.DeSerialize(node, TAG_THUMBNAIL_BACKGROUND);
                 }
