@@ -31,11 +31,7 @@ namespace UltraGauge
 		/// </summary>
 		public Bitmap GetImage(String imagePath)
 		{
-			Bitmap bmp = null;
-
-			bmp = new Bitmap(imagePath);
-
-			return bmp;
+			return new Bitmap(imagePath);
 		}
 		#endregion	//GetImage
 

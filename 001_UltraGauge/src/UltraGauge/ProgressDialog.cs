@@ -25,7 +25,7 @@ namespace UltraGauge
             // Double division: a Duration of 0 gives Infinity or NaN rather than an exception, so
             // Duration must be set above zero before any update. Example: value 45 over Duration
             // 180 gives 0.25.
-            double progress = (double)value / m_Duration;
+            double progress = value / m_Duration;
 
             // The bar's Maximum is 100, so the fraction is scaled to a percentage. Example: 0.25
             // becomes 25. The cast truncates toward zero, so 99.9 shows as 99.

@@ -46,8 +46,7 @@ namespace UltraGauge
 		{
 			// Unlike GetRequiredSingleNode, a missing node gives null here rather than an
 			// exception, so callers must check for null.
-			XPathNavigator singleNode = node.SelectSingleNode(@nodeName);
-			return singleNode;
+			return node.SelectSingleNode(@nodeName);
 		}
 
 		/// <summary>
