@@ -880,9 +880,9 @@ namespace UltraGauge
 			// Text is escaped when the document is saved, so characters such as '<' and '&' are
 			// stored safely. Repeated calls append separate text nodes that read back as one
 			// concatenated Value.
-			XmlText attrText = xmlDoc.CreateTextNode(nodeText);
-			parent.AppendChild(attrText);
-			return attrText;
+			XmlText textNode = xmlDoc.CreateTextNode(nodeText);
+			parent.AppendChild(textNode);
+			return textNode;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
