@@ -148,8 +148,8 @@ namespace UltraGauge
             alpha = XMLTools.GetRequiredFloatAttribute(componentNode, transparencyAttr);
             // Width and height are optional and default to -1, which stands for "take it from the
             // image" once the bitmap is loaded below.
-            imageWidth = (float)XMLTools.GetFloatAttribute(componentNode, widthAttr, -1f).Value;
-            imageHeight = (float)XMLTools.GetFloatAttribute(componentNode, heightAttr, -1f).Value;
+            imageWidth = XMLTools.GetFloatAttribute(componentNode, widthAttr, -1f).Value;
+            imageHeight = XMLTools.GetFloatAttribute(componentNode, heightAttr, -1f).Value;
             string imageFile = XMLTools.GetRequiredStringAttribute(componentNode, srcAttr);
             axisX = XMLTools.GetRequiredFloatAttribute(componentNode, axisXAttr);
             axisY = XMLTools.GetRequiredFloatAttribute(componentNode, axisYAttr);

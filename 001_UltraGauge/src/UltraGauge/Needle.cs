@@ -194,7 +194,7 @@ namespace UltraGauge
 			}
 			// The bounds are a square whose side is twice the absolute length, centred on the
 			// pivot. A length of -50 gives a 100 by 100 box.
-			width = (float)Math.Abs(this.length * 2);
+			width = Math.Abs(this.length * 2);
 			height = width;
 			base.Configure(transparency, inputs, dataLogger);
 			
@@ -243,7 +243,7 @@ namespace UltraGauge
 
 			// Angles are in degrees and measured clockwise on screen, because Y increases downward
 			// in GDI+.
-			float oppX = (float)((float)((double)r * Math.Cos(angleInRads)));
+			float oppX = (float)((double)r * Math.Cos(angleInRads));
 			float oppY = (float)((double)r * Math.Sin(angleInRads));
 			// The needle is drawn from the pivot at (x, y), offset by the parent's origin.
 			buffer.DrawLine(this.penSettings.Pen, parentX + x, parentY + y, parentX + x + oppX, parentY + y + oppY);
