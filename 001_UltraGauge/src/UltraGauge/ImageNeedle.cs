@@ -234,26 +234,26 @@ namespace UltraGauge
         /// <param name="orig">The component to copy from.</param>
         public override void CloneFrom(Component orig)
         {
-            ImageNeedle gauge = (ImageNeedle)orig;
+            ImageNeedle needle = (ImageNeedle)orig;
 
-            alpha = gauge.alpha;
-            imageWidth = gauge.imageWidth;
-            imageHeight = gauge.imageHeight;
-            imageFile = gauge.imageFile;
+            alpha = needle.alpha;
+            imageWidth = needle.imageWidth;
+            imageHeight = needle.imageHeight;
+            imageFile = needle.imageFile;
             // The bitmap is cloned so that the two needles never share one Bitmap. Otherwise
             // disposing either needle would break the other. If the source has no image, this
             // instance keeps whatever image it already had.
-            if (gauge.image != null)
-                image = (Bitmap)gauge.image.Clone();
-            axisX = gauge.axisX;
-            axisY = gauge.axisY;
-            syncValueRangeWithParent = gauge.syncValueRangeWithParent;
-            syncAngleRangeWithParent = gauge.syncAngleRangeWithParent;
-            minValue = gauge.minValue;
-            maxValue = gauge.maxValue;
-            minAngle = gauge.minAngle;
-            maxAngle = gauge.maxAngle;
-            testValue = gauge.testValue;
+            if (needle.image != null)
+                image = (Bitmap)needle.image.Clone();
+            axisX = needle.axisX;
+            axisY = needle.axisY;
+            syncValueRangeWithParent = needle.syncValueRangeWithParent;
+            syncAngleRangeWithParent = needle.syncAngleRangeWithParent;
+            minValue = needle.minValue;
+            maxValue = needle.maxValue;
+            minAngle = needle.minAngle;
+            maxAngle = needle.maxAngle;
+            testValue = needle.testValue;
 
             // The base copy runs last, after every field of this class has been set.
             base.CloneFrom(orig);

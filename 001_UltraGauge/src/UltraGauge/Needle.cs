@@ -118,9 +118,9 @@ namespace UltraGauge
 			if (XMLTools.GetSingleNode(componentNode, Needle.SYNC_WITH_PARENT) != null)
 			{
 				// just set these 2 members we just created to the deprecated member value
-				bool temp = XMLTools.GetRequiredBoolAttribute(componentNode, Needle.SYNC_WITH_PARENT);
-				syncValueRangeWithParent = temp;
-				syncAngleRangeWithParent = temp;
+				bool syncWithParent = XMLTools.GetRequiredBoolAttribute(componentNode, Needle.SYNC_WITH_PARENT);
+				syncValueRangeWithParent = syncWithParent;
+				syncAngleRangeWithParent = syncWithParent;
 			}
 			else
 			{
@@ -272,8 +272,8 @@ namespace UltraGauge
 
 			PropertyGroup pg = new PropertyGroup(Properties.Resources.Size);
 			propertyGroups.Add(pg);
-			AnalogFace a = this.parent as AnalogFace;
-			if (a != null)
+			AnalogFace analogFace = this.parent as AnalogFace;
+			if (analogFace != null)
 			{
 				// The sync checkboxes are offered only when the parent is an analog dial.
 				// Otherwise Configure would clear the flags anyway.
@@ -281,7 +281,7 @@ namespace UltraGauge
 			}
 			pg.Properties.Add(new DoubleProperty(Needle.MIN_VALUE, Properties.Resources.Component_CaptionMinValue, Component.MinDoubleDataValue, Component.MaxDoubleDataValue,1, this, Properties.Resources.Needle_TooltipMinValue));
 			pg.Properties.Add(new DoubleProperty(Needle.MAX_VALUE, Properties.Resources.Component_CaptionMaxValue, Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1, this, Properties.Resources.Needle_TooltipMaxValue));
-			if (a != null)
+			if (analogFace != null)
 			{
 				pg.Properties.Add(new BoolProperty(Needle.SYNC_ANGLE_RANGE_WITH_PARENT, Properties.Resources.Component_CaptionSynchronizeWith + Properties.Resources.AnalogFace_FriendlyName + Properties.Resources.Component_CaptionAngles));
 			}
