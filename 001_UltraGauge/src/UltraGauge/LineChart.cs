@@ -57,7 +57,7 @@ namespace UltraGauge
         // assumes value in seconds
         private static string ConvertDoubleToLapLabel( double v )
         {
-            double val = (double)v;
+            double val = v;
             string label = "";
             if (val < 0)
             {
@@ -75,8 +75,6 @@ namespace UltraGauge
 
         protected override double GetMarkerY(ChartType chartType, GraphInfo gi, int referenceRow, int closestRow, double markerX, int lap)
         {
-            DataProfile logger = gi.logger;
-
             // Walks the lap's points until the first X at or past markerX and returns that point's
             // Y, so the value shown is the next sample rather than an interpolated one. The lap's
             // points must be sorted by X, and a marker beyond the last point gives the last
@@ -188,8 +186,6 @@ namespace UltraGauge
         public void AddPane( string graphName, string category)
         {
             // Create chart pane
-            MasterPane master = z1.MasterPane;
-
             GraphPane pane = FindPaneForGraph(graphName);
             if (pane == null)
             {
@@ -209,8 +205,6 @@ namespace UltraGauge
             if (xColumnIndex == -1 || yColumnIndex == -1 || lapList.Count == 0)
                 return -1;
             // Create chart pane
-            MasterPane master = z1.MasterPane;
-
             GraphPane pane = FindPaneForGraph(graphName);
             if (pane == null)
             {

@@ -272,7 +272,6 @@ namespace UltraGauge
         /// </summary>
         void LayoutPane(object sender, EventArgs e)
         {
-            ZedGraphControl theZed = (ZedGraphControl)sender;
             CorrectAspectRatio();
             z1.AxisChange();
             ResizeMarker();
