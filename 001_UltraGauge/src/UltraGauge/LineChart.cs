@@ -26,13 +26,13 @@ namespace UltraGauge
         private const string ChartTypeName = "LineChart";
 
         private ZoomState zoomState;
-        int marker2Index;
+        int markerLabelIndex;
 
         public LineChart(ChartType chartType) : base(chartType)
         {
             // Panes are added one per graph name, so the control's default pane goes.
             z1.MasterPane.PaneList.Clear();
-            z1.SizeChanged += MainWindow_SizeChanged;
+            z1.SizeChanged += z1_SizeChanged;
         }
 
         public void AxisChangeEventHandler(GraphPane pane)
@@ -48,7 +48,7 @@ namespace UltraGauge
             return ConvertDoubleToLapLabel(value);  // return make do for seconds -> lap time
         }
 
-        private void MainWindow_SizeChanged(object sender, EventArgs e)
+        private void z1_SizeChanged(object sender, EventArgs e)
         {
             ResizeMarker();
             Refresh();
@@ -216,7 +216,7 @@ namespace UltraGauge
 
             // The colour comes from the first lap in lapList, which is why lapList must not be
             // empty. This ellipse is never added to a pane's object list.
-            EllipseObj am = new EllipseObj(0, 0, 30, 30, SD.Color.DarkSlateGray, lineColors[CalculateColorIndex(colorIndex, lapList[0])]);
+            EllipseObj ellipse = new EllipseObj(0, 0, 30, 30, SD.Color.DarkSlateGray, lineColors[CalculateColorIndex(colorIndex, lapList[0])]);
 
             if (Type == ChartType.DifferenceInTime)
             {
@@ -237,10 +237,10 @@ namespace UltraGauge
             if (rc == -1)
                 return -1;
 
-            am.IsClippedToChartRect = true;
+            ellipse.IsClippedToChartRect = true;
             
-            am.Location.Width = 0;
-            am.Location.Height = 0;
+            ellipse.Location.Width = 0;
+            ellipse.Location.Height = 0;
             
             // ensure xaxis appropriately scaled
             z1.AxisChange();
@@ -394,20 +394,20 @@ namespace UltraGauge
         public void AddGraphToAllPanes(DataProfile logger, DataProfile refLogger, int colorIndex, int xColumnIndex, List<int> lapList)
         {
             //create graph list that doesn't contain duplicate graph names
-            List<GraphInfo> master = new List<GraphInfo>();
+            List<GraphInfo> uniqueGraphs = new List<GraphInfo>();
             // Keeps the first GraphInfo for each graph name, so each pane gets the new logger only
             // once even when several loggers already plot that channel.
-            List<string> slave = new List<string>();
+            List<string> seenGraphNames = new List<string>();
             foreach (var gi in graphList)
             {
-                if (!slave.Contains(gi.graphName))
+                if (!seenGraphNames.Contains(gi.graphName))
                 {
-                    master.Add(gi);
-                    slave.Add(gi.graphName);
+                    uniqueGraphs.Add(gi);
+                    seenGraphNames.Add(gi.graphName);
                 }
             }
 
-            foreach (GraphInfo gi in master)
+            foreach (GraphInfo gi in uniqueGraphs)
             {
                 int yColumnIndex = logger.GetMappedColumnIndex(new DataProfileManager.DataType(gi.category, gi.graphName, true));
                 AddGraph(logger, refLogger, gi.graphName, gi.category, colorIndex, xColumnIndex, yColumnIndex, lapList);
@@ -469,14 +469,14 @@ namespace UltraGauge
             if (gi.logger == selectedLogger)
             {
                 // draw line
-                LineObj l = (LineObj)gi.pane.GraphObjList[MarkerIndex];
+                LineObj markerLine = (LineObj)gi.pane.GraphObjList[MarkerIndex];
                 // The marker is a zero-width rectangle spanning the whole current Y scale, so it
                 // is redrawn as a full-height vertical line at markerX.
-                l.Location.Rect = new SD.RectangleF((float)markerX, (float)gi.pane.YAxis.Scale.Min, 0, (float)(gi.pane.YAxis.Scale.Max - gi.pane.YAxis.Scale.Min));
-                l.ZOrder = ZOrder.E_BehindCurves;
+                markerLine.Location.Rect = new SD.RectangleF((float)markerX, (float)gi.pane.YAxis.Scale.Min, 0, (float)(gi.pane.YAxis.Scale.Max - gi.pane.YAxis.Scale.Min));
+                markerLine.ZOrder = ZOrder.E_BehindCurves;
                 
                 // draw label
-                TextObj myTextObj = (TextObj)gi.pane.GraphObjList[marker2Index];
+                TextObj myTextObj = (TextObj)gi.pane.GraphObjList[markerLabelIndex];
                 myTextObj.Location.X = markerX;
                 // The label is aligned left of the marker in the left half of the axis and right
                 // of it in the right half, so it stays inside the chart. The test uses half of
@@ -529,9 +529,9 @@ namespace UltraGauge
             pane.Y2Axis.MinSpace = 5;
 
             // add marker line 
-            LineObj am = new LineObj(SD.Color.DarkSlateGray, 0, 0, 0, 1000);
-            am.IsClippedToChartRect = true;
-            pane.GraphObjList.Add(am);
+            LineObj markerLine = new LineObj(SD.Color.DarkSlateGray, 0, 0, 0, 1000);
+            markerLine.IsClippedToChartRect = true;
+            pane.GraphObjList.Add(markerLine);
             // The marker line must be the first object added after the pane is created so that its
             // index matches in every pane. The text label then follows at the next index.
             MarkerIndex = pane.GraphObjList.Count - 1;
@@ -539,7 +539,7 @@ namespace UltraGauge
             TextObj myTextObj = new TextObj("", 0, 0, CoordType.AxisXYScale, AlignH.Center, AlignV.Top);
             myTextObj.IsVisible = false;
             pane.GraphObjList.Add(myTextObj);
-            marker2Index = pane.GraphObjList.Count - 1;
+            markerLabelIndex = pane.GraphObjList.Count - 1;
 
             // Add the pane to the master pane
             z1.MasterPane.Add(pane);
