@@ -288,9 +288,9 @@ namespace UltraGauge
         /// </summary>
         protected override double GetMarkerX(ChartType chartType, GraphInfo gi, int refRow, int closestRow)
         {
-                DataProfile l = gi.logger;
+                DataProfile logger = gi.logger;
 
-            return l.GetDataValueAtRowIndex(closestRow, l.GpsXColumnIndex) - l.LapStart.X;
+            return logger.GetDataValueAtRowIndex(closestRow, logger.GpsXColumnIndex) - logger.LapStart.X;
         }
 
         /// <summary>
@@ -299,8 +299,8 @@ namespace UltraGauge
         /// </summary>
         protected override double GetMarkerY(ChartType chartType, GraphInfo gi,int refRow, int closestRow,double x,int lap)
         {
-            DataProfile l = gi.logger;
-            return l.GetDataValueAtRowIndex(closestRow, l.GpsYColumnIndex) - l.LapStart.Y;
+            DataProfile logger = gi.logger;
+            return logger.GetDataValueAtRowIndex(closestRow, logger.GpsYColumnIndex) - logger.LapStart.Y;
         }
 
         #endregion
