@@ -19,22 +19,22 @@ namespace UltraGauge
         /// <summary>
         /// Number of dashed reference rings, capped at 10 and reset to 0 when no curves remain.
         /// </summary>
-        int numInnerels = 0;
-        LineItem[] innerellipses;
+        int ringCount = 0;
+        LineItem[] rings;
         /// <summary>
         /// Outermost ring radius and the shared positive axis limit.
         /// </summary>
-        Double bordUpperY = 0.0;
+        Double axisMax = 0.0;
         /// <summary>
         /// Shared negative axis limit for both axes, so the plot stays square.
         /// </summary>
-        Double bordUpperX = 0.0;
+        Double axisMin = 0.0;
 
         GraphPane paneP;
 
         public PlotChart(ChartType chartType) : base(chartType)
         {
-            innerellipses = new LineItem[0];
+            rings = new LineItem[0];
             z1.Resize += Plot_Resize;
         }
 
@@ -109,34 +109,34 @@ namespace UltraGauge
             gpPlot.YAxis.Scale.IsSkipFirstLabel = true;
             z1.GraphPane.YAxis.Scale.IsSkipLastLabel = true;
 
-            // Rings go from bordUpperY inward in equal steps; with a radius of 2 and 4 rings they
+            // Rings go from axisMax inward in equal steps; with a radius of 2 and 4 rings they
             // fall at 2, 1.5, 1 and 0.5.
-            RadarPointList[] r_list = new RadarPointList[numInnerels];
-            Double inniterator = bordUpperY;
-            Double incr = Convert.ToDouble(inniterator / numInnerels);
+            RadarPointList[] ringPoints = new RadarPointList[ringCount];
+            Double radius = axisMax;
+            Double radiusStep = Convert.ToDouble(radius / ringCount);
             
             // Old rings are taken off the pane before new ones are built, otherwise each refresh
             // would stack another set.
-            for (int j = 0; j < innerellipses.Count(); j++)
-                gpPlot.CurveList.Remove(innerellipses[j]);
+            for (int j = 0; j < rings.Count(); j++)
+                gpPlot.CurveList.Remove(rings[j]);
 
-            innerellipses = new LineItem[numInnerels];
-            for (int i = 0; i < numInnerels; i++)
+            rings = new LineItem[ringCount];
+            for (int i = 0; i < ringCount; i++)
             {
-                r_list[i] = new RadarPointList();
+                ringPoints[i] = new RadarPointList();
                 // Twenty points of equal radius drawn as a smoothed closed radar curve make each
                 // ring look round.
                 for (int k = 0; k < 20; k++)
-                    r_list[i].Add(inniterator, 1);
+                    ringPoints[i].Add(radius, 1);
 
-                innerellipses[i] = gpPlot.AddCurve("", r_list[i], Color.Black, SymbolType.None);
-                innerellipses[i].Line.IsSmooth = true;
-                innerellipses[i].Line.SmoothTension = 0.6f;
-                innerellipses[i].Line.Style = DashStyle.Custom;
-                innerellipses[i].Line.DashOff = 2.0f;
-                innerellipses[i].Line.DashOn = 4.0f;
+                rings[i] = gpPlot.AddCurve("", ringPoints[i], Color.Black, SymbolType.None);
+                rings[i].Line.IsSmooth = true;
+                rings[i].Line.SmoothTension = 0.6f;
+                rings[i].Line.Style = DashStyle.Custom;
+                rings[i].Line.DashOff = 2.0f;
+                rings[i].Line.DashOn = 4.0f;
 
-                inniterator -= incr;
+                radius -= radiusStep;
       
             }
      
@@ -187,53 +187,53 @@ namespace UltraGauge
 
         private void UpdateAxis()
         {
-            if (z1.GraphPane.CurveList.Count(c => !innerellipses.Contains(c)) == 0)
+            if (z1.GraphPane.CurveList.Count(c => !rings.Contains(c)) == 0)
             {
-                numInnerels = 0;
+                ringCount = 0;
                 return;
             }
 
-            Double iteratorX, iteratorY, curveMaxX, curveMaxY;
-            Double minX = 0, maxX = 0;
+            Double curveMinX, curveMinY, curveMaxX, curveMaxY;
+            Double min = 0, max = 0;
             // X and Y ranges are merged into one range so both axes share the same scale and the
             // rings stay round.
             foreach (CurveItem curve in z1.GraphPane.CurveList)
             {
-                if (innerellipses.Contains(curve))
+                if (rings.Contains(curve))
                     continue;
-                curve.GetRange(out iteratorX, out curveMaxX, out iteratorY, out curveMaxY, true, false, z1.GraphPane);
-                minX = Math.Min(minX, iteratorX);
-                minX = Math.Min(minX, iteratorY);
-                maxX = Math.Max(maxX, curveMaxX);
-                maxX = Math.Max(maxX, curveMaxY);
+                curve.GetRange(out curveMinX, out curveMaxX, out curveMinY, out curveMaxY, true, false, z1.GraphPane);
+                min = Math.Min(min, curveMinX);
+                min = Math.Min(min, curveMinY);
+                max = Math.Max(max, curveMaxX);
+                max = Math.Max(max, curveMaxY);
             }
             // Rounding out to whole G keeps the limits on whole numbers; a span of -0.7 to 1.2
             // becomes -1 to 2.
-            minX = Math.Floor(minX);
-            maxX = Math.Ceiling(maxX);
+            min = Math.Floor(min);
+            max = Math.Ceiling(max);
 
 
             // The larger magnitude sets the outer ring, giving two rings per G: a limit of 2 gives
             // 4 rings.
-            bordUpperY = Math.Max(Math.Abs(minX), Math.Abs(maxX));
+            axisMax = Math.Max(Math.Abs(min), Math.Abs(max));
             // The lower limit is the negated outer radius, not the rounded minimum.
-            bordUpperX = -bordUpperY;
-            numInnerels = Convert.ToInt32(bordUpperY) * 2;
+            axisMin = -axisMax;
+            ringCount = Convert.ToInt32(axisMax) * 2;
 
      
 
-            if (numInnerels > 10)
-                numInnerels = 10;
+            if (ringCount > 10)
+                ringCount = 10;
         
-            z1.GraphPane.XAxis.Scale.Min = bordUpperX;
-            z1.GraphPane.XAxis.Scale.Max = bordUpperY;
-            z1.GraphPane.YAxis.Scale.Max = bordUpperY;
-            z1.GraphPane.YAxis.Scale.Min = bordUpperX;
+            z1.GraphPane.XAxis.Scale.Min = axisMin;
+            z1.GraphPane.XAxis.Scale.Max = axisMax;
+            z1.GraphPane.YAxis.Scale.Max = axisMax;
+            z1.GraphPane.YAxis.Scale.Min = axisMin;
             // Zoom limits follow the axes so zooming out cannot go past the plotted range.
-            Zoom.minX = bordUpperX;
-            Zoom.maxX = bordUpperY;
-            Zoom.minY = bordUpperX;
-            Zoom.maxY = bordUpperY;
+            Zoom.minX = axisMin;
+            Zoom.maxX = axisMax;
+            Zoom.minY = axisMin;
+            Zoom.maxY = axisMax;
         }
 
         protected override void UpdateGraph(Chart.GraphInfo gi, DataProfile logger, DataProfile refLogger, int loggerIndex)
@@ -254,7 +254,7 @@ namespace UltraGauge
             Refresh();
             
             // The index of the newest curve is returned, not the one the base class gave.
-            return z1.GraphPane.CurveList.Count - 1 - innerellipses.Length;
+            return z1.GraphPane.CurveList.Count - 1 - rings.Length;
         }
          
         private void Plot_Resize(object sender, EventArgs e)
