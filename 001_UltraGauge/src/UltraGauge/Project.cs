@@ -448,15 +448,15 @@ namespace UltraGauge
             return -1;
         }
 
-        private void TitleRenderHelper( Graphics buffer, int width, int height, double currentTime, double startTimeOffsetMillisecs, double endTimeOffsetMillisecs, TitleData titleData)
+        private void TitleRenderHelper( Graphics buffer, int width, int height, double currentTime, double startTimeSecs, double endTimeSecs, TitleData titleData)
         {
             // Outside the window nothing is drawn; both ends are inclusive.
-            if ( currentTime < startTimeOffsetMillisecs || currentTime > endTimeOffsetMillisecs )
+            if ( currentTime < startTimeSecs || currentTime > endTimeSecs )
             {
                 return;
             }
-            double elapsed = currentTime - startTimeOffsetMillisecs;
-            double remaining = endTimeOffsetMillisecs - currentTime;
+            double elapsed = currentTime - startTimeSecs;
+            double remaining = endTimeSecs - currentTime;
 
             double opacity = 1;
             // Fade-out takes priority over fade-in when both apply. Example: a 2-second fade-out
@@ -471,11 +471,11 @@ namespace UltraGauge
                 opacity = elapsed / titleData.FadeInDurationSecs;
             }
 
-            Color c1 = titleData.BackgroundColor.Color;
+            Color backgroundColor = titleData.BackgroundColor.Color;
             // Only the alpha channel is scaled by opacity; red, green and blue are kept.
-            Color bg = System.Drawing.Color.FromArgb((int)(c1.A * opacity), (int)titleData.BackgroundColor.Color.R, (int)titleData.BackgroundColor.Color.G, (int)titleData.BackgroundColor.Color.B);
-            Color c2 = titleData.TextSettings.ColorSettings.Color;
-            Color fg = System.Drawing.Color.FromArgb((int)(c2.A * opacity), (int)titleData.TextSettings.ColorSettings.Color.R, (int)titleData.TextSettings.ColorSettings.Color.G, (int)titleData.TextSettings.ColorSettings.Color.B);
+            Color bg = System.Drawing.Color.FromArgb((int)(backgroundColor.A * opacity), (int)titleData.BackgroundColor.Color.R, (int)titleData.BackgroundColor.Color.G, (int)titleData.BackgroundColor.Color.B);
+            Color textColor = titleData.TextSettings.ColorSettings.Color;
+            Color fg = System.Drawing.Color.FromArgb((int)(textColor.A * opacity), (int)titleData.TextSettings.ColorSettings.Color.R, (int)titleData.TextSettings.ColorSettings.Color.G, (int)titleData.TextSettings.ColorSettings.Color.B);
 
             RectangleF boundsMax = new RectangleF(0, 0, width, height);
             using (Brush backgroundBrush = new SolidBrush(bg))
