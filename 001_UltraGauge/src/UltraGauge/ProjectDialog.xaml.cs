@@ -207,7 +207,7 @@ namespace UltraGauge
                     // outside 0-2 throws and is reported by the catch below.
                     mLastHeaderClicked = gridView.Columns[state.GetSortColumn()];
                     // FormatHeader toggles the direction, so start from the opposite one.
-                    mLastDirection = state.GetSortDirection() != 0 ?
+                    mLastDirection = state.GetSortDirection() != (int)ListSortDirection.Ascending ?
                         ListSortDirection.Ascending : ListSortDirection.Descending;
                     // Because mLastHeaderClicked already equals this column, FormatHeader toggles
                     // the seeded direction back to the saved one and applies the sort.
