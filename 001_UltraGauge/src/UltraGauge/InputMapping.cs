@@ -12,14 +12,14 @@ namespace UltraGauge
         private string gaugeInput;
         private int dataFileIndex;
         private string dataColumn;
-        private bool fastestLap;
+        private bool fromFastestLapSamePos;
 
         [MethodImpl (MethodImplOptions.NoInlining)] public InputMapping()
         {
             // -1 means no data file is selected yet.
             dataFileIndex = -1;
         }
-        [MethodImpl (MethodImplOptions.NoInlining)] public InputMapping(InputMapping other) : this(other.gaugeInput, other.dataFileIndex, other.dataColumn, other.fastestLap) { }
+        [MethodImpl (MethodImplOptions.NoInlining)] public InputMapping(InputMapping other) : this(other.gaugeInput, other.dataFileIndex, other.dataColumn, other.fromFastestLapSamePos) { }
         /// <summary>
         /// fromFastestLapSamePos is stored as FromFastestLapSamePos; dataFileIndex is taken as
         /// given, with no range check.
@@ -30,7 +30,7 @@ namespace UltraGauge
             this.gaugeInput = gaugeInput;
             this.dataFileIndex = dataFileIndex;
             this.dataColumn = dataColumn;
-            this.fastestLap = fromFastestLapSamePos;
+            this.fromFastestLapSamePos = fromFastestLapSamePos;
         }
         public string GaugeInput
         {
@@ -49,8 +49,8 @@ namespace UltraGauge
         }
         public bool FromFastestLapSamePos
         {
-            [MethodImpl (MethodImplOptions.NoInlining)] get { return fastestLap; }
-            [MethodImpl (MethodImplOptions.NoInlining)] set { fastestLap = value; }
+            [MethodImpl (MethodImplOptions.NoInlining)] get { return fromFastestLapSamePos; }
+            [MethodImpl (MethodImplOptions.NoInlining)] set { fromFastestLapSamePos = value; }
         }
     }
 }
