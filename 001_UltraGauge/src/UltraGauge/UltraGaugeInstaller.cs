@@ -64,7 +64,7 @@ namespace UltraGauge
             // directory.
             string sourcePath = Path.GetDirectoryName(location);//Source path
 
-            Process installProcess = new Process();
+            Process uninstallProcess = new Process();
 
             //Uninstall all known functional versions of FFDShow
             ArrayList fileList = CreateFileListArray();
@@ -74,18 +74,18 @@ namespace UltraGauge
                 string fullPath = sourcePath + CODECS_SUB_DIR + "\\" + fileName;
                 if (File.Exists(fullPath))
                 {
-                    installProcess = new Process();
-                    installProcess.StartInfo.FileName = fullPath;
-                    installProcess.StartInfo.Arguments = FFDSHOW_UNINSTALL_ARGUMENTS;
+                    uninstallProcess = new Process();
+                    uninstallProcess.StartInfo.FileName = fullPath;
+                    uninstallProcess.StartInfo.Arguments = FFDSHOW_UNINSTALL_ARGUMENTS;
                     // With UseShellExecute off, the executable is started directly rather than
                     // through the shell.
-                    installProcess.StartInfo.UseShellExecute = false;
+                    uninstallProcess.StartInfo.UseShellExecute = false;
 
                     try
                     {
                         // The process is started but not awaited, so the install step finishes
                         // without waiting for the codec uninstaller.
-                        installProcess.Start();
+                        uninstallProcess.Start();
                     }
                     catch (Exception ex)
                     {
@@ -107,7 +107,7 @@ namespace UltraGauge
 
             string sourcePath = Path.GetDirectoryName(location);
 
-            Process installProcess = new Process();
+            Process uninstallProcess = new Process();
 
             //Uninstall all known functional versions of FFDShow
             ArrayList fileList = CreateFileListArray();
@@ -118,13 +118,13 @@ namespace UltraGauge
                 if (File.Exists(fullPath))
                 {
                     // Reuses the one Process object created before the loop for each file found.
-                    installProcess.StartInfo.FileName = fullPath;
-                    installProcess.StartInfo.Arguments = FFDSHOW_UNINSTALL_ARGUMENTS;
-                    installProcess.StartInfo.UseShellExecute = false;
+                    uninstallProcess.StartInfo.FileName = fullPath;
+                    uninstallProcess.StartInfo.Arguments = FFDSHOW_UNINSTALL_ARGUMENTS;
+                    uninstallProcess.StartInfo.UseShellExecute = false;
 
                     try
                     {
-                        installProcess.Start();
+                        uninstallProcess.Start();
                     }
                     catch (Exception ex)
                     {
