@@ -980,7 +980,7 @@ namespace UltraGauge
                     // timestamps at zero after the seek. From then on the trim offset is added
                     // back. Example: trim 5000 ms and first sample 0.0 give 5.0 - 0.0 > 0.1, so
                     // videoStarted becomes true.
-                    if ((((double)project.VideoStartTrim / MILLISECONDS) - sampleTime) > TRIM_VS_SAMPLE_TOLERANCE)
+                    if (((project.VideoStartTrim / MILLISECONDS) - sampleTime) > TRIM_VS_SAMPLE_TOLERANCE)
                     {
                         videoStarted = true;
                     }
@@ -994,14 +994,14 @@ namespace UltraGauge
                     // Timestamps here are relative to the trim point. Adding the trim start maps
                     // them back to source time for gauge lookup. Progress still uses the raw
                     // sample time, which already counts from zero.
-                    syncTime = ((double)project.VideoStartTrim / MILLISECONDS);
+                    syncTime = (project.VideoStartTrim / MILLISECONDS);
                     durationAsDouble = sampleTime;
                 }
                 else
                 {
                     // Timestamps already carry the source position. Progress is reported relative
                     // to the trim start, for example sample 7.5 s with trim 5000 ms reports 2.5.
-                    durationAsDouble = sampleTime - ((double)project.VideoStartTrim / MILLISECONDS);
+                    durationAsDouble = sampleTime - (project.VideoStartTrim / MILLISECONDS);
                 }
 
                 #endregion
