@@ -789,7 +789,7 @@ namespace UltraGauge
             IUGaugeFilter iugaugeFilter = (IUGaugeFilter)imageSource;
             // Converts milliseconds to 100-nanosecond reference time. Example: startTime 2500 ms
             // gives (2500 / 1000) * 10^7 = 25,000,000.
-            iugaugeFilter.SetInterval((long)((startTime / 1000) * UNITS), (long)((endTime/1000)*UNITS));
+            iugaugeFilter.SetInterval((long)((startTime / MILLISECONDS) * UNITS), (long)((endTime/MILLISECONDS)*UNITS));
 
             inputPin.QueryPinInfo(out pi);
 
@@ -835,7 +835,7 @@ namespace UltraGauge
             IUGaugeFilter iugaugeFilter = (IUGaugeFilter)destFilter;
             // Same millisecond to reference-time conversion as the other overload: 1500 ms becomes
             // 15,000,000 units.
-            iugaugeFilter.SetInterval((long)((startTime / 1000) * UNITS), (long)((endTime / 1000) * UNITS));
+            iugaugeFilter.SetInterval((long)((startTime / MILLISECONDS) * UNITS), (long)((endTime / MILLISECONDS) * UNITS));
             
             // Splices destFilter between sourceFilter's input pin at inIndex and whatever
             // currently feeds that pin. The gauge filter must already be in the graph, which the
