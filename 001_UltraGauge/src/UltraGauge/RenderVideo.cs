@@ -324,8 +324,8 @@ namespace UltraGauge
                 // from a profile file.
                 if (videoProfile.OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) // for all but WMV
                 {
-                    IBaseFilter audioEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
-                    hr = filterGraphManager.AddFilter(audioEncoderFilter, videoProfile.VideoEncoder.ToString());
+                    IBaseFilter videoEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
+                    hr = filterGraphManager.AddFilter(videoEncoderFilter, videoProfile.VideoEncoder.ToString());
                     DsError.ThrowExceptionForHR(hr);
 
                     videoProfile.ConfigureFilterAsBase(VideoProfile.FilterTypes.VideoEncoderFilter);
@@ -458,14 +458,14 @@ namespace UltraGauge
             try
             {
                 /* MPEG SPLITTER */
-                IBaseFilter pColorSpaceConverter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("272D77A0-A852-4851-ADA4-9091FEAD4C86"));
+                IBaseFilter mpegSplitter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("272D77A0-A852-4851-ADA4-9091FEAD4C86"));
 
                 /* AUDIO DECODER */
                 IBaseFilter audioDecoder = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("6AC7C19E-8CA0-4E3D-9A9F-2881DE29E0AC"));
 
                 // mpg audio -> audio decoder
                 FilterGraphTools.ConnectFilters(graphBuilder,
-                    DsFindPin.ByDirection(pColorSpaceConverter, PinDirection.Output, 1),
+                    DsFindPin.ByDirection(mpegSplitter, PinDirection.Output, 1),
                     DsFindPin.ByDirection(audioDecoder, PinDirection.Input, 0), false);
 
                 // audio decoder -> audio encoder
@@ -492,7 +492,7 @@ namespace UltraGauge
             try
             {
                 /* MPEG SPLITTER */
-                IBaseFilter pColorSpaceConverter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("272D77A0-A852-4851-ADA4-9091FEAD4C86"));
+                IBaseFilter mpegSplitter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("272D77A0-A852-4851-ADA4-9091FEAD4C86"));
 
                 /* H264 DECODER */
                 IBaseFilter h264Filter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("6CB20241-DB9A-45F4-8377-48F0772E3F19"));
@@ -500,11 +500,11 @@ namespace UltraGauge
                 // source -> mpg splitter
                 FilterGraphTools.ConnectFilters(graphBuilder,
                     DsFindPin.ByDirection(sourceFilter, PinDirection.Output, 0),
-                    DsFindPin.ByDirection(pColorSpaceConverter, PinDirection.Input, 0), false);
+                    DsFindPin.ByDirection(mpegSplitter, PinDirection.Input, 0), false);
 
                 // mpg video -> h264 decoder
                 FilterGraphTools.ConnectFilters(graphBuilder,
-                    DsFindPin.ByDirection(pColorSpaceConverter, PinDirection.Output, 0),
+                    DsFindPin.ByDirection(mpegSplitter, PinDirection.Output, 0),
                     DsFindPin.ByDirection(h264Filter, PinDirection.Input, 0), false);
 
                 FilterGraphTools.ConnectFilters(graphBuilder,
@@ -578,8 +578,8 @@ namespace UltraGauge
 
                 if (videoProfile.OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) // for all but WMV
                 {
-                    IBaseFilter audioEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
-                    hr = filterGraphManager.AddFilter(audioEncoderFilter, videoProfile.VideoEncoder.ToString());
+                    IBaseFilter videoEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
+                    hr = filterGraphManager.AddFilter(videoEncoderFilter, videoProfile.VideoEncoder.ToString());
                     DsError.ThrowExceptionForHR(hr);
 
                     videoProfile.ConfigureFilterAsBase(VideoProfile.FilterTypes.VideoEncoderFilter);
@@ -693,8 +693,8 @@ namespace UltraGauge
                     StreamReader reader = new StreamReader(path);
                     String str = reader.ReadToEnd();
 
-                    IBaseFilter vidMuxFilter;
-                    hr = captureGraphBuilder.SetOutputFileName(MediaSubType.Asf, destVideoFileName, out vidMuxFilter, out fileWriter_SinkFilter);
+                    IBaseFilter asfWriter;
+                    hr = captureGraphBuilder.SetOutputFileName(MediaSubType.Asf, destVideoFileName, out asfWriter, out fileWriter_SinkFilter);
                     DsError.ThrowExceptionForHR(hr);
 
                     WindowsMediaLib.IConfigAsfWriter configWriter = (WindowsMediaLib.IConfigAsfWriter)fileWriter_SinkFilter;
@@ -779,14 +779,14 @@ namespace UltraGauge
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateInterface(IPin inputPin, IBaseFilter imageSource, double startTime, double endTime)
+        void UpdateInterface(IPin inputPin, IBaseFilter gaugeFilter, double startTime, double endTime)
         {
             PinInfo pi;
 
-            int hr = filterGraphManager.AddFilter(imageSource, "UGAUGE SOURCE");
+            int hr = filterGraphManager.AddFilter(gaugeFilter, "UGAUGE SOURCE");
             DsError.ThrowExceptionForHR(hr);
 
-            IUGaugeFilter iugaugeFilter = (IUGaugeFilter)imageSource;
+            IUGaugeFilter iugaugeFilter = (IUGaugeFilter)gaugeFilter;
             // Converts milliseconds to 100-nanosecond reference time. Example: startTime 2500 ms
             // gives (2500 / 1000) * 10^7 = 25,000,000.
             iugaugeFilter.SetInterval((long)((startTime / MILLISECONDS) * UNITS), (long)((endTime/MILLISECONDS)*UNITS));
@@ -809,8 +809,8 @@ namespace UltraGauge
 
                     connectedPin.QueryPinInfo(out pi);
 
-                    FilterGraphTools.ConnectFilters(filterGraphManager, inputPin, DsFindPin.ByDirection(imageSource, PinDirection.Input, 0), false);
-                    FilterGraphTools.ConnectFilters(filterGraphManager, DsFindPin.ByDirection(imageSource, PinDirection.Output, 0), connectedPin, false);
+                    FilterGraphTools.ConnectFilters(filterGraphManager, inputPin, DsFindPin.ByDirection(gaugeFilter, PinDirection.Input, 0), false);
+                    FilterGraphTools.ConnectFilters(filterGraphManager, DsFindPin.ByDirection(gaugeFilter, PinDirection.Output, 0), connectedPin, false);
                 }
             }
             catch (Exception e)
@@ -825,22 +825,22 @@ namespace UltraGauge
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateInterface(IBaseFilter sourceFilter, int inIndex, IBaseFilter destFilter, double startTime, double endTime)
+        void UpdateInterface(IBaseFilter downstreamFilter, int inIndex, IBaseFilter gaugeFilter, double startTime, double endTime)
         {
             int hr;
 
-            hr = filterGraphManager.AddFilter(destFilter, "UGAUGE SOURCE");
+            hr = filterGraphManager.AddFilter(gaugeFilter, "UGAUGE SOURCE");
             DsError.ThrowExceptionForHR(hr);
 
-            IUGaugeFilter iugaugeFilter = (IUGaugeFilter)destFilter;
+            IUGaugeFilter iugaugeFilter = (IUGaugeFilter)gaugeFilter;
             // Same millisecond to reference-time conversion as the other overload: 1500 ms becomes
             // 15,000,000 units.
             iugaugeFilter.SetInterval((long)((startTime / MILLISECONDS) * UNITS), (long)((endTime / MILLISECONDS) * UNITS));
             
-            // Splices destFilter between sourceFilter's input pin at inIndex and whatever
+            // Splices gaugeFilter between downstreamFilter's input pin at inIndex and whatever
             // currently feeds that pin. The gauge filter must already be in the graph, which the
             // AddFilter above ensures.
-            ConnectVideoEncoderIO(sourceFilter, destFilter, inIndex);
+            ConnectVideoEncoderIO(downstreamFilter, gaugeFilter, inIndex);
         }
 
         #endregion
@@ -1166,14 +1166,14 @@ namespace UltraGauge
             AddFilterToGraph(graphBuilder, filterIterator);
 
             String path = LayoutSettings.Instance().RootDirectory() + "\\filters\\";
-            IBaseFilter sourceFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
-            graphBuilder.AddFilter(sourceFilter, "AlmeVo AVC / H.264 Encoder");
+            IBaseFilter encoderFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
+            graphBuilder.AddFilter(encoderFilter, "AlmeVo AVC / H.264 Encoder");
 
-            sourceFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
+            encoderFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
             graphBuilder.AddFilter(pBaseFilter, "AlmeVo AVC / H.264 Encoder 2");
 
-            sourceFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
-            graphBuilder.AddFilter(sourceFilter, "AlmeVo AVC / H.264 Encoder");
+            encoderFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
+            graphBuilder.AddFilter(encoderFilter, "AlmeVo AVC / H.264 Encoder");
             // Called on the graph builder passed in. It has no effect on this instance.
             GC.SuppressFinalize(graphBuilder);
         }
