@@ -116,7 +116,7 @@ namespace UltraGauge
         private IMediaControl mediaControl = null;
 
         // local filter placed between the source and the encoder
-        private IBaseFilter pBaseFilter = null;
+        private IBaseFilter pinTeeFilter = null;
 
         /// <summary>Filter used to add audio data to the file.</summary>
         private IBaseFilter videoAudioSource = null;
@@ -139,7 +139,7 @@ namespace UltraGauge
         StreamUpdate streamUpdateDelegate;
         VideoWriteComplete writeCompleteDelegate;
         VideoStartWrite videoStartDelegate;
-        bool isFilterSeekable = false;
+        bool trimByGaugeFilters = false;
 
         /// <summary>
         /// Seeds every dimension with 1 rather than 0, so XAspect and YAspect never divide by zero
@@ -351,7 +351,7 @@ namespace UltraGauge
                     }
                     else
                     {
-                        hr = captureGraphBuilder.RenderStream(null, null, aviMuxer, pBaseFilter, videoProfile.VideoEncoder); 
+                        hr = captureGraphBuilder.RenderStream(null, null, aviMuxer, pinTeeFilter, videoProfile.VideoEncoder); 
                         DsError.ThrowExceptionForHR(hr);
 
                         ConnectVideoEncoderIO(videoProfile.VideoEncoder, sampleGrabberFilter, 0);
@@ -615,7 +615,7 @@ namespace UltraGauge
                         // An explicit MPEG-splitter chain is tried first. If any connection fails,
                         // the capture graph builder's automatic rendering is used instead.
                         if (!BuildMP4VideoGraph(filterGraphManager, splitterFilter, sampleGrabberFilter,
-                            pBaseFilter, videoProfile.ResizingFilter))
+                            pinTeeFilter, videoProfile.ResizingFilter))
                         {
                             hr = captureGraphBuilder.RenderStream(null, null, splitterFilter, sampleGrabberFilter, videoProfile.ResizingFilter);
                             DsError.ThrowExceptionForHR(hr);
@@ -630,9 +630,9 @@ namespace UltraGauge
                     else
                     {
                         if (!BuildMP4VideoGraph(filterGraphManager, splitterFilter, sampleGrabberFilter,
-                            pBaseFilter, videoProfile.VideoEncoder))
+                            pinTeeFilter, videoProfile.VideoEncoder))
                         {
-                            hr = captureGraphBuilder.RenderStream(null, null, splitterFilter, pBaseFilter, videoProfile.VideoEncoder);
+                            hr = captureGraphBuilder.RenderStream(null, null, splitterFilter, pinTeeFilter, videoProfile.VideoEncoder);
                             DsError.ThrowExceptionForHR(hr);
 
                             ConnectVideoEncoderIO(videoProfile.VideoEncoder, sampleGrabberFilter, 0);
@@ -742,11 +742,11 @@ namespace UltraGauge
 
                 // When the graph reports no absolute seeking, the trim cannot be applied by
                 // SetPositions. Instead the two gauge filters are spliced into the stream and
-                // given the interval themselves. isFilterSeekable records that choice for
+                // given the interval themselves. trimByGaugeFilters records that choice for
                 // StartFilterGraph and BufferCB, which then skip the seek and trim arithmetic.
                 if ((pCapabilities & AMSeekingSeekingCapabilities.CanSeekAbsolute) != AMSeekingSeekingCapabilities.CanSeekAbsolute)
                 {
-                    isFilterSeekable = true;
+                    trimByGaugeFilters = true;
 
                     // For encoder outputs the gauge filters go in front of input 0 of the video
                     // encoder and the audio encoder. For the ASF writer they go in front of inputs
@@ -764,7 +764,7 @@ namespace UltraGauge
                 }
                 else
                 {
-                    isFilterSeekable = false;
+                    trimByGaugeFilters = false;
                 }
 
                 if (LayoutSettings.Instance().DalteNoDataEnabled()) FilterGraphTools.SaveGraphFile(filterGraphManager, destVideoFileName + "_EndMainGraphUpdateSource.GRF");
@@ -860,7 +860,7 @@ namespace UltraGauge
             int hr;
             double durationAsDouble = 0;
 
-            if (isFilterSeekable)
+            if (trimByGaugeFilters)
             {
                 // In this mode no seek is performed. The reported duration is the stop time alone,
                 // in seconds.
@@ -946,9 +946,9 @@ namespace UltraGauge
             IBaseFilter pDShowInputSource = CreateLocalComObject(existingFilePath + sTIMECODE_WRITER_FILTER + ".ax", sTIMECODE_WRITER_FILTER);
             filterGraphManager.AddFilter(pDShowInputSource, sTIMECODE_WRITER_FILTER);
 
-            // pBaseFilter is kept, because later steps splice it into the video path.
-            pBaseFilter = CreateLocalComObject(existingFilePath + sINFINITE_PIN_TEE_FILTER_GUID + ".ax", sINFINITE_PIN_TEE_FILTER_GUID);
-            filterGraphManager.AddFilter(pBaseFilter, sINFINITE_PIN_TEE_FILTER_GUID);
+            // pinTeeFilter is kept, because later steps splice it into the video path.
+            pinTeeFilter = CreateLocalComObject(existingFilePath + sINFINITE_PIN_TEE_FILTER_GUID + ".ax", sINFINITE_PIN_TEE_FILTER_GUID);
+            filterGraphManager.AddFilter(pinTeeFilter, sINFINITE_PIN_TEE_FILTER_GUID);
             
             pDShowInputSource = CreateLocalComObject(existingFilePath + sINFINITE_PIN_TEE_FILTER_GUID + ".ax", sINFINITE_PIN_TEE_FILTER_GUID);
             filterGraphManager.AddFilter(pDShowInputSource, sINFINITE_PIN_TEE_FILTER_GUID);
@@ -964,7 +964,7 @@ namespace UltraGauge
             double syncTime = 0;
             double durationAsDouble = 0;
 
-            if (isFilterSeekable)
+            if (trimByGaugeFilters)
             {
                 durationAsDouble = sampleTime;
                 syncTime = 0;
@@ -1170,7 +1170,7 @@ namespace UltraGauge
             graphBuilder.AddFilter(encoderFilter, "AlmeVo AVC / H.264 Encoder");
 
             encoderFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
-            graphBuilder.AddFilter(pBaseFilter, "AlmeVo AVC / H.264 Encoder 2");
+            graphBuilder.AddFilter(pinTeeFilter, "AlmeVo AVC / H.264 Encoder 2");
 
             encoderFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
             graphBuilder.AddFilter(encoderFilter, "AlmeVo AVC / H.264 Encoder");
