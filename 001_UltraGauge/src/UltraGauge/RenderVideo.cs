@@ -402,7 +402,7 @@ namespace UltraGauge
                     // directory. A missing file throws here.
                     String path = PathsProvider.GetInstance().InstallationDirectory() + "\\Quality\\" + videoProfile.WMVProfileName;
                     StreamReader reader = new StreamReader(path);
-                    String str = reader.ReadToEnd();
+                    String profileXml = reader.ReadToEnd();
 
                     IBaseFilter asfWriter;
                     IFileSinkFilter fileWriter_SinkFilter;
@@ -415,7 +415,7 @@ namespace UltraGauge
                     WindowsMediaLib.IConfigAsfWriter configWriter = (WindowsMediaLib.IConfigAsfWriter)fileWriter_SinkFilter;
 
                     WindowsMediaLib.IWMProfile oIWMProfile = null;
-                    hr = pProfileManager.LoadProfileByData(str, out oIWMProfile);
+                    hr = pProfileManager.LoadProfileByData(profileXml, out oIWMProfile);
                     DsError.ThrowExceptionForHR(hr);
 
                     hr = configWriter.ConfigureFilterUsingProfile(oIWMProfile);
@@ -691,7 +691,7 @@ namespace UltraGauge
 
                     String path = PathsProvider.GetInstance().InstallationDirectory() + "\\Quality\\" + videoProfile.WMVProfileName;
                     StreamReader reader = new StreamReader(path);
-                    String str = reader.ReadToEnd();
+                    String profileXml = reader.ReadToEnd();
 
                     IBaseFilter asfWriter;
                     hr = captureGraphBuilder.SetOutputFileName(MediaSubType.Asf, destVideoFileName, out asfWriter, out fileWriter_SinkFilter);
@@ -700,7 +700,7 @@ namespace UltraGauge
                     WindowsMediaLib.IConfigAsfWriter configWriter = (WindowsMediaLib.IConfigAsfWriter)fileWriter_SinkFilter;
 
                     WindowsMediaLib.IWMProfile oIWMProfile = null;
-                    hr = pProfileManager.LoadProfileByData(str, out oIWMProfile);
+                    hr = pProfileManager.LoadProfileByData(profileXml, out oIWMProfile);
                     DsError.ThrowExceptionForHR(hr);
 
                     hr = configWriter.ConfigureFilterUsingProfile(oIWMProfile);
@@ -927,8 +927,8 @@ namespace UltraGauge
             }
             catch (Exception e)
             {
-                System.Reflection.MethodBase ss = System.Reflection.MethodBase.GetCurrentMethod();
-                Trace.WriteLine(ss.Name + " failed to release stencil interfaces.");
+                System.Reflection.MethodBase method = System.Reflection.MethodBase.GetCurrentMethod();
+                Trace.WriteLine(method.Name + " failed to release stencil interfaces.");
                 throw e;
             }
         }
@@ -962,11 +962,11 @@ namespace UltraGauge
             uint currentSecond = (uint)sampleTime;
             
             double syncTime = 0;
-            double durationAsDouble = 0;
+            double progressTime = 0;
 
             if (trimByGaugeFilters)
             {
-                durationAsDouble = sampleTime;
+                progressTime = sampleTime;
                 syncTime = 0;
             }
             else
@@ -995,13 +995,13 @@ namespace UltraGauge
                     // them back to source time for gauge lookup. Progress still uses the raw
                     // sample time, which already counts from zero.
                     syncTime = (project.VideoStartTrim / MILLISECONDS);
-                    durationAsDouble = sampleTime;
+                    progressTime = sampleTime;
                 }
                 else
                 {
                     // Timestamps already carry the source position. Progress is reported relative
                     // to the trim start, for example sample 7.5 s with trim 5000 ms reports 2.5.
-                    durationAsDouble = sampleTime - (project.VideoStartTrim / MILLISECONDS);
+                    progressTime = sampleTime - (project.VideoStartTrim / MILLISECONDS);
                 }
 
                 #endregion
@@ -1040,7 +1040,7 @@ namespace UltraGauge
             CopyFrame(bmp, pBuffer, false);
 
             // Called on the streaming thread, not the UI thread.
-            streamUpdateDelegate(durationAsDouble);
+            streamUpdateDelegate(progressTime);
             return 0;
         }
         
@@ -1134,9 +1134,9 @@ namespace UltraGauge
 
             // The event thread starts before Run so that completion or abort events posted early
             // are still collected.
-            Thread t = new Thread(new ThreadStart(CheckForAsyncEvents));
-            t.Name = "Video Rendering Events Thread";
-            t.Start();
+            Thread eventThread = new Thread(new ThreadStart(CheckForAsyncEvents));
+            eventThread.Name = "Video Rendering Events Thread";
+            eventThread.Start();
 
             // From here frames flow and BufferCB is called on DirectShow's streaming thread.
             hr = mediaControl.Run();
@@ -1234,15 +1234,15 @@ namespace UltraGauge
             IBaseFilter[] filters = new IBaseFilter[1];
             ArrayList toBeReleased = new ArrayList();
             int hr;
-            int ppFetched = 0;
+            int connectedPinCount = 0;
 
             hr = graph.EnumFilters(out ppEnum);
             while (ppEnum.Next(1, filters, System.IntPtr.Zero) == 0)
             {
-                IEnumPins ppEninm;
+                IEnumPins pinEnum;
                 IPin[] ppPins = new IPin[1];
 
-                hr = filters[0].EnumPins(out ppEninm);
+                hr = filters[0].EnumPins(out pinEnum);
                 DsError.ThrowExceptionForHR(hr);
 
                 FilterInfo ppFI;
@@ -1250,9 +1250,9 @@ namespace UltraGauge
 
                 Console.WriteLine("filterInfo = " + ppFI.achName + ".");
 
-                ppFetched = 0;
+                connectedPinCount = 0;
 
-                while (ppEninm.Next(1, ppPins, System.IntPtr.Zero) == 0)
+                while (pinEnum.Next(1, ppPins, System.IntPtr.Zero) == 0)
                 {
                     IPin ppPin;
 
@@ -1264,15 +1264,15 @@ namespace UltraGauge
                     {
                         DsError.ThrowExceptionForHR(hr);
 
-                        ppFetched++;
+                        connectedPinCount++;
                     }
                 }
 
-                if (Marshal.IsComObject(ppEninm)) Marshal.ReleaseComObject(ppEninm);
+                if (Marshal.IsComObject(pinEnum)) Marshal.ReleaseComObject(pinEnum);
 
                 // A filter with no connected pins at all is collected for removal. A filter with
                 // one connected pin stays.
-                if (ppFetched == 0)
+                if (connectedPinCount == 0)
                 {
                     toBeReleased.Add(filters[0]);
                 }
@@ -1302,15 +1302,15 @@ namespace UltraGauge
             IBaseFilter[] filters = new IBaseFilter[1];
             ArrayList toBeReleased = new ArrayList();
             int hr;
-            int ppFetched = 0;
+            int connectedPinCount = 0;
 
             hr = graph.EnumFilters(out ppEnum);
             while (ppEnum.Next(1, filters, System.IntPtr.Zero) == 0)
             {
-                IEnumPins ppEninm;
+                IEnumPins pinEnum;
                 IPin[] ppPins = new IPin[1];
 
-                hr = filters[0].EnumPins(out ppEninm);
+                hr = filters[0].EnumPins(out pinEnum);
                 DsError.ThrowExceptionForHR(hr);
 
                 FilterInfo ppFI;
@@ -1318,9 +1318,9 @@ namespace UltraGauge
 
                 Console.WriteLine("filterInfo = " + ppFI.achName + ".");
 
-                ppFetched = 0;
+                connectedPinCount = 0;
 
-                while (ppEninm.Next(1, ppPins, System.IntPtr.Zero) == 0)
+                while (pinEnum.Next(1, ppPins, System.IntPtr.Zero) == 0)
                 {
                     IPin ppPin;
 
@@ -1330,13 +1330,13 @@ namespace UltraGauge
                     {
                         DsError.ThrowExceptionForHR(hr);
 
-                        ppFetched++;
+                        connectedPinCount++;
                     }
                 }
 
-                if (Marshal.IsComObject(ppEninm)) Marshal.ReleaseComObject(ppEninm);
+                if (Marshal.IsComObject(pinEnum)) Marshal.ReleaseComObject(pinEnum);
 
-                if (ppFetched == 0)
+                if (connectedPinCount == 0)
                 {
                     toBeReleased.Add(filters[0]);
                 }
@@ -1370,10 +1370,10 @@ namespace UltraGauge
             hr = graph.EnumFilters(out ppEnum);
             while (ppEnum.Next(1, filters, System.IntPtr.Zero) == 0)
             {
-                IEnumPins ppEninm;
+                IEnumPins pinEnum;
                 IPin[] ppPins = new IPin[1];
 
-                hr = filters[0].EnumPins(out ppEninm);
+                hr = filters[0].EnumPins(out pinEnum);
                 DsError.ThrowExceptionForHR(hr);
 
                 FilterInfo ppFI;
@@ -1381,7 +1381,7 @@ namespace UltraGauge
 
                 Console.WriteLine("filterInfo = " + ppFI.achName);
 
-                while (ppEninm.Next(1, ppPins, System.IntPtr.Zero) == 0)
+                while (pinEnum.Next(1, ppPins, System.IntPtr.Zero) == 0)
                 {
 
                     PinDirection pPinDir;
