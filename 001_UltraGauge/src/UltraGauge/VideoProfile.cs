@@ -279,7 +279,7 @@ namespace UltraGauge
                         // Slot 0 is VideoEncoderFilter, which is looked up among video
                         // compressors. The audio encoder is looked up among audio compressors, and
                         // the muxer and file writer among legacy filters.
-                        if ((int)ft == 0)
+                        if (ft == FilterTypes.VideoEncoderFilter)
                             m_Filters[(int)ft] = FilterXmlHelper.CreateFilterDescription(navFilter, FilterCategory.VideoCompressorCategory);
                         else if (ft == FilterTypes.AudioEncoderFilter)
                             m_Filters[(int)ft] = FilterXmlHelper.CreateFilterDescription(navFilter, FilterCategory.AudioCompressorCategory);
