@@ -139,7 +139,6 @@ namespace UltraGauge
             if (m_OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) {
                 foreach (FilterDescription fd in m_Filters) {
                     if (fd == null || fd.name == null) continue;
-                    string s = fd.name.ToUpper();
                     SetIsAlmeVoFilterFlag(fd);
                 }
 
