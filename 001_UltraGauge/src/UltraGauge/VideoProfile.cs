@@ -266,13 +266,13 @@ namespace UltraGauge
                 return;
             }
 
-         XPathNavigator navFilterist = XMLTools.GetRequiredSingleNode(navProfile, VideoProfile.vbFilterList);
+         XPathNavigator navFilterList = XMLTools.GetRequiredSingleNode(navProfile, VideoProfile.vbFilterList);
 
             foreach (VideoProfile.FilterTypes ft in Enum.GetValues(typeof(VideoProfile.FilterTypes)))
             {
                 // Each filter element is optional and is found by the enum member's name. Renaming
                 // a member breaks reading existing profile files.
-                XPathNavigator navFilter = XMLTools.GetSingleNode(navFilterist, ft.ToString());
+                XPathNavigator navFilter = XMLTools.GetSingleNode(navFilterList, ft.ToString());
                 if (navFilter != null)
                 {
                         // Slot 0 is VideoEncoderFilter, which is looked up among video
@@ -291,7 +291,7 @@ namespace UltraGauge
             // the resizer built in the constructor.
             if (m_IsReize)
          {
-            XPathNavigator navResizer = XMLTools.GetSingleNode(navFilterist, VideoProfile.vbResizingFilter);
+            XPathNavigator navResizer = XMLTools.GetSingleNode(navFilterList, VideoProfile.vbResizingFilter);
             this.m_ReSizingFilter = FilterXmlHelper.CreateFilterDescription(navResizer, FilterCategory.LegacyAmFilterCategory);
          }
       }
@@ -327,13 +327,13 @@ namespace UltraGauge
          XMLTools.AddAttribute(m_profile_dom, pnode, VideoProfile.vbFilterIsEditable, this.IsEditable.ToString());
          XMLTools.AddAttribute(m_profile_dom, pnode, VideoProfile.vbFilterResizeEnabled, this.Resize.ToString());
          
-            XmlElement vec = XMLTools.AddSubNode(m_profile_dom, pnode, vbFilterList);            
+            XmlElement filtersNode = XMLTools.AddSubNode(m_profile_dom, pnode, vbFilterList);            
 
             // A WMV profile is written with only a VideoEncoderFilter element that holds the WMV
             // profile name, mirroring the early return in Load.
             if (this.m_OutputFileType == OgmConvertorVB.ProfileSettings.CT_WMV)
             {
-                XmlElement encoderProfile = XMLTools.AddSubNode(m_profile_dom, vec, VideoProfile.FilterTypes.VideoEncoderFilter.ToString());
+                XmlElement encoderProfile = XMLTools.AddSubNode(m_profile_dom, filtersNode, VideoProfile.FilterTypes.VideoEncoderFilter.ToString());
                 XMLTools.AddAttribute(m_profile_dom, encoderProfile, ProfileSettings.CT_WMVPROFILE, this.WMVProfileName);
                 // The WMV encoder element is always marked as not editable.
                 XMLTools.AddAttribute(m_profile_dom, encoderProfile, VideoProfile.vbFilterIsEditable, false) ;
@@ -346,7 +346,7 @@ namespace UltraGauge
             FilterDescription fd = this.m_Filters[(int)ft];            
             if (fd == null) continue;
             XmlElement pfilter = FilterXmlHelper.WriteFilterElement(m_profile_dom, 
-                                                         vec, 
+                                                         filtersNode, 
                                                          fd.name,
                                                          fd.guid,
                                                          fd.filename,
@@ -361,7 +361,7 @@ namespace UltraGauge
          // The resizer is written with no guid or file name and is always flagged as AlmeVo.
          if (this.Resize) {
             XmlElement eres = FilterXmlHelper.WriteFilterElement(m_profile_dom,
-                                                        vec,
+                                                        filtersNode,
                                                         this.m_ReSizingFilter.name,
                                                         null,
                                                         null,
