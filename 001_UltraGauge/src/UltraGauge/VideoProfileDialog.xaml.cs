@@ -48,10 +48,10 @@ namespace UltraGauge
 
             // The slot order is video encoder, audio encoder, muxer, then file writer. Any enum
             // value outside 0..3 would index past the end of the array.
-            m_FilterDefaultComboBox[0] = videoEncoderComboBox;
-            m_FilterDefaultComboBox[1] = audioEncoderComboBox;
-            m_FilterDefaultComboBox[2] = videoMuxerComboBox;
-            m_FilterDefaultComboBox[3] = fileWriterComboBox;
+            m_FilterDefaultComboBox[(int)VideoProfile.FilterTypes.VideoEncoderFilter] = videoEncoderComboBox;
+            m_FilterDefaultComboBox[(int)VideoProfile.FilterTypes.AudioEncoderFilter] = audioEncoderComboBox;
+            m_FilterDefaultComboBox[(int)VideoProfile.FilterTypes.MuxerFilter] = videoMuxerComboBox;
+            m_FilterDefaultComboBox[(int)VideoProfile.FilterTypes.FileWriterFilter] = fileWriterComboBox;
 
             //The filter list is shared by all dialogs, so build it only once.
             if (m_filterList == null)
