@@ -196,7 +196,7 @@ namespace UltraGauge
                         hr = m_IFilterGraph.AddFilter(currentProfile.VideoEncoder, null);
                         DsError.ThrowExceptionForHR(hr);
 
-                        intf = (ICaptureGraphBuilder2)new CaptureGraphBuilder2() as ICaptureGraphBuilder2;
+                        intf = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                         hr = intf.SetFiltergraph(m_IFilterGraph);
 
                         hr = intf.RenderStream(null, null, (object)m_IFileSourceBaseFilter, currentProfile.VideoEncoder, null);
@@ -744,8 +744,6 @@ namespace UltraGauge
             {
                 try
                 {
-                    VideoProfile tempProfile = (VideoProfile)profile.Clone();
-
                     //AlmeVo needs some flag values set.
                     if (profile.OutputFileType != "MPEG")
                     {
