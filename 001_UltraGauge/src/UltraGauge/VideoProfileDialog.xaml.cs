@@ -184,7 +184,7 @@ namespace UltraGauge
                 VideoProfile currentProfile = (VideoProfile)videoProfileComboBox.SelectedItem;
                 if (currentProfile != null)
                 {
-                    ICaptureGraphBuilder2 intf = null;
+                    ICaptureGraphBuilder2 captureGraphBuilder = null;
                     // Videocodec doesn't show dialog unless its connected, so lets create
                     // a set of dummy filters to connect to it with.
                     if (currentProfile.VideoEncoderName == ("Microsoft Video 1 Encoder"))
@@ -196,10 +196,10 @@ namespace UltraGauge
                         hr = m_IFilterGraph.AddFilter(currentProfile.VideoEncoder, null);
                         DsError.ThrowExceptionForHR(hr);
 
-                        intf = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
-                        hr = intf.SetFiltergraph(m_IFilterGraph);
+                        captureGraphBuilder = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+                        hr = captureGraphBuilder.SetFiltergraph(m_IFilterGraph);
 
-                        hr = intf.RenderStream(null, null, (object)m_IFileSourceBaseFilter, currentProfile.VideoEncoder, null);
+                        hr = captureGraphBuilder.RenderStream(null, null, (object)m_IFileSourceBaseFilter, currentProfile.VideoEncoder, null);
                         DsError.ThrowExceptionForHR(hr);
                     }
 
@@ -767,17 +767,17 @@ namespace UltraGauge
 
 
             //Now remove any deleted profiles
-            String[] profileList = Directory.GetFiles(FilterHolder.PathsProvider.GetInstance().GetProfileDirectory());
-            foreach (string profileName in profileList)
+            String[] profileFiles = Directory.GetFiles(FilterHolder.PathsProvider.GetInstance().GetProfileDirectory());
+            foreach (string profileFile in profileFiles)
             {
-                string baseFileName = Path.GetFileNameWithoutExtension(profileName); // no extension
-                string currFileExtension = Path.GetExtension(profileName);
+                string baseFileName = Path.GetFileNameWithoutExtension(profileFile); // no extension
+                string currFileExtension = Path.GetExtension(profileFile);
                 // Both comparisons are case-sensitive. For example, "Default.xml" is kept if a
                 // profile named "Default" was saved. A file ending in ".XML" is never deleted, and
                 // neither is a file in a subdirectory, since GetFiles lists only the top level.
                 if (currFileExtension == ProfileExtension && !addedProfileList.Contains(baseFileName))
                 {
-                    File.Delete(profileName);
+                    File.Delete(profileFile);
                 }
             }
             ProfileChanged = false;
@@ -827,8 +827,8 @@ namespace UltraGauge
 
             public int CompareTo(object obj)
             {
-                FilterElement profile = (FilterElement)obj;
-                return displayName.CompareTo(profile.displayName);
+                FilterElement other = (FilterElement)obj;
+                return displayName.CompareTo(other.displayName);
             }
         }
     }
