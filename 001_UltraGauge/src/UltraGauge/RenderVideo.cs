@@ -116,7 +116,7 @@ namespace UltraGauge
         private IMediaControl mediaControl = null;
 
         // local filter placed between the source and the encoder
-        private IBaseFilter pBaseFilter = null;
+        private IBaseFilter pinTeeFilter = null;
 
         /// <summary>Filter used to add audio data to the file.</summary>
         private IBaseFilter videoAudioSource = null;
@@ -139,7 +139,7 @@ namespace UltraGauge
         StreamUpdate streamUpdateDelegate;
         VideoWriteComplete writeCompleteDelegate;
         VideoStartWrite videoStartDelegate;
-        bool isFilterSeekable = false;
+        bool trimByGaugeFilters = false;
 
         /// <summary>
         /// Seeds every dimension with 1 rather than 0, so XAspect and YAspect never divide by zero
@@ -324,8 +324,8 @@ namespace UltraGauge
                 // from a profile file.
                 if (videoProfile.OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) // for all but WMV
                 {
-                    IBaseFilter audioEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
-                    hr = filterGraphManager.AddFilter(audioEncoderFilter, videoProfile.VideoEncoder.ToString());
+                    IBaseFilter videoEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
+                    hr = filterGraphManager.AddFilter(videoEncoderFilter, videoProfile.VideoEncoder.ToString());
                     DsError.ThrowExceptionForHR(hr);
 
                     videoProfile.ConfigureFilterAsBase(VideoProfile.FilterTypes.VideoEncoderFilter);
@@ -351,7 +351,7 @@ namespace UltraGauge
                     }
                     else
                     {
-                        hr = captureGraphBuilder.RenderStream(null, null, aviMuxer, pBaseFilter, videoProfile.VideoEncoder); 
+                        hr = captureGraphBuilder.RenderStream(null, null, aviMuxer, pinTeeFilter, videoProfile.VideoEncoder); 
                         DsError.ThrowExceptionForHR(hr);
 
                         ConnectVideoEncoderIO(videoProfile.VideoEncoder, sampleGrabberFilter, 0);
@@ -402,7 +402,7 @@ namespace UltraGauge
                     // directory. A missing file throws here.
                     String path = PathsProvider.GetInstance().InstallationDirectory() + "\\Quality\\" + videoProfile.WMVProfileName;
                     StreamReader reader = new StreamReader(path);
-                    String str = reader.ReadToEnd();
+                    String profileXml = reader.ReadToEnd();
 
                     IBaseFilter asfWriter;
                     IFileSinkFilter fileWriter_SinkFilter;
@@ -415,7 +415,7 @@ namespace UltraGauge
                     WindowsMediaLib.IConfigAsfWriter configWriter = (WindowsMediaLib.IConfigAsfWriter)fileWriter_SinkFilter;
 
                     WindowsMediaLib.IWMProfile oIWMProfile = null;
-                    hr = pProfileManager.LoadProfileByData(str, out oIWMProfile);
+                    hr = pProfileManager.LoadProfileByData(profileXml, out oIWMProfile);
                     DsError.ThrowExceptionForHR(hr);
 
                     hr = configWriter.ConfigureFilterUsingProfile(oIWMProfile);
@@ -458,14 +458,14 @@ namespace UltraGauge
             try
             {
                 /* MPEG SPLITTER */
-                IBaseFilter pColorSpaceConverter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("272D77A0-A852-4851-ADA4-9091FEAD4C86"));
+                IBaseFilter mpegSplitter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("272D77A0-A852-4851-ADA4-9091FEAD4C86"));
 
                 /* AUDIO DECODER */
                 IBaseFilter audioDecoder = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("6AC7C19E-8CA0-4E3D-9A9F-2881DE29E0AC"));
 
                 // mpg audio -> audio decoder
                 FilterGraphTools.ConnectFilters(graphBuilder,
-                    DsFindPin.ByDirection(pColorSpaceConverter, PinDirection.Output, 1),
+                    DsFindPin.ByDirection(mpegSplitter, PinDirection.Output, 1),
                     DsFindPin.ByDirection(audioDecoder, PinDirection.Input, 0), false);
 
                 // audio decoder -> audio encoder
@@ -492,7 +492,7 @@ namespace UltraGauge
             try
             {
                 /* MPEG SPLITTER */
-                IBaseFilter pColorSpaceConverter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("272D77A0-A852-4851-ADA4-9091FEAD4C86"));
+                IBaseFilter mpegSplitter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("272D77A0-A852-4851-ADA4-9091FEAD4C86"));
 
                 /* H264 DECODER */
                 IBaseFilter h264Filter = FilterGraphTools.FindFilterByClsid(graphBuilder, new Guid("6CB20241-DB9A-45F4-8377-48F0772E3F19"));
@@ -500,11 +500,11 @@ namespace UltraGauge
                 // source -> mpg splitter
                 FilterGraphTools.ConnectFilters(graphBuilder,
                     DsFindPin.ByDirection(sourceFilter, PinDirection.Output, 0),
-                    DsFindPin.ByDirection(pColorSpaceConverter, PinDirection.Input, 0), false);
+                    DsFindPin.ByDirection(mpegSplitter, PinDirection.Input, 0), false);
 
                 // mpg video -> h264 decoder
                 FilterGraphTools.ConnectFilters(graphBuilder,
-                    DsFindPin.ByDirection(pColorSpaceConverter, PinDirection.Output, 0),
+                    DsFindPin.ByDirection(mpegSplitter, PinDirection.Output, 0),
                     DsFindPin.ByDirection(h264Filter, PinDirection.Input, 0), false);
 
                 FilterGraphTools.ConnectFilters(graphBuilder,
@@ -578,8 +578,8 @@ namespace UltraGauge
 
                 if (videoProfile.OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) // for all but WMV
                 {
-                    IBaseFilter audioEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
-                    hr = filterGraphManager.AddFilter(audioEncoderFilter, videoProfile.VideoEncoder.ToString());
+                    IBaseFilter videoEncoderFilter = videoProfile.GetFilter(VideoProfile.FilterTypes.VideoEncoderFilter);
+                    hr = filterGraphManager.AddFilter(videoEncoderFilter, videoProfile.VideoEncoder.ToString());
                     DsError.ThrowExceptionForHR(hr);
 
                     videoProfile.ConfigureFilterAsBase(VideoProfile.FilterTypes.VideoEncoderFilter);
@@ -615,7 +615,7 @@ namespace UltraGauge
                         // An explicit MPEG-splitter chain is tried first. If any connection fails,
                         // the capture graph builder's automatic rendering is used instead.
                         if (!BuildMP4VideoGraph(filterGraphManager, splitterFilter, sampleGrabberFilter,
-                            pBaseFilter, videoProfile.ResizingFilter))
+                            pinTeeFilter, videoProfile.ResizingFilter))
                         {
                             hr = captureGraphBuilder.RenderStream(null, null, splitterFilter, sampleGrabberFilter, videoProfile.ResizingFilter);
                             DsError.ThrowExceptionForHR(hr);
@@ -630,9 +630,9 @@ namespace UltraGauge
                     else
                     {
                         if (!BuildMP4VideoGraph(filterGraphManager, splitterFilter, sampleGrabberFilter,
-                            pBaseFilter, videoProfile.VideoEncoder))
+                            pinTeeFilter, videoProfile.VideoEncoder))
                         {
-                            hr = captureGraphBuilder.RenderStream(null, null, splitterFilter, pBaseFilter, videoProfile.VideoEncoder);
+                            hr = captureGraphBuilder.RenderStream(null, null, splitterFilter, pinTeeFilter, videoProfile.VideoEncoder);
                             DsError.ThrowExceptionForHR(hr);
 
                             ConnectVideoEncoderIO(videoProfile.VideoEncoder, sampleGrabberFilter, 0);
@@ -691,16 +691,16 @@ namespace UltraGauge
 
                     String path = PathsProvider.GetInstance().InstallationDirectory() + "\\Quality\\" + videoProfile.WMVProfileName;
                     StreamReader reader = new StreamReader(path);
-                    String str = reader.ReadToEnd();
+                    String profileXml = reader.ReadToEnd();
 
-                    IBaseFilter vidMuxFilter;
-                    hr = captureGraphBuilder.SetOutputFileName(MediaSubType.Asf, destVideoFileName, out vidMuxFilter, out fileWriter_SinkFilter);
+                    IBaseFilter asfWriter;
+                    hr = captureGraphBuilder.SetOutputFileName(MediaSubType.Asf, destVideoFileName, out asfWriter, out fileWriter_SinkFilter);
                     DsError.ThrowExceptionForHR(hr);
 
                     WindowsMediaLib.IConfigAsfWriter configWriter = (WindowsMediaLib.IConfigAsfWriter)fileWriter_SinkFilter;
 
                     WindowsMediaLib.IWMProfile oIWMProfile = null;
-                    hr = pProfileManager.LoadProfileByData(str, out oIWMProfile);
+                    hr = pProfileManager.LoadProfileByData(profileXml, out oIWMProfile);
                     DsError.ThrowExceptionForHR(hr);
 
                     hr = configWriter.ConfigureFilterUsingProfile(oIWMProfile);
@@ -742,11 +742,11 @@ namespace UltraGauge
 
                 // When the graph reports no absolute seeking, the trim cannot be applied by
                 // SetPositions. Instead the two gauge filters are spliced into the stream and
-                // given the interval themselves. isFilterSeekable records that choice for
+                // given the interval themselves. trimByGaugeFilters records that choice for
                 // StartFilterGraph and BufferCB, which then skip the seek and trim arithmetic.
                 if ((pCapabilities & AMSeekingSeekingCapabilities.CanSeekAbsolute) != AMSeekingSeekingCapabilities.CanSeekAbsolute)
                 {
-                    isFilterSeekable = true;
+                    trimByGaugeFilters = true;
 
                     // For encoder outputs the gauge filters go in front of input 0 of the video
                     // encoder and the audio encoder. For the ASF writer they go in front of inputs
@@ -764,7 +764,7 @@ namespace UltraGauge
                 }
                 else
                 {
-                    isFilterSeekable = false;
+                    trimByGaugeFilters = false;
                 }
 
                 if (LayoutSettings.Instance().DalteNoDataEnabled()) FilterGraphTools.SaveGraphFile(filterGraphManager, destVideoFileName + "_EndMainGraphUpdateSource.GRF");
@@ -779,17 +779,17 @@ namespace UltraGauge
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateInterface(IPin inputPin, IBaseFilter imageSource, double startTime, double endTime)
+        void UpdateInterface(IPin inputPin, IBaseFilter gaugeFilter, double startTime, double endTime)
         {
             PinInfo pi;
 
-            int hr = filterGraphManager.AddFilter(imageSource, "UGAUGE SOURCE");
+            int hr = filterGraphManager.AddFilter(gaugeFilter, "UGAUGE SOURCE");
             DsError.ThrowExceptionForHR(hr);
 
-            IUGaugeFilter iugaugeFilter = (IUGaugeFilter)imageSource;
+            IUGaugeFilter iugaugeFilter = (IUGaugeFilter)gaugeFilter;
             // Converts milliseconds to 100-nanosecond reference time. Example: startTime 2500 ms
             // gives (2500 / 1000) * 10^7 = 25,000,000.
-            iugaugeFilter.SetInterval((long)((startTime / 1000) * UNITS), (long)((endTime/1000)*UNITS));
+            iugaugeFilter.SetInterval((long)((startTime / MILLISECONDS) * UNITS), (long)((endTime/MILLISECONDS)*UNITS));
 
             inputPin.QueryPinInfo(out pi);
 
@@ -809,8 +809,8 @@ namespace UltraGauge
 
                     connectedPin.QueryPinInfo(out pi);
 
-                    FilterGraphTools.ConnectFilters(filterGraphManager, inputPin, DsFindPin.ByDirection(imageSource, PinDirection.Input, 0), false);
-                    FilterGraphTools.ConnectFilters(filterGraphManager, DsFindPin.ByDirection(imageSource, PinDirection.Output, 0), connectedPin, false);
+                    FilterGraphTools.ConnectFilters(filterGraphManager, inputPin, DsFindPin.ByDirection(gaugeFilter, PinDirection.Input, 0), false);
+                    FilterGraphTools.ConnectFilters(filterGraphManager, DsFindPin.ByDirection(gaugeFilter, PinDirection.Output, 0), connectedPin, false);
                 }
             }
             catch (Exception e)
@@ -825,22 +825,22 @@ namespace UltraGauge
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateInterface(IBaseFilter sourceFilter, int inIndex, IBaseFilter destFilter, double startTime, double endTime)
+        void UpdateInterface(IBaseFilter downstreamFilter, int inIndex, IBaseFilter gaugeFilter, double startTime, double endTime)
         {
             int hr;
 
-            hr = filterGraphManager.AddFilter(destFilter, "UGAUGE SOURCE");
+            hr = filterGraphManager.AddFilter(gaugeFilter, "UGAUGE SOURCE");
             DsError.ThrowExceptionForHR(hr);
 
-            IUGaugeFilter iugaugeFilter = (IUGaugeFilter)destFilter;
+            IUGaugeFilter iugaugeFilter = (IUGaugeFilter)gaugeFilter;
             // Same millisecond to reference-time conversion as the other overload: 1500 ms becomes
             // 15,000,000 units.
-            iugaugeFilter.SetInterval((long)((startTime / 1000) * UNITS), (long)((endTime / 1000) * UNITS));
+            iugaugeFilter.SetInterval((long)((startTime / MILLISECONDS) * UNITS), (long)((endTime / MILLISECONDS) * UNITS));
             
-            // Splices destFilter between sourceFilter's input pin at inIndex and whatever
+            // Splices gaugeFilter between downstreamFilter's input pin at inIndex and whatever
             // currently feeds that pin. The gauge filter must already be in the graph, which the
             // AddFilter above ensures.
-            ConnectVideoEncoderIO(sourceFilter, destFilter, inIndex);
+            ConnectVideoEncoderIO(downstreamFilter, gaugeFilter, inIndex);
         }
 
         #endregion
@@ -860,7 +860,7 @@ namespace UltraGauge
             int hr;
             double durationAsDouble = 0;
 
-            if (isFilterSeekable)
+            if (trimByGaugeFilters)
             {
                 // In this mode no seek is performed. The reported duration is the stop time alone,
                 // in seconds.
@@ -927,8 +927,8 @@ namespace UltraGauge
             }
             catch (Exception e)
             {
-                System.Reflection.MethodBase ss = System.Reflection.MethodBase.GetCurrentMethod();
-                Trace.WriteLine(ss.Name + " failed to release stencil interfaces.");
+                System.Reflection.MethodBase method = System.Reflection.MethodBase.GetCurrentMethod();
+                Trace.WriteLine(method.Name + " failed to release stencil interfaces.");
                 throw e;
             }
         }
@@ -946,9 +946,9 @@ namespace UltraGauge
             IBaseFilter pDShowInputSource = CreateLocalComObject(existingFilePath + sTIMECODE_WRITER_FILTER + ".ax", sTIMECODE_WRITER_FILTER);
             filterGraphManager.AddFilter(pDShowInputSource, sTIMECODE_WRITER_FILTER);
 
-            // pBaseFilter is kept, because later steps splice it into the video path.
-            pBaseFilter = CreateLocalComObject(existingFilePath + sINFINITE_PIN_TEE_FILTER_GUID + ".ax", sINFINITE_PIN_TEE_FILTER_GUID);
-            filterGraphManager.AddFilter(pBaseFilter, sINFINITE_PIN_TEE_FILTER_GUID);
+            // pinTeeFilter is kept, because later steps splice it into the video path.
+            pinTeeFilter = CreateLocalComObject(existingFilePath + sINFINITE_PIN_TEE_FILTER_GUID + ".ax", sINFINITE_PIN_TEE_FILTER_GUID);
+            filterGraphManager.AddFilter(pinTeeFilter, sINFINITE_PIN_TEE_FILTER_GUID);
             
             pDShowInputSource = CreateLocalComObject(existingFilePath + sINFINITE_PIN_TEE_FILTER_GUID + ".ax", sINFINITE_PIN_TEE_FILTER_GUID);
             filterGraphManager.AddFilter(pDShowInputSource, sINFINITE_PIN_TEE_FILTER_GUID);
@@ -962,11 +962,11 @@ namespace UltraGauge
             uint currentSecond = (uint)sampleTime;
             
             double syncTime = 0;
-            double durationAsDouble = 0;
+            double progressTime = 0;
 
-            if (isFilterSeekable)
+            if (trimByGaugeFilters)
             {
-                durationAsDouble = sampleTime;
+                progressTime = sampleTime;
                 syncTime = 0;
             }
             else
@@ -980,7 +980,7 @@ namespace UltraGauge
                     // timestamps at zero after the seek. From then on the trim offset is added
                     // back. Example: trim 5000 ms and first sample 0.0 give 5.0 - 0.0 > 0.1, so
                     // videoStarted becomes true.
-                    if ((((double)project.VideoStartTrim / MILLISECONDS) - sampleTime) > TRIM_VS_SAMPLE_TOLERANCE)
+                    if (((project.VideoStartTrim / MILLISECONDS) - sampleTime) > TRIM_VS_SAMPLE_TOLERANCE)
                     {
                         videoStarted = true;
                     }
@@ -994,14 +994,14 @@ namespace UltraGauge
                     // Timestamps here are relative to the trim point. Adding the trim start maps
                     // them back to source time for gauge lookup. Progress still uses the raw
                     // sample time, which already counts from zero.
-                    syncTime = ((double)project.VideoStartTrim / MILLISECONDS);
-                    durationAsDouble = sampleTime;
+                    syncTime = (project.VideoStartTrim / MILLISECONDS);
+                    progressTime = sampleTime;
                 }
                 else
                 {
                     // Timestamps already carry the source position. Progress is reported relative
                     // to the trim start, for example sample 7.5 s with trim 5000 ms reports 2.5.
-                    durationAsDouble = sampleTime - ((double)project.VideoStartTrim / MILLISECONDS);
+                    progressTime = sampleTime - (project.VideoStartTrim / MILLISECONDS);
                 }
 
                 #endregion
@@ -1040,7 +1040,7 @@ namespace UltraGauge
             CopyFrame(bmp, pBuffer, false);
 
             // Called on the streaming thread, not the UI thread.
-            streamUpdateDelegate(durationAsDouble);
+            streamUpdateDelegate(progressTime);
             return 0;
         }
         
@@ -1134,9 +1134,9 @@ namespace UltraGauge
 
             // The event thread starts before Run so that completion or abort events posted early
             // are still collected.
-            Thread t = new Thread(new ThreadStart(CheckForAsyncEvents));
-            t.Name = "Video Rendering Events Thread";
-            t.Start();
+            Thread eventThread = new Thread(new ThreadStart(CheckForAsyncEvents));
+            eventThread.Name = "Video Rendering Events Thread";
+            eventThread.Start();
 
             // From here frames flow and BufferCB is called on DirectShow's streaming thread.
             hr = mediaControl.Run();
@@ -1166,14 +1166,14 @@ namespace UltraGauge
             AddFilterToGraph(graphBuilder, filterIterator);
 
             String path = LayoutSettings.Instance().RootDirectory() + "\\filters\\";
-            IBaseFilter sourceFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
-            graphBuilder.AddFilter(sourceFilter, "AlmeVo AVC / H.264 Encoder");
+            IBaseFilter encoderFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
+            graphBuilder.AddFilter(encoderFilter, "AlmeVo AVC / H.264 Encoder");
 
-            sourceFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
-            graphBuilder.AddFilter(pBaseFilter, "AlmeVo AVC / H.264 Encoder 2");
+            encoderFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
+            graphBuilder.AddFilter(pinTeeFilter, "AlmeVo AVC / H.264 Encoder 2");
 
-            sourceFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
-            graphBuilder.AddFilter(sourceFilter, "AlmeVo AVC / H.264 Encoder");
+            encoderFilter = CreateLocalComObject(path + H264_ENCODER_GUID + ".ax", "669EB16A-BBC0-4416-9909-33C8E1DEC617");
+            graphBuilder.AddFilter(encoderFilter, "AlmeVo AVC / H.264 Encoder");
             // Called on the graph builder passed in. It has no effect on this instance.
             GC.SuppressFinalize(graphBuilder);
         }
@@ -1234,15 +1234,15 @@ namespace UltraGauge
             IBaseFilter[] filters = new IBaseFilter[1];
             ArrayList toBeReleased = new ArrayList();
             int hr;
-            int ppFetched = 0;
+            int connectedPinCount = 0;
 
             hr = graph.EnumFilters(out ppEnum);
             while (ppEnum.Next(1, filters, System.IntPtr.Zero) == 0)
             {
-                IEnumPins ppEninm;
+                IEnumPins pinEnum;
                 IPin[] ppPins = new IPin[1];
 
-                hr = filters[0].EnumPins(out ppEninm);
+                hr = filters[0].EnumPins(out pinEnum);
                 DsError.ThrowExceptionForHR(hr);
 
                 FilterInfo ppFI;
@@ -1250,9 +1250,9 @@ namespace UltraGauge
 
                 Console.WriteLine("filterInfo = " + ppFI.achName + ".");
 
-                ppFetched = 0;
+                connectedPinCount = 0;
 
-                while (ppEninm.Next(1, ppPins, System.IntPtr.Zero) == 0)
+                while (pinEnum.Next(1, ppPins, System.IntPtr.Zero) == 0)
                 {
                     IPin ppPin;
 
@@ -1264,15 +1264,15 @@ namespace UltraGauge
                     {
                         DsError.ThrowExceptionForHR(hr);
 
-                        ppFetched++;
+                        connectedPinCount++;
                     }
                 }
 
-                if (Marshal.IsComObject(ppEninm)) Marshal.ReleaseComObject(ppEninm);
+                if (Marshal.IsComObject(pinEnum)) Marshal.ReleaseComObject(pinEnum);
 
                 // A filter with no connected pins at all is collected for removal. A filter with
                 // one connected pin stays.
-                if (ppFetched == 0)
+                if (connectedPinCount == 0)
                 {
                     toBeReleased.Add(filters[0]);
                 }
@@ -1302,15 +1302,15 @@ namespace UltraGauge
             IBaseFilter[] filters = new IBaseFilter[1];
             ArrayList toBeReleased = new ArrayList();
             int hr;
-            int ppFetched = 0;
+            int connectedPinCount = 0;
 
             hr = graph.EnumFilters(out ppEnum);
             while (ppEnum.Next(1, filters, System.IntPtr.Zero) == 0)
             {
-                IEnumPins ppEninm;
+                IEnumPins pinEnum;
                 IPin[] ppPins = new IPin[1];
 
-                hr = filters[0].EnumPins(out ppEninm);
+                hr = filters[0].EnumPins(out pinEnum);
                 DsError.ThrowExceptionForHR(hr);
 
                 FilterInfo ppFI;
@@ -1318,9 +1318,9 @@ namespace UltraGauge
 
                 Console.WriteLine("filterInfo = " + ppFI.achName + ".");
 
-                ppFetched = 0;
+                connectedPinCount = 0;
 
-                while (ppEninm.Next(1, ppPins, System.IntPtr.Zero) == 0)
+                while (pinEnum.Next(1, ppPins, System.IntPtr.Zero) == 0)
                 {
                     IPin ppPin;
 
@@ -1330,13 +1330,13 @@ namespace UltraGauge
                     {
                         DsError.ThrowExceptionForHR(hr);
 
-                        ppFetched++;
+                        connectedPinCount++;
                     }
                 }
 
-                if (Marshal.IsComObject(ppEninm)) Marshal.ReleaseComObject(ppEninm);
+                if (Marshal.IsComObject(pinEnum)) Marshal.ReleaseComObject(pinEnum);
 
-                if (ppFetched == 0)
+                if (connectedPinCount == 0)
                 {
                     toBeReleased.Add(filters[0]);
                 }
@@ -1370,10 +1370,10 @@ namespace UltraGauge
             hr = graph.EnumFilters(out ppEnum);
             while (ppEnum.Next(1, filters, System.IntPtr.Zero) == 0)
             {
-                IEnumPins ppEninm;
+                IEnumPins pinEnum;
                 IPin[] ppPins = new IPin[1];
 
-                hr = filters[0].EnumPins(out ppEninm);
+                hr = filters[0].EnumPins(out pinEnum);
                 DsError.ThrowExceptionForHR(hr);
 
                 FilterInfo ppFI;
@@ -1381,7 +1381,7 @@ namespace UltraGauge
 
                 Console.WriteLine("filterInfo = " + ppFI.achName);
 
-                while (ppEninm.Next(1, ppPins, System.IntPtr.Zero) == 0)
+                while (pinEnum.Next(1, ppPins, System.IntPtr.Zero) == 0)
                 {
 
                     PinDirection pPinDir;
