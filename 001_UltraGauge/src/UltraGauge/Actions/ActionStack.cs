@@ -9,8 +9,8 @@ namespace UltraGauge.Actions
         /// <summary>
         /// Applied actions are shown at full opacity and undone ones faded.
         /// </summary>
-        private const double UndoneActionOpacity = 1.0;
-        private const double DoneActionOpacity = 0.25;
+        private const double DoneActionOpacity = 1.0;
+        private const double UndoneActionOpacity = 0.25;
 
         private System.Collections.ObjectModel.ObservableCollection<Action> actions;
 
@@ -86,7 +86,7 @@ namespace UltraGauge.Actions
             Action currentAction = actions[actionIndex];
 
             currentAction.Undo();
-            currentAction.Opacity = DoneActionOpacity;
+            currentAction.Opacity = UndoneActionOpacity;
 
             actionIndex--;
 
@@ -105,7 +105,7 @@ namespace UltraGauge.Actions
             Action nextAction = actions[actionIndex + 1];
 
             nextAction.Do();
-            nextAction.Opacity = UndoneActionOpacity;
+            nextAction.Opacity = DoneActionOpacity;
 
             actionIndex++;
 
@@ -160,7 +160,7 @@ namespace UltraGauge.Actions
                         Action currentAction = actions[i];
 
                         currentAction.Undo();
-                        currentAction.Opacity = DoneActionOpacity;
+                        currentAction.Opacity = UndoneActionOpacity;
                     }
                 }
                 else
@@ -170,7 +170,7 @@ namespace UltraGauge.Actions
                         Action currentAction = actions[i];
 
                         currentAction.Do();
-                        currentAction.Opacity = UndoneActionOpacity;
+                        currentAction.Opacity = DoneActionOpacity;
                     }
                 }
             }
