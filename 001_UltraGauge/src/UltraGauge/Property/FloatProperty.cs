@@ -11,7 +11,7 @@ namespace UltraGauge.Property {
     float minValue = -1.0f, maxValue = -1.0f;
     float spinChange = -1.0f;
     float currentValue = -1.0f;
-    TextBox value;
+    TextBox valueTextBox;
     bool blockPropertyChangedDelegate;
 
     /// <summary>
@@ -75,7 +75,7 @@ namespace UltraGauge.Property {
       grid.ColumnDefinitions.Add(colImplied);
 
       AddLabel(grid, FriendlyName);
-      value = AddSpinControl(grid, currentValue.ToString(), OnClickDecValue, OnClickIncValue, OnValueChanged);
+      valueTextBox = AddSpinControl(grid, currentValue.ToString(), OnClickDecValue, OnClickIncValue, OnValueChanged);
     }
 
     /// <summary>
@@ -88,7 +88,7 @@ namespace UltraGauge.Property {
       valueBinding.Source = sourceObject;
       valueBinding.Path = new PropertyPath(propertyName);
       valueBinding.Mode = System.Windows.Data.BindingMode.OneWay;
-      value.SetBinding(TextBox.TextProperty, valueBinding);
+      valueTextBox.SetBinding(TextBox.TextProperty, valueBinding);
     }
 
     /// <summary>
@@ -125,9 +125,9 @@ namespace UltraGauge.Property {
       // When negatives are allowed, a lone "-" typed at the start would fail to parse, so it
       // becomes "-0" with the caret at the end, letting typing continue.
       if(minValue < 0) {
-        if(this.value.Text.Trim().Equals("-")) {
-          this.value.SetCurrentValue(TextBox.TextProperty, "-0");
-          this.value.CaretIndex = this.value.Text.Length;
+        if(this.valueTextBox.Text.Trim().Equals("-")) {
+          this.valueTextBox.SetCurrentValue(TextBox.TextProperty, "-0");
+          this.valueTextBox.CaretIndex = this.valueTextBox.Text.Length;
           e.Handled = true;
           return;
         }
@@ -135,19 +135,19 @@ namespace UltraGauge.Property {
       float newValue = -1.0f;
       // Unparsable text, or out-of-range text when the old value is already at the limit, falls
       // through and the text is put back to the last accepted value.
-      if (float.TryParse(this.value.Text, out newValue)) {
+      if (float.TryParse(this.valueTextBox.Text, out newValue)) {
         if (HandleValueChange(currentValue, ref newValue)) {
           // A clamped value is stored and shown in place of what was typed.
           Value = newValue;
-          if (newValue != float.Parse(this.value.Text))
-            this.value.SetCurrentValue(TextBox.TextProperty, currentValue.ToString());
+          if (newValue != float.Parse(this.valueTextBox.Text))
+            this.valueTextBox.SetCurrentValue(TextBox.TextProperty, currentValue.ToString());
           return;
         }
       }
 
       // Setting Text raises TextChanged again. That call parses currentValue, which is already in
       // range, so the recursion stops there.
-      this.value.SetCurrentValue(TextBox.TextProperty, currentValue.ToString());
+      this.valueTextBox.SetCurrentValue(TextBox.TextProperty, currentValue.ToString());
       e.Handled = true;
     }
 
@@ -157,13 +157,13 @@ namespace UltraGauge.Property {
     public void OnClickDecValue(object sender, RoutedEventArgs e) {
       // This reads the TextBox, not currentValue, so the step starts from what is shown. It throws
       // if the text cannot be parsed.
-      float oldValue = float.Parse(this.value.Text);
+      float oldValue = float.Parse(this.valueTextBox.Text);
       // For example, a value of 1.0 with spinChange 0.1 and SpinMultiplier 2 gives 0.8.
       float newValue = oldValue - (spinChange * SpinMultiplier);
       if (HandleValueChange(oldValue, ref newValue)) {
         // Writing Text goes through OnValueChanged, which does the range check and store, so the
         // spin buttons never set Value directly.
-        this.value.SetCurrentValue(TextBox.TextProperty, newValue.ToString());
+        this.valueTextBox.SetCurrentValue(TextBox.TextProperty, newValue.ToString());
         ConditionallySpeedUpTimer(sender);
       }
     }
@@ -172,10 +172,10 @@ namespace UltraGauge.Property {
     /// Handles a inc value button be pressed.
     /// </summary>
     public void OnClickIncValue(object sender, RoutedEventArgs e) {
-      float oldValue = float.Parse(this.value.Text);
+      float oldValue = float.Parse(this.valueTextBox.Text);
       float newValue = oldValue + (spinChange * SpinMultiplier);
       if (HandleValueChange(oldValue, ref newValue)) {
-        this.value.SetCurrentValue(TextBox.TextProperty, newValue.ToString());
+        this.valueTextBox.SetCurrentValue(TextBox.TextProperty, newValue.ToString());
         ConditionallySpeedUpTimer(sender);
       }
     }
