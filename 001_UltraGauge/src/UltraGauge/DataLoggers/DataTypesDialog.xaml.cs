@@ -310,8 +310,7 @@ namespace UltraGauge.DataLoggers
 		
 		private void SelectCategory(DataProfileManager.DataCategory category)
 		{
-			int i = 0;
-			// No match leaves the current selection unchanged; the counter is not used.
+			// No match leaves the current selection unchanged.
 			foreach (KeyValuePair<string,DataProfileManager.DataCategory> kvp in this.categoriesListBox.Items)
 			{
 				if (kvp.Value == category)
@@ -319,7 +318,6 @@ namespace UltraGauge.DataLoggers
 					this.categoriesListBox.SelectedItem = kvp;
 					this.categoriesListBox.ScrollIntoView(kvp);
 				}
-				i++;
 			}
 		}
 
