@@ -197,7 +197,7 @@ namespace UltraGauge.DataLoggers
                 {
                     string dataUniqueID = null;
                     DateTime? dataTimestamp = null;
-                    DataProfile.GetDalteNoDataInfo(csvPath, 20, out dataUniqueID, out dataTimestamp);
+                    DataProfile.GetDalteNoDataInfo(csvPath, DataProfile.MATCH_LINE_COUNT, out dataUniqueID, out dataTimestamp);
                     // If the existing CSV already belongs to this video and the user agrees to
                     // keep it, the dialog closes as a success and no extraction is needed.
                     if (DataProfile.UniqueIDsEqual(dataUniqueID, videoUniqueID) &&
