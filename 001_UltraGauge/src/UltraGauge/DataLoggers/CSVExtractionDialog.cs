@@ -256,10 +256,10 @@ namespace UltraGauge.DataLoggers
             if ((!String.IsNullOrEmpty(line)) && (line.Length > 1))
             {
                 line = line.Substring(0, line.Length - 1);
-                int lineNum = 0;
-                if (int.TryParse(line, out lineNum))
+                int percent = 0;
+                if (int.TryParse(line, out percent))
                 {
-                    progressBar.Value = lineNum;
+                    progressBar.Value = percent;
                 }
             }
         }
