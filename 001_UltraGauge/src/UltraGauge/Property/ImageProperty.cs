@@ -58,18 +58,18 @@ namespace UltraGauge.Property
             {
                 // Transparency ranges from 0 to 1 in steps of 0.1. Width and height range from
                 // 0.000001 to 2000 in steps of 1, so they never reach zero.
-                transparency = new FloatProperty(transparencyPropertyName, "Transparency", 0.0f, 1.0f, 0.1f,
+                transparency = new FloatProperty(transparencyPropertyName, "Transparency", Component.MinTransparencyValue, Component.MaxTransparencyValue, Component.TransparencySpinChange,
                                                  enableDisableObject,
                                                  dimensionEnableDisablePropertyName);
             }
             if (widthPropertyName != null)
             {
-                width = new FloatProperty(widthPropertyName, "Width", 0.000001f, 2000.0f, 1.0f, enableDisableObject,
+                width = new FloatProperty(widthPropertyName, "Width", Component.MinDimensionValue, Component.MaxDimensionValue, Component.DimensionSpinChange, enableDisableObject,
                                           dimensionEnableDisablePropertyName);
             }
             if (heightPropertyName != null)
             {
-                height = new FloatProperty(heightPropertyName, "Height", 0.000001f, 2000.0f, 1.0f, enableDisableObject,
+                height = new FloatProperty(heightPropertyName, "Height", Component.MinDimensionValue, Component.MaxDimensionValue, Component.DimensionSpinChange, enableDisableObject,
                                            dimensionEnableDisablePropertyName);
             }
         }
