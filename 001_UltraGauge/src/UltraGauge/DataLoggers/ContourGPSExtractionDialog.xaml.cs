@@ -20,8 +20,8 @@ namespace UltraGauge.DataLoggers
         public delegate void FFMpegLineDelegate (string line);
         public delegate void FFMpegDoneDelegate ();
 
-        private bool closing;
-        private bool done;
+        private bool cancelled;
+        private bool extractionStarted;
         private double videoDuration;
         private FileInfo vidFi;
         private string nmeaPath;
@@ -184,9 +184,9 @@ namespace UltraGauge.DataLoggers
 
             // Activation fires each time the window regains focus; the flag makes the stale-file
             // delete and the thread start happen only once.
-            if (done == false)
+            if (extractionStarted == false)
             {
-                done = true;
+                extractionStarted = true;
 
                 // If an old file exists, then kill it
                 if (File.Exists (nmeaPath))
@@ -239,7 +239,7 @@ namespace UltraGauge.DataLoggers
 
                 // Set before the Join so that OnFFMpegDone, when it runs, treats the result as
                 // cancelled and shows no warning.
-                closing = true;
+                cancelled = true;
             }
             catch (Exception)
             {}
@@ -313,12 +313,12 @@ namespace UltraGauge.DataLoggers
             }
 
             // validate
-            if (!closing && successFFMpeg == false)
+            if (!cancelled && successFFMpeg == false)
             {
                 MessageBox.Show (UltraGauge.Properties.Resources.Message_IssueExtractingGPSData, UltraGauge.Properties.Resources.Warning);
             }
 
-            DialogResult = !closing && successFFMpeg;
+            DialogResult = !cancelled && successFFMpeg;
             if (DialogResult == true)
             {
                 progressBar.Value = 100.0;
