@@ -102,11 +102,11 @@ namespace UltraGauge.DataLoggers
                             // rebinds dataTypesComboBox. Its Items therefore hold the types of
                             // this category before the inner loop runs.
                             this.dataCategoriesComboBox.SelectedItem = kvp;
-                            foreach (DataProfileManager.DataType t in this.dataTypesComboBox.Items)
+                            foreach (DataProfileManager.DataType dataType in this.dataTypesComboBox.Items)
                             {
-                                if (t.Name.Equals(this.oldColumnMapping.DataType.Name))
+                                if (dataType.Name.Equals(this.oldColumnMapping.DataType.Name))
                                 {
-                                    this.dataTypesComboBox.SelectedItem = t;
+                                    this.dataTypesComboBox.SelectedItem = dataType;
                                     break;
                                 }
                             }
