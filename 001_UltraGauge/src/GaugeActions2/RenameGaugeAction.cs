@@ -27,10 +27,10 @@ namespace GaugeActions2
             Project project = actionHandler.GetProject();
             actionHandler.ReleaseProjectGauges();
             GaugeManager.Singleton.RenameProjectGauge(oldName, newName);
-            GaugeSettings ss = project.GaugeSettingsList[gaugeIndex];
-            ss.GaugeName = newName;
-            int[] gi = { gaugeIndex };
-            actionHandler.OnGaugeListChanged(gi);
+            GaugeSettings gaugeSettings = project.GaugeSettingsList[gaugeIndex];
+            gaugeSettings.GaugeName = newName;
+            int[] gaugeIndices = { gaugeIndex };
+            actionHandler.OnGaugeListChanged(gaugeIndices);
         }
 
         /// <summary>
@@ -41,10 +41,10 @@ namespace GaugeActions2
             Project project = actionHandler.GetProject();
             actionHandler.ReleaseProjectGauges();
             GaugeManager.Singleton.RenameProjectGauge(newName, oldName);
-            GaugeSettings ss = project.GaugeSettingsList[gaugeIndex];
-            ss.GaugeName = oldName;
-            int[] gi = { gaugeIndex };
-            actionHandler.OnGaugeListChanged(gi);
+            GaugeSettings gaugeSettings = project.GaugeSettingsList[gaugeIndex];
+            gaugeSettings.GaugeName = oldName;
+            int[] gaugeIndices = { gaugeIndex };
+            actionHandler.OnGaugeListChanged(gaugeIndices);
         }
 
 

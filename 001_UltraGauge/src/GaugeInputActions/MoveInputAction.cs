@@ -49,13 +49,13 @@ namespace GaugeInputActions
         {
             // Passing a null component makes the handler return the gauge being designed.
             UltraGauge.Gauge gauge = (UltraGauge.Gauge)this.actionHandler.GetComponent(null);
-            UltraGauge.Input i = gauge.Inputs[this.inputIndex];
+            UltraGauge.Input input = gauge.Inputs[this.inputIndex];
             // The input is removed before inserting, so the target index counts positions in the
             // shortened list. Moving index 2 down removes it and inserts at 3, giving a net shift
             // of one.
             gauge.Inputs.RemoveAt(this.inputIndex);
             int index = this.GetTargetIndex();
-            gauge.Inputs.Insert(index, i);
+            gauge.Inputs.Insert(index, input);
             this.actionHandler.OnGaugeInputsChanged();
         }
 
@@ -65,9 +65,9 @@ namespace GaugeInputActions
             // Undo reverses Do by taking the input from its target slot and putting it back at
             // inputIndex. This only holds if the list has not changed in between.
             int index = this.GetTargetIndex();
-            UltraGauge.Input i = gauge.Inputs[index];
+            UltraGauge.Input input = gauge.Inputs[index];
             gauge.Inputs.RemoveAt(index);
-            gauge.Inputs.Insert(this.inputIndex, i);
+            gauge.Inputs.Insert(this.inputIndex, input);
             this.actionHandler.OnGaugeInputsChanged();
         }
 

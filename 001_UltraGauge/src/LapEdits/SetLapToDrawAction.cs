@@ -8,7 +8,7 @@ namespace LapEdits
         // data is not saved to minimize memory usage. Not like the undo path for components is all that bad.. it just stores a serialization of the component.
         int m_dataLoggerIndex = -1;
         int m_oldLapToDraw = -1;
-        int m_newLapToDrawChange = -1;
+        int m_newLapToDraw = -1;
 
         #region Constructors
         /// <summary>
@@ -20,7 +20,7 @@ namespace LapEdits
         {
             m_dataLoggerIndex = dataLoggerIndex;
             m_oldLapToDraw = oldLapToDraw;
-            m_newLapToDrawChange = newLapToDraw;
+            m_newLapToDraw = newLapToDraw;
         }
         #endregion
 
@@ -32,7 +32,7 @@ namespace LapEdits
             // Get the target logger
             DataProfile logger = project.DataLoggerList[m_dataLoggerIndex];
             // Listeners are notified after the lap is set, so that redraws read the new lap.
-            logger.LapToDraw = m_newLapToDrawChange;
+            logger.LapToDraw = m_newLapToDraw;
 
             actionHandler.OnLapToDrawChanged(m_dataLoggerIndex);
         }
