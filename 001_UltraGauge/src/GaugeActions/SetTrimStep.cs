@@ -38,14 +38,14 @@ namespace GaugeActions
         this.parameters[name] = Convert.ToDouble(value);
     }
 
-    public void Execute(UltraGaugeWindow uw)
+    public void Execute(UltraGaugeWindow window)
     {
         // Both keys always exist because the constructor seeds them (a negative end trims to the
         // end of the video), so this lookup cannot miss.
-        uw.TestSetTrim(this.parameters["trimStartTime"], this.parameters["trimEndTime"]);
+        window.TestSetTrim(this.parameters["trimStartTime"], this.parameters["trimEndTime"]);
     }
 
-    public bool IsComplete(UltraGaugeWindow uw)
+    public bool IsComplete(UltraGaugeWindow window)
     {
         // Trimming counts as finished as soon as Execute returns, so the script moves straight on
         // to the next step.

@@ -34,16 +34,16 @@ namespace ProjectActions2
         this.projectName = value.ToString();
     }
 
-    public void Execute(UltraGaugeWindow uw)
+    public void Execute(UltraGaugeWindow window)
     {
-        uw.OpenProject(this.projectName);
+        window.OpenProject(this.projectName);
     }
 
-    public bool IsComplete(UltraGaugeWindow uw)
+    public bool IsComplete(UltraGaugeWindow window)
     {
         // The step stays pending until the window reports its media loaded, not merely when
         // OpenProject returns.
-        return uw.MediaIsLoaded;
+        return window.MediaIsLoaded;
     }
 
     #endregion
