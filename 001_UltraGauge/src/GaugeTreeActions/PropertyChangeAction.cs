@@ -9,8 +9,8 @@ namespace GaugeTreeActions
         #region Local Variables
         private System.Collections.Generic.IList<System.Collections.Generic.IList<int>> treeIndex;
 
-        private System.Collections.Generic.IList<System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup>> preResizeProps;
-        private System.Collections.Generic.IList<System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup>> postResizeProps;
+        private System.Collections.Generic.IList<System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup>> oldProps;
+        private System.Collections.Generic.IList<System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup>> newProps;
         #endregion Local Variables
 
         #region Constructors (1)
@@ -19,8 +19,8 @@ namespace GaugeTreeActions
         {
             treeIndex = new System.Collections.Generic.List<System.Collections.Generic.IList<int>>();
 
-            preResizeProps = new System.Collections.Generic.List<System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup>>();
-            postResizeProps = new System.Collections.Generic.List<System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup>>();
+            oldProps = new System.Collections.Generic.List<System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup>>();
+            newProps = new System.Collections.Generic.List<System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup>>();
         }
         #endregion Constructors
 
@@ -29,11 +29,11 @@ namespace GaugeTreeActions
         /// The three arguments are stored side by side, so the position of each entry must line up
         /// across all three lists.
         /// </summary>
-        public void AddChange(System.Collections.Generic.IList<int> treeIndex, System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup> preResizeProps, System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup> postResizeProps)
+        public void AddChange(System.Collections.Generic.IList<int> treeIndex, System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup> oldProps, System.Collections.Generic.IList<UltraGauge.Property.PropertyGroup> newProps)
         {
             this.treeIndex.Add(treeIndex);
-            this.preResizeProps.Add(preResizeProps);
-            this.postResizeProps.Add(postResizeProps);
+            this.oldProps.Add(oldProps);
+            this.newProps.Add(newProps);
         }
         #endregion AddChange
 
@@ -52,7 +52,7 @@ namespace GaugeTreeActions
                 UltraGauge.Component component = actionHandler.GetComponent(indicies);
                 comps[index] = component;
 
-                foreach (UltraGauge.Property.PropertyGroup p in postResizeProps[index])
+                foreach (UltraGauge.Property.PropertyGroup p in newProps[index])
                 {
                     p.ApplyTo(component);
                 }
@@ -78,7 +78,7 @@ namespace GaugeTreeActions
                 UltraGauge.Component component = actionHandler.GetComponent(indicies);
                 comps[index] = component;
 
-                foreach (UltraGauge.Property.PropertyGroup p in preResizeProps[index])
+                foreach (UltraGauge.Property.PropertyGroup p in oldProps[index])
                 {
                     p.ApplyTo(component);
                 }
