@@ -66,7 +66,7 @@ namespace InputProperties
         {
             this.propertyChangedDelegate = propertyChangedDelegate;
 
-            int xindex = 0;
+            int slotIndex = 0;
 
             foreach (Input input in inputsProperty)
             {
@@ -83,13 +83,13 @@ namespace InputProperties
                 column = new ColumnDefinition();
                 grid.ColumnDefinitions.Add(column);
 
-                AddLabel(grid, inputNames[xindex] + ": ");
+                AddLabel(grid, inputNames[slotIndex] + ": ");
 
                 ComboBox inputComboBox = new ComboBox();
                 grid.Children.Add(inputComboBox);
                 Grid.SetColumn(inputComboBox, 1);
                 // The tag stores the slot index so OnSelectionChanged can find the edited input.
-                inputComboBox.Tag = xindex;
+                inputComboBox.Tag = slotIndex;
                 inputComboBox.Style = (Style)Application.Current.FindResource("EditPropertyStyle");
                 inputComboBox.VerticalAlignment = VerticalAlignment.Center;
                 foreach (Input refInput in refInputsProperty)
@@ -113,7 +113,7 @@ namespace InputProperties
                 // soon as the selection changes.
                 inputComboBox.SetBinding(ComboBox.SelectedItemProperty, binding);
                 inputComboBox.SelectionChanged += new SelectionChangedEventHandler(OnSelectionChanged);
-                xindex++;
+                slotIndex++;
             }
         }
 
