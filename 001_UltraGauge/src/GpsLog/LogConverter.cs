@@ -36,7 +36,7 @@ namespace GpsLog
 
                     using (StreamReader sr = new StreamReader(file.FullName))
                     {
-                        string gpsTime = "", latitude = "", longitude = "", speed = "", mph = "";
+                        string gpsTime = "", latitude = "", longitude = "", speed = "", speedKmh = "";
                         DateTime? time = null, timeend = null;
                         string lineItem;
                         char[] delimiter = {','};
@@ -52,7 +52,7 @@ namespace GpsLog
                                 gpsTime = items[1].Trim();
                                 // When the time field cannot be parsed the whole sentence is
                                 // skipped, so no position or speed from it is stored.
-                                if (!UpdateValue(ref gpsTime, ref mph, ref latitude, ref longitude, ref speed, ref time, ref timeend, sw))
+                                if (!UpdateValue(ref gpsTime, ref speedKmh, ref latitude, ref longitude, ref speed, ref time, ref timeend, sw))
                                     continue;
 
                                 ConvertLatitude(items[3].Trim(), items[4].Trim().ToUpper(), ref latitude);
@@ -63,16 +63,16 @@ namespace GpsLog
                                 if (double.TryParse(spd, out dspd))
                                 {
                                     // The field is multiplied by 1.852, so 10 becomes 18.52; the
-                                    // result is kept in mph and written as the last column of the
+                                    // result is kept in speedKmh and written as the last column of the
                                     // row.
                                     dspd *= 1.852;
-                                    mph = dspd.ToString();
+                                    speedKmh = dspd.ToString();
                                 }
                             }
                             if (lineId.EndsWith("GNGGA") && items.Length >= 10)
                             {
                                 gpsTime = items[1].Trim();
-                                if (UpdateValue(ref gpsTime, ref mph, ref latitude, ref longitude, ref speed, ref time, ref timeend, sw))
+                                if (UpdateValue(ref gpsTime, ref speedKmh, ref latitude, ref longitude, ref speed, ref time, ref timeend, sw))
                                 {
                                     ConvertLatitude(items[2].Trim(), items[3].Trim().ToUpper(), ref latitude);
                                     ConvertLongitude(items[4].Trim(), items[5].Trim().ToUpper(), ref longitude);
@@ -88,7 +88,7 @@ namespace GpsLog
                             var total1 = total.TotalSeconds;
                             gpsTime = total1.ToString();
                             sw.WriteLine(gpsTime + ":16:" + latitude + ":" + longitude + ":0:" + speed +
-                                ":0:0:0:0:0:0:0:0:255:0:0:0:0:0:0:0:0:0:" + mph);
+                                ":0:0:0:0:0:0:0:0:255:0:0:0:0:0:0:0:0:0:" + speedKmh);
                         }
                     }
                 }
@@ -106,7 +106,7 @@ namespace GpsLog
             return destPath;
         }
 
-        private static bool UpdateValue(ref string gpsTime, ref string mph, ref string latitude, ref string longitude, ref string speed, ref DateTime? time, ref DateTime? timeend, StreamWriter sw)
+        private static bool UpdateValue(ref string gpsTime, ref string speedKmh, ref string latitude, ref string longitude, ref string speed, ref DateTime? time, ref DateTime? timeend, StreamWriter sw)
         {
             DateTime dt;
             // Tries milliseconds first, then tenths.
@@ -127,10 +127,10 @@ namespace GpsLog
                 {
                     gpsTime = (timeend.Value - time.Value).TotalSeconds.ToString();
                     sw.WriteLine(gpsTime + ":16:" + latitude + ":" + longitude + ":0:" + speed +
-                        ":0:0:0:0:0:0:0:0:255:0:0:0:0:0:0:0:0:0:" + mph);
+                        ":0:0:0:0:0:0:0:0:255:0:0:0:0:0:0:0:0:0:" + speedKmh);
                     // Cleared after writing so a value missing in the next time step gives an
                     // empty column instead of repeating the old value.
-                    gpsTime = latitude = longitude = speed = mph = "";
+                    gpsTime = latitude = longitude = speed = speedKmh = "";
                 }
             }
 
