@@ -52,14 +52,14 @@ namespace Calculators
 
         #region -- cloning and (de)serializing --
 
-        public override void CloneFrom (UltraGauge.Calculator c)
+        public override void CloneFrom (UltraGauge.Calculator source)
         {
-            base.CloneFrom (c);
+            base.CloneFrom (source);
 
-            AveragingCalculator ac = (AveragingCalculator)c;
-            // Both casts refer to the same object; c must be an AveragingCalculator or the cast
+            AveragingCalculator ac = (AveragingCalculator)source;
+            // Both casts refer to the same object; source must be an AveragingCalculator or the cast
             // throws.
-            AveragingCalculator ic = (AveragingCalculator)c;
+            AveragingCalculator ic = (AveragingCalculator)source;
 
             this.parameter = ac.parameter;
             this.averagingMode = ac.averagingMode;
@@ -128,7 +128,7 @@ namespace Calculators
             for (int i = 0; i < nprofile.RowCount; i++)
             {
                 double sum = 0;
-                int numniths = 0;
+                int sampleCount = 0;
                 double sumcos = 0;
                 double sumsin = 0;
 
@@ -148,7 +148,7 @@ namespace Calculators
                         if (averagingModeIndex == (int)AveragingMode.Simple)
                         {
                             sum += nprofile.GetDataValueAtRowIndex (ind, inputColumnIndices [0]);
-                            numniths++;
+                            sampleCount++;
                         }
                         else
                         {
@@ -191,7 +191,7 @@ namespace Calculators
                         else if (averagingModeIndex == (int)AveragingMode.Simple)
                         {
                             sum += nprofile.GetDataValueAtRowIndex (ind, inputColumnIndices [0]);
-                            numniths++;
+                            sampleCount++;
                         }
                         else
                         {
@@ -219,13 +219,13 @@ namespace Calculators
                 if (averagingModeIndex == (int)AveragingMode.Simple)
                 {
                     // validate sample count
-                    if (numniths == 0)
+                    if (sampleCount == 0)
                     {
                         data_values [i] = nprofile.GetDataValueAtRowIndex (i, inputColumnIndices [0]);    // don't change it
                     }
                     else
                     {
-                        data_values [i] = sum / numniths;
+                        data_values [i] = sum / sampleCount;
                     }
                 }
                 else

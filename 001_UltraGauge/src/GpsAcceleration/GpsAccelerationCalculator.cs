@@ -41,34 +41,34 @@ namespace GpsAcceleration
             get { return Resources.GPSAccelerationCalculator_FriendlyName; }
         }
 
-        public override void CloneFrom(Calculator f)
+        public override void CloneFrom(Calculator source)
         {
-            base.CloneFrom(f);
-            GpsAccelerationCalculator a = (GpsAccelerationCalculator)f;
-            this.inputUnit = a.inputUnit;
+            base.CloneFrom(source);
+            GpsAccelerationCalculator other = (GpsAccelerationCalculator)source;
+            this.inputUnit = other.inputUnit;
         }
 
-        public override void DeSerialize(System.Xml.XPath.XPathNavigator xr)
+        public override void DeSerialize(System.Xml.XPath.XPathNavigator calculatorNode)
         {
-            base.DeSerialize(xr);
+            base.DeSerialize(calculatorNode);
             
             // The unit attribute is required. Parsing ignores case, and any failure is rethrown
             // with the bad value in the message.
-            String s = XMLTools.GetRequiredStringAttribute(xr, SpeedUnitTagName);
+            String unitName = XMLTools.GetRequiredStringAttribute(calculatorNode, SpeedUnitTagName);
             try
             {
-                this.inputUnit = (SpeedUnit)Enum.Parse(typeof(SpeedUnit), s, true);
+                this.inputUnit = (SpeedUnit)Enum.Parse(typeof(SpeedUnit), unitName, true);
             }
             catch (Exception)
             {
-                throw new Exception("Could not parse value \"" + s + "\" into an valid Speed Unit value");
+                throw new Exception("Could not parse value \"" + unitName + "\" into an valid Speed Unit value");
             }
         }
 
-        public override void Serialize(XmlDocument xd, XmlNode xn)
+        public override void Serialize(XmlDocument xmlDoc, XmlNode calculatorNode)
         {
-            base.Serialize(xd, xn);
-            XMLTools.AddAttribute(xd, xn, SpeedUnitTagName, Enum.GetName(typeof(SpeedUnit), this.inputUnit));
+            base.Serialize(xmlDoc, calculatorNode);
+            XMLTools.AddAttribute(xmlDoc, calculatorNode, SpeedUnitTagName, Enum.GetName(typeof(SpeedUnit), this.inputUnit));
         }
 
         public override void Initialize(DataProfile dataProfile)

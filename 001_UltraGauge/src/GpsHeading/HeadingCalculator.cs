@@ -36,20 +36,20 @@ namespace GpsHeading
             get { return Resources.HeadingCalculator_FriendlyName; }
         }
 
-        public override void CloneFrom(Calculator f)
+        public override void CloneFrom(Calculator source)
         {
-            base.CloneFrom(f);
-            HeadingCalculator a = (HeadingCalculator)f;
+            base.CloneFrom(source);
+            HeadingCalculator a = (HeadingCalculator)source;
         }
 
-        public override void DeSerialize(System.Xml.XPath.XPathNavigator xr)
+        public override void DeSerialize(System.Xml.XPath.XPathNavigator calculatorNode)
         {
-            base.DeSerialize(xr);
+            base.DeSerialize(calculatorNode);
         }
 
-        public override void Serialize(XmlDocument xd, XmlNode xn)
+        public override void Serialize(XmlDocument xmlDoc, XmlNode calculatorNode)
         {
-            base.Serialize(xd, xn);
+            base.Serialize(xmlDoc, calculatorNode);
         }
 
         public override void Initialize(DataProfile dataProfile)

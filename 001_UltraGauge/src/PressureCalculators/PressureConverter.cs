@@ -63,11 +63,11 @@ namespace PressureCalculators
 
         //Copy all the values of the calculator and update with
         //the current values
-        public override void CloneFrom(Calculator c)
+        public override void CloneFrom(Calculator source)
         {
-            base.CloneFrom(c);
-            // The cast fails unless c is a PressureConverter.
-            PressureConverter that = (PressureConverter)c;
+            base.CloneFrom(source);
+            // The cast fails unless source is a PressureConverter.
+            PressureConverter that = (PressureConverter)source;
             // Strings and indices are copied as pairs so the clone stays consistent without a new
             // lookup.
             this.inputUnitStr = that.inputUnitStr;
@@ -100,9 +100,9 @@ namespace PressureCalculators
             XMLTools.AddAttribute(xdoc, xnod, makerelative, makeRelativeToAtmosphere);
         }
 
-        public override void Initialize(DataProfile dp)
+        public override void Initialize(DataProfile dataProfile)
         {
-            base.Initialize(dp);
+            base.Initialize(dataProfile);
         }
 
         public override Calculator CreateInstance()
@@ -110,9 +110,9 @@ namespace PressureCalculators
             return new PressureConverter();
         }
 
-        public override double GetCurrentValue(DataProfile p, int seriesIndex)
+        public override double GetCurrentValue(DataProfile dataProfile, int seriesIndex)
         {
-            double input = p.GetDataValueAtRowIndex(p.CurrentRow, inputColumnIndices[0]);
+            double input = dataProfile.GetDataValueAtRowIndex(dataProfile.CurrentRow, inputColumnIndices[0]);
             double returnValue = ConvertFromUnit(input);
             if (makeRelativeToAtmosphere)
             {
@@ -123,9 +123,9 @@ namespace PressureCalculators
             return returnValue;
         }
 
-        public override double GetValueAtRowIndex(DataProfile p, int rowIndex, int seriesIndex)
+        public override double GetValueAtRowIndex(DataProfile dataProfile, int rowIndex, int seriesIndex)
         {
-            double input = p.GetDataValueAtRowIndex(rowIndex, inputColumnIndices[0]);
+            double input = dataProfile.GetDataValueAtRowIndex(rowIndex, inputColumnIndices[0]);
             double returnValue = ConvertFromUnit(input);
             if (makeRelativeToAtmosphere)
             {
