@@ -136,9 +136,9 @@ namespace DistanceConversion {
     /// on unit of measure to another.
     /// </summary>
     /// <param name="dataProfile">The DataProfile to use.</param>
-    /// <param name="gaugeIndex">The gauge index to use.</param>
-    public override double GetCurrentValue(DataProfile dataProfile, int gaugeIndex) {
-      // Only the first input column is read; gaugeIndex plays no part in the result.
+    /// <param name="calculatorColumnIndex">The calculator column index to use.</param>
+    public override double GetCurrentValue(DataProfile dataProfile, int calculatorColumnIndex) {
+      // Only the first input column is read; calculatorColumnIndex plays no part in the result.
       double distance = dataProfile.GetDataValueAtRowIndex(dataProfile.CurrentRow, inputColumnIndices[0]);
       return ConvertDistance(distance);
     }
@@ -149,8 +149,8 @@ namespace DistanceConversion {
     /// </summary>
     /// <param name="dataProfile">The DataProfile to use.</param>
     /// <param name="rowIndex">The row index to use.</param>
-    /// <param name="gaugeIndex">The gauge index to use.</param>
-    public override double GetValueAtRowIndex(DataProfile dataProfile, int rowIndex, int gaugeIndex) {
+    /// <param name="calculatorColumnIndex">The calculator column index to use.</param>
+    public override double GetValueAtRowIndex(DataProfile dataProfile, int rowIndex, int calculatorColumnIndex) {
       double distance = dataProfile.GetDataValueAtRowIndex(rowIndex, inputColumnIndices[0]);
       return ConvertDistance(distance);
     }
