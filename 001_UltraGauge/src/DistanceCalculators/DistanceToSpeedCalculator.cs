@@ -143,7 +143,7 @@ namespace DistanceCalculators
       // The first row has no earlier row to take a difference against.
       this.outputColumnData[0] = double.NaN;
 
-      int i, nextI;
+      int i, prevI;
       bool hasGoodPrevI;
 
       double nextTime, prevTime, deltaTime;
@@ -153,8 +153,8 @@ namespace DistanceCalculators
       for (i = 1; i < profile.RowCount; i++)
       {
         hasGoodPrevI = false;
-        nextI = i - 1;
-        prevTime = profile.GetDataValueAtRowIndex(nextI, profile.TimeColumnIndex);
+        prevI = i - 1;
+        prevTime = profile.GetDataValueAtRowIndex(prevI, profile.TimeColumnIndex);
         nextTime = profile.GetDataValueAtRowIndex(i, profile.TimeColumnIndex);
         deltaTime = nextTime - prevTime;
 
@@ -167,11 +167,11 @@ namespace DistanceCalculators
           // Time did not advance, for example because of a duplicate or backwards timestamp.
           // Search further back for the nearest row with an earlier time. If there is none, the
           // row becomes NaN.
-          nextI--;
+          prevI--;
 
-          for ( ; nextI >= 0; nextI--)
+          for ( ; prevI >= 0; prevI--)
           {
-            prevTime = profile.GetDataValueAtRowIndex(nextI, profile.TimeColumnIndex);
+            prevTime = profile.GetDataValueAtRowIndex(prevI, profile.TimeColumnIndex);
             deltaTime = nextTime - prevTime;
 
             if (deltaTime > 0.0)
@@ -186,7 +186,7 @@ namespace DistanceCalculators
         if (hasGoodPrevI)
         {
           nextDistance = profile.GetDataValueAtRowIndex(i, this.inputColumnIndices[0]);
-          prevDistance = profile.GetDataValueAtRowIndex(nextI, this.inputColumnIndices[0]);
+          prevDistance = profile.GetDataValueAtRowIndex(prevI, this.inputColumnIndices[0]);
           deltaDistance = nextDistance - prevDistance;
 
           // For example, with meters in and KPH out, 25 m over 2 s gives 12.5 m/s, which converts
