@@ -80,7 +80,7 @@ namespace TcxExport
 
                     XPathNavigator activityNode = null;
                     XPathNavigator trackNode = null;
-                    XPathNavigator lapNode = null;
+                    XPathNavigator trackpointNode = null;
                     string errorStr;
                     // Each lookup depends on the one before it, so a missing node shows up as a
                     // NullReferenceException on the next step. The catch then reports the first
@@ -89,7 +89,7 @@ namespace TcxExport
                     {
                         activityNode = nav.SelectSingleNode(prefix + TrainingCenterDatabaseElementStr + "/" + prefix + ActivitiesElementStr + "/" + prefix + ActivityElementStr, nsManager);
                         trackNode = activityNode.SelectSingleNode(prefix + LapElementStr + "/" + prefix + TrackElementStr, nsManager);
-                        lapNode = trackNode.SelectSingleNode(prefix + TrackpointElementStr, nsManager);
+                        trackpointNode = trackNode.SelectSingleNode(prefix + TrackpointElementStr, nsManager);
                     }
                     catch (Exception)
                     {
@@ -123,17 +123,17 @@ namespace TcxExport
                     string tpxPath = ActivityExtensionPrefixStr + ":" + TPXElementStr;
                     string tpxWattsPath = ActivityExtensionPrefixStr + ":" + WATTSElementStr;
 
-                    XPathNodeIterator lapCount = activityNode.Select(prefix+LapElementStr, nsManager);
-                    while (lapCount.MoveNext())
+                    XPathNodeIterator laps = activityNode.Select(prefix+LapElementStr, nsManager);
+                    while (laps.MoveNext())
                     {
                         // Laps are numbered from 1, in document order.
                         lap++;
 
-                        XPathNodeIterator trackCount = lapCount.Current.Select(trackPath, nsManager);
-                        while (trackCount.MoveNext())
+                        XPathNodeIterator tracks = laps.Current.Select(trackPath, nsManager);
+                        while (tracks.MoveNext())
                         {
-                            XPathNodeIterator trackPointCount = trackCount.Current.Select(trackpointPath, nsManager);
-                            while (trackPointCount.MoveNext())
+                            XPathNodeIterator trackPoints = tracks.Current.Select(trackpointPath, nsManager);
+                            while (trackPoints.MoveNext())
                             {
                                 // Every field starts empty, so a missing element or a failed
                                 // lookup writes an empty CSV cell. The column count stays fixed
@@ -150,7 +150,7 @@ namespace TcxExport
                                 XPathNavigator timeSt;
                                 try
                                 {
-                                    timeSt = trackPointCount.Current.SelectSingleNode(timeStr, nsManager);
+                                    timeSt = trackPoints.Current.SelectSingleNode(timeStr, nsManager);
                                     if (timeSt != null)
                                         timeStTime = timeSt.Value;
                                 }
@@ -160,18 +160,18 @@ namespace TcxExport
                                 }
 
                                 XPathNavigator positione;
-                                XPathNavigator ltTimp;
+                                XPathNavigator coordinateNode;
                                 try
                                 {
-                                    positione = trackPointCount.Current.SelectSingleNode(positionePath, nsManager);
+                                    positione = trackPoints.Current.SelectSingleNode(positionePath, nsManager);
                                     if (positione != null)
                                     {
-                                        ltTimp = positione.SelectSingleNode(latitudePath, nsManager);
-                                        if (ltTimp != null)
-                                            latitude = ltTimp.Value;
-                                        ltTimp = positione.SelectSingleNode(longitudePath, nsManager);
-                                        if (ltTimp != null)
-                                            longitude = ltTimp.Value;
+                                        coordinateNode = positione.SelectSingleNode(latitudePath, nsManager);
+                                        if (coordinateNode != null)
+                                            latitude = coordinateNode.Value;
+                                        coordinateNode = positione.SelectSingleNode(longitudePath, nsManager);
+                                        if (coordinateNode != null)
+                                            longitude = coordinateNode.Value;
                                     }
                                 }
                                 catch
@@ -183,7 +183,7 @@ namespace TcxExport
                                 XPathNavigator altitudeOptional;
                                 try
                                 {
-                                    altitudeOptional = trackPointCount.Current.SelectSingleNode(altitudePath, nsManager);
+                                    altitudeOptional = trackPoints.Current.SelectSingleNode(altitudePath, nsManager);
                                     if (altitudeOptional != null)
                                         altitude = altitudeOptional.Value;
                                 }
@@ -195,7 +195,7 @@ namespace TcxExport
                                 XPathNavigator distanceOptional;
                                 try
                                 {
-                                    distanceOptional = trackPointCount.Current.SelectSingleNode(distancePath, nsManager);
+                                    distanceOptional = trackPoints.Current.SelectSingleNode(distancePath, nsManager);
                                     if (distanceOptional != null)
                                         distance = distanceOptional.Value;
                                 }
@@ -208,7 +208,7 @@ namespace TcxExport
                                 XPathNavigator heartRateValueOptional;
                                 try
                                 {
-                                    heartRateOptional = trackPointCount.Current.SelectSingleNode(heartRatePath, nsManager);
+                                    heartRateOptional = trackPoints.Current.SelectSingleNode(heartRatePath, nsManager);
                                     if (heartRateOptional != null)
                                     {
                                         heartRateValueOptional = heartRateOptional.SelectSingleNode(heartRateValuePath, nsManager);
@@ -224,7 +224,7 @@ namespace TcxExport
                                 XPathNavigator candenceOptional;
                                 try
                                 {
-                                    candenceOptional = trackPointCount.Current.SelectSingleNode(candencePath, nsManager);
+                                    candenceOptional = trackPoints.Current.SelectSingleNode(candencePath, nsManager);
                                     if (candenceOptional != null)
                                         cadence = candenceOptional.Value;
                                 }
@@ -238,7 +238,7 @@ namespace TcxExport
                                 XPathNavigator tpxWattsNodeOptional;
                                 try
                                 {
-                                    extensionsNodeOptional = trackPointCount.Current.SelectSingleNode(extensionsPath, nsManager);
+                                    extensionsNodeOptional = trackPoints.Current.SelectSingleNode(extensionsPath, nsManager);
                                     if (extensionsNodeOptional != null)
                                     {
                                         tpxNoldeOptional = extensionsNodeOptional.SelectSingleNode(tpxPath, nsManager);
