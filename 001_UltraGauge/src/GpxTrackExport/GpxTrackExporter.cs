@@ -320,10 +320,10 @@ namespace GpxTrackExport
                             string tpTime = null;
                             try
                             {
-                                XPathNavigator speedNavigator = status.Current.SelectSingleNode(time, xsNamespaceManager);
-                                if (speedNavigator != null)
+                                XPathNavigator timeNavigator = status.Current.SelectSingleNode(time, xsNamespaceManager);
+                                if (timeNavigator != null)
                                 {
-                                    tpTime = speedNavigator.Value;
+                                    tpTime = timeNavigator.Value;
                                 }
                             }
                             catch
