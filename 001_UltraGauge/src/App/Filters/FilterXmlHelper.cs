@@ -26,38 +26,38 @@ namespace App.Filters
 
         public static FilterDescription CreateFilterDescription(XPathNavigator nav, Guid category)
         {
-            string clsid = XMLTools.GetRequiredStringAttribute(nav, "name");
-            string displayName = XMLTools.GetStringAttribute(nav, "guid", null);
+            string name = XMLTools.GetRequiredStringAttribute(nav, "name");
+            string guid = XMLTools.GetStringAttribute(nav, "guid", null);
             string file = XMLTools.GetStringAttribute(nav, "filename", null);
-            bool isMcFilter = XMLTools.GetRequiredBoolAttribute(nav, "IsAlmeVoFilter");
+            bool isAlmeVoFilter = XMLTools.GetRequiredBoolAttribute(nav, "IsAlmeVoFilter");
             IBaseFilter filt;
             // A filter is loaded from a local file only when it is flagged as AlmeVo and has
-            // both a display name and a file name. Otherwise it is looked up by name in the
+            // both a guid and a file name. Otherwise it is looked up by name in the
             // registered DirectShow filters.
-            if (isMcFilter && displayName != null && file != null)
+            if (isAlmeVoFilter && guid != null && file != null)
             {
                 // The H264 encoder instance is cached in FilterHolder.PathsProvider and shared.
                 // Later descriptions get the same object, so changing its parameters affects every
                 // holder.
-                if (clsid == "H264")
+                if (name == "H264")
                 {
                     if (FilterHolder.PathsProvider.GetInstance().GetH264Filter() == null)
                     {
                         // The file is resolved two directories above the layout root directory.
-                        string tmp = LayoutSettings.Instance().RootDirectory() + "../../" + file;
-                        FilterHolder.PathsProvider.GetInstance().SetH264Filter(RenderVideo.CreateLocalComObject(tmp, displayName));
+                        string filterPath = LayoutSettings.Instance().RootDirectory() + "../../" + file;
+                        FilterHolder.PathsProvider.GetInstance().SetH264Filter(RenderVideo.CreateLocalComObject(filterPath, guid));
                     }
                     filt = FilterHolder.PathsProvider.GetInstance().GetH264Filter();
                 }
                 else
                 {
-                    string file2 = LayoutSettings.Instance().RootDirectory() + "../../" + file;
-                    filt = RenderVideo.CreateLocalComObject(file2, displayName);
+                    string filterPath = LayoutSettings.Instance().RootDirectory() + "../../" + file;
+                    filt = RenderVideo.CreateLocalComObject(filterPath, guid);
                 }
             }
             else
             {
-                if (clsid == "AlmeVo H264 Encoder")
+                if (name == "AlmeVo H264 Encoder")
                 {
                     if (FilterHolder.PathsProvider.GetInstance().GetH264Filter() == null)
                     {
@@ -65,7 +65,7 @@ namespace App.Filters
                     }
                     filt = FilterHolder.PathsProvider.GetInstance().GetH264Filter();
                 }
-                else if (clsid == FilterHolder.PathsProvider.LocalVideoCodecName)
+                else if (name == FilterHolder.PathsProvider.LocalVideoCodecName)
                 {
                     filt = FilterHolder.PathsProvider.GetInstance().CreateLocalVideoCodecFilter();
                 }
@@ -73,18 +73,18 @@ namespace App.Filters
                 {
                     // The legacy category is searched first, then the category passed in. The
                     // exception is thrown only when both searches find nothing.
-                    filt = FilterGraphTools.GetFilter(clsid, FilterCategory.LegacyAmFilterCategory);
+                    filt = FilterGraphTools.GetFilter(name, FilterCategory.LegacyAmFilterCategory);
                     if (filt == null)
                     {
-                        filt = FilterGraphTools.GetFilter(clsid, category);
+                        filt = FilterGraphTools.GetFilter(name, category);
                     }
                     if (filt == null)
                     {
-                        throw new Exception("No base filter.  CLSID: " + clsid + " Unable to create filter on current machine.");
+                        throw new Exception("No base filter.  CLSID: " + name + " Unable to create filter on current machine.");
                     }
                 }
             }
-            return new FilterDescription(clsid, displayName, file, filt, isMcFilter, nav);
+            return new FilterDescription(name, guid, file, filt, isAlmeVoFilter, nav);
         }
 
         public static void EnableFilterParameter(IBaseFilter filt)
@@ -148,11 +148,11 @@ namespace App.Filters
         /// filters it also writes a Parameters list of every writable parameter, which
         /// ApplyParameterSettings reads back later.
         /// </summary>
-        public static XmlElement WriteFilterElement(XmlDocument target, XmlElement parent, string name, string guid, string file, bool isMcFilter, IBaseFilter filter, string descriptionName)
+        public static XmlElement WriteFilterElement(XmlDocument target, XmlElement parent, string name, string guid, string file, bool isAlmeVoFilter, IBaseFilter filter, string descriptionName)
         {
             XmlElement mainWrapper = XMLTools.AddSubNode(target, parent, descriptionName);
             XMLTools.AddAttribute(target, mainWrapper, "name", name);
-            XMLTools.AddAttribute(target, mainWrapper, "IsAlmeVoFilter", isMcFilter);
+            XMLTools.AddAttribute(target, mainWrapper, "IsAlmeVoFilter", isAlmeVoFilter);
             // guid and filename are written only as a pair, which matches the pair
             // CreateFilterDescription needs before it loads from a file.
             if (guid != null && file != null)
@@ -162,7 +162,7 @@ namespace App.Filters
             }
             Guid pUID = new Guid("{7B86C379-B4E8-4f16-8AF1-D99FC0CB31F9}");
             Guid mCEncoderCategory = new Guid("{880D3877-82C1-40e7-80F2-B5B6D3530F57}");
-            if (isMcFilter)
+            if (isAlmeVoFilter)
             {
                 XmlElement paramList = XMLTools.AddSubNode(target, mainWrapper, "Parameters");
                 IntPtr comPtr = Marshal.GetComInterfaceForObject(filter, typeof(IBaseFilter));
@@ -174,8 +174,8 @@ namespace App.Filters
                     if (!(paramGuid == pUID) && !(paramGuid == mCEncoderCategory))
                     {
                         ParamConfig pconf = config.GetParamConfig(paramGuid);
-                        string name2 = pconf.GetName();
-                        if (!(name2 == "_CLSID") && !pconf.IsReadOnly())
+                        string paramName = pconf.GetName();
+                        if (!(paramName == "_CLSID") && !pconf.IsReadOnly())
                         {
                             object value;
                             try
@@ -196,7 +196,7 @@ namespace App.Filters
                             }
                             string valueToMeaning = pconf.ValueToMeaning(value);
                             XmlElement nextElement = XMLTools.AddSubNode(target, paramList, "Parameter");
-                            XMLTools.AddAttribute(target, nextElement, "name", name2);
+                            XMLTools.AddAttribute(target, nextElement, "name", paramName);
                             XMLTools.AddAttribute(target, nextElement, "guid", paramGuid.ToString());
                             // The meaning text is preferred so that a restore can map it back with
                             // MeaningToValue. The raw value is the fallback.
@@ -229,7 +229,7 @@ namespace App.Filters
         private static void SetValueOnInterface(ParamConfig config, string value, XPathNodeIterator iter, ModuleConfig modSettings, Guid nextGuid)
         {
             bool changed = false;
-            object def = config.GetDefValue();
+            object defaultValue = config.GetDefValue();
             object newVal = config.MeaningToValue(value);
             if (config.IsReadOnly())
             {
@@ -237,9 +237,9 @@ namespace App.Filters
             }
             if (newVal == null)
             {
-                Type type3 = def.GetType();
+                Type defaultType = defaultValue.GetType();
                 object parsed;
-                switch (type3.Name)
+                switch (defaultType.Name)
                 {
                     case "Int32":
                     case "Int16":
@@ -264,7 +264,7 @@ namespace App.Filters
                     // the remaining parameters of the filter.
                     default:
                         newVal = XMLTools.GetRequiredInt32Attribute(iter.Current, "value");
-                        throw new Exception("Can not find the type of underlying value: " + type3.Name);
+                        throw new Exception("Can not find the type of underlying value: " + defaultType.Name);
                 }
                 // Values parsed from the raw attribute return here without passing through
                 // VerifyValueSet, so a false result from SetValue raises nothing on this path.
