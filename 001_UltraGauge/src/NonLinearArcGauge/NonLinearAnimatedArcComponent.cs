@@ -32,8 +32,8 @@ namespace NonLinearArcGauge
 
         double m_testValue;
 
-        float m_left;
-        float m_top;
+        float m_halfWidth;
+        float m_halfHeight;
 
         public NonLinearAnimatedArcComponent() {
             // A value of -1 marks unset geometry until SetDefaults or DeSerialize runs. Draw and
@@ -43,8 +43,8 @@ namespace NonLinearArcGauge
             m_maxValue = -1;
             m_minAngle = -1;
             m_maxAngle = -1;
-            m_left = -1;
-            m_top = -1;
+            m_halfWidth = -1;
+            m_halfHeight = -1;
         }
 
         ~NonLinearAnimatedArcComponent() {
@@ -85,8 +85,8 @@ namespace NonLinearArcGauge
             get { return sm_InputNames; }
         }
 
-        public override void DeSerialize(string pathToThisNode, XPathNavigator rootNode) {
-            base.DeSerialize(pathToThisNode, rootNode);
+        public override void DeSerialize(string gaugeDir, XPathNavigator rootNode) {
+            base.DeSerialize(gaugeDir, rootNode);
 
             // Every attribute is required, so loading fails on a node that is missing any of them.
             m_radius = XMLTools.GetRequiredFloatAttribute(rootNode, XML_ATTR_RADIUS);
@@ -104,8 +104,8 @@ namespace NonLinearArcGauge
             m_analogStepSettings = new AnalogStepSettings(rootNode);
         }
 
-        public override void Serialize(string pathToThisNode, XmlDocument document, XmlNode rootNode) {
-            base.Serialize(pathToThisNode, document, rootNode);
+        public override void Serialize(string gaugeDir, XmlDocument document, XmlNode rootNode) {
+            base.Serialize(gaugeDir, document, rootNode);
 
             XMLTools.AddAttribute(document, rootNode, XML_ATTR_RADIUS, m_radius);
 
@@ -173,8 +173,8 @@ namespace NonLinearArcGauge
             this.height = this.width;
 
             // The offsets are half the box, so Left and Top place x and y at the arc's centre.
-            this.m_left = this.width / 2;
-            this.m_top = this.height / 2;
+            this.m_halfWidth = this.width / 2;
+            this.m_halfHeight = this.height / 2;
 
             // The base Configure runs last, after the width, height and synced ranges are final.
             base.Configure(transparency, inputs, dataLogger);
@@ -312,17 +312,17 @@ namespace NonLinearArcGauge
             pgGeneral.Properties.Add(new DoubleProperty("TestValue", "The value used for rendering this component in the editor.", Component.MinDoubleDataValue, Component.MaxDoubleDataValue, 1));
         }
 
-        public override void ResizeToRect(RectangleF rect, double sourceDPI, double destDPI, double scaleRatio) {
+        public override void ResizeToRect(RectangleF rect, double deltaRatioWidth, double deltaRatioHeight, double deltaCombinedRatio) {
 
-            base.ResizeToRect(rect, sourceDPI, destDPI, scaleRatio);
+            base.ResizeToRect(rect, deltaRatioWidth, deltaRatioHeight, deltaCombinedRatio);
 
             // The rectangle's centre becomes the arc's centre, since x and y are the centre point.
             this.x = rect.Left + rect.Width / 2;
             this.y = rect.Top + rect.Height / 2;
 
             // The scaled radius is kept positive, matching the lower bound of the radius property.
-            m_radius = (float)Math.Max(1e-6f, m_radius * scaleRatio);
-            m_borderPenSettings.Resize(scaleRatio);
+            m_radius = (float)Math.Max(1e-6f, m_radius * deltaCombinedRatio);
+            m_borderPenSettings.Resize(deltaCombinedRatio);
         }
 
         #region Property Definitions
@@ -340,11 +340,11 @@ namespace NonLinearArcGauge
         /// offsets.
         /// </summary>
         public override float Left {
-            get { return this.x - this.m_left; }
+            get { return this.x - this.m_halfWidth; }
         }
 
         public override float Top {
-            get { return this.y - this.m_top; }
+            get { return this.y - this.m_halfHeight; }
         }
 
         public override bool HasAFixedAspectRatio {
