@@ -125,12 +125,12 @@ namespace Gauges.Needles
         /// <summary>
         /// Initializes this ImageNeedle instance with the specifing Xml element node.
         /// </summary>
-        /// <param name="parent">The file location from where the resources</param>
+        /// <param name="gaugeDir">The file location from where the resources</param>
         /// <param name="node">Xml element node containing the information</param>
-        public override void DeSerialize(string parent, XPathNavigator node)
+        public override void DeSerialize(string gaugeDir, XPathNavigator node)
         {
             // by calling our parent class, we are going to get the name, id, etc of this object
-            base.DeSerialize(parent, node);
+            base.DeSerialize(gaugeDir, node);
 
             // Any image already held is released before it is replaced by the one loaded from the
             // file.
@@ -176,7 +176,7 @@ namespace Gauges.Needles
                     fileName = null;
 
                 Bitmap image = null;
-                OpenGaugeImageFile(ref image, parent, fileName);
+                OpenGaugeImageFile(ref image, gaugeDir, fileName);
                 imageFile = fileName;
                 needleImage = image;
 
@@ -198,13 +198,13 @@ namespace Gauges.Needles
         /// <summary>
         /// Serializes this ImageNeedle instance to the specified XmlElement instance's parent object.
         /// </summary>
-        /// <param name="parent">The file location from where the resources</param>
+        /// <param name="gaugeDir">The file location from where the resources</param>
         /// <param name="document">Xml document used to create elements</param>
         /// <param name="node">Xml element node containing the information</param>
-        public override void Serialize(String parent, XmlDocument document, XmlNode node)
+        public override void Serialize(String gaugeDir, XmlDocument document, XmlNode node)
         {
             // by calling our parent class, the name, id, etc. of the needle will get populated
-            base.Serialize(parent, document, node);
+            base.Serialize(gaugeDir, document, node);
 
             XMLTools.AddAttribute(document, node, TransparencyAttribute, transparency);
             XMLTools.AddAttribute(document, node, WidthAttribute, imageWidth);
@@ -228,27 +228,27 @@ namespace Gauges.Needles
         /// <param name="original">Original NonLinearImageNeedle instance</param>
         public override void CloneFrom(Component original)
         {
-            NonLinearImageNeedle label = (NonLinearImageNeedle)original;
+            NonLinearImageNeedle source = (NonLinearImageNeedle)original;
 
-            transparency = label.transparency;
-            imageWidth = label.imageWidth;
-            imageHeight = label.imageHeight;
-            imageFile = label.imageFile;
+            transparency = source.transparency;
+            imageWidth = source.imageWidth;
+            imageHeight = source.imageHeight;
+            imageFile = source.imageFile;
 
             // The bitmap is cloned so that each needle owns and disposes its own copy.
-            if (label.needleImage != null)
-                needleImage = (Bitmap)label.needleImage.Clone();
+            if (source.needleImage != null)
+                needleImage = (Bitmap)source.needleImage.Clone();
 
-            axisX = label.axisX;
-            axisY = label.axisY;
-            syncValueRangeWithParent = label.syncValueRangeWithParent;
-            syncAngleRangeWithParent = label.syncAngleRangeWithParent;
-            minValue = label.minValue;
-            maxValue = label.maxValue;
-            minAngle = label.minAngle;
-            maxAngle = label.maxAngle;
-            testValue = label.testValue;
-            analogStepSettings = (AnalogStepSettings)label.analogStepSettings.Clone();
+            axisX = source.axisX;
+            axisY = source.axisY;
+            syncValueRangeWithParent = source.syncValueRangeWithParent;
+            syncAngleRangeWithParent = source.syncAngleRangeWithParent;
+            minValue = source.minValue;
+            maxValue = source.maxValue;
+            minAngle = source.minAngle;
+            maxAngle = source.maxAngle;
+            testValue = source.testValue;
+            analogStepSettings = (AnalogStepSettings)source.analogStepSettings.Clone();
 
             // The base class is copied last, after this needle's fields.
             base.CloneFrom(original);
@@ -379,17 +379,17 @@ namespace Gauges.Needles
                 // ascending stepValue order. If the value is above every step, the upper bound
                 // stays MaxValue/MaxAngle. If the value is below every step, the bounds stay
                 // MinValue/MinAngle and the first step.
-                foreach (var i in analogStepSettings.Steps)
+                foreach (var step in analogStepSettings.Steps)
                 {
-                    if (value >= i.stepValue)
+                    if (value >= step.stepValue)
                     {
-                        safeMinValue = i.stepValue;
-                        safeMinAngle = i.stepAngle;
+                        safeMinValue = step.stepValue;
+                        safeMinAngle = step.stepAngle;
                         continue;
                     }
 
-                    safeMaxValue = i.stepValue;
-                    safeMaxAngle = i.stepAngle;
+                    safeMaxValue = step.stepValue;
+                    safeMaxAngle = step.stepAngle;
                     break;
                 }
 
@@ -473,10 +473,10 @@ namespace Gauges.Needles
         /// Resizes the component to the specified rectangle.
         /// </summary>
         /// <param name="canvasDimensions">New dimensions</param>
-        /// <param name="ratioHeight">New height ratio (should be used to resize the object)</param>
         /// <param name="ratioWidth">New width ratio (should be used to resize the object)</param>
+        /// <param name="ratioHeight">New height ratio (should be used to resize the object)</param>
         /// <param name="dpiScalingRatio">New DPI Scaling ratio (should be used to resize the font)</param>
-        public override void ResizeToRect(System.Drawing.RectangleF canvasDimensions, double ratioHeight, double ratioWidth, double dpiScalingRatio)
+        public override void ResizeToRect(System.Drawing.RectangleF canvasDimensions, double ratioWidth, double ratioHeight, double dpiScalingRatio)
         {
             const float minElementWidth = 0.000001f;
 
@@ -490,17 +490,17 @@ namespace Gauges.Needles
             {
                 // Each value is clamped to at least 0.000001, so a zero or negative ratio never
                 // produces a zero or negative size or axis.
-                imageWidth = (float)Math.Max(minElementWidth, imageWidth * ratioHeight);
-                imageHeight = (float)Math.Max(minElementWidth, imageHeight * ratioHeight);
-                axisX = (float)Math.Max(minElementWidth, axisX * ratioHeight);
-                axisY = (float)Math.Max(minElementWidth, axisY * ratioHeight);
-            }
-            else
-            {
                 imageWidth = (float)Math.Max(minElementWidth, imageWidth * ratioWidth);
                 imageHeight = (float)Math.Max(minElementWidth, imageHeight * ratioWidth);
                 axisX = (float)Math.Max(minElementWidth, axisX * ratioWidth);
                 axisY = (float)Math.Max(minElementWidth, axisY * ratioWidth);
+            }
+            else
+            {
+                imageWidth = (float)Math.Max(minElementWidth, imageWidth * ratioHeight);
+                imageHeight = (float)Math.Max(minElementWidth, imageHeight * ratioHeight);
+                axisX = (float)Math.Max(minElementWidth, axisX * ratioHeight);
+                axisY = (float)Math.Max(minElementWidth, axisY * ratioHeight);
             }
 
             // The square bounds are recomputed from the scaled values, as in Configure.
