@@ -279,9 +279,9 @@ namespace AnimatedArcGauges
             inputNames = new string[] { StringTable.Get(2858) };
         }
 
-        public override void DeSerialize(string name, XPathNavigator navigator)
+        public override void DeSerialize(string gaugeDir, XPathNavigator navigator)
         {
-            base.DeSerialize(name, navigator);
+            base.DeSerialize(gaugeDir, navigator);
             this.radius = XMLTools.GetRequiredFloatAttribute(navigator, StringTable.Get(2872));
             this.syncValueRangeWithParent = XMLTools.GetRequiredBoolAttribute(navigator, StringTable.Get(2888));
             this.syncAngleRangeWithParent = XMLTools.GetRequiredBoolAttribute(navigator, StringTable.Get(2940));
@@ -294,9 +294,9 @@ namespace AnimatedArcGauges
             this.penSettings = new PenSettings(navigator, null);
         }
 
-        public override void Serialize(string name, XmlDocument document, XmlNode node)
+        public override void Serialize(string gaugeDir, XmlDocument document, XmlNode node)
         {
-            base.Serialize(name, document, node);
+            base.Serialize(gaugeDir, document, node);
             XMLTools.AddAttribute(document, node, StringTable.Get(3072), this.radius);
             XMLTools.AddAttribute(document, node, StringTable.Get(3088), this.syncValueRangeWithParent);
             XMLTools.AddAttribute(document, node, StringTable.Get(3140), this.syncAngleRangeWithParent);

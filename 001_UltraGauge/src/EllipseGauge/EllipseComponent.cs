@@ -140,21 +140,21 @@ namespace EllipseGauge
 		/// <summary>
 		/// Method used to populate a component with values from the XPathNavigator 
 		/// </summary>
-        /// <param name="filePath">Path to the xml file containing the component</param>
-		/// <param name="options">XMLNavigator containing the xml settings</param>
+        /// <param name="gaugeDir">Folder of the gauge the component belongs to</param>
+		/// <param name="componentNode">XMLNavigator containing the xml settings</param>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public override void DeSerialize(string filePath, XPathNavigator options)
+		public override void DeSerialize(string gaugeDir, XPathNavigator componentNode)
 		{
-			base.DeSerialize(filePath, options);
+			base.DeSerialize(gaugeDir, componentNode);
 
 			// Both radii are required attributes, so a file without them does not load with the -1
 			// defaults.
-			_horizontalRadius = XMLTools.GetRequiredFloatAttribute(options, HORIZONTAL_RADIUS);
-			_verticalRadius = XMLTools.GetRequiredFloatAttribute(options, VERTICAL_RADIUS);
+			_horizontalRadius = XMLTools.GetRequiredFloatAttribute(componentNode, HORIZONTAL_RADIUS);
+			_verticalRadius = XMLTools.GetRequiredFloatAttribute(componentNode, VERTICAL_RADIUS);
 
 			// The pen is read from the same component node as the radii. Serialize writes it back
 			// there, also with a null argument.
-			_penSettings = new PenSettings(options, null); 
+			_penSettings = new PenSettings(componentNode, null); 
 		}
 
 		#endregion
@@ -164,13 +164,13 @@ namespace EllipseGauge
 		/// <summary>
 		/// Called to serialize this component.
 		/// </summary>
-        /// <param name="filePath">Xml file path</param>
+        /// <param name="gaugeDir">Folder of the gauge the component belongs to</param>
 		/// <param name="xmlDocument">Parent XML document node.</param>
 		/// <param name="componentNode">XmlNode object created for this specific component.</param>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public override void Serialize(string filePath, XmlDocument xmlDocument, XmlNode componentNode)
+		public override void Serialize(string gaugeDir, XmlDocument xmlDocument, XmlNode componentNode)
 		{
-			base.Serialize(filePath, xmlDocument, componentNode);
+			base.Serialize(gaugeDir, xmlDocument, componentNode);
 
 			XMLTools.AddAttribute(xmlDocument, componentNode, HORIZONTAL_RADIUS, _horizontalRadius);
 			XMLTools.AddAttribute(xmlDocument, componentNode, VERTICAL_RADIUS, _verticalRadius);

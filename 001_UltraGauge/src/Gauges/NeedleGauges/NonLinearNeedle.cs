@@ -90,11 +90,11 @@ namespace Gauges.NeedleGauges
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public override void DeSerialize(string file, XPathNavigator nav)
+		public override void DeSerialize(string gaugeDir, XPathNavigator nav)
 		{
 			// All range and sync attributes are required, so loading fails on XML that lacks any
 			// of them. The step and pen settings are read from the same node.
-			base.DeSerialize(file, nav);
+			base.DeSerialize(gaugeDir, nav);
 			this.length = XMLTools.GetRequiredFloatAttribute(nav, StringTable.StringTable.Get(170796));
 			this.minValue = XMLTools.GetRequiredDoubleAttribute(nav, StringTable.StringTable.Get(170812));
 			this.maxValue = XMLTools.GetRequiredDoubleAttribute(nav, StringTable.StringTable.Get(170832));
@@ -107,11 +107,11 @@ namespace Gauges.NeedleGauges
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public override void Serialize(string file, XmlDocument dom, XmlNode parent)
+		public override void Serialize(string gaugeDir, XmlDocument dom, XmlNode parent)
 		{
 			// The attribute names and order here should match those read in DeSerialize, or saved
 			// files will not load back.
-			base.Serialize(file, dom, parent);
+			base.Serialize(gaugeDir, dom, parent);
 			XMLTools.AddAttribute(dom, parent, StringTable.StringTable.Get(170996), this.length);
 			XMLTools.AddAttribute(dom, parent, StringTable.StringTable.Get(171012), this.syncValueRangeWithParent);
 			XMLTools.AddAttribute(dom, parent, StringTable.StringTable.Get(171064), this.syncAngleRangeWithParent);
@@ -193,7 +193,7 @@ namespace Gauges.NeedleGauges
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public override void Draw(Graphics graph, float origin_x, float origin_y, IList<DataProfile> dataLogger, bool pass)
+		public override void Draw(Graphics graph, float origin_x, float origin_y, IList<DataProfile> dataLogger, bool useTestValues)
 		{
 			// With no logger, as in the designer, the stored test value is drawn instead of live
 			// data.
@@ -245,7 +245,7 @@ namespace Gauges.NeedleGauges
 			// The needle starts at the pivot (x, y), offset by the parent's origin, and runs
 			// length pixels out.
 			graph.DrawLine(this.penSettings.Pen, origin_x + this.x, origin_y + this.y, origin_x + this.x + dx, origin_y + this.y + dy);
-			base.Draw(graph, origin_x, origin_y, dataLogger, pass);
+			base.Draw(graph, origin_x, origin_y, dataLogger, useTestValues);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
