@@ -259,7 +259,7 @@ namespace BackupVersionModels
                                         // it moves to the end of the attribute list alongside the
                                         // new invert flag.
                                         mpChild.Attributes.RemoveAt(valAtIndex);
-                                        String setColor = null;
+                                        String newColumnName = null;
                                         bool invert = false;
                                         for (int i = 0; i < _legacyFastestLapOnSamePosColumnNames.Length; i++)
                                         {
@@ -269,14 +269,14 @@ namespace BackupVersionModels
                                                 // stay the same length. The last two legacy names
                                                 // ("<...50 m" and ">...50 m") both map to the same
                                                 // revised name.
-                                                setColor = _revisedFastestLapOnSamePosColumnNames[i];
+                                                newColumnName = _revisedFastestLapOnSamePosColumnNames[i];
                                                 break;
                                             }
                                         }
 
                                         // The exact legacy names are matched first. Only other
                                         // values starting with the prefix reach the inverted path.
-                                        if (setColor == null)
+                                        if (newColumnName == null)
                                         {
                                             if (colValue.StartsWith(ERROR_TENTATIVE_PREFIX))
                                             {
@@ -287,14 +287,14 @@ namespace BackupVersionModels
                                                 // yields the 7 characters between them. The value
                                                 // must be at least 23 characters long, or Substring
                                                 // throws.
-                                                setColor = colValue.Substring(ERROR_TENTATIVE_PREFIX.Length, colValue.Length - ERROR_TENTATIVE_PREFIX.Length - ERROR_TENTATIVE_SUFFIX.Length);
+                                                newColumnName = colValue.Substring(ERROR_TENTATIVE_PREFIX.Length, colValue.Length - ERROR_TENTATIVE_PREFIX.Length - ERROR_TENTATIVE_SUFFIX.Length);
                                             }
                                             else
                                             {
-                                                setColor = colValue;
+                                                newColumnName = colValue;
                                             }
                                         }
-                                        XMLTools.AddAttribute(doc, mpChild, Names.INPUTMAPPING_COLUMN_TAG, setColor);
+                                        XMLTools.AddAttribute(doc, mpChild, Names.INPUTMAPPING_COLUMN_TAG, newColumnName);
                                         XMLTools.AddAttribute(doc, mpChild, Names.INPUTMAPPING_INVERT_TAG, invert);
                                     }
                                 }
@@ -310,29 +310,29 @@ namespace BackupVersionModels
         }
 
         /// <summary>
-        /// Adds the attribute with defaultToAccess.ToString() only when it is absent. An existing
+        /// Adds the attribute with defaultValue.ToString() only when it is absent. An existing
         /// value, even an empty one, is left unchanged.
         /// </summary>
-        void AddAttributeIfMissing(XmlDocument doc, XmlNode dataFileNode, string val, object defaultToAccess)
+        void AddAttributeIfMissing(XmlDocument doc, XmlNode dataFileNode, string attributeName, object defaultValue)
         {
-            int currTimeindex = XMLTools.GetAttributeIndex(dataFileNode.Attributes, val);
-            if (currTimeindex < 0)
+            int attributeIndex = XMLTools.GetAttributeIndex(dataFileNode.Attributes, attributeName);
+            if (attributeIndex < 0)
             {
-                XMLTools.AddAttribute(doc, dataFileNode, val, defaultToAccess.ToString());
+                XMLTools.AddAttribute(doc, dataFileNode, attributeName, defaultValue.ToString());
             }
         }
 
         /// <summary>
-        /// Returns the attribute's value, or outValue when the node has no such attribute.
+        /// Returns the attribute's value, or defaultValue when the node has no such attribute.
         /// </summary>
-        string GetXMLAttribute(XmlNode splitNode, string key, string outValue)
+        string GetXMLAttribute(XmlNode splitNode, string key, string defaultValue)
         {
             int attrInd = XMLTools.GetAttributeIndex(splitNode.Attributes, key);
             if (attrInd >= 0)
             {
                 return splitNode.Attributes[attrInd].Value;
             }
-            return outValue;
+            return defaultValue;
         }
 
         /// <summary>
