@@ -197,9 +197,9 @@ namespace Configuration
         private bool promptExtractContourGpsData;
         private bool promptDisabled;
         private bool promptAnswer;
-        private WindowLayoutSettings colorChooserSettings;
+        private WindowLayoutSettings mainWindowSettings;
         private ComponentModel2 componentSettings;
-        private ProjectWindowState nameSettings;
+        private ProjectWindowState projectWindowState;
         private FontModel fontSettings;
         private LayoutState propertyWindowLayout;
         private LayoutState colorChooserLayout;
@@ -252,9 +252,9 @@ namespace Configuration
             promptCopyDataFiles = true;
             promptExtractContourGpsData = true;
             promptAnswer = true;
-            colorChooserSettings = new WindowLayoutSettings();
+            mainWindowSettings = new WindowLayoutSettings();
             componentSettings = new ComponentModel2();
-            nameSettings = new ProjectWindowState();
+            projectWindowState = new ProjectWindowState();
             fontSettings = new FontModel();
             // The temp folder is placed under the user's temp path and is computed only here.
             tempDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), StringTable.StringTable.Get(149172));
@@ -379,9 +379,9 @@ namespace Configuration
                 // Each nested model and layout reads its own section from the root node. Each
                 // layout is keyed by the name passed in, so every name must match the one used in
                 // SaveSettings.
-                colorChooserSettings.LoadFromXml(xpn2);
+                mainWindowSettings.LoadFromXml(xpn2);
                 componentSettings.LoadFromXml(xpn2);
-                nameSettings.LoadFromXml(xpn2);
+                projectWindowState.LoadFromXml(xpn2);
                 fontSettings.LoadFromXml(xpn2);
                 propertyWindowLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150036));
                 colorChooserLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150068));
@@ -464,9 +464,9 @@ namespace Configuration
                     XMLTools.AddAttribute(xd, xe8, StringTable.StringTable.Get(151800), promptDisabled);
                     XMLTools.AddAttribute(xd, xe8, StringTable.StringTable.Get(151830), promptAnswer);
                 }
-                colorChooserSettings.SaveToXml(xd, xe);
+                mainWindowSettings.SaveToXml(xd, xe);
                 componentSettings.SaveToXml(xd, xe);
-                nameSettings.SaveToXml(xd, xe);
+                projectWindowState.SaveToXml(xd, xe);
                 fontSettings.SaveToXml(xd, xe);
                 // The layout names passed here must equal the ones passed to LoadFromXml, or saved
                 // positions will not be found on the next load.
@@ -596,9 +596,9 @@ namespace Configuration
             documentsFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), StringTable.StringTable.Get(153114));
             gpsDataOffset = -0.4;
             versionString = StringTable.StringTable.Get(153152);
-            colorChooserSettings.ResetToDefaults();
+            mainWindowSettings.ResetToDefaults();
             componentSettings.Reset();
-            nameSettings.Reset();
+            projectWindowState.Reset();
             fontSettings.Reset();
             propertyWindowLayout.Reset();
             colorChooserLayout.Reset();
@@ -909,7 +909,7 @@ namespace Configuration
         [SpecialName]
         public WindowLayoutSettings ColorChooserSettings()
         {
-            return colorChooserSettings;
+            return mainWindowSettings;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -923,7 +923,7 @@ namespace Configuration
         [SpecialName]
         public ProjectWindowState NameSettings()
         {
-            return nameSettings;
+            return projectWindowState;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
