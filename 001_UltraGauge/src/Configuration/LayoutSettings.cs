@@ -296,79 +296,79 @@ namespace Configuration
             {
                 // The settings file sits under the projects root, not under the settings directory
                 // derived in SetRootDirectory.
-                System.IO.FileInfo xi = new System.IO.FileInfo(System.IO.Path.Combine(ProjectsRootDirectory(), StringTable.StringTable.Get(149200)));
-                if (!xi.Exists)
+                System.IO.FileInfo settingsFile = new System.IO.FileInfo(System.IO.Path.Combine(ProjectsRootDirectory(), StringTable.StringTable.Get(149200)));
+                if (!settingsFile.Exists)
                 {
                     // Nothing more is read from disk here, but LoadDefaults still loads the filter
                     // file.
                     LoadDefaults();
                     return;
                 }
-                System.Xml.XPath.XPathDocument xpd;
+                System.Xml.XPath.XPathDocument document;
                 // DTD processing is ignored and no resolver is set, so parsing never reaches
                 // outside the file.
-                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(xi.FullName, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Ignore, XmlResolver = null }))
+                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(settingsFile.FullName, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Ignore, XmlResolver = null }))
                 {
-                    xpd = new System.Xml.XPath.XPathDocument(reader);
+                    document = new System.Xml.XPath.XPathDocument(reader);
                 }
-                System.Xml.XPath.XPathNavigator xpn = xpd.CreateNavigator();
+                System.Xml.XPath.XPathNavigator navigator = document.CreateNavigator();
                 // This root node is required, so a file without it throws and ends in the catch
                 // below.
-                System.Xml.XPath.XPathNavigator xpn2 = XMLTools.GetRequiredSingleNode(xpn, StringTable.StringTable.Get(149246));
+                System.Xml.XPath.XPathNavigator settingsNode = XMLTools.GetRequiredSingleNode(navigator, StringTable.StringTable.Get(149246));
                 // A missing version attribute is read as 1.
-                settingsVersion = XMLTools.GetInt32Attribute(xpn2, StringTable.StringTable.Get(149266), 1).Value;
-                System.Xml.XPath.XPathNavigator xpn3 = xpn2.SelectSingleNode(StringTable.StringTable.Get(149284));
+                settingsVersion = XMLTools.GetInt32Attribute(settingsNode, StringTable.StringTable.Get(149266), 1).Value;
+                System.Xml.XPath.XPathNavigator documentsFolderNode = settingsNode.SelectSingleNode(StringTable.StringTable.Get(149284));
                 // Without a stored folder, the documents folder falls back to a subfolder of the
                 // user's Personal folder, as in LoadDefaults.
-                if (xpn3 == null)
+                if (documentsFolderNode == null)
                 {
                     documentsFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), StringTable.StringTable.Get(149310));
                 }
                 else
                 {
-                    documentsFolder = xpn3.Value;
+                    documentsFolder = documentsFolderNode.Value;
                 }
-                System.Xml.XPath.XPathNavigator xpn4 = xpn2.SelectSingleNode(StringTable.StringTable.Get(149348));
+                System.Xml.XPath.XPathNavigator dalteNoNode = settingsNode.SelectSingleNode(StringTable.StringTable.Get(149348));
                 // The element is optional, and its absence turns the flag off rather than keeping
                 // the current value.
-                if (xpn4 == null)
+                if (dalteNoNode == null)
                 {
                     dalteNoDataEnabled = false;
                 }
                 else
                 {
-                    dalteNoDataEnabled = XMLTools.GetBoolAttribute(xpn4, StringTable.StringTable.Get(149378), false).Value;
+                    dalteNoDataEnabled = XMLTools.GetBoolAttribute(dalteNoNode, StringTable.StringTable.Get(149378), false).Value;
                 }
                 // Stored as an attribute on the root. If it is missing, -0.4 is used, the same
                 // value the constructor and LoadDefaults use.
-                gpsDataOffset = (double)XMLTools.GetDoubleAttribute(xpn2, StringTable.StringTable.Get(149422), -0.4).Value;
+                gpsDataOffset = (double)XMLTools.GetDoubleAttribute(settingsNode, StringTable.StringTable.Get(149422), -0.4).Value;
                 // Always taken from the string table rather than from the file, so
                 // LoadFilterSettings below opens the file for this build's version string.
                 versionString = StringTable.StringTable.Get(149468);
-                System.Xml.XPath.XPathNavigator xpn5 = xpn2.SelectSingleNode(StringTable.StringTable.Get(149478));
+                System.Xml.XPath.XPathNavigator debugNode = settingsNode.SelectSingleNode(StringTable.StringTable.Get(149478));
                 // When the debug element is missing, none of the debug, logger or prompt flags
                 // below are touched; they keep their constructor or earlier values.
-                if (xpn5 != null)
+                if (debugNode != null)
                 {
                     // Inside the debug element every attribute is required except those of the
                     // optional prompt element further down.
-                    debugSettingsEnabled = XMLTools.GetRequiredBoolAttribute(xpn5, StringTable.StringTable.Get(149510));
-                    System.Xml.XPath.XPathNavigator xpn6 = xpn5.SelectSingleNode(StringTable.StringTable.Get(149570));
-                    dataLoggerEnabled = XMLTools.GetRequiredBoolAttribute(xpn6, StringTable.StringTable.Get(149632));
-                    dataLoggerWriteGraphFiles = XMLTools.GetRequiredBoolAttribute(xpn6, StringTable.StringTable.Get(149662));
-                    System.Xml.XPath.XPathNavigator xpn7 = xpn5.SelectSingleNode(StringTable.StringTable.Get(149690));
-                    promptCopyVideoFiles = XMLTools.GetRequiredBoolAttribute(xpn7, StringTable.StringTable.Get(149750));
-                    promptCopyDataFiles = XMLTools.GetRequiredBoolAttribute(xpn7, StringTable.StringTable.Get(149780));
-                    System.Xml.XPath.XPathNavigator xpn8 = xpn5.SelectSingleNode(StringTable.StringTable.Get(149808));
-                    promptExtractDalteNoData = XMLTools.GetRequiredBoolAttribute(xpn8, StringTable.StringTable.Get(149862));
-                    promptExtractContourGpsData = XMLTools.GetRequiredBoolAttribute(xpn8, StringTable.StringTable.Get(149892));
-                    System.Xml.XPath.XPathNavigator xpn9 = xpn5.SelectSingleNode(StringTable.StringTable.Get(149920));
+                    debugSettingsEnabled = XMLTools.GetRequiredBoolAttribute(debugNode, StringTable.StringTable.Get(149510));
+                    System.Xml.XPath.XPathNavigator dataLoggerNode = debugNode.SelectSingleNode(StringTable.StringTable.Get(149570));
+                    dataLoggerEnabled = XMLTools.GetRequiredBoolAttribute(dataLoggerNode, StringTable.StringTable.Get(149632));
+                    dataLoggerWriteGraphFiles = XMLTools.GetRequiredBoolAttribute(dataLoggerNode, StringTable.StringTable.Get(149662));
+                    System.Xml.XPath.XPathNavigator copyPromptsNode = debugNode.SelectSingleNode(StringTable.StringTable.Get(149690));
+                    promptCopyVideoFiles = XMLTools.GetRequiredBoolAttribute(copyPromptsNode, StringTable.StringTable.Get(149750));
+                    promptCopyDataFiles = XMLTools.GetRequiredBoolAttribute(copyPromptsNode, StringTable.StringTable.Get(149780));
+                    System.Xml.XPath.XPathNavigator extractPromptsNode = debugNode.SelectSingleNode(StringTable.StringTable.Get(149808));
+                    promptExtractDalteNoData = XMLTools.GetRequiredBoolAttribute(extractPromptsNode, StringTable.StringTable.Get(149862));
+                    promptExtractContourGpsData = XMLTools.GetRequiredBoolAttribute(extractPromptsNode, StringTable.StringTable.Get(149892));
+                    System.Xml.XPath.XPathNavigator promptNode = debugNode.SelectSingleNode(StringTable.StringTable.Get(149920));
                     // The prompt element may be missing; it then falls back to the same values the
                     // constructor sets, prompts enabled and answer true.
-                    if (xpn9 != null)
+                    if (promptNode != null)
                     {
-                        promptDisabled = XMLTools.GetRequiredBoolAttribute(xpn9, StringTable.StringTable.Get(149978));
-                        promptAnswer = XMLTools.GetRequiredBoolAttribute(xpn9, StringTable.StringTable.Get(150008));
+                        promptDisabled = XMLTools.GetRequiredBoolAttribute(promptNode, StringTable.StringTable.Get(149978));
+                        promptAnswer = XMLTools.GetRequiredBoolAttribute(promptNode, StringTable.StringTable.Get(150008));
                     }
                     else
                     {
@@ -379,32 +379,32 @@ namespace Configuration
                 // Each nested model and layout reads its own section from the root node. Each
                 // layout is keyed by the name passed in, so every name must match the one used in
                 // SaveSettings.
-                mainWindowSettings.LoadFromXml(xpn2);
-                componentSettings.LoadFromXml(xpn2);
-                projectWindowState.LoadFromXml(xpn2);
-                fontSettings.LoadFromXml(xpn2);
-                propertyWindowLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150036));
-                colorChooserLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150068));
-                fontChooserLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150108));
-                addComponentLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150146));
-                gaugeNameLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150186));
-                inputNameLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150220));
-                progressLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150254));
-                gaugeInputLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150286));
-                titleLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150322));
-                dataLoggerLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150348));
-                videoProfileLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150384));
-                splitLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150424));
-                createVideoLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150450));
-                analogStepLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150488));
-                calculatorChooserLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150540));
-                dataCategoryLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150590));
-                dataColumnMappingLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150650));
-                dataProfileNameLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150700));
-                dataTypesLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150746));
-                dataViewerLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150780));
-                fileLineMatcherLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150816));
-                dataSettingsLayout.LoadFromXml(xpn2, StringTable.StringTable.Get(150862));
+                mainWindowSettings.LoadFromXml(settingsNode);
+                componentSettings.LoadFromXml(settingsNode);
+                projectWindowState.LoadFromXml(settingsNode);
+                fontSettings.LoadFromXml(settingsNode);
+                propertyWindowLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150036));
+                colorChooserLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150068));
+                fontChooserLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150108));
+                addComponentLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150146));
+                gaugeNameLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150186));
+                inputNameLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150220));
+                progressLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150254));
+                gaugeInputLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150286));
+                titleLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150322));
+                dataLoggerLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150348));
+                videoProfileLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150384));
+                splitLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150424));
+                createVideoLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150450));
+                analogStepLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150488));
+                calculatorChooserLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150540));
+                dataCategoryLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150590));
+                dataColumnMappingLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150650));
+                dataProfileNameLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150700));
+                dataTypesLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150746));
+                dataViewerLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150780));
+                fileLineMatcherLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150816));
+                dataSettingsLayout.LoadFromXml(settingsNode, StringTable.StringTable.Get(150862));
                 // Must run last, after versionString is set above. A failure here also lands in
                 // the catch and resets everything to defaults.
                 LoadFilterSettings();
@@ -431,70 +431,70 @@ namespace Configuration
         {
             try
             {
-                System.Xml.XmlDocument xd = new System.Xml.XmlDocument();
-                System.Xml.XmlElement xe = XMLTools.AddSubNode(xd, xd, StringTable.StringTable.Get(151116));
+                System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+                System.Xml.XmlElement settingsElement = XMLTools.AddSubNode(document, document, StringTable.StringTable.Get(151116));
                 // The version written is the one read at load time, or 1 by default.
-                XMLTools.AddAttribute(xd, xe, StringTable.StringTable.Get(151136), settingsVersion);
-                System.Xml.XmlElement xe2 = XMLTools.AddSubNode(xd, xe, StringTable.StringTable.Get(151154));
+                XMLTools.AddAttribute(document, settingsElement, StringTable.StringTable.Get(151136), settingsVersion);
+                System.Xml.XmlElement documentsFolderElement = XMLTools.AddSubNode(document, settingsElement, StringTable.StringTable.Get(151154));
                 // Written as element text, matching the node value read in LoadSettings.
-                XMLTools.AddNodeText(xd, xe2, documentsFolder);
-                System.Xml.XmlElement xe3 = XMLTools.AddSubNode(xd, xe, StringTable.StringTable.Get(151180));
-                XMLTools.AddAttribute(xd, xe3, StringTable.StringTable.Get(151210), dalteNoDataEnabled);
+                XMLTools.AddNodeText(document, documentsFolderElement, documentsFolder);
+                System.Xml.XmlElement dalteNoElement = XMLTools.AddSubNode(document, settingsElement, StringTable.StringTable.Get(151180));
+                XMLTools.AddAttribute(document, dalteNoElement, StringTable.StringTable.Get(151210), dalteNoDataEnabled);
                 // The offset is an attribute on the root, not a child element, matching how
                 // LoadSettings reads it.
-                XMLTools.AddAttribute(xd, xe, StringTable.StringTable.Get(151254), gpsDataOffset);
+                XMLTools.AddAttribute(document, settingsElement, StringTable.StringTable.Get(151254), gpsDataOffset);
                 // The debug section is always written, so after a save LoadSettings will always
                 // find it and will require its attributes.
-                System.Xml.XmlElement xe4 = XMLTools.AddSubNode(xd, xe, StringTable.StringTable.Get(151300));
-                if (xe4 != null)
+                System.Xml.XmlElement debugElement = XMLTools.AddSubNode(document, settingsElement, StringTable.StringTable.Get(151300));
+                if (debugElement != null)
                 {
-                    XMLTools.AddAttribute(xd, xe4, StringTable.StringTable.Get(151332), debugSettingsEnabled);
-                    System.Xml.XmlElement xe5 = XMLTools.AddSubNode(xd, xe4, StringTable.StringTable.Get(151392));
-                    XMLTools.AddAttribute(xd, xe5, StringTable.StringTable.Get(151454), dataLoggerEnabled);
-                    XMLTools.AddAttribute(xd, xe5, StringTable.StringTable.Get(151484), dataLoggerWriteGraphFiles);
-                    System.Xml.XmlElement xe6 = XMLTools.AddSubNode(xd, xe4, StringTable.StringTable.Get(151512));
-                    XMLTools.AddAttribute(xd, xe6, StringTable.StringTable.Get(151572), promptCopyVideoFiles);
-                    XMLTools.AddAttribute(xd, xe6, StringTable.StringTable.Get(151602), promptCopyDataFiles);
-                    System.Xml.XmlElement xe7 = XMLTools.AddSubNode(xd, xe4, StringTable.StringTable.Get(151630));
-                    XMLTools.AddAttribute(xd, xe7, StringTable.StringTable.Get(151684), promptExtractDalteNoData);
-                    XMLTools.AddAttribute(xd, xe7, StringTable.StringTable.Get(151714), promptExtractContourGpsData);
+                    XMLTools.AddAttribute(document, debugElement, StringTable.StringTable.Get(151332), debugSettingsEnabled);
+                    System.Xml.XmlElement dataLoggerElement = XMLTools.AddSubNode(document, debugElement, StringTable.StringTable.Get(151392));
+                    XMLTools.AddAttribute(document, dataLoggerElement, StringTable.StringTable.Get(151454), dataLoggerEnabled);
+                    XMLTools.AddAttribute(document, dataLoggerElement, StringTable.StringTable.Get(151484), dataLoggerWriteGraphFiles);
+                    System.Xml.XmlElement copyPromptsElement = XMLTools.AddSubNode(document, debugElement, StringTable.StringTable.Get(151512));
+                    XMLTools.AddAttribute(document, copyPromptsElement, StringTable.StringTable.Get(151572), promptCopyVideoFiles);
+                    XMLTools.AddAttribute(document, copyPromptsElement, StringTable.StringTable.Get(151602), promptCopyDataFiles);
+                    System.Xml.XmlElement extractPromptsElement = XMLTools.AddSubNode(document, debugElement, StringTable.StringTable.Get(151630));
+                    XMLTools.AddAttribute(document, extractPromptsElement, StringTable.StringTable.Get(151684), promptExtractDalteNoData);
+                    XMLTools.AddAttribute(document, extractPromptsElement, StringTable.StringTable.Get(151714), promptExtractContourGpsData);
                     // The prompt element is written on every save, so the optional branch in
                     // LoadSettings only matters for files written without it.
-                    System.Xml.XmlElement xe8 = XMLTools.AddSubNode(xd, xe4, StringTable.StringTable.Get(151742));
-                    XMLTools.AddAttribute(xd, xe8, StringTable.StringTable.Get(151800), promptDisabled);
-                    XMLTools.AddAttribute(xd, xe8, StringTable.StringTable.Get(151830), promptAnswer);
+                    System.Xml.XmlElement promptElement = XMLTools.AddSubNode(document, debugElement, StringTable.StringTable.Get(151742));
+                    XMLTools.AddAttribute(document, promptElement, StringTable.StringTable.Get(151800), promptDisabled);
+                    XMLTools.AddAttribute(document, promptElement, StringTable.StringTable.Get(151830), promptAnswer);
                 }
-                mainWindowSettings.SaveToXml(xd, xe);
-                componentSettings.SaveToXml(xd, xe);
-                projectWindowState.SaveToXml(xd, xe);
-                fontSettings.SaveToXml(xd, xe);
+                mainWindowSettings.SaveToXml(document, settingsElement);
+                componentSettings.SaveToXml(document, settingsElement);
+                projectWindowState.SaveToXml(document, settingsElement);
+                fontSettings.SaveToXml(document, settingsElement);
                 // The layout names passed here must equal the ones passed to LoadFromXml, or saved
                 // positions will not be found on the next load.
-                propertyWindowLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(151858));
-                colorChooserLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(151890));
-                fontChooserLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(151930));
-                addComponentLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(151968));
-                gaugeNameLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152008));
-                inputNameLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152042));
-                progressLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152076));
-                gaugeInputLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152108));
-                titleLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152144));
-                dataLoggerLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152170));
-                videoProfileLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152206));
-                splitLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152246));
-                createVideoLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152272));
-                analogStepLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152310));
-                calculatorChooserLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152362));
-                dataCategoryLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152412));
-                dataColumnMappingLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152472));
-                dataProfileNameLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152522));
-                dataTypesLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152568));
-                dataViewerLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152602));
-                fileLineMatcherLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152638));
-                dataSettingsLayout.SaveToXml(xd, xe, StringTable.StringTable.Get(152684));
+                propertyWindowLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(151858));
+                colorChooserLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(151890));
+                fontChooserLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(151930));
+                addComponentLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(151968));
+                gaugeNameLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152008));
+                inputNameLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152042));
+                progressLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152076));
+                gaugeInputLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152108));
+                titleLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152144));
+                dataLoggerLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152170));
+                videoProfileLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152206));
+                splitLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152246));
+                createVideoLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152272));
+                analogStepLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152310));
+                calculatorChooserLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152362));
+                dataCategoryLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152412));
+                dataColumnMappingLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152472));
+                dataProfileNameLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152522));
+                dataTypesLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152568));
+                dataViewerLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152602));
+                fileLineMatcherLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152638));
+                dataSettingsLayout.SaveToXml(document, settingsElement, StringTable.StringTable.Get(152684));
                 // Uses the projects root, like LoadSettings. A null root makes Path.Combine throw
                 // before anything is written.
-                xd.Save(System.IO.Path.Combine(ProjectsRootDirectory(), StringTable.StringTable.Get(152724)));
+                document.Save(System.IO.Path.Combine(ProjectsRootDirectory(), StringTable.StringTable.Get(152724)));
             }
             catch (System.Exception ex)
             {
@@ -566,22 +566,22 @@ namespace Configuration
             // Instance() is the same object as this, so this reads the versionString just assigned
             // by LoadSettings or LoadDefaults.
             string fileName = StringTable.StringTable.Get(152938) + Instance().versionString + StringTable.StringTable.Get(152990);
-            System.IO.FileInfo xi = new System.IO.FileInfo(System.IO.Path.Combine(ProjectsRootDirectory(), fileName));
-            if (!xi.Exists)
+            System.IO.FileInfo filterFile = new System.IO.FileInfo(System.IO.Path.Combine(ProjectsRootDirectory(), fileName));
+            if (!filterFile.Exists)
             {
                 throw new System.Exception(StringTable.StringTable.Get(153002) + fileName);
             }
-            System.Xml.XPath.XPathDocument xpd;
+            System.Xml.XPath.XPathDocument document;
             // DTD processing is ignored and no resolver is set, so reading the file never fetches
             // external entities or documents.
-            using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(xi.FullName, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Ignore, XmlResolver = null }))
+            using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(filterFile.FullName, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Ignore, XmlResolver = null }))
             {
-                xpd = new System.Xml.XPath.XPathDocument(reader);
+                document = new System.Xml.XPath.XPathDocument(reader);
             }
-            System.Xml.XPath.XPathNavigator xpn = xpd.CreateNavigator();
+            System.Xml.XPath.XPathNavigator navigator = document.CreateNavigator();
             // The XPathDocument holds the whole file in memory, so this navigator stays usable
             // after the reader above is disposed.
-            filterSettingsNode = XMLTools.GetRequiredSingleNode(xpn, StringTable.StringTable.Get(153078));
+            filterSettingsNode = XMLTools.GetRequiredSingleNode(navigator, StringTable.StringTable.Get(153078));
             // A missing version attribute is read as 1.
             filterSettingsVersion = XMLTools.GetInt32Attribute(filterSettingsNode, StringTable.StringTable.Get(153096), 1).Value;
         }
