@@ -43,8 +43,6 @@ class LapSummaryCalculator : Calculator
     public override void CloneFrom(Calculator source)
     {
         base.CloneFrom(source);
-
-        LapSummaryCalculator lapSummaryCalculatorSource = (LapSummaryCalculator)source;
     }
 
 

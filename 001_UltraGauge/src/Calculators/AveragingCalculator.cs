@@ -57,16 +57,13 @@ namespace Calculators
             base.CloneFrom (source);
 
             AveragingCalculator ac = (AveragingCalculator)source;
-            // Both casts refer to the same object; source must be an AveragingCalculator or the cast
-            // throws.
-            AveragingCalculator ic = (AveragingCalculator)source;
 
             this.parameter = ac.parameter;
             this.averagingMode = ac.averagingMode;
             this.averagingModeIndex = ac.averagingModeIndex;
 
-            this.averagingDirection = ic.averagingDirection;
-            this.averagingDirectionIndex = ic.averagingDirectionIndex;
+            this.averagingDirection = ac.averagingDirection;
+            this.averagingDirectionIndex = ac.averagingDirectionIndex;
         }
         public override void DeSerialize (XPathNavigator nav)
         {
@@ -320,13 +317,13 @@ namespace Calculators
 
         public string InputValueColumnName
         {
-            get { return (string)inputColumnNames [0]; }
+            get { return inputColumnNames [0]; }
 
             set { inputColumnNames [0] = value; }
         }
         public string OutputValueColumnName
         {
-            get { return (string)outputColumnNames [0]; }
+            get { return outputColumnNames [0]; }
 
             set { outputColumnNames [0] = value; }
         }

@@ -39,7 +39,6 @@ namespace GpsHeading
         public override void CloneFrom(Calculator source)
         {
             base.CloneFrom(source);
-            HeadingCalculator a = (HeadingCalculator)source;
         }
 
         public override void DeSerialize(System.Xml.XPath.XPathNavigator calculatorNode)
