@@ -80,7 +80,7 @@ namespace AnimatedArcGauges
             this.y = rect.Top + (rect.Height / 2f);
             // The radius is clamped to a small positive minimum, so a scale of zero or less never
             // leaves a zero or negative rectangle for DrawArc.
-            this.radius = (float) Math.Max((double) 1E-06f, (double) (this.radius * scale));
+            this.radius = (float) Math.Max((double) 1E-06f, this.radius * scale);
             // The pen width scales along with the radius, so the arc keeps its proportions.
             this.penSettings.Resize(scale);
         }

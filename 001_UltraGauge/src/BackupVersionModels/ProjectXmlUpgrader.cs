@@ -69,7 +69,7 @@ namespace BackupVersionModels
             if (versAtIndex >= 0)
             {
                 // set version number
-                XmlAttribute att = (XmlAttribute)projNode.Attributes[versAtIndex];
+                XmlAttribute att = projNode.Attributes[versAtIndex];
                 att.Value = (2).ToString();
             }
             else
@@ -92,7 +92,7 @@ namespace BackupVersionModels
                         int dftTypeIndex = XMLTools.GetAttributeIndex(child.Attributes, "type");
                         if (dftTypeIndex >= 0)
                         {
-                            XmlAttribute att = (XmlAttribute)child.Attributes[dftTypeIndex];
+                            XmlAttribute att = child.Attributes[dftTypeIndex];
                             string val = att.Value;
                             // The type attribute is removed before parsing, so it is gone from the
                             // output even when parsing fails.

@@ -341,7 +341,7 @@ namespace Configuration
                 }
                 // Stored as an attribute on the root. If it is missing, -0.4 is used, the same
                 // value the constructor and LoadDefaults use.
-                gpsDataOffset = (double)XMLTools.GetDoubleAttribute(settingsNode, StringTable.StringTable.Get(149422), -0.4).Value;
+                gpsDataOffset = XMLTools.GetDoubleAttribute(settingsNode, StringTable.StringTable.Get(149422), -0.4).Value;
                 // Always taken from the string table rather than from the file, so
                 // LoadFilterSettings below opens the file for this build's version string.
                 versionString = StringTable.StringTable.Get(149468);

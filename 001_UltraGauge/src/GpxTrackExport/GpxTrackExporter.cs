@@ -228,7 +228,7 @@ namespace GpxTrackExport
                                         if (rateDialogShowed == false)
                                         {
                                             LoggerRateDialog rateDialog = new LoggerRateDialog();
-                                            Mouse.OverrideCursor = (Cursor)null;
+                                            Mouse.OverrideCursor = null;
                                             rateDialog.ShowDialog();
                                             // Cancelling returns null at once. The partial CSV
                                             // that was already written stays on disk.
@@ -339,7 +339,7 @@ namespace GpxTrackExport
                                 if (rateDialogShowed == false)
                                 {
                                     LoggerRateDialog rateDialog = new LoggerRateDialog();
-                                    Mouse.OverrideCursor = (Cursor)null;
+                                    Mouse.OverrideCursor = null;
                                     rateDialog.ShowDialog();
                                     if (rateDialog.Cancelled)
                                         return null;

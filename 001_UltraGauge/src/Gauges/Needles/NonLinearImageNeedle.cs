@@ -141,8 +141,8 @@ namespace Gauges.Needles
             transparency = XMLTools.GetRequiredFloatAttribute(node, TransparencyAttribute);
             // A width or height of -1, or a missing attribute, means the value is taken from the
             // loaded bitmap below.
-            imageWidth = (float)XMLTools.GetFloatAttribute(node, WidthAttribute, -1).Value;
-            imageHeight = (float)XMLTools.GetFloatAttribute(node, HeightAttribute, -1).Value;
+            imageWidth = XMLTools.GetFloatAttribute(node, WidthAttribute, -1).Value;
+            imageHeight = XMLTools.GetFloatAttribute(node, HeightAttribute, -1).Value;
             string fileName = XMLTools.GetRequiredStringAttribute(node, ImageAttribute);
             axisX = XMLTools.GetRequiredFloatAttribute(node, AxisXAttribute);
             axisY = XMLTools.GetRequiredFloatAttribute(node, AxisYAttribute);
