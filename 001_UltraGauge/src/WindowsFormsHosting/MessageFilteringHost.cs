@@ -23,8 +23,8 @@ namespace WindowsFormsHosting
 
         protected override IntPtr WndProc (IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            // 13 WM_SETTEXT
-            // 14 WM_GETTEXT
+            // 13 WM_GETTEXT
+            // 14 WM_GETTEXTLENGTH
             // 20 WM_ERASEBKGND
             // 24 WM_SHOWWINDOW
             // 70 WM_WINDOWPOSCHANGING
@@ -32,21 +32,21 @@ namespace WindowsFormsHosting
             // 131 WM_NCCALCSIZE
             // 132 WM_NCHITTEST
             // 133 WM_NCPAINT
-            // 297 WM_PRINTCLIENT
-            // 532 WM_PARENTNOTIFY
+            // 297 WM_QUERYUISTATE
+            // 532 WM_SIZING
 
             switch (msg)
             {
-                case 13:    // WM_SETTEXT
-                case 14:     // WM_GETTEXT
-                case 20:     // WM_ERASEBKGND
-                case 24:     // WM_SHOWWINDOW
-                case 70:     // WM_WINDOWPOSCHANGING
-                case 71:     // WM_WINDOWPOSCHANGED
-                case 131:    // WM_NCCALCSIZE
-                case 133:    // WM_NCPAINT
-                case 297:    // WM_PRINTCLIENT
-                case 532:    // WM_PARENTNOTIFY
+                case (int)WM.GETTEXT:
+                case (int)WM.GETTEXTLENGTH:
+                case (int)WM.ERASEBKGND:
+                case (int)WM.SHOWWINDOW:
+                case (int)WM.WINDOWPOSCHANGING:
+                case (int)WM.WINDOWPOSCHANGED:
+                case (int)WM.NCCALCSIZE:
+                case (int)WM.NCPAINT:
+                case (int)WM.QUERYUISTATE:
+                case (int)WM.SIZING:
                     // Marking the message handled and returning 1 keeps the base host from
                     // processing it. WM_NCHITTEST is listed above but not filtered, so hit testing
                     // still works.
