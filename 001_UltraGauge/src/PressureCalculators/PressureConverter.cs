@@ -37,11 +37,11 @@ namespace PressureCalculators
 
         public PressureConverter()
         {
-            inputUnitStr = values[0];
-            outputUnitStr = values[1];
+            inputUnitStr = values[(int)PressureUnit.psi];
+            outputUnitStr = values[(int)PressureUnit.kPa];
             // inputIndex keeps its default of 0, which matches psi, but outputIndex must be set by
             // hand to match kPa.
-            outputIndex = 1;
+            outputIndex = (int)PressureUnit.kPa;
 
             inputColumnNameProperties = new string[] { "InputPressureColumnName" };
             inputColumnDescriptions = new string[] { "The source data column which contains temperature values." };
@@ -159,28 +159,28 @@ namespace PressureCalculators
         {
             switch (inputIndex)
             {
-                case 0://psi
+                case (int)PressureUnit.psi:
                     switch (outputIndex)
                     {
-                        case 0: return psiFromPSI(input);
-                        case 1: return kpaFromPSI(input);
-                        case 2: return barFromPSI(input);
+                        case (int)PressureUnit.psi: return psiFromPSI(input);
+                        case (int)PressureUnit.kPa: return kpaFromPSI(input);
+                        case (int)PressureUnit.bar: return barFromPSI(input);
                     }
                     break;
-                case 1://kPa
+                case (int)PressureUnit.kPa:
                     switch (outputIndex)
                     {
-                        case 0: return psiFromKPA(input);
-                        case 1: return kpaFromKPA(input);
-                        case 2: return barFromKPA(input);
+                        case (int)PressureUnit.psi: return psiFromKPA(input);
+                        case (int)PressureUnit.kPa: return kpaFromKPA(input);
+                        case (int)PressureUnit.bar: return barFromKPA(input);
                     }
                     break;
-                case 2://bar
+                case (int)PressureUnit.bar:
                     switch (outputIndex)
                     {
-                        case 0: return psiFromBAR(input);
-                        case 1: return kpaFromBAR(input);
-                        case 2: return barFromBAR(input);
+                        case (int)PressureUnit.psi: return psiFromBAR(input);
+                        case (int)PressureUnit.kPa: return kpaFromBAR(input);
+                        case (int)PressureUnit.bar: return barFromBAR(input);
                     }
                     break;
                 default:
