@@ -23,9 +23,9 @@ namespace Calculators
         public AveragingCalculator ()
         {
             parameter = 0.5;
-            averagingMode = averagingModes [0];
+            averagingMode = averagingModes [(int)AveragingMode.Simple];
 
-            averagingDirection = averagingDirections [0];
+            averagingDirection = averagingDirections [(int)AveragingDirection.BackwardsAndForwards];
 
             inputColumnDescriptions = new string [] { "input column" };
             inputColumnNameProperties = new string [] { "InputValueColumnName" };
@@ -71,12 +71,12 @@ namespace Calculators
 
             parameter = XMLTools.GetRequiredDoubleAttribute (nav, "parameter");
 
-            averagingMode = XMLTools.GetStringAttribute (nav, "mode", averagingModes [0]);
+            averagingMode = XMLTools.GetStringAttribute (nav, "mode", averagingModes [(int)AveragingMode.Simple]);
             // An unknown stored name gives index -1, which Initialize handles as Angle mode and as
             // averaging in both directions.
             averagingModeIndex = Array.IndexOf (averagingModes, averagingMode);
 
-            averagingDirection = XMLTools.GetStringAttribute (nav, "direction", averagingDirections [0]);
+            averagingDirection = XMLTools.GetStringAttribute (nav, "direction", averagingDirections [(int)AveragingDirection.BackwardsAndForwards]);
             averagingDirectionIndex = Array.IndexOf (averagingDirections, averagingDirection);
         }
 
