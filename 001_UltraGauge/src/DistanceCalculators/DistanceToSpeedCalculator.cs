@@ -194,7 +194,7 @@ namespace DistanceCalculators
           ret = this.ConvertInputUnitsToOutputUnits(deltaDistance / deltaTime);
 
           // A speed over 500 output units is treated as a spike and dropped to NaN.
-          this.outputColumnData[i] = ret > 500.0 ? double.NaN : ret;
+          this.outputColumnData[i] = ret > ignoreThresholdSpeed ? double.NaN : ret;
         }
         else
         {
