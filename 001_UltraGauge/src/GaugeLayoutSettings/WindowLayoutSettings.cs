@@ -244,19 +244,19 @@ namespace GaugeLayoutSettings
         /// </summary>
         private void ClampSettings()
         {
-            Configuration.LayoutSettings.ClampDouble(ref mainSplitterPosition, 0.0, MaxSplitterPosition, DefaultMainSplitterPosition);
-            Configuration.LayoutSettings.ClampDouble(ref projectGaugeSplitterPosition, 0.0, MaxSplitterPosition, DefaultProjectGaugeSplitterPosition);
-            Configuration.LayoutSettings.ClampDouble(ref syncSplitterPosition, 0.0, MaxSplitterPosition, DefaultSyncSplitterPosition);
+            Configuration.LayoutSettings.ClampDouble(ref mainSplitterPosition, MinSplitterPosition, MaxSplitterPosition, DefaultMainSplitterPosition);
+            Configuration.LayoutSettings.ClampDouble(ref projectGaugeSplitterPosition, MinSplitterPosition, MaxSplitterPosition, DefaultProjectGaugeSplitterPosition);
+            Configuration.LayoutSettings.ClampDouble(ref syncSplitterPosition, MinSplitterPosition, MaxSplitterPosition, DefaultSyncSplitterPosition);
 
-            Configuration.LayoutSettings.ClampDouble(ref timeAnalysisHorizontalSplitterPosition, 0.0, MaxSplitterPosition, DefaultTimeAnalysisHorizontalSplitterPosition);
-            Configuration.LayoutSettings.ClampDouble(ref timeAnalysisVerticalSplitterPosition, 0.0, MaxSplitterPosition, DefaultTimeAnalysisVerticalSplitterPosition);
+            Configuration.LayoutSettings.ClampDouble(ref timeAnalysisHorizontalSplitterPosition, MinSplitterPosition, MaxSplitterPosition, DefaultTimeAnalysisHorizontalSplitterPosition);
+            Configuration.LayoutSettings.ClampDouble(ref timeAnalysisVerticalSplitterPosition, MinSplitterPosition, MaxSplitterPosition, DefaultTimeAnalysisVerticalSplitterPosition);
 
-            Configuration.LayoutSettings.ClampDouble(ref positionAnalysisHorizontalSplitterPosition, 0.0, MaxSplitterPosition, DefaultPositionAnalysisHorizontalSplitterPosition);
-            Configuration.LayoutSettings.ClampDouble(ref positionAnalysisVerticalSplitterPosition, 0.0, MaxSplitterPosition, DefaultPositionAnalysisVerticalSplitterPosition);
+            Configuration.LayoutSettings.ClampDouble(ref positionAnalysisHorizontalSplitterPosition, MinSplitterPosition, MaxSplitterPosition, DefaultPositionAnalysisHorizontalSplitterPosition);
+            Configuration.LayoutSettings.ClampDouble(ref positionAnalysisVerticalSplitterPosition, MinSplitterPosition, MaxSplitterPosition, DefaultPositionAnalysisVerticalSplitterPosition);
 
             // Volume shares the 0..1 range of the splitter fractions, for example 0.5 for the
             // default half volume.
-            Configuration.LayoutSettings.ClampDouble(ref videoVolume, 0.0, MaxSplitterPosition, DefaultVideoVolume);
+            Configuration.LayoutSettings.ClampDouble(ref videoVolume, MinSplitterPosition, MaxSplitterPosition, DefaultVideoVolume);
 
             // Only the lower bound is checked here. An index past the end of whatever size list
             // uses it passes through unchanged.
@@ -303,7 +303,7 @@ namespace GaugeLayoutSettings
             // falls back to 0.4 and not 0.5.
             double previous = mainSplitterPosition;
             mainSplitterPosition = value;
-            Configuration.LayoutSettings.ClampDouble(ref mainSplitterPosition, 0.0, MaxSplitterPosition, previous);
+            Configuration.LayoutSettings.ClampDouble(ref mainSplitterPosition, MinSplitterPosition, MaxSplitterPosition, previous);
         }
 
         public double ProjectGaugeSplitterPosition()
@@ -314,7 +314,7 @@ namespace GaugeLayoutSettings
         {
             double previous = projectGaugeSplitterPosition;
             projectGaugeSplitterPosition = value;
-            Configuration.LayoutSettings.ClampDouble(ref projectGaugeSplitterPosition, 0.0, MaxSplitterPosition, previous);
+            Configuration.LayoutSettings.ClampDouble(ref projectGaugeSplitterPosition, MinSplitterPosition, MaxSplitterPosition, previous);
         }
 
         public double SyncSplitterPosition()
@@ -325,7 +325,7 @@ namespace GaugeLayoutSettings
         {
             double previous = syncSplitterPosition;
             syncSplitterPosition = value;
-            Configuration.LayoutSettings.ClampDouble(ref syncSplitterPosition, 0.0, MaxSplitterPosition, previous);
+            Configuration.LayoutSettings.ClampDouble(ref syncSplitterPosition, MinSplitterPosition, MaxSplitterPosition, previous);
         }
 
         public double TimeAnalysisHorizontalSplitterPosition()
@@ -336,7 +336,7 @@ namespace GaugeLayoutSettings
         {
             double previous = timeAnalysisHorizontalSplitterPosition;
             timeAnalysisHorizontalSplitterPosition = value;
-            Configuration.LayoutSettings.ClampDouble(ref timeAnalysisHorizontalSplitterPosition, 0.0, MaxSplitterPosition, previous);
+            Configuration.LayoutSettings.ClampDouble(ref timeAnalysisHorizontalSplitterPosition, MinSplitterPosition, MaxSplitterPosition, previous);
         }
 
         public double TimeAnalysisVerticalSplitterPosition()
@@ -347,7 +347,7 @@ namespace GaugeLayoutSettings
         {
             double previous = timeAnalysisVerticalSplitterPosition;
             timeAnalysisVerticalSplitterPosition = value;
-            Configuration.LayoutSettings.ClampDouble(ref timeAnalysisVerticalSplitterPosition, 0.0, MaxSplitterPosition, previous);
+            Configuration.LayoutSettings.ClampDouble(ref timeAnalysisVerticalSplitterPosition, MinSplitterPosition, MaxSplitterPosition, previous);
         }
 
         public double PositionAnalysisHorizontalSplitterPosition()
@@ -358,7 +358,7 @@ namespace GaugeLayoutSettings
         {
             double previous = positionAnalysisHorizontalSplitterPosition;
             positionAnalysisHorizontalSplitterPosition = value;
-            Configuration.LayoutSettings.ClampDouble(ref positionAnalysisHorizontalSplitterPosition, 0.0, MaxSplitterPosition, previous);
+            Configuration.LayoutSettings.ClampDouble(ref positionAnalysisHorizontalSplitterPosition, MinSplitterPosition, MaxSplitterPosition, previous);
         }
 
         public double PositionAnalysisVerticalSplitterPosition()
@@ -369,7 +369,7 @@ namespace GaugeLayoutSettings
         {
             double previous = positionAnalysisVerticalSplitterPosition;
             positionAnalysisVerticalSplitterPosition = value;
-            Configuration.LayoutSettings.ClampDouble(ref positionAnalysisVerticalSplitterPosition, 0.0, MaxSplitterPosition, previous);
+            Configuration.LayoutSettings.ClampDouble(ref positionAnalysisVerticalSplitterPosition, MinSplitterPosition, MaxSplitterPosition, previous);
         }
 
         public double VideoVolume()
@@ -380,7 +380,7 @@ namespace GaugeLayoutSettings
         {
             double previous = videoVolume;
             videoVolume = value;
-            Configuration.LayoutSettings.ClampDouble(ref videoVolume, 0.0, MaxSplitterPosition, previous);
+            Configuration.LayoutSettings.ClampDouble(ref videoVolume, MinSplitterPosition, MaxSplitterPosition, previous);
         }
 
         public bool CenterSyncMapOnPosition()
