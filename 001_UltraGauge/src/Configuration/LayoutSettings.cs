@@ -243,10 +243,10 @@ namespace Configuration
         [MethodImpl(MethodImplOptions.NoInlining)]
         private LayoutSettings()
         {
-            settingsVersion = 1;
-            filterSettingsVersion = 1;
+            settingsVersion = SettingsVersion;
+            filterSettingsVersion = FilterSettingsVersion;
             // Same default used as the fallback in LoadSettings and in LoadDefaults.
-            gpsDataOffset = -0.4;
+            gpsDataOffset = DefaultGpsDataOffset;
             versionString = StringTable.StringTable.Get(149162);
             dataLoggerWriteGraphFiles = true;
             promptCopyDataFiles = true;
@@ -258,29 +258,29 @@ namespace Configuration
             fontSettings = new FontModel();
             // The temp folder is placed under the user's temp path and is computed only here.
             tempDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), StringTable.StringTable.Get(149172));
-            propertyWindowLayout = new LayoutState(500d, 0d, 300d, 600d, false);
-            colorChooserLayout = new LayoutState(225d, 0d);
-            fontChooserLayout = new LayoutState(400d, 0d, 500d, 400d, false);
-            addComponentLayout = new LayoutState(150d, 100d, 500d, 450d, false);
-            gaugeNameLayout = new LayoutState(250d, 0d, 300d, 400d, false);
-            inputNameLayout = new LayoutState(250d, 100d);
-            progressLayout = new LayoutState(250d, 200d, 300d, 125d, false);
-            gaugeInputLayout = new LayoutState(100d, 0d, 400d, 400d, false);
-            titleLayout = new LayoutState(300d, 0d, 500d, 350d, false);
-            dataLoggerLayout = new LayoutState(200d, 100d);
-            videoProfileLayout = new LayoutState(100d, 100d);
-            splitLayout = new LayoutState(200d, 100d);
-            createVideoLayout = new LayoutState(200d, 100d);
-            analogStepLayout = new LayoutState(250d, 100d);
-            calculatorChooserLayout = new LayoutState(150d, 100d, 500d, 450d, false);
-            dataCategoryLayout = new LayoutState(150d, 100d);
-            dataColumnMappingLayout = new LayoutState(150d, 100d);
-            dataProfileNameLayout = new LayoutState(250d, 0d, 300d, 400d, false);
-            dataTypesLayout = new LayoutState(150d, 0d, 500d, 400d, false);
+            propertyWindowLayout = new LayoutState(PropertyWindowLeft, PropertyWindowTop, PropertyWindowWidth, PropertyWindowHeight, PropertyWindowMaximized);
+            colorChooserLayout = new LayoutState(ColorChooserWindowLeft, ColorChooserWindowTop);
+            fontChooserLayout = new LayoutState(FontChooserWindowLeft, FontChooserWindowTop, FontChooserWindowWidth, FontChooserWindowHeight, FontChooserWindowMaximized);
+            addComponentLayout = new LayoutState(AddComponentWindowLeft, AddComponentWindowTop, AddComponentWindowWidth, AddComponentWindowHeight, AddComponentWindowMaximized);
+            gaugeNameLayout = new LayoutState(GaugeNameWindowLeft, GaugeNameWindowTop, GaugeNameWindowWidth, GaugeNameWindowHeight, GaugeNameWindowMaximized);
+            inputNameLayout = new LayoutState(InputNameWindowLeft, InputNameWindowTop);
+            progressLayout = new LayoutState(ProgressWindowLeft, ProgressWindowTop, ProgressWindowWidth, ProgressWindowHeight, ProgressWindowMaximized);
+            gaugeInputLayout = new LayoutState(GaugeInputWindowLeft, GaugeInputWindowTop, GaugeInputWindowWidth, GaugeInputWindowHeight, GaugeInputWindowMaximized);
+            titleLayout = new LayoutState(TitleWindowLeft, TitleWindowTop, TitleWindowWidth, TitleWindowHeight, TitleWindowMaximized);
+            dataLoggerLayout = new LayoutState(DataLoggerWindowLeft, DataLoggerWindowTop);
+            videoProfileLayout = new LayoutState(VideoProfileWindowLeft, VideoProfileWindowTop);
+            splitLayout = new LayoutState(SplitWindowLeft, SplitWindowTop);
+            createVideoLayout = new LayoutState(CreateVideoWindowLeft, CreateVideoWindowTop);
+            analogStepLayout = new LayoutState(AnalogStepWindowLeft, AnalogStepWindowTop);
+            calculatorChooserLayout = new LayoutState(CalculatorChooserWindowLeft, CalculatorChooserWindowTop, CalculatorChooserWindowWidth, CalculatorChooserWindowHeight, CalculatorChooserWindowMaximized);
+            dataCategoryLayout = new LayoutState(DataCategoryWindowLeft, DataCategoryWindowTop);
+            dataColumnMappingLayout = new LayoutState(DataColumnMappingWindowLeft, DataColumnMappingWindowTop);
+            dataProfileNameLayout = new LayoutState(DataProfileNameWindowLeft, DataProfileNameWindowTop, DataProfileNameWindowWidth, DataProfileNameWindowHeight, DataProfileNameWindowMaximized);
+            dataTypesLayout = new LayoutState(DataTypesWindowLeft, DataTypesWindowTop, DataTypesWindowWidth, DataTypesWindowHeight, DataTypesWindowMaximized);
             // The only layout that starts maximized.
-            dataViewerLayout = new LayoutState(0d, 0d, 800d, 600d, true);
-            fileLineMatcherLayout = new LayoutState(100d, 100d);
-            dataSettingsLayout = new LayoutState(100d, 100d);
+            dataViewerLayout = new LayoutState(DataViewerWindowLeft, DataViewerWindowTop, DataViewerWindowWidth, DataViewerWindowHeight, DataViewerWindowMaximized);
+            fileLineMatcherLayout = new LayoutState(FileLineMatcherWindowLeft, FileLineMatcherWindowTop);
+            dataSettingsLayout = new LayoutState(DataSettingsWindowLeft, DataSettingsWindowTop);
         }
 
         /// <summary>
@@ -316,7 +316,7 @@ namespace Configuration
                 // below.
                 System.Xml.XPath.XPathNavigator settingsNode = XMLTools.GetRequiredSingleNode(navigator, StringTable.StringTable.Get(149246));
                 // A missing version attribute is read as 1.
-                settingsVersion = XMLTools.GetInt32Attribute(settingsNode, StringTable.StringTable.Get(149266), 1).Value;
+                settingsVersion = XMLTools.GetInt32Attribute(settingsNode, StringTable.StringTable.Get(149266), SettingsVersion).Value;
                 System.Xml.XPath.XPathNavigator documentsFolderNode = settingsNode.SelectSingleNode(StringTable.StringTable.Get(149284));
                 // Without a stored folder, the documents folder falls back to a subfolder of the
                 // user's Personal folder, as in LoadDefaults.
@@ -341,7 +341,7 @@ namespace Configuration
                 }
                 // Stored as an attribute on the root. If it is missing, -0.4 is used, the same
                 // value the constructor and LoadDefaults use.
-                gpsDataOffset = XMLTools.GetDoubleAttribute(settingsNode, StringTable.StringTable.Get(149422), -0.4).Value;
+                gpsDataOffset = XMLTools.GetDoubleAttribute(settingsNode, StringTable.StringTable.Get(149422), DefaultGpsDataOffset).Value;
                 // Always taken from the string table rather than from the file, so
                 // LoadFilterSettings below opens the file for this build's version string.
                 versionString = StringTable.StringTable.Get(149468);
@@ -583,7 +583,7 @@ namespace Configuration
             // after the reader above is disposed.
             filterSettingsNode = XMLTools.GetRequiredSingleNode(navigator, StringTable.StringTable.Get(153078));
             // A missing version attribute is read as 1.
-            filterSettingsVersion = XMLTools.GetInt32Attribute(filterSettingsNode, StringTable.StringTable.Get(153096), 1).Value;
+            filterSettingsVersion = XMLTools.GetInt32Attribute(filterSettingsNode, StringTable.StringTable.Get(153096), FilterSettingsVersion).Value;
         }
 
         /// <summary>
@@ -594,7 +594,7 @@ namespace Configuration
         private void LoadDefaults()
         {
             documentsFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), StringTable.StringTable.Get(153114));
-            gpsDataOffset = -0.4;
+            gpsDataOffset = DefaultGpsDataOffset;
             versionString = StringTable.StringTable.Get(153152);
             mainWindowSettings.ResetToDefaults();
             componentSettings.Reset();
