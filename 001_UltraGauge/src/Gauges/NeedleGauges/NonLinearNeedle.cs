@@ -237,7 +237,7 @@ namespace Gauges.NeedleGauges
 			// degrees.
 			double angle = (double)lowAngle + (double)(highAngle - lowAngle) * ratio;
 			// Degrees to radians for Math.Cos and Math.Sin.
-			double radians = angle * 3.141592653589793 / 180.0;
+			double radians = angle * Math.PI / 180.0;
 			// Zero degrees points right. The screen y axis grows downward, so positive angles turn
 			// clockwise; the default sweep from -225 to 45 degrees runs clockwise through the top.
 			float dx = (float)((double)this.length * Math.Cos(radians));
