@@ -23,9 +23,9 @@ namespace Calculators
         public AveragingCalculator ()
         {
             parameter = 0.5;
-            averagingMode = averagingModes [0];
+            averagingMode = averagingModes [(int)AveragingMode.Simple];
 
-            averagingDirection = averagingDirections [0];
+            averagingDirection = averagingDirections [(int)AveragingDirection.BackwardsAndForwards];
 
             inputColumnDescriptions = new string [] { "input column" };
             inputColumnNameProperties = new string [] { "InputValueColumnName" };
@@ -52,21 +52,18 @@ namespace Calculators
 
         #region -- cloning and (de)serializing --
 
-        public override void CloneFrom (UltraGauge.Calculator c)
+        public override void CloneFrom (UltraGauge.Calculator source)
         {
-            base.CloneFrom (c);
+            base.CloneFrom (source);
 
-            AveragingCalculator ac = (AveragingCalculator)c;
-            // Both casts refer to the same object; c must be an AveragingCalculator or the cast
-            // throws.
-            AveragingCalculator ic = (AveragingCalculator)c;
+            AveragingCalculator ac = (AveragingCalculator)source;
 
             this.parameter = ac.parameter;
             this.averagingMode = ac.averagingMode;
             this.averagingModeIndex = ac.averagingModeIndex;
 
-            this.averagingDirection = ic.averagingDirection;
-            this.averagingDirectionIndex = ic.averagingDirectionIndex;
+            this.averagingDirection = ac.averagingDirection;
+            this.averagingDirectionIndex = ac.averagingDirectionIndex;
         }
         public override void DeSerialize (XPathNavigator nav)
         {
@@ -74,12 +71,12 @@ namespace Calculators
 
             parameter = XMLTools.GetRequiredDoubleAttribute (nav, "parameter");
 
-            averagingMode = XMLTools.GetStringAttribute (nav, "mode", averagingModes [0]);
+            averagingMode = XMLTools.GetStringAttribute (nav, "mode", averagingModes [(int)AveragingMode.Simple]);
             // An unknown stored name gives index -1, which Initialize handles as Angle mode and as
             // averaging in both directions.
             averagingModeIndex = Array.IndexOf (averagingModes, averagingMode);
 
-            averagingDirection = XMLTools.GetStringAttribute (nav, "direction", averagingDirections [0]);
+            averagingDirection = XMLTools.GetStringAttribute (nav, "direction", averagingDirections [(int)AveragingDirection.BackwardsAndForwards]);
             averagingDirectionIndex = Array.IndexOf (averagingDirections, averagingDirection);
         }
 
@@ -128,7 +125,7 @@ namespace Calculators
             for (int i = 0; i < nprofile.RowCount; i++)
             {
                 double sum = 0;
-                int numniths = 0;
+                int sampleCount = 0;
                 double sumcos = 0;
                 double sumsin = 0;
 
@@ -148,7 +145,7 @@ namespace Calculators
                         if (averagingModeIndex == (int)AveragingMode.Simple)
                         {
                             sum += nprofile.GetDataValueAtRowIndex (ind, inputColumnIndices [0]);
-                            numniths++;
+                            sampleCount++;
                         }
                         else
                         {
@@ -191,7 +188,7 @@ namespace Calculators
                         else if (averagingModeIndex == (int)AveragingMode.Simple)
                         {
                             sum += nprofile.GetDataValueAtRowIndex (ind, inputColumnIndices [0]);
-                            numniths++;
+                            sampleCount++;
                         }
                         else
                         {
@@ -219,13 +216,13 @@ namespace Calculators
                 if (averagingModeIndex == (int)AveragingMode.Simple)
                 {
                     // validate sample count
-                    if (numniths == 0)
+                    if (sampleCount == 0)
                     {
                         data_values [i] = nprofile.GetDataValueAtRowIndex (i, inputColumnIndices [0]);    // don't change it
                     }
                     else
                     {
-                        data_values [i] = sum / numniths;
+                        data_values [i] = sum / sampleCount;
                     }
                 }
                 else
@@ -320,13 +317,13 @@ namespace Calculators
 
         public string InputValueColumnName
         {
-            get { return (string)inputColumnNames [0]; }
+            get { return inputColumnNames [0]; }
 
             set { inputColumnNames [0] = value; }
         }
         public string OutputValueColumnName
         {
-            get { return (string)outputColumnNames [0]; }
+            get { return outputColumnNames [0]; }
 
             set { outputColumnNames [0] = value; }
         }

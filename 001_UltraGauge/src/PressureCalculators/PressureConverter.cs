@@ -37,11 +37,11 @@ namespace PressureCalculators
 
         public PressureConverter()
         {
-            inputUnitStr = values[0];
-            outputUnitStr = values[1];
+            inputUnitStr = values[(int)PressureUnit.psi];
+            outputUnitStr = values[(int)PressureUnit.kPa];
             // inputIndex keeps its default of 0, which matches psi, but outputIndex must be set by
             // hand to match kPa.
-            outputIndex = 1;
+            outputIndex = (int)PressureUnit.kPa;
 
             inputColumnNameProperties = new string[] { "InputPressureColumnName" };
             inputColumnDescriptions = new string[] { "The source data column which contains temperature values." };
@@ -63,11 +63,11 @@ namespace PressureCalculators
 
         //Copy all the values of the calculator and update with
         //the current values
-        public override void CloneFrom(Calculator c)
+        public override void CloneFrom(Calculator source)
         {
-            base.CloneFrom(c);
-            // The cast fails unless c is a PressureConverter.
-            PressureConverter that = (PressureConverter)c;
+            base.CloneFrom(source);
+            // The cast fails unless source is a PressureConverter.
+            PressureConverter that = (PressureConverter)source;
             // Strings and indices are copied as pairs so the clone stays consistent without a new
             // lookup.
             this.inputUnitStr = that.inputUnitStr;
@@ -100,9 +100,9 @@ namespace PressureCalculators
             XMLTools.AddAttribute(xdoc, xnod, makerelative, makeRelativeToAtmosphere);
         }
 
-        public override void Initialize(DataProfile dp)
+        public override void Initialize(DataProfile dataProfile)
         {
-            base.Initialize(dp);
+            base.Initialize(dataProfile);
         }
 
         public override Calculator CreateInstance()
@@ -110,9 +110,9 @@ namespace PressureCalculators
             return new PressureConverter();
         }
 
-        public override double GetCurrentValue(DataProfile p, int seriesIndex)
+        public override double GetCurrentValue(DataProfile dataProfile, int seriesIndex)
         {
-            double input = p.GetDataValueAtRowIndex(p.CurrentRow, inputColumnIndices[0]);
+            double input = dataProfile.GetDataValueAtRowIndex(dataProfile.CurrentRow, inputColumnIndices[0]);
             double returnValue = ConvertFromUnit(input);
             if (makeRelativeToAtmosphere)
             {
@@ -123,9 +123,9 @@ namespace PressureCalculators
             return returnValue;
         }
 
-        public override double GetValueAtRowIndex(DataProfile p, int rowIndex, int seriesIndex)
+        public override double GetValueAtRowIndex(DataProfile dataProfile, int rowIndex, int seriesIndex)
         {
-            double input = p.GetDataValueAtRowIndex(rowIndex, inputColumnIndices[0]);
+            double input = dataProfile.GetDataValueAtRowIndex(rowIndex, inputColumnIndices[0]);
             double returnValue = ConvertFromUnit(input);
             if (makeRelativeToAtmosphere)
             {
@@ -159,28 +159,28 @@ namespace PressureCalculators
         {
             switch (inputIndex)
             {
-                case 0://psi
+                case (int)PressureUnit.psi:
                     switch (outputIndex)
                     {
-                        case 0: return psiFromPSI(input);
-                        case 1: return kpaFromPSI(input);
-                        case 2: return barFromPSI(input);
+                        case (int)PressureUnit.psi: return psiFromPSI(input);
+                        case (int)PressureUnit.kPa: return kpaFromPSI(input);
+                        case (int)PressureUnit.bar: return barFromPSI(input);
                     }
                     break;
-                case 1://kPa
+                case (int)PressureUnit.kPa:
                     switch (outputIndex)
                     {
-                        case 0: return psiFromKPA(input);
-                        case 1: return kpaFromKPA(input);
-                        case 2: return barFromKPA(input);
+                        case (int)PressureUnit.psi: return psiFromKPA(input);
+                        case (int)PressureUnit.kPa: return kpaFromKPA(input);
+                        case (int)PressureUnit.bar: return barFromKPA(input);
                     }
                     break;
-                case 2://bar
+                case (int)PressureUnit.bar:
                     switch (outputIndex)
                     {
-                        case 0: return psiFromBAR(input);
-                        case 1: return kpaFromBAR(input);
-                        case 2: return barFromBAR(input);
+                        case (int)PressureUnit.psi: return psiFromBAR(input);
+                        case (int)PressureUnit.kPa: return kpaFromBAR(input);
+                        case (int)PressureUnit.bar: return barFromBAR(input);
                     }
                     break;
                 default:
