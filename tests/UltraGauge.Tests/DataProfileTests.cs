@@ -382,7 +382,7 @@ namespace UltraGauge.Tests
 			MethodInfo updateValue = typeof(GpsLog.LogConverter).GetMethod("UpdateValue", BindingFlags.NonPublic | BindingFlags.Static);
 			using (StreamWriter writer = File.AppendText(path))
 			{
-				// gpsTime, mph, latitude, longitude, speed, time, timeend, the writer
+				// gpsTime, speedKmh, latitude, longitude, speed, time, timeend, the writer
 				object[] state = { null, "", "", "", "", null, null, writer };
 				for (int i = 0; i < 4; i++)
 				{
