@@ -207,7 +207,7 @@ namespace UltraGauge
 
         /// <summary>
         /// Delete acts on only one list, checked in a fixed order: layers, then gauges, then
-        /// tMpmo1NJmB, then data inputs. The first list with a selection wins and the rest are left
+        /// splitListBox, then data inputs. The first list with a selection wins and the rest are left
         /// alone.
         /// </summary>
         private void DeleteCommand_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -222,7 +222,7 @@ namespace UltraGauge
                 {
                     this.DeleteTriggered(null, null);
                 }
-                else if (this.tMpmo1NJmB.SelectedIndex != -1)
+                else if (this.splitListBox.SelectedIndex != -1)
                 {
                     this.OnRemoveSplit(null, null);
                 }

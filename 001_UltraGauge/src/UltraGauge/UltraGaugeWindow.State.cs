@@ -278,7 +278,7 @@ namespace UltraGauge
 
         private bool RemoveSplitEnabled
         {
-            get { return project != null && dataGrid.IsEnabled && loggerComboBox.SelectedIndex != -1 && tMpmo1NJmB.SelectedIndex != -1; }
+            get { return project != null && dataGrid.IsEnabled && loggerComboBox.SelectedIndex != -1 && splitListBox.SelectedIndex != -1; }
         }
 
         /// <summary>
@@ -367,7 +367,7 @@ namespace UltraGauge
         /// </summary>
         private void ClearSelectionsExcept(ListBox keep)
         {
-            foreach (ListBox list in new ListBox[] { LayerListBox, gaugeListBox, tMpmo1NJmB, DataInputListBox })
+            foreach (ListBox list in new ListBox[] { LayerListBox, gaugeListBox, splitListBox, DataInputListBox })
             {
                 if (list != keep && list.SelectedIndex != -1)
                 {
@@ -665,7 +665,7 @@ namespace UltraGauge
 
         private void RefreshSplitDisplay()
         {
-            tMpmo1NJmB.Items.Refresh();
+            splitListBox.Items.Refresh();
         }
 
         private void SelectAllGraphs(AnalysisTabInfo tabInfo)

@@ -100,7 +100,7 @@ namespace UltraGauge
                 UpdateProgressTimeSpanFromTime();
 
                 // list of splits
-                tMpmo1NJmB.DataContext = DP;
+                splitListBox.DataContext = DP;
 
                 timeSlider.Value = currentDataTime;
 
@@ -596,8 +596,8 @@ namespace UltraGauge
                 OnPropertyChanged("UNREADABLE_STRING_1");
                 OnPropertyChanged("UNREADABLE_STRING_2");
                 OnPropertyChanged("UNREADABLE_STRING_3");
-                if (tMpmo1NJmB.SelectedIndex != -1)
-                    ClearSelectionsExcept(tMpmo1NJmB);
+                if (splitListBox.SelectedIndex != -1)
+                    ClearSelectionsExcept(splitListBox);
                 RestoreGaugeSelection();
             }
             catch (Exception ex)
@@ -616,7 +616,7 @@ namespace UltraGauge
 
                 // The split is identified by its position in the split list for the selected
                 // logger.
-                SplitRemove.RemoveSplitAction removeSplit = new SplitRemove.RemoveSplitAction(this, loggerComboBox.SelectedIndex, tMpmo1NJmB.SelectedIndex);
+                SplitRemove.RemoveSplitAction removeSplit = new SplitRemove.RemoveSplitAction(this, loggerComboBox.SelectedIndex, splitListBox.SelectedIndex);
 
                 removeSplit.Do();
                 AddAction(removeSplit);
