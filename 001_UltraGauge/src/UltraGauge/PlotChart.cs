@@ -25,10 +25,6 @@ namespace UltraGauge
         /// Outermost ring radius and the shared positive axis limit.
         /// </summary>
         Double axisMax = 0.0;
-        /// <summary>
-        /// Shared negative axis limit for both axes, so the plot stays square.
-        /// </summary>
-        Double axisMin = 0.0;
 
         GraphPane paneP;
 
@@ -217,7 +213,7 @@ namespace UltraGauge
             // 4 rings.
             axisMax = Math.Max(Math.Abs(min), Math.Abs(max));
             // The lower limit is the negated outer radius, not the rounded minimum.
-            axisMin = -axisMax;
+            Double axisMin = -axisMax;
             ringCount = Convert.ToInt32(axisMax) * 2;
 
      
