@@ -138,7 +138,7 @@ namespace UltraGauge
             // flags are computed for it.
             if (m_OutputFileType != OgmConvertorVB.ProfileSettings.CT_WMV) {
                 foreach (FilterDescription fd in m_Filters) {
-                    if (fd == null || fd.name == null) continue;
+                    if (fd == null) continue;
                     SetIsAlmeVoFilterFlag(fd);
                 }
 
