@@ -14,7 +14,7 @@ namespace UltraGauge.Property
 {
     /// <summary>
     /// Edits an image file name setting of a gauge, together with optional transparency, width and
-    /// height settings. It raises PropertyChanged for "Image" whenever the path changes.
+    /// height settings. It raises PropertyChanged for "ImagePath" whenever the path changes.
     /// </summary>
     public class ImageProperty : Property, INotifyPropertyChanged
     {
@@ -100,7 +100,7 @@ namespace UltraGauge.Property
 
             // This is raised before the sub-properties are applied, so a listener reading the
             // image sees the new value while width and height may still be stale.
-            OnPropertyChanged("Image");
+            OnPropertyChanged("ImagePath");
 
             if (transparency != null)
             {
@@ -140,7 +140,7 @@ namespace UltraGauge.Property
             AddLabel(grid, FriendlyName);
             // Read-only, because the path is changed only through Browse, which copies the file
             // into the gauge folder first.
-            TextBox tb = AddTextBox(grid, "Image", false);
+            TextBox tb = AddTextBox(grid, "ImagePath", false);
             tb.IsReadOnly = true;
 
             Button button = new Button();
@@ -300,7 +300,7 @@ namespace UltraGauge.Property
                 // This calls the delegate stored by AddUIControls, so the setter needs
                 // AddUIControls to have run first.
                 propertyChangedDelegate();
-                OnPropertyChanged("Image");
+                OnPropertyChanged("ImagePath");
             }
         }
 
