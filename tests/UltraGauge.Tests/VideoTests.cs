@@ -17,7 +17,7 @@ namespace UltraGauge.Tests
 	[Collection("Program")]
 	public class VideoTests : IDisposable
 	{
-		private const int Width = 40, Height = 40, Stride = 120, FrameCount = 20;
+		private const int Width = 42, Height = 40, Stride = 128, FrameCount = 20;
 		private const long FrameDuration = 1000000; // 10 frames a second, in 100 ns units
 		private static readonly Guid AspectRatio = new Guid("EF80C30C-1055-4DAB-A650-1E3F03AB5AA8");
 
@@ -219,6 +219,38 @@ namespace UltraGauge.Tests
 			// have is passed over.
 			Assert.Equal(192, Committed(encoder, Bitrate));
 			Assert.Equal(2, Committed(encoder, AspectRatio));
+		}
+
+		/// <summary>A parameter with no meanings, as FilterXmlHelper restores it from its raw saved value.</summary>
+		private class RawParam : ParamConfig
+		{
+			public object Default, Set;
+			public override bool GetValidRange(object minValue, object maxValue, object delta) { return false; }
+			public override bool EnumValidValues(ValueType pNumValidValues, object pValidValues, string pValueNames) { return false; }
+			public override bool SetValue(object value, bool commit) { Set = value; return true; }
+			public override object GetValue(bool committed) { return Set; }
+			public override string GetName() { return "Raw"; }
+			public override bool IsReadOnly() { return false; }
+			public override object GetDefValue() { return Default; }
+			public override string ValueToMeaning(object value) { return null; }
+			public override object MeaningToValue(string meaning) { return null; }
+		}
+
+		[Fact]
+		public void RawCodecParameterValuesAreRestoredAsTheirDefaultValuesType()
+		{
+			System.Reflection.MethodInfo setValue = typeof(global::App.Filters.FilterXmlHelper).GetMethod("SetValueOnInterface",
+				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			foreach (object[] c in new[] { new object[] { 0L, "-5", -5L }, new object[] { 0u, "4000000000", 4000000000u },
+				new object[] { 0.0, "2.5", 2.5 }, new object[] { "", "Main", "Main" }, new object[] { false, "True", "True" } })
+			{
+				RawParam param = new RawParam { Default = c[0] };
+				System.Xml.XPath.XPathNodeIterator iter = new System.Xml.XPath.XPathDocument(new StringReader("<Parameter value='" + c[1] + "'/>"))
+					.CreateNavigator().Select("Parameter");
+				Assert.True(iter.MoveNext());
+				setValue.Invoke(null, new object[] { param, c[1], iter, null, Guid.Empty });
+				Assert.Equal(c[2], param.Set);
+			}
 		}
 
 		[Fact]

@@ -1088,9 +1088,10 @@ namespace UltraGauge
             VideoInfoHeader videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(mediaType.formatPtr, typeof(VideoInfoHeader));
             VideoWidth = videoInfoHeader.BmiHeader.Width;
             VideoHeight = videoInfoHeader.BmiHeader.Height;
-            // Bytes per row from width and bit depth. Example: 640 pixels at 24 bits gives 640 * 3
-            // = 1920. This matches the RGB24 type requested in SetupSampleGrabber.
-            VideoStride = VideoWidth * (videoInfoHeader.BmiHeader.BitCount / 8);
+            // Bytes per row from width and bit depth, padded to a multiple of 4 as the rows come.
+            // Example: 642 pixels at 24 bits gives 642 * 3 = 1926, padded to 1928. This matches the
+            // RGB24 type requested in SetupSampleGrabber.
+            VideoStride = (VideoWidth * (videoInfoHeader.BmiHeader.BitCount / 8) + 3) & ~3;
             // The output size is taken from the grabber connection, so XAspect and YAspect compare
             // the source against the actual frame size.
             DestWidth = VideoWidth;
@@ -1136,6 +1137,7 @@ namespace UltraGauge
             // are still collected.
             Thread eventThread = new Thread(new ThreadStart(CheckForAsyncEvents));
             eventThread.Name = "Video Rendering Events Thread";
+            eventThread.IsBackground = true;
             eventThread.Start();
 
             // From here frames flow and BufferCB is called on DirectShow's streaming thread.

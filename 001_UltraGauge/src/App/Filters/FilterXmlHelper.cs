@@ -248,17 +248,17 @@ namespace App.Filters
                         break;
                     case "Int64":
                     case "UInt64":
-                        parsed = XMLTools.GetRequiredUInt32Attribute(iter.Current, "value");
+                        parsed = XMLTools.GetRequiredInt64Attribute(iter.Current, "value");
                         break;
                     case "UInt32":
-                        parsed = XMLTools.GetRequiredDoubleAttribute(iter.Current, "value");
+                        parsed = XMLTools.GetRequiredUInt32Attribute(iter.Current, "value");
                         break;
                     case "Double":
-                        parsed = XMLTools.GetRequiredStringAttribute(iter.Current, "value");
+                        parsed = XMLTools.GetRequiredDoubleAttribute(iter.Current, "value");
                         break;
                     case "String":
                     case "Boolean":
-                        parsed = XMLTools.GetRequiredInt64Attribute(iter.Current, "value");
+                        parsed = XMLTools.GetRequiredStringAttribute(iter.Current, "value");
                         break;
                     // Any default type not listed ends the restore with an exception, which stops
                     // the remaining parameters of the filter.
