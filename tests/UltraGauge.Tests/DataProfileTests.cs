@@ -380,18 +380,31 @@ namespace UltraGauge.Tests
 				"CadenceRear:CadenceFront:CadenceRight:CadenceLeft:HeartRate:Temperature:Sensor:DashBeat:" +
 				"TotalTimeSec:TimestampOrig:Two-second:TL Pressure:TR Pressure:BL Pressure:BR Pressure:NS" });
 			MethodInfo updateValue = typeof(GpsLog.LogConverter).GetMethod("UpdateValue", BindingFlags.NonPublic | BindingFlags.Static);
-			using (StreamWriter writer = File.AppendText(path))
+			MethodInfo convertLatitude = typeof(GpsLog.LogConverter).GetMethod("ConvertLatitude", BindingFlags.NonPublic | BindingFlags.Static);
+			// On a machine whose culture writes a decimal comma, as NMEA's dots are read and written.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
 			{
-				// gpsTime, speedKmh, latitude, longitude, speed, time, timeend, the writer
-				object[] state = { null, "", "", "", "", null, null, writer };
-				for (int i = 0; i < 4; i++)
+				using (StreamWriter writer = File.AppendText(path))
 				{
-					state[0] = "13000" + i + ".000";
-					Assert.True((bool)updateValue.Invoke(null, state));
-					state[1] = (18.5 + i).ToString(CultureInfo.InvariantCulture);
-					state[2] = "52.1";
-					state[3] = (4.2 + i).ToString(CultureInfo.InvariantCulture);
+					// gpsTime, speedKmh, latitude, longitude, speed, time, timeend, the writer
+					object[] state = { null, "", "", "", "", null, null, writer };
+					for (int i = 0; i < 4; i++)
+					{
+						state[0] = "13000" + i + ".000";
+						Assert.True((bool)updateValue.Invoke(null, state));
+						state[1] = (18.5 + i).ToString(CultureInfo.InvariantCulture);
+						object[] latitude = { "5206.000", "N", "" };
+						Assert.True((bool)convertLatitude.Invoke(null, latitude));
+						state[2] = latitude[2];
+						state[3] = (4.2 + i).ToString(CultureInfo.InvariantCulture);
+					}
 				}
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
 			}
 
 			DataProfile profile = Open(path);

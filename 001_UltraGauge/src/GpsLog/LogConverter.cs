@@ -60,13 +60,13 @@ namespace GpsLog
 
                                 string spd = items[7].Trim();
                                 double dspd = double.NaN;
-                                if (double.TryParse(spd, out dspd))
+                                if (double.TryParse(spd, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dspd))
                                 {
                                     // The field is multiplied by 1.852, so 10 becomes 18.52; the
                                     // result is kept in speedKmh and written as the last column of the
                                     // row.
                                     dspd *= 1.852;
-                                    speedKmh = dspd.ToString();
+                                    speedKmh = dspd.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
                             }
                             if (lineId.EndsWith("GNGGA") && items.Length >= 10)
@@ -86,7 +86,7 @@ namespace GpsLog
                         {
                             var total = timeend.Value - time.Value;
                             var total1 = total.TotalSeconds;
-                            gpsTime = total1.ToString();
+                            gpsTime = total1.ToString(System.Globalization.CultureInfo.InvariantCulture);
                             sw.WriteLine(gpsTime + ":16:" + latitude + ":" + longitude + ":0:" + speed +
                                 ":0:0:0:0:0:0:0:0:255:0:0:0:0:0:0:0:0:0:" + speedKmh);
                         }
@@ -125,7 +125,7 @@ namespace GpsLog
                 // first writes out the values gathered for the previous one.
                 if (!timeend.Value.Equals(dt))
                 {
-                    gpsTime = (timeend.Value - time.Value).TotalSeconds.ToString();
+                    gpsTime = (timeend.Value - time.Value).TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     sw.WriteLine(gpsTime + ":16:" + latitude + ":" + longitude + ":0:" + speed +
                         ":0:0:0:0:0:0:0:0:255:0:0:0:0:0:0:0:0:0:" + speedKmh);
                     // Cleared after writing so a value missing in the next time step gives an
@@ -148,7 +148,7 @@ namespace GpsLog
         private static bool ConvertLatitude(string value, string hemisphere, ref string result)
         {
             double degreesMinutes = 0;
-            if (!double.TryParse(value, out degreesMinutes))
+            if (!double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out degreesMinutes))
                 return false;
 
             // For 4807.038 the floor of /100 is 48 degrees, and 7.038 minutes / 60 adds 0.1173,
@@ -160,7 +160,7 @@ namespace GpsLog
             // starting with S stays positive.
             if (hemisphere.StartsWith("S"))
                 ret = -ret;
-            result = ret.ToString();
+            result = ret.ToString(System.Globalization.CultureInfo.InvariantCulture);
             return true;
         }
 
@@ -174,7 +174,7 @@ namespace GpsLog
         private static bool ConvertLongitude(string value, string hemisphere, ref string result)
         {
             double degreesMinutes = 0;
-            if (!double.TryParse(value, out degreesMinutes))
+            if (!double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out degreesMinutes))
                 return false;
 
             // For 01131.000 the floor of /100 is 11 degrees, and 31 minutes / 60 adds 0.5167,
@@ -184,7 +184,7 @@ namespace GpsLog
 
             if (hemisphere.StartsWith("W"))
                 ret = -ret;
-            result = ret.ToString();
+            result = ret.ToString(System.Globalization.CultureInfo.InvariantCulture);
             return true;
         }
         #endregion
