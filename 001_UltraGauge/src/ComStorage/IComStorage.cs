@@ -18,14 +18,13 @@ internal interface IComStorage
 	/// values themselves.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.PreserveSig)]
-	int OpenStream([In][MarshalAs(UnmanagedType.LPWStr)] string name, [In] StorageMode mode, [In] int reserved1, [In] int reserved2, out ComTypes.IStream stream);
+	int CreateStream([In][MarshalAs(UnmanagedType.LPWStr)] string name, [In] StorageMode mode, [In] int reserved1, [In] int reserved2, out ComTypes.IStream stream);
 
 	/// <summary>
-	/// Occupies the native slot that takes a reserved pointer before the mode; it exists to keep
-	/// vtable positions aligned.
+	/// The native open takes a reserved pointer before the mode.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.PreserveSig)]
-	int OpenStreamReserved([In][MarshalAs(UnmanagedType.LPWStr)] string name, [In] nint reserved1, [In] StorageMode mode, [In] int reserved2, out ComTypes.IStream stream);
+	int OpenStream([In][MarshalAs(UnmanagedType.LPWStr)] string name, [In] nint reserved1, [In] StorageMode mode, [In] int reserved2, out ComTypes.IStream stream);
 
 	[MethodImpl(MethodImplOptions.PreserveSig)]
 	int CreateStorage([In][MarshalAs(UnmanagedType.LPWStr)] string name, [In] StorageMode mode, [In] int reserved1, [In] int reserved2, out IComStorage storage);
