@@ -28,10 +28,8 @@ namespace CommandIds
 			ResetGuid = new Guid("6333B6C7-987A-4b8b-BF55-EC5DA5803605");
 			ValidateGuid = new Guid("9dcaa16d-f6a6-4b46-8a73-0e7cfd058b29");
 			NameColumnGuid = new Guid("a16e568c-9e45-4b03-857e-23dc519badf0");
-			// These two tags are left as Guid.Empty, so they compare equal to each other and to
-			// any other empty tag.
-			CreatedColumnGuid = Guid.Empty;
-			ModifiedColumnGuid = Guid.Empty;
+			CreatedColumnGuid = new Guid("5072c58d-7de9-4a4a-9971-55bc2005257f");
+			ModifiedColumnGuid = new Guid("82b6ce4f-9dc5-4f83-9a57-32ef25b752cc");
 		}
 	}
 
