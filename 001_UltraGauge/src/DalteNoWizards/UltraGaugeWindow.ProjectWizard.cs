@@ -78,7 +78,7 @@ namespace DalteNoWizards
 
             WizardStep createVideo = new WizardStep(Resources.WizardStep_CreateVideo);
             createVideo.RelatedControls.Add(window.gaugeTabItem);
-            createVideo.RelatedControls.Add(window.projectLoadButton);
+            createVideo.RelatedControls.Add(window.createVideoButton);
             createVideo.RelatedControls.Add(window.ProfileComboBox);
             createVideo.RelatedControls.Add(window.fileMenuItem);
             createVideo.RelatedControls.Add(window.helpMenuItem);
