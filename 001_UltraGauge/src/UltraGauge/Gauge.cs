@@ -134,8 +134,8 @@ namespace UltraGauge
             // A definition with no version attribute counts as version 1.
             gaugeDefinitionVersion = (Int32)XMLTools.GetInt32Attribute(node, ATTR_VERSION, 1);
 
-            // A version mismatch returns early either way. Without a conversion only the name and
-            // directory are set, and width, height and inputs stay unread.
+            // A version mismatch returns early once converted; without a conversion the load fails,
+            // as for a file that cannot be opened.
             if (gaugeDefinitionVersion != GAUGE_DEFINITION_VERSION)
             {
                 // If deserializing returns true, then the XMLs have been converted from somthing older, and we must re-load
@@ -144,6 +144,10 @@ namespace UltraGauge
                     // Re-reads the converted file. If its version still differs, this path runs
                     // again.
                     Load(gaugeDir);   // recursive!
+                }
+                else
+                {
+                    throw new Exception("Cannot convert gauge definition file: " + filename);
                 }
                 return;
             }
