@@ -386,6 +386,8 @@ namespace UltraGauge.Tests
 			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			try
 			{
+				object[] latitude = { "5206.000", "N", "" };
+				Assert.True((bool)convertLatitude.Invoke(null, latitude));
 				using (StreamWriter writer = File.AppendText(path))
 				{
 					// gpsTime, speedKmh, latitude, longitude, speed, time, timeend, the writer
@@ -395,8 +397,6 @@ namespace UltraGauge.Tests
 						state[0] = "13000" + i + ".000";
 						Assert.True((bool)updateValue.Invoke(null, state));
 						state[1] = (18.5 + i).ToString(CultureInfo.InvariantCulture);
-						object[] latitude = { "5206.000", "N", "" };
-						Assert.True((bool)convertLatitude.Invoke(null, latitude));
 						state[2] = latitude[2];
 						state[3] = (4.2 + i).ToString(CultureInfo.InvariantCulture);
 					}
