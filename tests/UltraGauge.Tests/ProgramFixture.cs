@@ -7,6 +7,10 @@ using Configuration;
 using FilterHolder;
 using Xunit;
 
+// Classes run one at a time: Mono's test host has crashed while several of them loaded the program's
+// assemblies at once, at the start of a run.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace UltraGauge.Tests
 {
 	/// <summary>
